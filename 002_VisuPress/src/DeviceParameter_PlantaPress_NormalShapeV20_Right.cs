@@ -1,0 +1,37 @@
+using FtdiCommunication.MatrixSensor.Pressure;
+
+namespace VisuPress
+{
+    /// <summary>
+    /// Right normal-shape insole device parameters; the sensor renders with the Right layout,
+    /// mirrored vertically only.
+    /// </summary>
+    public class DeviceParameter_PlantaPress_NormalShapeV20_Right : MatrixSensorDeviceParametersBase
+    {
+        public DeviceParameter_PlantaPress_NormalShapeV20_Right() : base()
+        {
+            Sensor = new SensorParameterBase_PlantaPress()
+            {
+                RenderParameter = new RenderParameter_PlantaPress_NormalShapeV20_Right(),
+            };
+        }
+
+        public DeviceParameter_PlantaPress_NormalShapeV20_Right(DeviceParameter_PlantaPress_NormalShapeV20_Right other)
+        {
+            // The cast requires that the source's render parameter is the Right normal-shape type,
+            // otherwise the copy throws InvalidCastException.
+            Master = new MasterParameterBase(other.Master);
+            Client = new ClientParameterBase(other.Client);
+
+            Sensor = new SensorParameterBase_PlantaPress(other.Sensor)
+            {
+                RenderParameter = new RenderParameter_PlantaPress_NormalShapeV20_Right((RenderParameter_PlantaPress_NormalShapeV20_Right)(other.Sensor.RenderParameter)),
+            };
+        }
+
+        public override object Clone()
+        {
+            return new DeviceParameter_PlantaPress_NormalShapeV20_Right(this);
+        }
+    }
+}

@@ -1,0 +1,452 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using TorbeVan = VisuPressPlantaPress.Properties.PlantaPressResources;
+using VPCore = VisuPress.CoreTypes;
+using VPMDComp = MasterDataComponents;
+using VPMDCore = VisuPress.CoreTypes.MasterData;
+using VPRDCore = VisuPress.CoreTypes.RecordData;
+using VisuPress.Logging;
+using VisuPress.CoreTypes;
+using VisuPressPlugins;
+using Talmevio.AppConstructionKit.AppControls.AcknowledgementServices;
+using Talmevio.AppConstructionKit.AppControls;
+using Talmevio.AppConstructionKit.ValidationRules;
+using Microsoft.Win32;
+using MasterDataComponents;
+using WindowWithVisuPressMinimalUI = VisuPress.BusinessLogic.WindowWithVisuPressMinimalUI;
+using Talmevio.AppConstructionKit.AppPage;
+using System.Drawing;
+using VisuPress.BusinessLogic;
+using Image = System.Windows.Controls.Image;
+using System.Threading.Tasks;
+using TaskHelper = Talmevio.AppConstructionKit.HelperClasses.TaskEx;
+using FtdiCommunication;
+using VisuPress.PdfReportCreation;
+using Talmevio.AppConstructionKit.HelperClasses;
+using System.Printing;
+using VisuPress.Behaviours.InputValidation;
+using VisuPress.Behaviours.InputNormalization;
+using MeasuringComponents.Pressure;
+using MeasuringComponents.BloodPressure.BpSensor;
+using VisuPressPlantaPress.PlantaPressUserControls.PressureGraph;
+using VisuPressPlantaPress;
+using NodeCommon;
+using MeasuringComponents.Pressure.MatrixSensor;
+using System.IO;
+using VisuPressPlantaPress.PlantaPressUserControls.FlowServerUpload;
+using VisuPressPlantaPress.PlantaPressUserControls.Data_selection;
+using VisuPressPlantaPress.PlantaPressDialogs;
+using VisuPressPlantaPress.PlantaPressUserControls.PressurePerSensor;
+using DeviceResourceMsgIds = VisuPress.CoreTypes.SendResourceMessage.ResourceMsgIds;
+using Pressurelimits = MasterDataComponents.PressureLimits;
+using VisuPress.DeviceHardware;
+using MeasuringComponents.Pressure.MatrixSensor.TurgorResponse;
+
+
+namespace VisuPress.PlantaPress
+{
+    public partial class Measurement : PlantaPressPageBase, IVisuPressPage, ITranslation, ILoadFiles,
+        ISupportDataVisualization2Plugin,
+        ISupportDataVisualizationPlugin,
+        ISupportGeneralStatisticData2Plugin,
+        ISupportGeneralStatisticDataPlugin
+    {
+
+        private async Task<bool> ConnectedDeviceRemoveAllRecords(List<DeviceFileInfo> filesToRemove, bool doReloadListAfterRemoved)
+        {
+            bool isSuccessful = true;
+            MessageBoxResult okayMessageBoxResult = MessageBoxResult.No;
+
+            // An empty or missing list returns false without asking the user or showing the wait
+            // screen.
+            if (filesToRemove == null || filesToRemove.Count == 0)
+            {
+                return false;
+            }
+
+            try
+            {
+                if (ConnectionManager == null || ConnectionManager.Connection.CurrentConnectedDeviceSet == null || filesToRemove == null)
+                {
+                    return false;
+                }
+
+                var messageBox = new MessageDialog(string.Format(TorbeVan.VisuPressMainWindow.RemoveAllFileDialogText, filesToRemove.Count),
+                    TorbeVan.VisuPressMainWindow.RemoveFileDialogTitle, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
+                okayMessageBoxResult = messageBox.Show(false);
+
+                if (okayMessageBoxResult == MessageBoxResult.Yes)
+                {
+                    // The wait screen is hidden in the finally block, so it closes on every path,
+                    // including exceptions during the deletes.
+                    await ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_HandleDeleteDownload);
+
+                    if (filesToRemove != null)
+                    {
+                        int removedSuccessCount = 0;
+                        int fileCounter = 0;
+
+                        // ClientCount we count the received noAcks, in the end the noAck Count = ClientCount
+                        int clientCount = filesToRemove.Count * (int)ConnectionManager.Connection.Clients.ConnectionCount;
+                        decimal totalPercent = 0;
+
+                        string waitScreenMessagePostfix = "";
+
+                        while (fileCounter < filesToRemove.Count)
+                        {
+                            bool reducedCount = false;
+
+                            // Integer division done before the assignment to decimal, so the
+                            // percentage is truncated: 3 files on 2 clients give 6, and at the
+                            // second file 1 * 100 / 6 yields 16, not 16.67.
+                            totalPercent = (fileCounter * 100) / (clientCount);
+
+                            int clientIndex = 0;
+                            while (clientIndex < ConnectionManager.Connection.Clients.ConnectionCount) // that we w8 till all clients sent us back there confirmation
+                            {
+
+                                if (ConnectionManager.Connection.IsCompatibleClientConnected(clientIndex))
+                                {
+                                    ushort clientAddress = ConnectionManager.Connection.Clients.ClientAddressFromIndex(clientIndex);
+
+                                    var curentFileDataInfo = filesToRemove[fileCounter];
+                                    // Defaults to true so a client index other than 0 or 1 is
+                                    // treated as holding the record; only clients 0 and 1 carry
+                                    // their own existence flag in the file info.
+                                    bool isRecordFileExistsOnRecorder = true; // when there was not file found, then we dont hang, in this case we cant send back a ack
+                                    if (clientIndex == 0)
+                                    {
+                                        isRecordFileExistsOnRecorder = curentFileDataInfo.RecordExistOnClient0;
+
+                                    }
+                                    else if (clientIndex == 1)
+                                    {
+                                        isRecordFileExistsOnRecorder = curentFileDataInfo.RecordExistOnClient1;
+                                    }
+
+                                    // The device path's own extension is swapped for each
+                                    // companion extension, so a recording is removed as its .bin,
+                                    // .info and .tara files. Replace acts on every occurrence of
+                                    // the extension text, not only the ending.
+                                    string removeFileNameRec = curentFileDataInfo.FilePathDevice.Replace(Path.GetExtension(curentFileDataInfo.FilePathDevice), ".bin");
+                                    string removeFileNameInfo = curentFileDataInfo.FilePathDevice.Replace(Path.GetExtension(curentFileDataInfo.FilePathDevice), ".info");
+                                    string removeFileNameTara = curentFileDataInfo.FilePathDevice.Replace(Path.GetExtension(curentFileDataInfo.FilePathDevice), ".tara");
+
+                                    // Only the result for the .bin file decides success; the .info
+                                    // and .tara deletions are awaited but their outcome is not
+                                    // checked.
+                                    bool isOkayBin = await ConnectionManager.Files.DeleteFile(clientAddress, removeFileNameRec);
+                                    await ConnectionManager.Files.DeleteFile(clientAddress, removeFileNameInfo);
+                                    await ConnectionManager.Files.DeleteFile(clientAddress, removeFileNameTara);
+
+                                    // A failed .bin delete counts as an error only when the record
+                                    // is known to exist on that client, so a missing file neither
+                                    // blocks progress nor fails the whole run.
+                                    if (isOkayBin == false && isRecordFileExistsOnRecorder == true) // when there was not file found, then we dont hang, in this case we cant send back a ack
+                                    {
+                                        isSuccessful = false;
+                                        reducedCount = false;
+                                    }
+                                    else
+                                    {
+                                        reducedCount = true;
+                                    }
+
+                                    waitScreenMessagePostfix = string.Format(GetPageStringResource("WaitScreenMsg_ReadMultiFileDataExtText"), fileCounter + 1, filesToRemove.Count);
+                                    await TackMainWindow.ChangeWaitScreenMessage(waitScreenMessagePostfix + string.Format(TorbeVan.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, totalPercent), -1, null);
+
+                                    curentFileDataInfo = null;
+                                    removeFileNameRec = null;
+                                    removeFileNameInfo = null;
+                                    removeFileNameTara = null;
+                                }
+                                else
+                                {
+                                    clientCount--;
+                                    totalPercent = 100;
+                                    // Guards the division below: once every client has been
+                                    // skipped the count can reach zero, and the percentage is then
+                                    // pinned to 100.
+                                    if (clientCount > 0)
+                                    {
+                                        totalPercent = (fileCounter * 100) / (clientCount);
+                                    }
+
+                                    waitScreenMessagePostfix = string.Format(GetPageStringResource("WaitScreenMsg_ReadMultiFileDataExtText"), fileCounter + 1, filesToRemove.Count);
+                                    await TackMainWindow.ChangeWaitScreenMessage(waitScreenMessagePostfix + string.Format(TorbeVan.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, totalPercent), -1, null);
+                                }
+                                clientIndex++;
+                            }
+
+                            // Holds the outcome of the last compatible client in this file's pass,
+                            // so a file counts as removed when that client succeeded, even if an
+                            // earlier client failed for it.
+                            if (reducedCount == true)
+                            {
+                                removedSuccessCount++;
+                            }
+                            fileCounter++;
+                        }
+
+                        // total 100%
+                        await TackMainWindow.ChangeWaitScreenMessage(waitScreenMessagePostfix + string.Format(TorbeVan.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, 100), -1, null);
+
+                        // A single failure on any client or file shows the error dialog instead of
+                        // the success count, although the remaining files were still attempted.
+                        if (isSuccessful == false)
+                        {
+                            MessageDialog errorMessageBox = new ErrorMessageDialog(TorbeVan.VisuPressMainWindow.ErrorRemoveFilesDialogText,
+                                TorbeVan.VisuPressMainWindow.ErrorRemoveFilesDialogTitle);
+                            await errorMessageBox.ShowAsync(false);
+                        }
+                        else
+                        {
+                            var okayMessageBox = new MessageDialog(string.Format(TorbeVan.VisuPressMainWindow.OkayRemoveFilesDialogText, removedSuccessCount),
+                                TorbeVan.VisuPressMainWindow.ErrorRemoveFilesDialogTitle, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK);
+                            await okayMessageBox.ShowAsync(false);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("RemoveAllFiles(...) failed!", ex);
+            }
+            finally
+            {
+                HideWaitScreen();
+            }
+
+            // Reloads only after the user confirmed with Yes; a cancelled dialog, or a return
+            // before the dialog, leaves the shown list untouched. The reload also runs when the
+            // deletion threw, since the exception was already logged above.
+            if (doReloadListAfterRemoved && okayMessageBoxResult == MessageBoxResult.Yes)
+            {
+                //Reload Liste
+                var deviceFileItems = await GetDeviceFileList(ConnectionManager.Record.RecordsFolderOnDevice, DevRecordListWaitScreen);
+
+                if (TorbeVan.Settings.Default.ShowHardwareLogFiles == true)
+                {
+                    // Hardware log files are added to the record list only when the setting
+                    // enables them, and the combined list is then sorted newest first by UTC
+                    // timestamp.
+                    deviceFileItems.AddRange(await GetDeviceSystemFileList(TorbeVan.Settings.Default.HardwareLogFilesFolder,
+                        TorbeVan.Settings.Default.HardwareLogFilesExtension,
+                        DevRecordListWaitScreen));
+                }
+
+                //Sort die Liste reversed
+                ThisPage.MainWindowFileDownloadSelectionScreen.SelectionItemList = deviceFileItems.OrderByDescending(x => x.TimestampUTC).ToList();
+            }
+            return isSuccessful;
+        }
+
+
+
+
+
+        /// <summary>
+        /// used when we want to reload our reference marker as measurement creates no new object for it
+        /// </summary>
+        private async Task InitReferenceMarker()
+        {
+            try
+            {
+                // Both flags are cleared first so a marker removed from the record no longer shows
+                // as set after the reload.
+                IsLeftReferenceMarkerSet = false;
+                IsRightReferenceMarkerSet = false;
+
+                List<Talmevio.AppConstructionKit.AppControls.RemarkItem> remarkList = CurrentDataRecord.RemarkList.FindAll(it =>
+                   it.IsMarker == true && it.MarkerType == VisuPress.CoreTypes.MarkerType.ReferenceMarker);
+
+                foreach (Talmevio.AppConstructionKit.AppControls.RemarkItem remarkItem in remarkList)
+                {
+
+                    // A marker that is neither left nor right leaves both flags unchanged.
+                    if (ReferenceMarkerItem.IsLeftReferenceMarker(remarkItem) == true)
+                    {
+                        IsLeftReferenceMarkerSet = true;
+                    }
+                    else if (ReferenceMarkerItem.IsRightReferenceMarker(remarkItem) == true)
+                    {
+                        IsRightReferenceMarkerSet = true;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.LogException("InitReferenceMarker() failed unexpected!", ex);
+            }
+            finally
+            {
+                // Raised in finally so the marker buttons refresh even if reading the remark list
+                // failed, showing the cleared state in that case.
+                NotifyPropertyChanged("LeftReferenceMarkerButton_MarkerStatusSymbol");
+                NotifyPropertyChanged("RightReferenceMarkerButton_MarkerStatusSymbol");
+
+                NotifyPropertyChanged("LeftReferenceMarkerButton_Tooltip");
+                NotifyPropertyChanged("RightReferenceMarkerButton_Tooltip");
+              
+            }
+        }
+     
+
+        private async Task<bool> SaveMeasurementDataAsFileWithDialog(List<VPCore.RecordInfoCore> lstDataRecordInfoToExport, WaitScreenCtrl waitScreenCtrl)
+        {
+
+            if (lstDataRecordInfoToExport == null || lstDataRecordInfoToExport.Count == 0)
+            {
+                return false;
+            }
+            // Each record opens its own save dialog; cancelling any of them, or a record whose
+            // parent info or patient cannot be found, ends the whole export with false and skips
+            // the records after it.
+            for (int i = 0; i < lstDataRecordInfoToExport.Count; i++)
+            {
+                var recordToExport = lstDataRecordInfoToExport[i] as PlantaPressDataRecord;
+
+                // Matches on the record's parent id, which links the exported record to its record
+                // info and through that to its patient.
+                VPCore.RecordInfoCore curRecordInfo = FileFolderComponent.RecordInfo.GetAll().ToList().Find(elem => elem.Id == recordToExport.ParentRecordId);
+                if (curRecordInfo == null || curRecordInfo.ParentPatientId == null)
+                {
+                    return false;
+                }
+
+                VPMDComp.HumanPatientData curPatient = PlantaPressMasterData.Patients.GetById(curRecordInfo.ParentPatientId);
+                        
+                        
+                if (curPatient == null)
+                {
+                    return false;
+                }
+
+                string initialFileName = VisuPressExportMethods.GetExportFilename(curPatient, curRecordInfo, VisuPressExportType.ExportTypeFile);
+                string initialDirectory = VisuPressExportMethods.GetExportFolderOrDefault();
+                string filePath = Path.Combine(initialDirectory, initialFileName);
+
+                string exportFilterValue = VisuPressExportMethods.GetExportFilterTextOrDefault();
+
+                var saveFileDialog = new SaveFileDialog()
+                {
+                    Title = TorbeVan.FileExportDialog.SelectFileTitle,
+                    Filter = exportFilterValue,
+                    InitialDirectory = initialDirectory,
+                    FileName = initialFileName
+                };
+
+                bool? resultOnFileSelection = saveFileDialog.ShowDialog();
+
+                if (resultOnFileSelection != true)
+                {
+                    return false;
+                }
+
+                string selectedFileName = saveFileDialog.FileName;
+                // The chosen name is combined with the initial directory; when the dialog returns
+                // a full path, Path.Combine keeps that path unchanged.
+                string selectedFilePath = Path.Combine(saveFileDialog.InitialDirectory, selectedFileName);
+                string selectedFileExtension = Path.GetExtension(selectedFileName);
+                string selectedDirectoryPath = Path.GetDirectoryName(selectedFilePath);
+
+                // Without an extension in the chosen name, the dialog's default extension decides
+                // between PDF and file export.
+                if (string.IsNullOrWhiteSpace(selectedFileExtension) == true &&
+                string.IsNullOrWhiteSpace(saveFileDialog.DefaultExt) == false)
+                {
+                    selectedFileExtension = saveFileDialog.DefaultExt;
+                    selectedFileName = selectedFilePath;
+                }
+
+                bool isSuccessful = true;
+
+                VisuPressExportType exportType = VisuPressExportType.ExportTypeFile;
+
+                // The PDF type is chosen only when the extension equals the PDF export extension,
+                // ignoring case; any other extension exports as a file.
+                if (string.Equals(selectedFileExtension, VisuPressExportMethods.ExportExtensionPdf, StringComparison.InvariantCultureIgnoreCase))
+                {
+                    exportType = VisuPressExportType.ExportTypePDF;
+                }
+                // Extra export data is looked up for the exact export type first, then for the
+                // same record under any type, and a fresh empty entry is used when neither exists.
+                ST3100ExportFileInfo exportFileInfo = PatientDataExportImportCM.ListDataExportExtraData.Find(item =>
+                    item.PatientId == curPatient.DataId &&
+                    item.ParentRecordId == curRecordInfo.Id &&
+                    item.RecordId == recordToExport.DataId &&
+                    item.ExportType == exportType);
+
+                if (exportFileInfo == null)
+                {
+                    exportFileInfo = PatientDataExportImportCM.ListDataExportExtraData.Find(item =>
+                        item.PatientId == curPatient.DataId &&
+                        item.ParentRecordId == curRecordInfo.Id &&
+                        item.RecordId == recordToExport.DataId);
+                }
+
+                if (exportFileInfo == null)
+                {
+                    exportFileInfo = new ST3100ExportFileInfo();
+                }
+
+                //Before saving I want to check if Anonymisation is selected and if yes it will export an anonymised file without printscreen in serparate functions 
+                if (recordToExport.DataTypeFormat == DataTypeFormat.MatrixV2) 
+                {
+                    MatrixSensorDataRecordBase matrixRecordToExport = await new FileDataMatrixCM().LoadMatrixDataRecordFileInfoAndPictures(curRecordInfo.RecordId);
+
+                    // An anonymised export returns right after this record, so later records in
+                    // the list are never exported.
+                    if (VisuPressExportMethods.IsAnonymisationSelected() == true)
+                    {
+                        bool retBool = ExportMesuredDataWithoutPrintscreenAsAnonymisation(waitScreenCtrl, curPatient, curRecordInfo, matrixRecordToExport, exportFileInfo, selectedFilePath);
+                        return retBool;
+                    }
+                    else
+                    {
+                        isSuccessful = await ExportMeasuredDataWithPrintScreenAsFileMatrix(
+                            waitScreenCtrl, curPatient, curRecordInfo, matrixRecordToExport, exportFileInfo, selectedFilePath, (MatrixSensorDataRecordBase)matrixRecordToExport);
+                    }
+                }
+                else if (recordToExport.DataTypeFormat == DataTypeFormat.BloodPressureV3)
+                {
+                    MessageDialogEx messageBox = new MessageDialogEx(TorbeVan.FileExportDialog.BpNotYetImplementedText, null, title: TorbeVan.FileExportDialog.SaveBpAsFileDialogTitle);
+                    await messageBox.ShowAsync(false, MainWindow);
+                    return false;
+                }
+                else if (recordToExport.DataTypeFormat == DataTypeFormat.PlantaPressFourEmfledSensorBased)
+                {
+                    MessageDialogEx messageBox = new MessageDialogEx(TorbeVan.FileExportDialog.EmbeddedNotYetImplementedText, null, title: TorbeVan.FileExportDialog.SaveEmbeddedAsFileDialogTitle);
+                    await messageBox.ShowAsync(false, MainWindow);
+                    return false;
+                }
+
+
+                // The folder and filter are stored only after a successful export, so a failure
+                // keeps the previous settings for the next dialog.
+                if (isSuccessful == true)
+                {
+                    VisuPressExportMethods.SetExportFolderToSettings(selectedDirectoryPath);
+                    VisuPressExportMethods.SetExportFiltersToSettings(exportFilterValue);
+                }
+                else
+                {
+                    var messageBox = new MessageDialogEx(
+                        VisuPressPlantaPress.Properties.PlantaPressResources.FileExportDialog.ErrorSaveFileText,
+                        VisuPressPlantaPress.Properties.PlantaPressResources.FileExportDialog.ErrorSaveFileTitle
+                        );
+                    await messageBox.ShowAsync();
+                }
+            }
+
+
+            // Returns true once the loop completes, even if an export failed and its error dialog
+            // was shown.
+            return true;
+        }
+    }
+}
