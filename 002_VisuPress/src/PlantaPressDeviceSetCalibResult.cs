@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using FtdiCommunication.MatrixSensor.Pressure;
 
 namespace VisuPress
 {

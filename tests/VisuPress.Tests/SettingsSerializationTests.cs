@@ -1,0 +1,74 @@
+using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Json;
+using System.Text;
+using Xunit;
+
+namespace VisuPress.Tests
+{
+    /// <summary>
+    /// The persisted settings and calibration objects: their stored names must stay readable.
+    /// </summary>
+    public class SettingsSerializationTests
+    {
+        private static string ToJson<T>(T value)
+        {
+            using (var stream = new MemoryStream())
+            {
+                new DataContractJsonSerializer(typeof(T)).WriteObject(stream, value);
+                return Encoding.UTF8.GetString(stream.ToArray());
+            }
+        }
+
+        private static T FromJson<T>(string json)
+        {
+            using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(json)))
+            {
+                return (T)new DataContractJsonSerializer(typeof(T)).ReadObject(stream);
+            }
+        }
+
+        [Fact]
+        public void CsvSettingsRoundTripKeepsStoredKeysAndStartsClean()
+        {
+            var settings = new CSVSettings();
+            bool changed = false;
+            settings.PropertyChanged += (s, e) => changed = true;
+            settings.CopPoints_Tared_CheckBoxIsChecked = true;
+            settings.ZoneStatisticValues_Raw_CheckBoxIsChecked = true;
+            Assert.True(changed);
+            Assert.True(settings.IsDirty);
+
+            string json = ToJson(settings);
+            Assert.Contains("\"CopPointss_Tared_CheckBoxIsChecked\":true", json);
+            Assert.Contains("\"ZoneZoneStatisticValues_Raw_CheckBoxIsChecked\":true", json);
+            Assert.DoesNotContain("IsDirty", json);
+
+            CSVSettings loaded = FromJson<CSVSettings>(json);
+            Assert.True(loaded.CopPoints_Tared_CheckBoxIsChecked);
+            Assert.True(loaded.ZoneStatisticValues_Raw_CheckBoxIsChecked);
+            Assert.False(loaded.SensorValues_Raw_CheckBoxIsChecked);
+            Assert.False(loaded.IsDirty);
+        }
+
+        [Fact]
+        public void CalibResultReadsOldLeftRightNamesAndWritesOnlyNewOnes()
+        {
+            string oldJson = "{\"WasCalibrated\":true,\"MaxValueOverallLeft\":40,\"MaxValueOverallRight\":60,"
+                + "\"TaraValuesOffset\":0,\"TaraValuesLeft\":[1,2],\"TaraValuesRight\":[3,4],"
+                + "\"NeutralValuesLeft\":[5,2],\"NeutralValuesRight\":[7,8]}";
+            var result = FromJson<PlantaPressDeviceSetCalibResult>(oldJson);
+
+            Assert.Equal(40f, result.MaxValueOverallSensor0);
+            Assert.Equal(60f, result.MaxValueOverallSensor1);
+            Assert.Equal(new float[] { 3, 4 }, result.TaraValuesSensor1);
+            Assert.Equal(60f, result.CalibratedMaxScaleValue);
+            Assert.Equal(2f, result.CalibratedMinScaleValue);
+            Assert.Equal(new float[] { 40, 40 }, result.MaxValuesSensor0);
+
+            string json = ToJson(result);
+            Assert.DoesNotContain("Left", json);
+            Assert.Contains("\"MaxValueOverallSensor1\":60", json);
+        }
+    }
+}
