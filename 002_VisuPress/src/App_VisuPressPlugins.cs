@@ -31,8 +31,6 @@ using Talmevio.AppConstructionKit;
 using Talmevio.AppConstructionKit.AppControls;
 
 using VisuPress.Logging;
-using VisuPress.Printer;
-using VisuPress.Settings;
 
 using VisuPressPlugins;
 

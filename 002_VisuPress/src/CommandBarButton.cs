@@ -1,4 +1,3 @@
-using BT35_Plugin_uMEBS;
 using System.ComponentModel;
 using System.IO;
 using System.Windows;

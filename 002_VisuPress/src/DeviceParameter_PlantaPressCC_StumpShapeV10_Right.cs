@@ -4,19 +4,12 @@ using FtdiCommunication;
 using FtdiCommunication.MatrixSensor.Pressure;
 using Helpers;
 using Helpers.Extensions;
-using MeasuringComponents.Device.MatrixSensor;
-using MeasuringComponents.DeviceComponents;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
-using VisuPress.Device;
 using VisuPress.Logging;
-using VisuPress.ObjectMapping;
-using VisuPressBaseComponents.ColorTables;
-using VisuPressBaseComponents.PropertyGrid;
-using VisuPressBaseComponents.PropertyGrid.BuiltInTypes;
 
 namespace VisuPress
 {

@@ -15,7 +15,6 @@ using MasterDataComponents;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
 using VisuPress.Logging;
-using TorbeVan = VisuPress.Properties;
 
 
 namespace VisuPress

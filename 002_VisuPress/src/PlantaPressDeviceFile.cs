@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using VisuPress.Logging;
-using TorbeVan = VisuPress.Resources.Localizer;
 using MeasuringComponents;
 using MasterDataComponents;
 

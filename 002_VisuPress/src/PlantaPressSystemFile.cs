@@ -2,7 +2,6 @@ using Helpers;
 using System;
 using System.IO;
 using VisuPress.Logging;
-using TorbeVan = VisuPress.Resources.Localizer;
 using System.Windows.Media;
 
 namespace VisuPress

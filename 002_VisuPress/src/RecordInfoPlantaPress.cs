@@ -10,15 +10,8 @@ using System.Windows;
 using System.Windows.Controls;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
-using VisuPress.Device;
-using VisuPress.ObjectMapping;
-using VisuPressBaseComponents.ColorTables;
 
-using Talmevio.FOC;
-using Talmevio.FOC.Pcl;
-using VisuPress.Device.PlantaPress;
 
-using VisuPress.Constants;
 
 namespace VisuPress
 {

@@ -10,13 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
-using VisuPress.Device;
-using VisuPress.ObjectMapping;
-using VisuPress.View;
-using VisuPressBaseComponents.ColorTables;
 
-using Talmevio.FOC;
-using Talmevio.FOC.Pcl;
 
 namespace VisuPress
 {

@@ -14,15 +14,10 @@ using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using Talmevio.AppConstructionKit.AppControls;
 using VisuPress.Configuration;
-using VisuPress.Converter;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
-using VisuPress.Helpers;
-using VisuPress.Helpers.Exceptions;
-using VisuPress.Helpers.Serializing;
 using VisuPress.Logging;
 using VisuPress.Serializing;
-using VisuPressResources;
 using WebAPIClientCommunication;
 using System.Windows;
 

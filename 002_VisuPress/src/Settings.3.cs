@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows;
 
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.AppConstructionKit.VirtualKeyboard;
 using Helpers;
 
 using FtdiCommunication;
@@ -15,11 +14,9 @@ using Microsoft.Win32;
 using System.Diagnostics;
 using System.Windows.Media;
 
-using MasterDataComponents.TackMasterDatabase.TackMDataDevices;
 using MasterDataComponents.TackMasterDatabase.TackMDataConfig;
 using VisuPress.Logging;
 using MasterDataComponents;
-using VisuPressBaseComponents;
 using Talmevio.AppConstructionKit.AppDialog;
 using MasterDataComponents.TackMasterDatabase.TackMDataSensors;
 using System.Windows.Controls;

@@ -22,7 +22,10 @@ namespace VisuPress
     #endregion
     #region INTERNAL MEMBERS
 
-    int m_nCurrentDeviceSetConfigListIndex = 0;
+    /// <summary>
+    /// Visible string, when the Version information could not be read
+    /// </summary>
+    private static string m_strInfoDefault = "?";
 
 
     #endregion

@@ -11,27 +11,16 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Collections.ObjectModel;
 using MasterDataComponents;
-using VisuPress.Database;
-using VisuPress.Database.ApplicationSettings;
-using VisuPress.Database.DeviceData;
-using VisuPress.Database.PatientData;
-using VisuPress.DeviceControl;
 using VisuPress.Logging;
 using Talmevio.AppConstructionKit;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
-using VisuPressBaseComponents;
-using VisuPressCommon;
 using VisuPressPlugins;
-using VPDataFramework.Static_Database;
 using TorbeVan;
-using FtdiCommunication.Other;
 using System.ServiceModel.Configuration;
-using WebAPIClientCommunication.Error_Logger;
 using WebAPIClientCommunication;
-using VisuPressPluginBase;
 using Newtonsoft.Json.Linq;
 using static VisuPress.VisuPressMainWindow;
 
@@ -44,6 +33,12 @@ namespace VisuPress
         #endregion
 
         #region members
+
+        /// <summary>
+        /// The application settings. Bare <c>Settings.Default</c> in namespace VisuPress binds to this page class,
+        /// so it forwards to <see cref="TorbeVan.Settings.Default"/>.
+        /// </summary>
+        public static TorbeVan.Settings Default => TorbeVan.Settings.Default;
 
         private string m_strNewDataBaseServerAdressToCheck;
         private bool ResetLanguageSelection;

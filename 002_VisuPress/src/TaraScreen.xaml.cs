@@ -1,4 +1,3 @@
-using BT35_Plugin_uMEBS;
 using FtdiCommunication.MatrixSensor.Pressure;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,4 +1,3 @@
-using PresentationHelpers;
 using Ctrls = Talmevio.AppConstructionKit.AppControls;
 using System;
 using System.Collections.Generic;
@@ -9,16 +8,12 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Xml.Serialization;
 using Talmevio.AppConstructionKit;
-using Talmevio.AppConstructionKit.Collections;
 using Talmevio.AppConstructionKit.Navigation;
-using Talmevio.AppConstructionKit.Windows;
-using Talmevio.AppConstructionKit.Drivers;
 using FtdiCommunication;
 using Helpers;
 using Helpers.Extensions;
 using MasterDataComponents;
 using VisuPress.CoreTypes;
-using VisuPress.Licenses;
 using VisuPress.Logging;
 using VisuPress.SeatMat;
 

@@ -1,5 +1,4 @@
 using FtdiCommunication;
-using FtdiCommunication.BedMatrixSensor.Pressure;
 using FtdiCommunication.MatrixSensor;
 using FtdiCommunication.MatrixSensor.Pressure;
 using MasterDataComponents;
@@ -19,7 +18,6 @@ using VisuPress.CoreTypes;
 using VisuPress.Logging;
 using VisuPress.SeatMat;
 using TorbeVan;
-using FtdiCommunication.Plantapress;
 
 namespace VisuPress
 {
@@ -207,7 +205,7 @@ namespace VisuPress
             return false;
         }
 
-        public async Task<bool> ConnectDevices(SeatMat.ConnectionScreen connectionScreen, ConnectionScreenType screenType, bool bForceCompleteReconnect = false)
+        public async Task<bool> ConnectDevices(UserControl connectionScreen, ConnectionScreenType screenType, bool bForceCompleteReconnect = false)
         {
             // The previous device state is cleared before the search starts, so results from an
             // earlier search cannot mix with the new one.

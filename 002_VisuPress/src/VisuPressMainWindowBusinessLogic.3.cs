@@ -1,7 +1,5 @@
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
-using FtdiCommunication.MatrixSensor.PlantaPress;
-using FtdiCommunication.MatrixSensor.SeatMat;
 using Helpers;
 using Talmevio.AppConstructionKit;
 using Talmevio.AppConstructionKit.AppControls;

@@ -24,27 +24,16 @@ using Helpers;
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
 using FtdiCommunication.MatrixSensor.IMU;
-using FtdiCommunication.RawData;
-using FtdiCommunication.ProcessedRawData;
 
-using VisuPress.WebAPIClient;
-using VisuPress.Database.ProcessedMeasurementData;
 
-using VisuPress.Cultures;
-using VisuPress.Data.CalculatedMatrices;
-using VisuPress.FileStructure;
 using VisuPress.Logging;
-using VisuPress.Measurement;
 using VisuPress.PlantaPress;
-using VisuPress.Plugins;
 using VisuPress.SeatMat;
 using VisuPress.CoreTypes;
 
-using CameraSystemCom_VisuPress;
 using Image = System.Windows.Controls.Image;
 using TabItem = Talmevio.AppConstructionKit.TabItem;
 using System.ServiceModel;
-using CommonDatabaseTypes = VisuPress.Database.CommonDatabaseTypes;
 
 namespace VisuPress
 {

@@ -8,26 +8,13 @@ using System.Timers;
 
 using Helpers;
 using MasterDataComponents;
-using VisuPressBaseComponents;
-using VisuPressBaseComponents.Abstracts;
-using PlateSelector.Components;
-using PlateSelector.Interfaces;
 using CalibrationModes = MeasuringComponents.MasterDataComponents.VisuPressCard.CalibrationMatrixMode;
 using MeasuringComponents.MasterDataComponents.VisuPressCard;
-using MeasuringComponents.MasterDataComponents.VisuPressCard.Abstracts;
 
 using FtdiCommunication;
-using FtdiCommunication.MasterDataComponents;
 using FtdiCommunication.MatrixSensor;
 
-using VisuPress_Schanz_Client = VisuPress.SchanzConnection.VisuPress_Schanz_Client;
-using static VisuPress.SchanzConnection.VisuPress_Schanz_Client;
-using AutomaticTasks;
-using MeasuringComponents.MasterDataComponents.Common.Client;
-using WPFDark = VisuPressBaseComponents.Themes.WPFDark;
-using KGPa = VisuPressBaseComponents.Helpers.KGPa;
 using Units = MasterDataComponents.Units;
-using ES = VisuPressBaseComponents.VisuPressMainWindowBusinessLogicBase.WindowModes;
 
 namespace VisuPress
 {

@@ -6,20 +6,14 @@ using System.Windows.Controls;
 using VisuPress.CoreTypes;
 using VisuPress.PlantaPress;
 using VisuPress.SeatMat;
-using VisuPress.VisuPhysics;
-using VisuPress.GUI;
-using VisuPress.Common.Converter;
 
 using Talmevio.AppConstructionKit;
-using GridViewController;
 
 using Newtonsoft.Json;
 
 using Helpers;
-using DataAccessLayer.Layers.MeasuringComponent;
 
 using FtdiCommunication.MatrixSensor;
-using FtdiCommunication.MatrixSensor.DeviceConfigSupport;
 using System.ComponentModel;
 using System.Windows.Media.Effects;
 

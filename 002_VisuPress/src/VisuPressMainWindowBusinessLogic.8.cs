@@ -11,30 +11,15 @@ using TorbeVan;
 using Helpers;
 using MasterDataComponents;
 using Talmevio.AppConstructionKit.AppControls;
-using Talmevio.AppConstructionKit.Measurement;
-using Talmevio.AppConstructionKit.MeasurementModes.Base;
-using Talmevio.AppConstructionKit.MeasurementModes;
-using Talmevio.AppConstructionKit.Options;
 using Microsoft.Win32;
 using VisuPress.Logging;
-using VisuPress.Machines;
-using VisuPress.Wireless;
-using VisuPress.Visualizations.Configuration;
-using VisuPress.Visualizations.Custom;
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
-using FtdiCommunication.MatrixSensor.Serial;
-using FtdiCommunication.MatrixSensor.Native;
-using WebAPIClientCommunication.APIClients;
-using VisuPress.Machines.Models;
 using System.ComponentModel;
 using System.Diagnostics.Eventing.Reader;
 using System.Windows.Shell;
-using VisuPress.CSVCreation.Methods.HolzerMean;
-using VisuPress.CSVCreation.Methods;
 using static System.Resources.ResXFileRef;
 using static System.Net.WebRequestMethods;
-using VisuPress.Views.Loading;
 
 
 
@@ -225,36 +210,36 @@ namespace VisuPress
                     await CurrentVisuPressPage.Dispatcher.InvokeAsync(() =>
                     {
                         //Cancel-Button
-                        this.UsedPlantaPress_ConnectionScreen.CancelButtonLabel = VisuPress.TorbeVan.VisuPressMainWindow.DeviceConnectionCancelButton_Content;
-                        this.UsedPlantaPress_ConnectionScreen.CancelButtonTooltip = VisuPress.TorbeVan.VisuPressMainWindow.DeviceConnectionCancelButtonToolTip_Content;
+                        this.UsedPlantaPress_ConnectionScreen.CancelButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionCancelButton_Content;
+                        this.UsedPlantaPress_ConnectionScreen.CancelButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionCancelButtonToolTip_Content;
 
                         if (!this.ShowConnectionViewForRecordDownload)
                         {
                             //Device configuration button=> text replacement configuration
-                            this.UsedPlantaPress_ConnectionScreen.OkayButtonLabel = VisuPress.TorbeVan.VisuPressMainWindow.DeviceConnectionOkayButton_Content;
-                            this.UsedPlantaPress_ConnectionScreen.OkayButtonTooltip = VisuPress.TorbeVan.VisuPressMainWindow.DeviceConnectionOkayButtonToolTip_Content;
+                            this.UsedPlantaPress_ConnectionScreen.OkayButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionOkayButton_Content;
+                            this.UsedPlantaPress_ConnectionScreen.OkayButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionOkayButtonToolTip_Content;
 
                             if (IsDeviceSetConfigFeature_Enabled)
-                                this.UsedPlantaPress_ConnectionScreen.ScreenHeaderText = VisuPress.TorbeVan.VisuPressMainWindow.ConnectionScreenHeader_Text_WithDevSetCfg;
+                                this.UsedPlantaPress_ConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeader_Text_WithDevSetCfg;
                             else
-                                this.UsedPlantaPress_ConnectionScreen.ScreenHeaderText = VisuPress.TorbeVan.VisuPressMainWindow.ConnectionScreenHeader_Text;
+                                this.UsedPlantaPress_ConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeader_Text;
                         }
                         else
                         {
                             if (!VisuPressApp.PlantaPress_MultiFileRecordingAllowed)
                             {
                                 //Channel download button
-                                this.UsedPlantaPress_ConnectionScreen.OkayButtonLabel = VisuPress.TorbeVan.VisuPressMainWindow.DeviceConnectionRecordDownloadOkayButton_Content;
-                                this.UsedPlantaPress_ConnectionScreen.OkayButtonTooltip = VisuPress.TorbeVan.VisuPressMainWindow.DeviceConnectionOkayRecordDownloadButtonToolTip_Content;
-                                this.UsedPlantaPress_ConnectionScreen.ScreenHeaderText = VisuPress.TorbeVan.VisuPressMainWindow.ConnectionScreenHeaderRecordDownload_Text;
+                                this.UsedPlantaPress_ConnectionScreen.OkayButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionRecordDownloadOkayButton_Content;
+                                this.UsedPlantaPress_ConnectionScreen.OkayButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionOkayRecordDownloadButtonToolTip_Content;
+                                this.UsedPlantaPress_ConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeaderRecordDownload_Text;
                             }
 
                             else
                             {
                                 //Channel download button
-                                this.UsedPlantaPress_ConnectionScreen.OkayButtonLabel = VisuPress.TorbeVan.VisuPressMainWindow.DeviceConnectionMultiRecordDownloadOkayButton_Content;
-                                this.UsedPlantaPress_ConnectionScreen.OkayButtonTooltip = VisuPress.TorbeVan.VisuPressMainWindow.DeviceConnectionOkayMultiRecordDownloadButtonToolTip_Content;
-                                this.UsedPlantaPress_ConnectionScreen.ScreenHeaderText = VisuPress.TorbeVan.VisuPressMainWindow.ConnectionScreenHeaderMultiRecordDownload_Text;
+                                this.UsedPlantaPress_ConnectionScreen.OkayButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionMultiRecordDownloadOkayButton_Content;
+                                this.UsedPlantaPress_ConnectionScreen.OkayButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionOkayMultiRecordDownloadButtonToolTip_Content;
+                                this.UsedPlantaPress_ConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeaderMultiRecordDownload_Text;
                             }
 
                             
@@ -349,7 +334,7 @@ namespace VisuPress
 
                         if (IsDeviceSetConfigFeature_Enabled && connectionScreen != null)
                         {
-                            await UsedPlantaPress_ConnectionScreen.InitDeviceSetConfigFeature();
+                            await UsedPlantaPress_ConnectionScreen.InitDeviceSetConfigFeature(true);
                         }
                         else
                         {
@@ -381,7 +366,7 @@ namespace VisuPress
                     {
                         // After a cancel, the button becomes a close button and the loop ends. The
                         // method still returns true below.
-                        this.UsedPlantaPress_ConnectionScreen.CancelButtonLabel = VisuPress.TorbeVan.VisuPressMainWindow.DeviceConnectionCloseButton_Content;
+                        this.UsedPlantaPress_ConnectionScreen.CancelButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionCloseButton_Content;
 
                         break;   //Wifi-op canceled => Close Connection-Screen
                     }
@@ -402,7 +387,7 @@ namespace VisuPress
                                 if (MasterBlockCounter >= MasterBlockLimit)
                                 {
                                     //Show error-screen to user, because master was too long blocked during handshake/identification-process
-                                    await new ErrorMessageDialog(VisuPress.TorbeVan.VisuPressMainWindow.USBBlockedErrorDialogText, VisuPress.TorbeVan.VisuPressMainWindow.USBBlockedErrorDialogTitle).ShowAsync();
+                                    await new ErrorMessageDialog(TorbeVan.VisuPressMainWindow.USBBlockedErrorDialogText, TorbeVan.VisuPressMainWindow.USBBlockedErrorDialogTitle).ShowAsync();
                                     
                                     MasterBlockCounter = 0;
                                 }
@@ -415,7 +400,7 @@ namespace VisuPress
                                 if (MasterResetCounter >= MasterResetLimit)
                                 {
                                     //Show error-screen to user, because master was too long blocked or resetted during handshake/identification-process
-                                    await new ErrorMessageDialog(VisuPress.TorbeVan.VisuPressMainWindow.USBResetErrorDialogText, VisuPress.TorbeVan.VisuPressMainWindow.USBResetErrorDialogTitle).ShowAsync();
+                                    await new ErrorMessageDialog(TorbeVan.VisuPressMainWindow.USBResetErrorDialogText, TorbeVan.VisuPressMainWindow.USBResetErrorDialogTitle).ShowAsync();
 
                                     MasterResetCounter = 0;
                                 }
@@ -443,7 +428,7 @@ namespace VisuPress
 
 
                 //Finish connection handshake
-                this.UsedPlantaPress_ConnectionScreen.CancelButtonLabel = VisuPress.TorbeVan.VisuPressMainWindow.DeviceConnectionCloseButton_Content;
+                this.UsedPlantaPress_ConnectionScreen.CancelButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionCloseButton_Content;
 
                 // This is reached both on success and on a user cancel during the loop.
                 return true;

@@ -15,22 +15,15 @@ using System.Windows.Interop;
 
 using Microsoft.Win32;
 
-using VisuPress.PlantaPressMasterData;
-using VisuPress.DataSetMenu;
 using VisuPress.Logging;
 
 using Talmevio.AppConstructionKit;
 using Talmevio.AppConstructionKit.AppControls;
-using Talmevio.AppConstructionKit.Services;
-using Talmevio.AppConstructionKit.Commands;
 
-using VisuPressLogicalDeviceLayer;
 
 using Helpers;
 
 using FtdiCommunication;
-using FtdiCommunication.MasterSlave;
-using FtdiCommunication.ErrorWarning;
 using FtdiCommunication.MatrixSensor;
 
 namespace VisuPress
@@ -355,7 +348,7 @@ namespace VisuPress
                                 if (IsDeviceSetConfigFeature_Enabled == true && connectionScreen != null)
                                 {
                                     // Init DeviceSetConfig Feature with default serialnumber when no sensor is connected
-                                    await UsedSeatMat_ConnectionScreen.InitDeviceSetConfigFeature(useDefaultSNSensor: true);
+                                    await UsedSeatMat_ConnectionScreen.InitDeviceSetConfigFeature(true);
                                 }
                                 else
                                 {

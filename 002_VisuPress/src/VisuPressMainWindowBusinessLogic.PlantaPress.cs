@@ -2,7 +2,6 @@ namespace VisuPress
 {
     using FtdiCommunication;
     using FtdiCommunication.MatrixSensor;
-    using FtdiCommunication.PlantaPress;
     using System;
     using System.Collections.Generic;
     using System.Threading.Tasks;

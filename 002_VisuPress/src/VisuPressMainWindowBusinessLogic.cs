@@ -16,15 +16,8 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Talmevio.AppConstructionKit;
 using Talmevio.AppConstructionKit.AppControls;
-using Talmevio.AppConstructionKit.Utilities;
 using VisuPress.Logging;
-using TorbeVan = VisuPress.Properties.Resources;
-using WPFPlotting;
 using VisuPress.CoreTypes;
-using VisuPress.CoreTypes.Interfaces;
-using VisuPress.PluginFileIOBase;
-using VisuPress.CoreTypes.Structs;
-using VisuPress.CoreTypes.Enums;
 
 namespace VisuPress
 {

@@ -1,9 +1,7 @@
 using FtdiCommunication.MatrixSensor.Pressure;
-using Helpers.ExtensionMethods;
 using Newtonsoft.Json.Linq;
 using System.Windows;
 using VisuPress.CoreTypes;
-using VisuPressServices;
 using static Helpers.DeviceType;
 using static Helpers.SensorType.Pressure;
 

@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 using MeasuringComponents;
 using MeasuringComponents.Pressure.MatrixSensor;
-using MeasuringComponents.WPF.Themes;
 using MasterDataComponents;
 using Talmevio.AppConstructionKit.AppControls;
 using System;
@@ -13,19 +12,16 @@ using System.Windows.Media.Imaging;
 using VisuPress;
 using VisuPress.CoreTypes;
 using VisuPress.Logging;
-using VisuPress.UserManager;
 using VisuPressPlugins;
+using VPP_CamExport;
 using Helpers.Extensions;
 using System.Windows.Controls;
 using System.ComponentModel.Composition;
 using FtdiCommunication.MatrixSensor.Pressure;
-using VisuPress.ExportImportTypes;
 using System.IO;
-using MeasuringComponents.MatrixSensor;
 using System.Windows.Documents;
 using Helpers;
 using System.Windows.Documents.DocumentStructures;
-using FtdiCommunication.Helpers;
 using System.Security.Policy;
 using System.Threading.Tasks;
 using System.Resources;
@@ -38,13 +34,6 @@ namespace VPP_PdfReport
     /// <summary>
     /// Interaction logic for PdfOptionsScreen.xaml
     /// </summary>
-    [Export(typeof(IVisuPressPlugin))]
-    [Export(typeof(IGeneralStatisticDataPlugin))]
-    [Export(typeof(IDataVisualizationPlugin))]
-    [Export(typeof(IVisuPressPluginMenuIntegration))]
-    [Export(typeof(IScreenPlugin))]
-    [Export(typeof(IRecordDataOperationPlugin))]
-    [Export(typeof(IMasterDataOperationPlugin))]
     public partial class PdfOptionsScreen : System.Windows.Controls.UserControl, System.ComponentModel.INotifyPropertyChanged, IVisuPressPlugin, IGeneralStatisticData2Plugin, IGeneralStatisticDataPlugin, IDataVisualizationPlugin, IVisuPressPluginMenuIntegration, IScreenPlugin, IRecordDataOperationPlugin, IMasterDataOperationPlugin, IRecordDataComparisionPlugin
     {
         //ReportGeneration pdf, charts and analytics values preparing

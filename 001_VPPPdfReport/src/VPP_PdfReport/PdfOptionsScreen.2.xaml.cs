@@ -1,7 +1,4 @@
-using FtdiCommunication.BLEModule;
 using FtdiCommunication.MatrixSensor;
-using FtdiCommunication.MatrixSensor.Analysis;
-using FtdiCommunication.MatrixSensor.Data;
 using FtdiCommunication.MatrixSensor.Pressure;
 using Helpers;
 using Helpers.Extensions;
@@ -23,12 +20,8 @@ using System.Windows.Automation;
 using Talmevio.AppConstructionKit.AppControls;
 using VisuPress;
 using VisuPress.CoreTypes;
-using VisuPress.DataModel;
 using VisuPress.Logging;
 using VisuPressPlugins;
-using static FtdiCommunication.MatrixSensor.FrcmConstants;
-using NativeMethods = FtdiCommunication.MatrixSensor.NativeMethods;
-using DialogResult = Talmevio.AppConstructionKit.AppControls.DialogResult;
 
 namespace VPP_PdfReport
 {

@@ -13,6 +13,7 @@ using System.Windows.Navigation;
 using Talmevio.AppConstructionKit.AppControls;
 using VisuPress.Logging;
 using VisuPressPlugins;
+using VPP_CamExport;
 using TorbeVan;
 using Color = System.Windows.Media.Color;
 

@@ -8,6 +8,7 @@ using System.Windows.Data;
 using System.Windows.Media;
 using Helpers;
 using Helpers.Extensions;
+using VPP_CamExport;
 using VPP_PdfReport;
 
 #nullable enable

@@ -13,7 +13,6 @@ using Talmevio.AppConstructionKit.AppControls;
 using System.Threading.Tasks;
 using MeasuringComponents.Pressure.MatrixSensor;
 using MeasuringComponents;
-using VisuPress.CoreTypes.Enums;
 using Helpers;
 using System.Drawing.Imaging;
 using System.Windows.Media;
@@ -32,7 +31,6 @@ using System.Windows.Media.Media3D;
 
 namespace VPP_PdfReport
 {
-    using ParameterType = VisuPress.CoreTypes.Enums.ParameterType;
 
     public partial class PdfOptionsScreen : UserControl,
         INotifyPropertyChanged,

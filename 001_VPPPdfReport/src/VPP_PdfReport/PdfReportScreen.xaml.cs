@@ -11,18 +11,11 @@ using System.Windows.Controls.Primitives;
 using System.Web;
 using System.Windows.Shapes;
 using VisuPressPlugins;
+using VPP_CamExport;
 using static VPP_PdfReport.PdfOptionsScreen;
-using static VPP_PdfReport.DbReaderOptions;
 
 namespace VPP_PdfReport
 {
-    [Export(typeof(IVisuPressPlugin))]
-    [Export(typeof(IGeneralStatisticDataPlugin))]
-    [Export(typeof(IDataVisualizationPlugin))]
-    [Export(typeof(IVisuPressPluginMenuIntegration))]
-    [Export(typeof(IScreenPlugin))]
-    [Export(typeof(IRecordDataOperationPlugin))]
-    [Export(typeof(IMasterDataOperationPlugin))]
     public partial class PdfOptionsScreen : UserControl, INotifyPropertyChanged, IVisuPressPlugin, IGeneralStatisticData2Plugin, IGeneralStatisticDataPlugin, IDataVisualizationPlugin, IVisuPressPluginMenuIntegration, IScreenPlugin, IRecordDataOperationPlugin, IMasterDataOperationPlugin, IRecordDataComparisionPlugin
     {
         /// <summary>

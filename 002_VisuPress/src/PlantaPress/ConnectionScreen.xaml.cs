@@ -15,9 +15,6 @@ using FtdiCommunication.MatrixSensor;
 using Helpers;
 using MasterDataComponents;
 using MeasuringComponents;
-using MeasuringComponents.PlantaPress;
-using PowerManagement;
-using TalmevioControls.UIHelpers;
 using VisuPress.CoreTypes;
 using VisuPress.Logging;
 

@@ -19,7 +19,6 @@ using Talmevio.AppConstructionKit;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
 
-using TorbeVan = global::VisuPressModules.VPResources_DE;
 
 using VisuPressPlugins;
 

@@ -1,8 +1,5 @@
 using Direct2D;
 using Helpers;
-using MasterDataComponents.MasterDataHelpers;
-using MeasuringComponents.HardwareRelevant;
-using MeasuringComponents.HardwareRelevant.Tack.SportSki;
 using Microsoft.Web.WebView2.Core;
 using System;
 using System.IO.Compression;
@@ -18,18 +15,8 @@ using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
 using TT_FTD2XX_NET;
 using VisuPress.CoreTypes;
-using VisuPress.CoreTypes.PlantaPress;
-using VisuPress.CoreTypes.Tack.SportSki;
-using VisuPress.Flint;
-using VisuPress.Global;
 using VisuPress.Logging;
-using VisuPress.Pages;
 using VisuPress.PlantaPress;
-using VisuPress.PlantaPress.Graphs;
-using VisuPress.PrintOut;
-using VisuPressPlugins.VisuPress;
-using VPResSport.VisuPress;
-using TorbeVan = VPResSport.VisuPress.Sport.Ski;
 
 namespace VisuPress.PlantaPress
 {

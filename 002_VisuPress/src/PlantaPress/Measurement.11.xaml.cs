@@ -1,10 +1,8 @@
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
 using Helpers;
-using MaterialDesignThemes.Wpf;
 using MeasuringComponents;
 using Microsoft.Win32;
-using Microsoft.Windows.Shell;
 using Microsoft.Xaml.Behaviors;
 using Newtonsoft.Json;
 using System;
@@ -21,46 +19,13 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Talmevio.AppConstructionKit;
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.AppConstructionKit.Data;
-using VisuPress.NumpadKeyboardPlugin;
-using VisuPress.PlantaPress.DataOperation;
-using VisuPress.PlantaPress.MasterDataOperation;
-using VisuPress.PlantaPress.OpenFileDialogPlugin;
-using VisuPress.PlantaPress.RecordDataOperation;
-using VisuPress.PlantaPress.Reports.Word_Reports;
-using VisuPress.PlantaPress.SettingsPage;
-using ZedGraph;
 using VisuPressPlugins;
-using VisuPressPlugins.DataVisualizationBasics.DataVisualizationBaseClasses;
-using VisuPressPlugins.DataVisualizationBasics.DataVisualizationUIElements;
-using VisuPressPlugins.DirectoryDialog;
-using VisuPressPlugins.FileOperation;
-using VisuPressPlugins.LoadFile.LoadFileDialog;
-using VisuPressPlugins.MasterDataOperation;
-using VisuPressPlugins.MasterDataOperation.MasterData;
-using VisuPressPlugins.RecordDataOperation;
-using VisuPressPlugins.SaveAsFile.SaveAsFileDialog;
-using VisuPress.PlantaPress.DisplayMeasuringData;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using System.Windows.Resources;
-using Talmevio.AppConstructionKit.AppPage.VisuCapture;
 using System.Windows.Media.Effects;
 using System.Security.Cryptography;
-using Visu2DAnimation.Vincheck_2DAnimation;
-using SportValuesCalculations.ValueCalculation;
-using SportValuesCalculations.ValueCalculation.Jump;
-using SportValuesCalculations.ValueCalculation.Symmetry;
-using SportValuesCalculations.ValueCalculation.Crossing;
 using System.Windows.Interop;
-using System.Threading.Tasks.Dataflow;
-using Microsoft.WindowsAPICodePack.DirectX.DirectWrite;
-using static VisuPress.PlantaPress.SettingsPage.MeasurementStartPageSettings;
-using SportValuesCalculations.ValueCalculation.PlyometricJump;
-using VisuPress.PlantaPress.MasterDataOperation.ProfileSelection;
 using System.Windows.Media.TextFormatting;
 using FontWeight = System.Windows.FontWeight;
-using ECGDeformationCheck.ECGCreator;
-using SportValuesCalculations;
 
 
 
@@ -343,6 +308,8 @@ namespace VisuPress.PlantaPress {
                 return;
             });
         }
+        private static readonly DependencyProperty CmdBarBtnLabelsOpacityProperty =
+            DependencyProperty.Register("CmdBarBtnLabelsOpacity", typeof(double), typeof(Measurement), new PropertyMetadata(1d));
         /// <summary>
         /// Writes both the dependency property and its backing field, then raises PropertyChanged,
         /// so both binding styles see the change.

@@ -1,6 +1,4 @@
 using FtdiCommunication.MatrixSensor;
-using FtdiCommunication.MatrixSensor.MeasureData;
-using FtdiCommunication.MatrixSensor.Output;
 using FtdiCommunication.MatrixSensor.Pressure;
 using System;
 using System.Collections.Generic;
@@ -14,22 +12,16 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using System.Windows.Threading;
 using Helpers.Extensions;
-using Helpers.Serialization;
 using VisuPress;
 using VisuPress.CoreTypes;
-using VisuPress.DataServiceClient;
 using VisuPress.DataTransfer;
 using VisuPress.Logging;
-using Helpers.Controls.Generic;
 using Helpers;
-using Helpers.Controls.Long;
 using FtdiCommunication;
 using VisuPressPlugins;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
 using Microsoft.Web.WebView2.Wpf;
-using Helpers.DataRecording.Deprecated;
-using DataRecordVisualization;
 
 namespace VisuPress.PlantaPress
 {

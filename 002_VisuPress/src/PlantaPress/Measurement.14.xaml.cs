@@ -11,8 +11,6 @@ using FtdiCommunication.MatrixSensor.Pressure;
 using Helpers;
 using Helpers.Extensions;
 using VisuPress.Logging;
-using VisuPress.Presentations;
-using VisuPressBaseComponents;
 using VisuPressPlugins;
 
 #endregion

@@ -465,7 +465,7 @@ namespace VisuPress.PlantaPress
 
 		private void DisablePlayControl()
 		{
-			DeactivateSetFlagMode(updatePageControls: false);
+			DeactivateSetFlagMode(false);
 
 			SetReferenceMarkerModeButton.IsEnabled = false;
 			FlagMarkerCanvasLeft.Visibility = Visibility.Hidden;

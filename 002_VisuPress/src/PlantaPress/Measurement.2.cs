@@ -17,10 +17,7 @@ using System.Windows.Media.Media3D;
 using Talmevio.AppConstructionKit.AppPage;
 using Talmevio.AppConstructionKit.Resources;
 using VisuPress;
-using VisuPress.CustomuxEvents;
 using VisuPressPlugins;
-using VisuPressPluginTypes.Ski;
-using TorbeVan = VisuPress.PlantaPressResources.AllResX;
 
 
 namespace VisuPress.PlantaPress

@@ -17,7 +17,6 @@ namespace VisuPress.PlantaPress
     using Direct2D.Controls.Charts;
     using MasterDataComponents;
     using Direct2D.Controls.PressureVisualization;
-    using Direct2D.Visualization;
     using MeasuringComponents;
     using System.Windows.Controls;
     using System.Collections.Generic;
@@ -33,7 +32,6 @@ namespace VisuPress.PlantaPress
     /// <summary>
     /// Interaktionslogik für Measurement.xaml
     /// </summary>
-    [Guid("BD3BD9A5-E41D-4FCA-8D47-8A678B2A1F48")]
     public partial class Measurement :
         PlantaPressPageBase,
         IVisuPressPage,
@@ -44,8 +42,6 @@ namespace VisuPress.PlantaPress
         ISupportGeneralStatisticData2Plugin,
         ISupportGeneralStatisticDataPlugin,
         ISupportPageMenuIntegrationPlugin,
-        System.Windows.Markup.IComponentConnector,
-        System.Windows.Markup.IStyleConnector,
         ISupportMasterDataOperationPlugin,
         ISupportRecordDataComparisionPlugin,
         ISupportRecordDataOperationPlugin

@@ -1,7 +1,6 @@
 using Direct2D.Controls.PressureVisualization;
 using Helpers;
 using MeasuringComponents;
-using MeasuringComponents.Draw;
 using MeasuringComponents.Pressure.MatrixSensor;
 using System;
 using System.Collections.Concurrent;
@@ -15,16 +14,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Xml.Serialization;
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.AppConstructionKit.Data;
-using Talmevio.AppConstructionKit.Dialogs.MessageBox;
-using Talmevio.AppConstructionKit.Input;
-using Talmevio.AppConstructionKit.MenuStructureCustomControls.BasicAppMenuObjects;
-using Talmevio.AppConstructionKit.Network;
 using VisuPress;
-using VisuPress.Communication.WebApiClient;
 using VisuPress.Logging;
-using VPWpfItems;
-using MenuStructureCustomControls = Talmevio.AppConstructionKit.MenuStructureCustomControls;
 
 namespace VisuPress.PlantaPress
 {

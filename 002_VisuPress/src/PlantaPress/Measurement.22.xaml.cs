@@ -9,13 +9,10 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using MasterDataComponents;
-using Direct2D = Microsoft.WindowsAPICodePack.DirectX.Direct2D;
 using MeasuringComponents.Pressure.MatrixSensor;
 using Talmevio.AppConstructionKit.AppControls;
-using Visualization;
 using VisuPress;
 using VisuPressPlugins;
-using VizView = Visualization.VizView;
 using FtdiCommunication;
 using Helpers;
 using MeasuringComponents;
@@ -23,7 +20,6 @@ using System.Runtime.CompilerServices;
 
 namespace VisuPress.PlantaPress
 {
-    [Guid("BD3BD9A5-E41D-4FCA-8D47-8A678B2A1F48")]
     public partial class Measurement : PlantaPressPageBase, VisuPressPlugins.ISupportDataVisualization2Plugin, VisuPressPlugins.ISupportGeneralStatisticData2Plugin, VisuPressPlugins.ISupportPageMenuIntegrationPlugin, VisuPressPlugins.ISupportMasterDataOperationPlugin, VisuPressPlugins.ISupportRecordDataOperationPlugin, VisuPressPlugins.ISupportRecordDataComparisionPlugin
     {
         /// <summary>

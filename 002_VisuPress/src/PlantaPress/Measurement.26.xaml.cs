@@ -18,20 +18,16 @@ using MasterDataComponents;
 using MeasuringComponents;
 using VisuPress.CoreTypes;
 using VisuPress.Logging;
-using MasterDataComponents.Extensions;
-using HardwareType = DownwardCompatibility.HardwareType;
 
 namespace VisuPress.PlantaPress
 {
-    using XAML_Menu;
 
     using Helpers.Extensions;
 
-    using ComponentLib.UI;
 
     using TorbeVan;
-
     using static DownwardCompatibility;
+
 
     public partial class Measurement : VisuPress.PlantaPress.PlantaPressPageBase, VisuPressPlugins.ISupportDataVisualization2Plugin, ILoadFiles
     {
@@ -61,7 +57,7 @@ namespace VisuPress.PlantaPress
         /// if any step throws, and stops at the first failure, so files written before it stay on
         /// disk.
         /// </summary>
-        private async Task<bool> SaveSensorspecificFiles(string exportFilePath, bool bUseAbsoluteTimeStamps)
+        private async Task<bool> SaveSensorspecificFiles(string exportFilePath, bool bUseAbsoluteTimeStamps = false)
         {
             try
             {

@@ -22,18 +22,7 @@ using Talmevio.AppConstructionKit.AppPage;
 using Talmevio.AppConstructionKit.AppWindow;
 using VisuPress.CoreTypes;
 using VisuPress.Logging;
-using VisuPress.Messaging;
-using VisuPress.Pagination;
-using VisuPress.PlantaPress.PlantaPress;
-using VisuPress.PlantaPress.PlantaPress.MeasurementData;
-using VisuPress.PlantaPress.PlantaPress.RecordSelectionWindow;
-using VisuPress.PlantaPress.PlantaPress.Statistics;
-using VisuPress.PlantaPress.Setup;
-using VisuPress.WebAPIComponents.WebAPI;
-using VisuPressBaseComponents;
-using VisuPressPluginBase;
 using VisuPressPlugins;
-using VisuPressPlugins.Menu;
 
 namespace VisuPress.PlantaPress
 {
@@ -760,43 +749,6 @@ namespace VisuPress.PlantaPress
             }
         }
 
-        private async void RemoveRecordButton_ClickAsync(object sender, System.Windows.RoutedEventArgs e)
-        {
-            lock (AsyncStartViewBtnLock)
-            {
-                if (!PlantaPress_IsAsyncStartViewBtnClickFinished)
-                {
-                    return;
-                }
-
-                PlantaPress_IsAsyncStartViewBtnClickFinished = false;
-            }
-            try
-            {
-
-                List<DeviceFileInfo> currentSelectedDevRecordItems = SelectedDevRecordItems;
-                await Dispatcher.InvokeAsync(async () =>
-                {
-                    using (new WaitCursor())
-                    {
-                        if (!await DeleteRecordDataAsync(currentSelectedDevRecordItems))
-                        {
-                            StatusMessageBar.TrySetLastStatus(StatusMessage.DeleteRecordDeviceFilesFailed);
-                            return;
-                        }
-                        await LoadDevRecordList();
-                    }
-                }, DispatcherPriority.Normal);
-            }
-            catch (Exception ex)
-            {
-                Logger.LogException("RemoveRecordButton_ClickAsync() failed!", ex);
-            }
-            finally
-            {
-                PlantaPress_IsAsyncStartViewBtnClickFinished = true;
-            }
-        }
         private async void RefreshDevRecordListButton_Click(object sender, RoutedEventArgs e)
         {
             lock (AsyncStartViewBtnLock)
@@ -845,7 +797,7 @@ namespace VisuPress.PlantaPress
             {
                 try
                 {
-                    DevRecordSelectionList = await InitDownloadRecordDataSelection();
+                    DevRecordSelectionList = (List<DeviceFileInfo>)await InitDownloadRecordDataSelection();
                 }
                 catch (Exception ex)
                 {

@@ -9,12 +9,8 @@ using MasterDataComponents;
 using MeasuringComponents;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 using VisuPress;
-using VisuPress.Common;
-using VisuPress.Common.CalibrationWizard;
 using VisuPress.Logging;
-using VisuPressBaseComponents;
 using VisuPressPlugins;
-using VisuPressPlugins.Helpers;
 using TorbeVan;
 using Helpers;
 
@@ -534,7 +530,7 @@ namespace VisuPress.PlantaPress
 
                 //--------------------------------------------------
                 //do calibration things
-                if (m_eCalibrationState > CalibrationState.NA && m_eCalibrationState < CalibrationState.DONE)
+                if (m_eCalibrationState > PressureCalibrationState.Nothing && m_eCalibrationState < PressureCalibrationState.Finishing)
                 {
                     SetupCalibration(m_eCalibrationState, arrNewSensorValuesRawFiltered, nSensorConnectionIndex);
                 }
@@ -688,6 +684,22 @@ namespace VisuPress.PlantaPress
             }
         }
         #endregion
+
+        /// <summary>
+        /// Shows the disturbed-live flag. The flag is set on the dispatcher because this event can
+        /// come from a communication thread; it is cleared again only in the raw-data handler.
+        /// </summary>
+        private async Task ConnectionManager_OnDisturbedCommunication(ConnectionManagerFtdiBase sender, int nSensorConnectionIndex, CommunicationInterruptionType eInterruptionType)
+        {
+            if (ChangingCurrentMode)
+                return;
+
+            await Dispatcher.InvokeAsync(() =>
+            {
+                if (ViewModeFlag_LiveDisturbed_Visibility == Visibility.Collapsed)
+                    ViewModeFlag_LiveDisturbed_Visibility = Visibility.Visible;
+            });
+        }
 
         private async Task OnDownloadRecordProgress(FtdiCommunication.ConnectionManagerFtdiBase sender, int nSensorConnectionIndex, String filename, int percentDone)
         {

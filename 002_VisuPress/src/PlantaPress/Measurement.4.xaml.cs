@@ -12,8 +12,6 @@ namespace VisuPress.PlantaPress {
     
     public partial class Measurement : PlantaPressPageBase, IVisuPressPage, Talmevio.AppConstructionKit.AppPage.ITranslation, Talmevio.AppConstructionKit.AppPage.ILoadFiles, VisuPressPlugins.ISupportDataVisualization2Plugin, VisuPressPlugins.ISupportDataVisualizationPlugin, VisuPressPlugins.ISupportGeneralStatisticData2Plugin, VisuPressPlugins.ISupportGeneralStatisticDataPlugin, VisuPressPlugins.ISupportPageMenuIntegrationPlugin, VisuPressPlugins.ISupportMasterDataOperationPlugin, VisuPressPlugins.ISupportRecordDataOperationPlugin, VisuPressPlugins.ISupportRecordDataComparisionPlugin {
         
-        private Direct2D.Controls.PressureVisualization.D2DVisualizationCtrlCop2Sensors[] m_arrCopCtrls;
-        
         /// <summary>
         /// Shows the visibility stored in m_VisDevVisibility[0][0] only when one of the first two
         /// devices is placed on the left. Otherwise the property reports Hidden, whatever was set.

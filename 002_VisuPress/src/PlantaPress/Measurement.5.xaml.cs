@@ -18,16 +18,11 @@ using Microsoft.Win32;
 
 using VisuPressPlugins;
 
-using TorbeVan = VisuPress.Properties;
 
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.AppConstructionKit.FileHandling;
 
 using Helpers;
 using Helpers.Extensions;
-using Helpers.Files;
-using Helpers.Reflection;
-using Helpers.WPF;
 
 using Talmevio.AppConstructionKit.AppControls;
 using MasterDataComponents;

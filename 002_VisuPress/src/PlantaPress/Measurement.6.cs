@@ -8,8 +8,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using VisuPress.Models;
-using VisuPress.UC;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
 using FtdiCommunication;
@@ -18,23 +16,9 @@ using Helpers;
 using Microsoft.Win32;
 using System.Windows.Media.Media3D;
 using VisuPress.CoreTypes;
-using Talmevio.AppConstructionKit.DialogSystem;
-using Talmevio.AppConstructionKit.AppUtils;
-using Talmevio.AppConstructionKit.IO;
-using VisuPress.PlantaPress.Measuring;
-using Talmevio.AppConstructionKit.Exceptions;
 using MeasuringComponents;
-using MeasuringComponents.Geometry3D;
-using VisuPress.Calculation;
-using VisuPress.DataAccess.Helpers;
 using VisuPress.Logging;
-using VisuPress.PlantaPress.Calculation;
-using VisuPress.PlantaPress.Measurement;
-using VisuPress.PlantaPress.Models;
-using VisuPress.Plugin;
-using VisuPress.Translator;
 using VisuPressPlugins;
-using static VisuPress.PlantaPress.SideSelectionControl.SideSelectionControl;
 
 namespace VisuPress.PlantaPress
 {

@@ -17,20 +17,15 @@ using Helpers;
 using Helpers.Extensions;
 using MasterDataComponents;
 using MeasuringComponents;
-using MeasuringComponents.Classify;
 using MeasuringComponents.Pressure;
 using MeasuringComponents.Pressure.MatrixSensor;
-using MeasuringComponents.Sync;
 using Microsoft.Win32;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 using System.Windows.Forms;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.AppConstructionKit.Extensions;
 using VisuPress.Logging;
-using VisuPressBaseComponents;
 using VisuPressPlugins;
-using static VisuPress.PlantaPress.NewMeasurementDialog;
 using Color = System.Windows.Media.Color;
 using ContextMenu = System.Windows.Controls.ContextMenu;
 using Cursors = System.Windows.Input.Cursors;
@@ -38,7 +33,6 @@ using MenuItem = System.Windows.Controls.MenuItem;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using Point = Microsoft.WindowsAPICodePack.DirectX.Direct2D1.Point2U;
 using ProgressBar = System.Windows.Controls.ProgressBar;
-using SplitButton = System.Windows.Controls.SplitButton;
 using TranslateTransform = System.Windows.Media.TranslateTransform;
 using UserControl = System.Windows.Controls.UserControl;
 
@@ -70,7 +64,7 @@ namespace VisuPress.PlantaPress
                     CurrentDataRecord.RecordDescription = CurrentDataRecord.GetRecordInfoString();
 
                 // Builds the record list without reinitialising the grid.
-                bool bRes = await InitRecordList(initGrid: false);
+                bool bRes = await InitRecordList(false);
                 if (!bRes)
                 {
                     await new ErrorMessageDialog(GetPageStringResource("InitRecordListFailedDialogText"),
@@ -462,16 +456,6 @@ namespace VisuPress.PlantaPress
                 }
                 return 0;
             } 
-        }
-        /// <summary>
-        /// Enumeration der einzelnen Elemente
-        /// </summary>
-        public enum MouseOverDisplayElement
-        {
-            HeatmapScale,
-            LeftVisualization,
-            RightVisualization,
-            None
         }
         public MouseOverDisplayElement MouseOnDisplayElement
         {

@@ -1,7 +1,6 @@
 #region Imports
 
 using Microsoft.Xaml.Behaviors;
-using Microsoft.Xaml.Behaviors.Media;
 
 using MeasuringComponents.Pressure.MatrixSensor;
 
@@ -22,12 +21,10 @@ using System.Windows.Media;
 using System.Windows.Threading;
 
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.Screening.ConfigFiles;
 
 using VisuPress;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
-using VisuPress.Enums;
 using VisuPressPlugins;
 
 
@@ -39,9 +36,6 @@ using TransferData = VisuPress.DataTransfer.TransferData;
 using Image = System.Windows.Controls.Image;
 using FtdiCommunication;
 using Microsoft.Win32;
-using VisuPressPlugins.UserControls;
-using VisuPress.COMMIF.CommandPayloads;
-using WebAPIClientCommunication.DataTransfer;
 using System.Windows.Shell;
 using Application = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
@@ -49,12 +43,10 @@ using Orientation = System.Windows.Controls.Orientation;
 using Point = Microsoft.WindowsAPICodePack.DirectX.Direct2D1.Point2F;
 using System.Windows.Media.TextFormatting;
 using System.Xml.Serialization;
-using Talmevio.IO;
 using MeasuringComponents;
 using Direct2D.Controls.PressureVisualization;
 using System.Collections.Concurrent;
 using System.Security.Policy;
-using SensorVisualizationPlugin;
 using System.Windows.Media.Media3D;
 using System.ServiceModel.Channels;
 using VisuPressMainWindowResX = TorbeVan.VisuPressMainWindow;

@@ -11,11 +11,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Shell;
 using Talmevio.AppConstructionKit.AppPage;
-using VisuPress.General;
 using VisuPress.PlantaPress;
-using VisuPress.Workspace;
 
-using TorbeVan = VisuPress.Properties;
 
 
 namespace VisuPress.PlantaPress

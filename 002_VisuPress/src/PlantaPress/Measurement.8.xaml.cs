@@ -370,7 +370,6 @@ namespace VisuPress.PlantaPress
 
         #region Reference marker handling
 
-        private bool m_bIsLeftReferenceMarkerSet = false;
         public bool IsLeftReferenceMarkerSet
         {
             get { return m_bIsLeftReferenceMarkerSet; }
@@ -415,7 +414,6 @@ namespace VisuPress.PlantaPress
         }
 
 
-        private bool m_bIsRightReferenceMarkerSet = false;
         public bool IsRightReferenceMarkerSet
         {
             get { return m_bIsRightReferenceMarkerSet; }

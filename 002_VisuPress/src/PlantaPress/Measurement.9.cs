@@ -1,7 +1,6 @@
 using FtdiCommunication.MatrixSensor.IMU;
 using FtdiCommunication.MatrixSensor.Pressure;
 using Helpers;
-using MasterDataComponents.MasterData;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -12,14 +11,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Talmevio.AppConstructionKit.AppControls;
-using Talmevio.AppConstructionKit.Services;
-using VisuPress.CoreTypes.Models.MasterData;
-using VisuPress.CoreTypes.Models.RecordData;
 using VisuPress.DataTransfer;
 using VisuPress.Logging;
-using VisuPressBaseComponents;
-using VisuPressBaseComponents.Controls;
-using TorbeVan = VisuPress.Resources.Language;
 
 namespace VisuPress.PlantaPress
 {

@@ -1,6 +1,3 @@
-using Direct2DControl;
-using Direct2DControl.Shapes;
-using Direct2DControl.Texts;
 using FtdiCommunication.MatrixSensor.Pressure;
 using MasterDataComponents;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
@@ -20,18 +17,9 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.AppConstructionKit.AppPersistence;
-using Talmevio.AppConstructionKit.AppPlugins;
-using Talmevio.AppConstructionKit.Logging;
 using VisuPress.CoreTypes;
-using VisuPress.DocumentGenerator;
 using VisuPress.Logging;
-using VisuPress.PlugIn;
-using VisuPress.PlugIn.Export;
-using VisuPress.PlugIn.Messaging;
 using VisuPressPlugins;
-using VPComponents.Communication;
-using VPComponents.Notification;
 using TorbeVan;
 
 namespace VisuPress.PlantaPress

@@ -1,23 +1,17 @@
 using System;
 using System.Threading.Tasks;
-using VisuPress.Datatypes;
-using VisuPress.Utilities;
 using MasterDataComponents;
 using VisuPress.CoreTypes;
 using Talmevio.AppConstructionKit.AppPage;
-using TorbeVan = VisuPress.Resource.Properties;
 using Helpers.Extensions;
 using Microsoft.Win32;
 using System.Windows;
-using Talmevio.AppConstructionKit.MessageBoxEx;
 using System.ServiceProcess;
 using Talmevio.AppConstructionKit.AppControls;
 using System.Windows.Controls;
 using System.Diagnostics;
 using System.Security.Cryptography;
 using VisuPress.Logging;
-using VisuPress.QualifyingCheck.Common;
-using VisuPress.QualifyingCheck.Infrastructure.Parser;
 
 namespace VisuPress.PlantaPress
 {

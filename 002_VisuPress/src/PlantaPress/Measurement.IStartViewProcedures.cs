@@ -1,5 +1,4 @@
 using Helpers;
-using Helpers.Collections;
 using MeasuringComponents;
 using System;
 using System.Collections.Generic;
@@ -10,14 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
-using VisuPress.IO;
 using VisuPress.Logging;
-using VisuPress.Media.Pictures;
-using VisuPress.PlantaPress.Data;
-using VisuPress.PlantaPress.Utilities;
-using VisuPress.UIVisualization.AnalyseToolbar;
-using VP.PlantaPress.MasterData;
-using VP.PlantaPress.Utilities;
 using TorbeVan;
 
 namespace VisuPress.PlantaPress
@@ -311,22 +303,6 @@ namespace VisuPress.PlantaPress
 
     public partial class Measurement : PlantaPressPageBase
     {
-        /// <summary>
-        /// Starts signalled, so the first wait screen can be shown without waiting.
-        /// </summary>
-        private Helpers.WaitHandleEx WaitforFinishShowingElementWaitScreen = new WaitHandleEx(true);
-
-        private readonly object m_ElementWaitScreenLock = new object();
-
-        /// <summary>
-        /// Prevents changing the state of the wait screen in calls of HideWaitScreen() during the operation has not finished.
-        /// This is necessary for the following case:
-        /// Tasks call the wait screen hiding after they are finished, but then a very fast API call shows the wait screen again.
-        /// But because of the processing of the HidewaitScreen() function lasts longer then cal of the ShowWaitScreen(..) of the 
-        /// second API call, the HideWaitScreen(..) is executed right afterwards.
-        /// </summary>
-        private readonly object m_HideElementWaitScreenLock = new object();
-
         /// <summary>
         /// Blocks further changes of the wait screen until the minimum display time has passed
         /// </summary>

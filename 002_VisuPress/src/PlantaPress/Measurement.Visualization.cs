@@ -1,5 +1,3 @@
-using Communication;
-using Logging;
 
 using System;
 using System.Collections.Generic;
@@ -10,7 +8,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using FtdiCommunication.MatrixSensor.Pressure;
-using FtdiCommunication.MatrixSensor.Temperature;
 using FtdiCommunication.MatrixSensor.Extensions;
 using Helpers;
 
@@ -18,18 +15,10 @@ using MeasureMent = MeasuringComponents.Measurement;
 using MeasuringComponents.Pressure.MatrixSensor;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 using Newtonsoft.Json.Linq;
-using Plugins;
-using SportStatistic;
 
 using Talmevio.AppConstructionKit.AppPage;
 
 using VisuPress.Logging;
-using VisuPress.MasterDataComponents.Measuring;
-using VisuPress.PlantaPress.Phases;
-using VisuPress.PlantaPress.UserComponents;
-using VisuPressComponents.MeasuringComponents;
-using VisuPressComponents.PlantaPress.VisuPressPlantaPressPage.Phases;
-using VisuPress.VisuPressBase;
 using VisuPressPlugins;
 using HorizontalPosition = FtdiCommunication.MatrixSensor.Pressure.HorizontalPosition;
 

@@ -14,32 +14,21 @@ namespace VisuPress.PlantaPress
     // Utils
     using Helpers;
     using Helpers.Extensions;
-    using SelriVex.Helpers.RemoteServer.AppControls;
     using Newtonsoft.Json;
     using System.Windows.Threading;
     using VisuPress;
     using VisuPress.Logging;
-    using VisuPress.Converter.ExceptionHandling;
     using VisuPress.CoreTypes;
 
     // Components
     using Direct2D.Controls;
     using Direct2D.Controls.Charts;
-    using VisuPress.PlantaPress.CoreTypes;
     using Microsoft.Web.WebView2.Wpf;
-    using VisuPress.CoreTypes.Exceptions;
-    using VisuPress.PlantaPress.CoreTypes.PlantaPressPackage;
     using Talmevio.AppConstructionKit.AppControls;
     using Talmevio.AppConstructionKit.AppPage;
     using Talmevio.AppConstructionKit.Dialogs;
 
     // Visup Press
-    using VisuPressApplication;
-    using VisuPressBaseComponents;
-    using VisuPressBaseComponents.MasterData;
-    using VisuPressBaseComponents.MasterData.Checker;
-    using VisuPressBaseComponents.UserControls;
-    using VisuPressPluginBase;
     using VisuPressPlugins;
 
 
@@ -334,7 +323,6 @@ namespace VisuPress.PlantaPress
             return null;
         }
 
-        private ScrollViewer m_RemarkItemListScrollViewer;
         public ScrollViewer RemarkItemListScrollViewer
         {
             get
@@ -642,7 +630,6 @@ namespace VisuPress.PlantaPress
             else return val;
         }
 
-        int m_MaxLimitSliderXValue;
         public double MaxLimitSliderXValue
         {
             get

@@ -1,14 +1,10 @@
 namespace VisuPress.PlantaPress
 {
     using Direct2D;
-    using FTDI;
     using Helpers;
     using Helpers.Extensions;
     using MasterDataComponents;
     using MasterDataComponents.FlyoutMenu;
-    using MasterDataComponents.MasterData;
-    using MasterDataComponents.MasterData.SubComponents;
-    using MasterPagePluginBase;
     using MeasuringComponents;
     using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
     using Microsoft.Xaml.Behaviors;
@@ -38,14 +34,9 @@ namespace VisuPress.PlantaPress
     using System.Windows.Resources;
     using System.Windows.Shapes;
     using System.Xml.Serialization;
-    using TT_FTD2XX_NET.Logic.DeviceHandling;
-    using TT_FTD2XX_NET.Logic.OutputHandling;
     using Talmevio.AppConstructionKit.AppPage;
     using Talmevio.AppConstructionKit.AppPage.ViewModel;
-    using VisualisationLibrary;
-    using VisuPress.Direct2D;
     using VisuPress.Logging;
-    using VisuPressBaseComponents;
     using VisuPressPlugins;
 
     public partial class Measurement : PlantaPressPageBase, IVisuPressPage,
@@ -147,132 +138,6 @@ namespace VisuPress.PlantaPress
                 return false;
             }
             return true;
-        }
-
-        /// <summary>
-        /// Function for Saving the sensor specific export files (memory states, CoP points, calculation log and sensor positions)
-        /// </summary>
-        /// <param name="exportFilePath">Folder and FileName where Files shoud be in exported to</param>
-        /// <param name="bUseAbsoluteTimeStamps">should  the Timestamp format be ""yyyy-MM-dd:HH:mm:ss:ffffff zzz" </param>
-        /// <returns>
-        /// true  All files written successfull.
-        /// false Writing of at least one file failed.
-        /// </returns>
-        private async Task<bool> SaveSensorspecificFiles(string exportFilePath, bool bUseAbsoluteTimeStamps = false)
-        {
-            Task<bool> task1 = null;
-            Task<bool> task2 = null;
-            Task<bool> task3 = null;
-            Task<bool> task4 = null;
-
-            // The exports are started without awaiting them here, so they run concurrently. Each
-            // one is awaited further down.
-            if (CurrentDataRecord != null && ((ConfigSingleton?.IsSmartInsoleModeEnabled ?? false) || AppPageManagerSingleton.ReportViewType == AppPageManager.ReportView_Type2)) //Ready4MedicalExportFiles
-            {
-                task1 = Task.Run(() => ExportJsonMemoryStates(exportFilePath));
-            }
-
-            if (CurrentDataRecord != null && (ConfigSingleton?.IsGraficCoPTrajectoryEnabled ?? false))
-            {
-                task2 = ExportCopCSV(exportFilePath, true, true);
-            }
-
-            if (CurrentDataRecord != null && m_CurrentRecordResultData != null && m_CurrentRecordResultData.Count > 0)
-            {
-                // Each result row becomes one line with a fixed ";" separator, independent of any
-                // delimiter used in the other exports.
-                task3 = Task<bool>.Run(async () =>
-                {
-                    try
-                    {
-                        string dataFileFolder = System.IO.Path.GetDirectoryName(exportFilePath);
-                        string dataFileExt = System.IO.Path.GetExtension(exportFilePath);
-                        string fileOrigName = System.IO.Path.GetFileNameWithoutExtension(exportFilePath);
-                        string newFileNameCsv = fileOrigName + "_CalculationLog" + dataFileExt;
-
-                        string CsvExportFilePath = System.IO.Path.Combine(dataFileFolder, newFileNameCsv);
-
-                        using (StreamWriter fileWriter = new StreamWriter(CsvExportFilePath))
-                        {
-                            string dataFileContent;
-                            foreach (var colValToAdd in m_CurrentRecordResultData)
-                            {
-                                dataFileContent = "";
-                                // Trailing null columns are left out. If only Column4 is null
-                                // while Column5 is set, the last branch applies and writes an
-                                // empty fourth field.
-                                if (colValToAdd.Column4 == null && colValToAdd.Column5 == null)
-                                { dataFileContent = colValToAdd.Column1 + ";" + colValToAdd.Column2 + ";" + colValToAdd.Column3; }
-                                else if (colValToAdd.Column5 == null)
-                                { dataFileContent = colValToAdd.Column1 + ";" + colValToAdd.Column2 + ";" + colValToAdd.Column3 + ";" + colValToAdd.Column4; }
-                                else { dataFileContent = colValToAdd.Column1 + ";" + colValToAdd.Column2 + ";" + colValToAdd.Column3 + ";" + colValToAdd.Column4 + ";" + colValToAdd.Column5; }
-
-                                await fileWriter.WriteLineAsync(dataFileContent);
-                            }
-                        }
-                    }
-                    catch (Exception ex)
-                    {
-                        await Logger.LogExceptionAsync("SaveSensorspecificFiles() failed! Could not create Summary-Analisys-Log csv-file!", ex);
-                        return false;
-                    }
-                    return true;
-                });
-            }
-
-            // Position files are written only when exactly two visualizers exist and both are
-            // initialized.
-            if (VizViewSingleton != null &&  VizViewSingleton.VisualizationCount == 2 && VizViewSingleton.IsVisualizerInitialized(0) && VizViewSingleton.IsVisualizerInitialized(1))
-            {
-                //save Sensor Specific Position files
-                string dataFileFolder = System.IO.Path.GetDirectoryName(exportFilePath);
-                string dataFileExt = System.IO.Path.GetExtension(exportFilePath);
-                string fileOrigName = System.IO.Path.GetFileNameWithoutExtension(exportFilePath);
-
-                //get left Sensor infos
-                int deviceVisIdx = 0;
-                // A missing resource falls back to "x". Only the first lower-case character is
-                // compared with x_m01 to decide which visualizer index is handled first.
-                if ((AppPageManagerSingleton.Resource.GetString(Helpers.Device.Sensor.GetDevSensorAbbrXString(0, 2)) ?? "x").ToLower()[0] < x_m01)
-                {
-                    deviceVisIdx = 1; //device0 is right oriented
-                }
-
-                string PosFileName = fileOrigName + "_" + AppPageManagerSingleton.Resource.GetString(Helpers.Device.Sensor.GetDevSensorAbbrXString(deviceVisIdx, 4)) + dataFileExt;
-                string PosExportFilePath = System.IO.Path.Combine(dataFileFolder, PosFileName);
-
-                task3 = SaveSensorPositionFile(PosExportFilePath, deviceVisIdx);
-
-                //Save right Sensor Infos
-                deviceVisIdx = 1 - deviceVisIdx;
-
-                PosFileName = fileOrigName + "_" + AppPageManagerSingleton.Resource.GetString(Helpers.Device.Sensor.GetDevSensorAbbrXString(deviceVisIdx, 4)) + dataFileExt;
-                PosExportFilePath = System.IO.Path.Combine(dataFileFolder, PosFileName);
-
-                task4 = SaveSensorPositionFile(PosExportFilePath, deviceVisIdx);
-            }
-
-            // A task that was never started counts as success. The result is true only if every
-            // started task returned true.
-            bool res = true;
-            if (task1 != null)
-            {
-                res &= await task1;
-            }
-            if (task2 != null)
-            {
-                res &= await task2;
-            }
-            if (task3 != null)
-            {
-                res &= await task3;
-            }
-            if (task4 != null)
-            {
-                res &= await task4;
-            }
-
-            return res;
         }
 
         private async Task<bool> SaveSensorPositionFile(string filePath, int visIdx, string delimiter = ";")

@@ -12,17 +12,10 @@ using Helpers;
 using Helpers.Extensions;
 using Talmevio.AppConstructionKit;
 using Talmevio.AppConstructionKit.AppControls;
-using Talmevio.AppConstructionKit.MasterData.Files.MasterData;
 using VisuPress.CoreTypes;
-using VisuPress.MasterData.Businesslogic;
-using VisuPress.MasterData.Data;
-using VisuPress.MasterDataSelector;
 using VisuPress.DataTransfer;
 using VisuPress.Logging;
 using VisuPress.Serializing;
-using VisuPress.CoreTypes.MasterData;
-using VisuPress.PlantaPress.Properties;
-using TorbeVan = VisuPress.PlantaPress.Properties.Resources;
 
 namespace VisuPress.PlantaPress
 {

@@ -1,6 +1,5 @@
 using Helpers;
 using MeasuringComponents;
-using Microsoft.Xaml.Behaviors.Core;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -14,14 +13,10 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Talmevio.AppConstructionKit.AppControls;
-using Talmevio.AppConstructionKit.AppCore;
 using Talmevio.AppConstructionKit.AppPage;
 using VisuPress.CoreTypes;
 using VisuPress.Logging;
-using VisuPress_Sport_Ski.Helper;
 using static MeasuringComponents.FrameStatisticEx;
-using static VisuPress.PlantaPress.VisuPressMsg;
-using static VisuPressPlugins.VisuPressInterfaceAccess;
 
 namespace VisuPress.PlantaPress
 {

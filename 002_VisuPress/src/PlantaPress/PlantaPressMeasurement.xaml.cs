@@ -6,10 +6,7 @@ using Talmevio.AppConstructionKit.AppControls;
 using VisuPressPlugins;
 using System.Threading.Tasks;
 using FtdiCommunication.MatrixSensor;
-using Talmevio.AppConstructionKit.AppControls.Dialogs;
 using MeasuringComponents.Pressure.MatrixSensor;
-using Talmevio.AppConstructionKit.Data;
-using Talmevio.AppConstructionKit.Pages;
 using WebAPIClientCommunication;
 using System;
 using System.Runtime.InteropServices.ComTypes;
@@ -27,47 +24,30 @@ using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 using System.Windows.Interop;
-using Talmevio.AppConstructionKit.AppControls.ComputationFunctions;
-using Talmevio.AppConstructionKit.Helper;
 using MeasuringComponents;
-using static MasterData.MasterDataRecord;
-using WebAPIClientCommunication.Request;
 using FtdiCommunication.MatrixSensor.IMU;
 using System.Windows.Media.Media3D;
 using System.Security.Policy;
 using DotNetProjects.Input.Toolkit;
 using System.Threading;
 using System.Windows.Controls.Primitives;
-using Talmevio.AppConstructionKit.AppControls.Dialogs;
 using MeasuringComponents.Pressure.MatrixSensor;
-using Talmevio.AppConstructionKit.Data;
 using System.Runtime.Remoting.Metadata.W3cXsd2001;
 using FtdiCommunication.MatrixSensor;
 using FtdiCommunication.MatrixSensor.Pressure;
 using FtdiCommunication.MatrixSensor.IMU;
 using System.Windows.Threading;
 using System.Windows.Interop;
-using Talmevio.AppConstructionKit.AppControls.PlotDiagrams;
-using Object3D;
-using MathHelpLibrary.DSP;
-using Talmevio.AppConstructionKit.AppControls.ComputationFunctions.DSPFilters;
 using DotNetProjects.Input.Toolkit;
 using System.Threading;
 using FormsColorDialog = System.Windows.Forms.ColorDialog;
 using DrawingColor = System.Drawing.Color;
 using FtdiCommunication;
 using Direct2D.Controls.Charts;
-using Direct2D.Controls.Charts.HelperClasses;
 using Direct2D.Controls.PressureVisualization;
-using Direct2D.HelperClasses.MatrixSensor;
-using Talmevio.AppConstructionKit.AppControls.ComputationFunctions.DSPFilters.FilterDesigner;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
-using MathHelpLibrary.SignalGeneration;
-using MathHelpLibrary.Statistics;
 namespace VisuPress.PlantaPress
 {
-    [GuidAttribute("BD3BD9A5-E41D-4FCA-8D47-8A678B2A1F48")]
-
     public partial class Measurement : PlantaPressPageBase,
                                         IVisuPressPage,
                                         ITranslation,
@@ -359,6 +339,14 @@ namespace VisuPress.PlantaPress
         /// No initializer, so it starts false by the language default.
         /// </summary>
         bool m_IsRecordStopping;
+
+        /// <summary>
+        /// True while a just downloaded record is being saved.
+        /// </summary>
+        public bool IsRecordStopping
+        {
+            get { return m_IsRecordStopping; }
+        }
         #endregion
 
         /// <summary>

@@ -10,14 +10,11 @@ using Helpers;
 using MasterDataComponents;
 using MeasuringComponents;
 using FtdiCommunication.MatrixSensor;
-using StatisticsComponents;
-using Logging = VisuPress.Logging.Logger;
+using Logger = VisuPress.Logging.Logger;
 
 namespace VisuPress.PlantaPress
 {
-    using static Extensions.EnumExt;
-    using MasterDataComponents.Extensions;
-    using VisuPress.XAML_Menu;
+    using Helpers.Extensions;
 
     public class PlantaPressPageBase : VisuPressPageBase
     {
@@ -202,7 +199,7 @@ namespace VisuPress.PlantaPress
             }
             catch (Exception ex)
             {
-                await Logging.LogExceptionAsync($"InitRecordList(...) failed!", ex);
+                await Logger.LogExceptionAsync($"InitRecordList(...) failed!", ex);
             }
 
             return lstResult;

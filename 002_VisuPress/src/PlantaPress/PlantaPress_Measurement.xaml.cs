@@ -10,16 +10,12 @@ namespace VisuPress.PlantaPress
 	using System.Windows.Controls;
 	using System.Windows.Media.Imaging;
 	using Talmevio.AppConstructionKit.AppControls;
-	using Talmevio.AppConstructionKit.AppControls.AppComment;
 	using VisuPress;
-	using VisuPress.Enums;
 	using VisuPress.Extensions;
-	using VisuPress.Helpers;
-	using VisuPress.Helpers.TDEExport;
 	using VisuPressPlugins;
 
 	// This Class reflects the "main window" as we know it from previous versions (e.g. EvaPress), BUT it does not force you to do so, plugins (e.g. "Prop_BA_Brake") may be completely different!!!
-	public partial class Measurement : PlantaPressPageBase, IVisuPressPage, Talmevio.AppConstructionKit.AppPage.ITranslation, Talmevio.AppConstructionKit.AppPage.ILoadFiles, ISupportDataVisualization2Plugin, ISupportDataVisualizationPlugin, ISupportGeneralStatisticData2Plugin, ISupportGeneralStatisticDataPlugin, ISupportPageMenuIntegrationPlugin, ISupportMasterDataOperationPlugin, ISupportRecordDataOperationPlugin, ISupportRecordDataComparisionPlugin, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+	public partial class Measurement : PlantaPressPageBase, IVisuPressPage, Talmevio.AppConstructionKit.AppPage.ITranslation, Talmevio.AppConstructionKit.AppPage.ILoadFiles, ISupportDataVisualization2Plugin, ISupportDataVisualizationPlugin, ISupportGeneralStatisticData2Plugin, ISupportGeneralStatisticDataPlugin, ISupportPageMenuIntegrationPlugin, ISupportMasterDataOperationPlugin, ISupportRecordDataOperationPlugin, ISupportRecordDataComparisionPlugin
 	{
 
 		#region ISupportDataVisualiazationPlugin / ISupportDataVisualiazation2Plugin - Interface

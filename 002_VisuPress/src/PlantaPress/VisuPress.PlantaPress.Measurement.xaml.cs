@@ -17,16 +17,8 @@ using System.Windows.Media.Animation;
 using System.Xml.Linq;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.AppConstructionKit.HelperData;
-using VisuPress.CoreProperties;
-using VisuPress.HelperDataTypes;
 using VisuPress.Logging;
-using VisuPressBaseComponents;
-using VisuPressBaseComponents.BaseViewModels;
-using VisuPressBaseComponents.CoreControls;
-using VisuPressBaseComponents.HelperData;
 using VisuPressPlugins;
-using Size = VisuPress.CoreTypes.Size;
 
 namespace VisuPress.PlantaPress
 {

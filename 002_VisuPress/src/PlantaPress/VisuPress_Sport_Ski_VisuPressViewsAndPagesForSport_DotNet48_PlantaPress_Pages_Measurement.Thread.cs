@@ -4,7 +4,6 @@ using Helpers;
 using Helpers.Extensions;
 using MasterDataComponents;
 using MeasuringComponents;
-using Microsoft.WindowsAPICodePack.DirectXGraphics.D2DCommon;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -17,12 +16,8 @@ using System.Windows.Threading;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
 using VisuPress.CoreTypes;
-using VisuPress.DataVisualization;
-using VisuPress.DataVisualization.Views;
 using VisuPress.Logging;
-using VisuPress.Miscellaneous;
 using VisuPressPlugins;
-using TorbeVan = VisuPress.PlantaPress.Properties;
 
 
 namespace VisuPress.PlantaPress
@@ -523,10 +518,8 @@ namespace VisuPress.PlantaPress
 
 		#region Record Selection Methods
 
-		private bool m_RecordSelected = false;
 		public bool IsRecordSelected { get { return m_RecordSelected; } }
 
-		private bool m_RecordSelectionCanceled = false;
 		public bool IsRecordSelectionCanceled { get { return m_RecordSelectionCanceled; } }
 
 		private void StartRecordSelection()
@@ -724,7 +717,7 @@ namespace VisuPress.PlantaPress
 										deletedSelected = await DeleteSelectedRecords(lstRecordsToDelete, showProgressInRecordListWaitScreenCtrl, this.RecordListWaitScreenCtrl);
 										if (this.VisuPressApp.UseDataBaseServer && deletedSelected)
 										{
-											await CleanUpDataBase(updateDatabaseMediaCollection: true, deleteUnusedMediaFilesFromDB: true);
+											await CleanUpDataBase(true, true);
 										}
 									}
 									else

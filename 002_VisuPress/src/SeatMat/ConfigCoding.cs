@@ -13,7 +13,6 @@ using Helpers;
 
 using VisuPress.CoreTypes;
 using VisuPress.Extensions;
-using VisuPress.General;
 using VisuPress.Logging;
 using VisuPress.SeatMat;
 

@@ -1,14 +1,8 @@
 using Direct2D.Controls.Charts;
-using Direct2D.Controls.Media;
 using Direct2D.Controls.PressureVisualization;
-using Direct2D.Helpers;
 using MeasuringComponents;
-using MeasuringComponents.AnalyseResult;
-using MeasuringComponents.Display.Contour;
 using MeasuringComponents.Pressure;
 using MeasuringComponents.Pressure.MatrixSensor;
-using MeasuringComponents.Pressure.PlantaSensor.GaitCycleAnalyse;
-using MeasuringComponents.Sensor;
 using Microsoft.Win32;
 using Helpers.Extensions;
 using System;
@@ -24,7 +18,6 @@ using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
 using VisuPress;
 using VisuPress.Logging;
-using VisuPress.MasterData;
 using VisuPressPlugins;
 using Talmevio.AppConstructionKit;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
@@ -161,7 +154,7 @@ namespace VisuPress.SeatMat
                         // Forces a rescale so the colour range follows the tared or untared
                         // maxima. Stale centre-of-pressure points and the blended COP diagram are
                         // then dropped, because they were computed in the old mode.
-                        await ScaleChanged(force: true);
+                        await ScaleChanged(true);
 
                         if (ShowLiveCop)
                         {
@@ -571,7 +564,7 @@ namespace VisuPress.SeatMat
                 await Task.Delay(200);
                 await Dispatcher.Invoke(async () =>
                 {
-                    await ScaleChanged(force: false);
+                    await ScaleChanged(false);
                 }, DispatcherPriority.Render);
             });
 
@@ -629,7 +622,7 @@ namespace VisuPress.SeatMat
                 await Task.Delay(200);
                 await Dispatcher.Invoke(async () =>
                 {
-                    await ScaleChanged(force: false);
+                    await ScaleChanged(false);
                 }, DispatcherPriority.Render);
             });
         }

@@ -15,26 +15,11 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.AppConstructionKit.AppPlugin;
-using Talmevio.AppConstructionKit.AppValues;
-using Talmevio.AppConstructionKit.AppWindows;
-using Talmevio.Device.Translation;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
-using VisuPress.Helpers;
-using VisuPress.Helpers.Space3D;
 using VisuPress.Logging;
-using VisuPress.MeasuringComponents;
-using VisuPress.Protocols;
-using VisuPress.Typenobjekte;
-using VisuPress.Visualization.DataVisualizationMethods;
-using VisuPress.VPConnection;
 using VisuPressPlugins;
-using TorbeVan.Locales;
-using WebAPIClient.Interfaces;
-using Resources = VisuPress.SeatMat.Properties.Resources;
 using Settings = TorbeVan.Settings;
-using Convert = VisuPress.Helpers.Convert;
 using TorbeVan;
 
 namespace VisuPress.SeatMat
@@ -171,6 +156,53 @@ namespace VisuPress.SeatMat
             }
             // The result is never null. Without devices or matching files it is empty.
             return lstResultFiles;
+        }
+
+        /// <summary>
+        /// Reads the record files of the connected device, plus the hardware log files when they
+        /// are shown, for the download selection. Newest files come first.
+        /// </summary>
+        private async Task<object> InitDownloadRecordDataSelection()
+        {
+            if (ConnectionManager == null)
+                return null;
+
+            var lstResultFiles = await GetDeviceFileList(ConnectionManager.Record.RecordsFolderOnDevice, DevRecordListWaitScreen);
+            if (TorbeVan.Settings.Default.ShowHardwareLogFiles)
+            {
+                lstResultFiles.AddRange(await GetDeviceSystemFileList(TorbeVan.Settings.Default.HardwareLogFilesFolder, TorbeVan.Settings.Default.HardwareLogFilesExtension, DevRecordListWaitScreen));
+            }
+
+            return lstResultFiles.OrderByDescending(x => x.TimestampUTC).ToList();
+        }
+
+        /// <summary>
+        /// The files of the running download.
+        /// </summary>
+        public List<DeviceFileInfo> DownloadFileList
+        {
+            get { return m_lstDownloadFiles; }
+        }
+
+        /// <summary>
+        /// Index of the file in <see cref="DownloadFileList"/> that is downloaded now.
+        /// </summary>
+        public int CurrentDownloadFileIndex
+        {
+            get { return m_CurrentDownloadFileIndex; }
+        }
+
+        /// <summary>
+        /// Cancels the measure listening and the record download processing when the user aborts
+        /// the download on the wait screen.
+        /// </summary>
+        public void FileDownloadAbortedByUser(object sender, string optionalFileTransferId)
+        {
+            if (ConnectionManager != null)
+            {
+                ConnectionManager.Measure.CancelListeningData();
+                ConnectionManager.Record.CancelProcessingDownloadData();
+            }
         }
         #endregion
 

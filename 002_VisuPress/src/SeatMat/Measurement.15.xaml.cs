@@ -14,10 +14,6 @@ using System.Windows.Controls.Primitives;
 using Talmevio.AppConstructionKit;
 using Talmevio.AppConstructionKit.AppControls;
 using VisuPress.Logging;
-using VisuPress.MarkerHandling;
-using VisuPress.General;
-using VisuPress.Export;
-using VisuPress.Import;
 using VisuPress.CoreTypes;
 
 namespace VisuPress.SeatMat

@@ -7,30 +7,23 @@ using System.Windows.Media.Animation;
 using System.ComponentModel.Composition;
 using DotNetProjects.Primitives;
 using FtdiCommunication;
-using VisuPress.Plugins.SeatMat;
 using VisuPressPlugins;
 using Microsoft.Xaml.Behaviors;
 using Talmevio.AppConstructionKit.AppPage;
 using System.Windows.Controls.Primitives;
-using VisuPress.SeatMat.Converters;
-using Charts.segments.GuageChart;
 using FtdiCommunication.MatrixSensor;
 using System.Windows.Threading;
 using System.Windows.Input;
 using System.Runtime.InteropServices;
-using Talmevio.AppPagesBaseComponents.Helpers;
 using static Helpers.PlaysAroundManager;
 using System.Windows.Media.Effects;
 
 namespace VisuPress.SeatMat
 {
-    [Guid("BD3BD9A5-E41D-4FCA-8D47-8A678B2A1F48")]
     public partial class Measurement : SeatMatPageBase, ISupportDataVisualizationPlugin, ISupportDataVisualization2Plugin, ISupportGeneralStatisticDataPlugin, ISupportGeneralStatisticData2Plugin, ISupportPageMenuIntegrationPlugin, ISupportMasterDataOperationPlugin, ISupportRecordDataOperationPlugin, ISupportRecordDataComparisionPlugin
     {
         #region ctor
 
-        volatile bool ReConnectDialogIsOpen = false;
-        bool StartingNoneMode;
 
         public bool UseMeasurementStartView
         {
@@ -44,40 +37,6 @@ namespace VisuPress.SeatMat
             }
         }
 
-        public PlayMode CurrentPlayMode { get; set; } = PlayMode.None;
-
-
-        /// <summary>
-        /// Der aktuell Kalibrierung Zustand
-        /// </summary>
-        public CalibrationFlag CurrentCalibrationFlag { get; set; } = CalibrationFlag.None;
-      
-        public bool IsRecordModeRunning { get => CurrentPlayMode == PlayMode.RecordModePlay || CurrentPlayMode == PlayMode.RecordModePause; }
-
-        public bool IsNoneModeRunning { get => CurrentPlayMode == PlayMode.None || CurrentPlayMode == PlayMode.NonePause; }
-
-        public bool CalibrateButton_IsEnabled
-        {
-            get; set;
-        }
-
-        public bool ExportCsvDataButton_IsEnabled { get; set; }
-
-        public bool ExportRecDataButton_IsEnabled { get; set; }
-
-        public bool RecordDataButton_IsEnabled { get; set; }
-
-        public bool HistoryViewButton_IsEnabled { get; set; }
-
-        public bool CmdDeleteRecordButton_IsEnabled { get; set; }
-
-        public bool CmdCloseRecordButton_IsEnabled { get; set; }
-
-        public bool CmdCloseLiveViewButton_IsEnabled { get; set; }
-
-        public string DeviceSetLabelText { get; set; }
-
-        private double m_CmdBarButtonLabelsOpacity;
         /// <summary>
         /// Ein/Ausblenden von Text der Labels in CmdBar Buttons u.A. Messen -, History View, Record Data
         /// </summary>
@@ -178,8 +137,6 @@ namespace VisuPress.SeatMat
                 cmdBarButton.IsEnabled = true;
             }, DispatcherPriority.Render);
         }
-
-        private Brush m_RecordDataButtonColorBrush;
 
         public Brush RecordDataButtonColorBrush
         {
@@ -286,11 +243,6 @@ namespace VisuPress.SeatMat
             DehighlightingButton(HistoryViewButton);
             DehighlightingButton(RecordDataButton);
         }
-
-        /// <summary>
-        /// Scan Frequenz
-        /// </summary>
-        public bool ScanRateOptionButton_IsEnabled { get; set; }
 
         /// <summary>
         /// Always resets first and binds the four popup placement callbacks; hints and highlights
@@ -427,25 +379,6 @@ namespace VisuPress.SeatMat
             return new CustomPopupPlacement[] { placement1 };
         }
 
-        public string RecordButtonOptionTooltip_Text
-        {
-            get
-            {
-                // The warning shows only while a device is active; with no device the tooltip text
-                // is empty.
-                if (this.VisuPressApp.ActiveDevice != null)
-                {
-                    return "WARNING: Check sensor event memory first before recording!";
-                }
-                else
-                {
-                    return "";
-                }
-            }
-        }
-               
-        public bool RecordButtonOption_IsEnabled { get; set; }
-
 
         private void HideCmdBarStatusFlags()
         {
@@ -463,8 +396,6 @@ namespace VisuPress.SeatMat
                 StatusFlagGrid.Visibility = Visibility.Visible;
             });          
         }
-
-        bool IsOpen = false;
 
         #region MoreButton-Click()
         /// <summary>
@@ -489,7 +420,6 @@ namespace VisuPress.SeatMat
         #endregion
 
         #region Storyboard begin code
-        Storyboard OpenCmdBar, CloseCmdBar;
 
         /// <summary>
         /// Builds the open and close storyboards from resource heights. OpenCmdBar and CloseCmdBar
@@ -559,7 +489,6 @@ namespace VisuPress.SeatMat
         #region IDataVisualizationPlugin Members
 
 
-        private DeviceSetConfigContainer m_CurrentConnectedDeviceSetConfig;
         /// <summary>
         /// When the device set feature is off, each get returns a new default container, so values
         /// set on it are not kept and two reads are never the same object.

@@ -1,9 +1,3 @@
-using DnP.UnitHelper;
-using FtdiCommunication.Command;
-using FtdiCommunication.Command.Reply;
-using FtdiCommunication.DeviceElements;
-using FtdiCommunication.Event;
-using FtdiCommunication.MasterData;
 using FtdiCommunication.MatrixSensor.Pressure;
 using Helpers;
 using Helpers.Extensions;
@@ -28,9 +22,6 @@ using VisuPress;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
 using VisuPress.Logging;
-using VisuPress.MessageQueue;
-using VisuPress.SeatMat.RecordFiles.Player;
-using TorbeVan = VisuPress.SeatMat.Properties.Resources;
 using VisuPressPlugins;
 
 namespace VisuPress.SeatMat

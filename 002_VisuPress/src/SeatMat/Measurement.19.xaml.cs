@@ -6,17 +6,12 @@ using System.Windows.Input;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
 using VisuPress.Logging;
-using VisuPress.Classic;
 
 using Helpers;
 using MasterDataComponents;
 using VisuPressPlugins;
 using Talmevio.AppConstructionKit;
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.AppConstructionKit.AppPage.BindingTypeConverter;
-using Talmevio.AppConstructionKit.AppPage.BindingTypeValidationRule;
-using Talmevio.AppConstructionKit.IconMaker;
-using Talmevio.AppConstructionKit.Plugins;
 using Helpers.Extensions;	// AsExactTimestampString
 using Direct2D;
 using Direct2D.Controls.Charts;
@@ -143,7 +138,7 @@ namespace VisuPress.SeatMat
 						{
 							InitializeGaitProfileChart(0, CurrentDataRecord.FrameCount);
 						}
-						await ResetPlayerToStart(forceChartUpdate: true);
+						await ResetPlayerToStart(true);
 
 						if (GaitProfileChartCtrl.IsRendering == false)
 						{

@@ -11,10 +11,8 @@ using DotNetProjects.Input.Toolkit;
 using Talmevio.AppConstructionKit;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
-using Visualizer3D;
 using VisuPress;
 using VisuPress.Logging;
-using VisuPress.Attributes;
 using VisuPressPlugins;
 using Panel = System.Windows.Forms.Panel;
 using System.IO;
@@ -26,7 +24,6 @@ using FtdiCommunication;
 using System.IO.Compression;
 using System.ComponentModel.Composition;
 
-using TorbeVan = VisuPress.SeatMat.SportAppResources;
 
 
 namespace VisuPress.SeatMat
@@ -386,19 +383,6 @@ namespace VisuPress.SeatMat
             }
 
             return CurrentVisualizationMode;
-        }
-
-        protected async Task<bool> ReInitVisualisation()
-        {
-            bool bSuccess = true;
-
-            // Reapplying the current Time before clearing the diagrams makes the diagrams start
-            // from the current time setting.
-            await SetTime(Time);
-
-            await ResetAllDiagramsInUI();
-
-            return bSuccess;
         }
 
         public bool IsLiveModeRunning

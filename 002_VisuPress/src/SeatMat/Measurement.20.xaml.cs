@@ -9,8 +9,6 @@ using Talmevio.AppConstructionKit.AppPage;
 using MasterDataComponents;
 using MeasuringComponents;
 using MeasuringComponents.Pressure.MatrixSensor;
-using MeasuringComponents.Pressure.MatrixSensor.Frame;
-using MeasuringComponents.Pressure.MatrixSensor.SensorData;
 using System;
 using System.IO;
 using System.Collections.Generic;
@@ -23,22 +21,10 @@ using System.Windows.Shapes;
 using VisuPressPlugins;
 using Point2 = System.Windows.Point;
 using Path = System.IO.Path;
-using VisuPress.Database;
 using VisuPress.Logging;
 using VisuPress.CoreTypes;
-using VisuPressPlugin_Sport_Ski.Data;
-using MeasuringComponents.Pressure.MatrioxSensor;
-using MeasuringComponents.Pressure.MatrixSensor.ForceData;
-using MeasuringComponents.Pressure.MatrixSensor.ForceData.Profile;
-using MeasuringComponents.Pressure.MatrixSensor.ForceData.Profile.FootRegions;
-using MeasuringComponents.Pressure.MatrixSensor.ForceData.Profile.FootRegions.Balance;
 using System.Windows.Media.Media3D;
-using MeasuringComponents.Pressure.MatrixSensor.ForceData.Profile.FootRegions.DetailAnalyse;
-using IntervalTree;
-using MeasuringComponents.Pressure.MatrixSensor.ForceData.Profile.FootRegions.PressureCenter;
-using VisuPressPlugins.Event;
 using FtdiCommunication.MatrixSensor.IMU;
-using VisuPressPlugins.Event.Exception;
 
 namespace VisuPress.SeatMat
 {

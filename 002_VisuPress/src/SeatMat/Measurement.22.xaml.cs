@@ -15,24 +15,14 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Shapes;
 using Talmevio.AppConstructionKit.AppPage;
-using VisuPress.BaseComponents;
-using VisuPress.DataComponents;
 using VisuPress.Logging;
 using VisuPress.SeatMat;
-using VisuPressBaseComponents;
 using VisuPressPlugins;
-using VisuPressResources;
-using VisuPressResources.Controls;
-using VisuPressResources.Resources;
-using VisuPressResX;
 using FTD2XX_NET;
-using static Constants;
 using static FtdiCommunication.MatrixSensor.Pressure.MatrixDeviceSetInfo;
 using Point = System.Windows.Point;
 using Rectangle = System.Windows.Shapes.Rectangle;
 using Talmevio.AppConstructionKit;
-using VisuPress.SeatMat.Backups;
-using VisuPress.SeatMat.Calibration;
 using System.ServiceProcess;
 using System.Windows.Markup;
 using System.Windows.Automation;
@@ -42,7 +32,6 @@ using static MasterDataComponents.TippOffDataSetPrototyeV2;
 using System.Windows.Threading;
 using System.Xaml.Schema;
 using Direct2D.Controls.Charts;
-using VisuPress.SeatMat.AnalyseControls;
 
 /// <summary>
 /// Eigentliche Prüfung mit visueller Darstellung der Druckverteilung

@@ -11,35 +11,16 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Xaml;
 using FtdiCommunication;
-using FtdiCommunication.HelperClasses;
 using FtdiCommunication.MatrixSensor;
 using FtdiCommunication.MatrixSensor.Pressure;
 using Helpers;
 using MeasuringComponents;
-using MeasuringComponents.EventArguments;
 using MeasuringComponents.Pressure.MatrixSensor;
-using MeasuringComponents.Zones;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
-using MotionMeasurementSystem.Plugins;
-using SkiApplicationComponents.RemarkItems;
-using SkiApplicationComponents.Zones;
 using Talmevio.AppConstructionKit.AppControls;
 using VisuPress;
-using VisuPress.Events;
-using VisuPress.Helper;
 using VisuPress.Logging;
-using VisuPress.ResourceHelpers;
-using VisuPress.TemplateHelper;
-using VisuPress.WpfHelper;
-using VisuPressBaseComponents.AppPages;
 using VisuPressPlugins;
-using VisuPress_Base.Types;
-using VisuPress_BaseComponents;
-using VisuPress_BaseComponents.AppPages;
-using VisuPress_BaseComponents.Controls;
-using VisuPress_BaseComponents.Controls.ProductDurability;
-using VisuPress_BaseComponents.CustomEventArgs;
-using VisuPress_Plugins;
 using Color = System.Windows.Media.Color;
 using Colors = System.Windows.Media.Colors;
 using Image = System.Drawing.Image;
@@ -138,7 +119,7 @@ namespace VisuPress.SeatMat
         /// Otherwise the array has one entry per sensor, and an entry stays null when its sensor
         /// has no values.
         /// </summary>
-        public async Task<BitmapSource[]> GetVisualizationImages(float[][] sensorValues, bool bWithMaxMarker = false)
+        public async Task<BitmapSource[]> GetVisualizationImages(IVisuPressPlugin sender, float[][] sensorValues, bool bWithMaxMarker = false)
         {
             if (CurrentDataRecord == null)
             {
@@ -253,8 +234,8 @@ namespace VisuPress.SeatMat
         /// drawn. This variant does not rotate the finished bitmap; the rotation is instead taken
         /// into account when placing the flag.
         /// </summary>
-        public async Task<BitmapSource[]> GetVisualizationImages(
-            float[][] sensorValues,
+        public async Task<BitmapSource[]> GetVisualizationImagesWithReferenceMarker(
+            IVisuPressPlugin sender, float[][] sensorValues,
             ReferenceMarkerItem[] referenceMarkers
         )
         {
@@ -359,7 +340,7 @@ namespace VisuPress.SeatMat
         /// useTaredValues.
         /// </summary>
         public async Task<BitmapSource[]> GetVisualizationImagesWithMasspointHistory(
-            float[][] sensorValues,
+            IVisuPressPlugin sender, float[][] sensorValues,
             bool useTaredValues
         )
         {

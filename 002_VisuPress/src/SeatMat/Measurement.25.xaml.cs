@@ -3,7 +3,6 @@ using FtdiCommunication.MatrixSensor;
 using Helpers;
 using MasterDataComponents;
 using Microsoft.Web.WebView2.Wpf;
-using sCommunicationBase;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -14,12 +13,8 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
 using Talmevio.AppConstructionKit.AppPage;
-using VisuPress.DB;
-using VisuPress.ExceptionHandling;
 using VisuPress.Logging;
-using VisuPress.Resources;
 using VisuPressPlugins;
-using VisuPressPluginsBase;
 
 namespace VisuPress.SeatMat
 {
@@ -185,67 +180,6 @@ namespace VisuPress.SeatMat
         }
 
         #endregion // Connection view
-
-        #region remove temporarily saved live view records
-
-        /// <summary>
-        /// Shares the busy flag with the other start-view buttons. Clicks made while any of them is
-        /// running are skipped.
-        /// </summary>
-        private async void RemoveRecordButton_Click(object sender, RoutedEventArgs e)
-        {
-            lock (AsyncStartViewBtnLock)
-            {
-                if (SeatMat_IsAsyncStartViewBtnClickFinished == false)
-                {
-                    // another asynchronous function is currently running -> skip new button press
-                    return;
-                }
-
-                SeatMat_IsAsyncStartViewBtnClickFinished = false;
-            }
-
-            Exception asyncException = null;
-
-            try
-            {
-                await ShowWaitScreen(string.Format(TorbeVan.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, 0));
-
-                try
-                {
-                    // Device connection operations are stopped before the selected records are
-                    // removed from the device.
-                    VisuPressMainWindow.SeatMat_StopDeviceConnectionOperations();
-
-                    await SelectionFinishedForDownload(SelectedDevRecordItems, FileSelectionResultType.Remove);
-                }
-                catch (Exception ex)
-                {
-                    Logger.LogException("RemoveRecordButton_ClickAsync() failed!", ex);
-                }
-            }
-            catch (Exception ex)
-            {
-                asyncException = ex;
-            }
-
-            // always remove wait screen and let async window fade in
-            base.HideWaitScreen(false);
-            await CurrentAppDispatcher.InvokeAsync(async () =>
-            {
-                await Task.Delay(500);
-                return true;
-            });
-
-            // The flag is released only after the fade delay, so clicks made during the fade are
-            // still ignored.
-            SeatMat_IsAsyncStartViewBtnClickFinished = true;
-
-            if (asyncException != null)
-                ExceptionDispatchInfo.Capture(asyncException).Throw();
-        }
-
-        #endregion // remove temporarily saved live view records
 
         #region Download Live View Record
 

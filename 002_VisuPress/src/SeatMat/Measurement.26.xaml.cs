@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Direct2D.Controls.PressureVisualization;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 using MeasuringComponents;
-using VisuPressBaseComponents;
 using VisuPressPlugins;
 using TorbeVan;
 using Point = System.Windows.Point;

@@ -5,9 +5,6 @@ using FtdiCommunication;
 using System.Windows.Markup;
 using System.Windows.Threading;
 using Talmevio.AppConstructionKit.AppControls;
-using VisuPress.SeatMat.MenuPages;
-using VisuPress.SeatMat.Utils;
-using VisuPress.Components.Core;
 
 namespace VisuPress.SeatMat
 {

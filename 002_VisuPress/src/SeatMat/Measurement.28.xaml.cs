@@ -1,45 +1,14 @@
 namespace VisuPress.SeatMat
 {
-    using Core.System.IO;
     using Direct2D.Controls.PressureVisualization;
-    using Ixdarel.Core.Collections;
-    using EVoCinema;
     using FtdiCommunication;
     using FtdiCommunication.MatrixSensor;
     using FtdiCommunication.MatrixSensor.Pressure;
     using Helpers;
-    using Helpers.FlowDocumentAsImageExport;
     using Logging;
-    using MasterData.DataContext;
-    using MasterData.DataContext.MasterData;
-    using MasterData.DataContext.RecordData;
-    using MasterData.DataContext.ViewModels;
-    using MasterData.DataContext.Enums;
-    using Measure;
     using MeasuringComponents;
-    using PDFCreation;
-    using PluginBase.FtdiDevice;
-    using PluginBase.MatrixSensor;
-    using PluginBase.Media.DirectX;
-    using PluginBase.Media;
-    using PluginBase.Measure;
-    using PluginBase.TransEos.DataContext;
-    using PluginBase.TransEos.DataContext.MasterData;
-    using PluginBase.TransEos.DataContext.RecordData;
-    using PluginBase.TransEos.DataContext.ViewModels;
-    using PluginBase.TransEos.PluginControl;
-    using PluginBase.TransEos.ViewModels;
-    using PluginBase;
-    using PluginBase.TransEos;
-    using PluginBase.VisuPressSettings.Constants.Themes;
-    using PluginBase.VisuPressSettings.Themes;
-    using Print;
-    using Properties;
-    using Talmevio.AppConstructionKit.AppConfiguration;
     using Talmevio.AppConstructionKit.AppControls;
-    using Talmevio.AppConstructionKit.AppLogic.Extensions;
     using Talmevio.AppConstructionKit.AppPage;
-    using WebApiClient.Classifications;
 
     using Microsoft.Web.WebView2.Core;
     using Microsoft.Win32;
@@ -261,30 +230,6 @@ namespace VisuPress.SeatMat
             return retValue;
         }
         #endregion // public async Task<bool> ReInitVisualisation()
-        // --------------------------------------------------------------------
-                
-        // --------------------------------------------------------------------
-        #region private async void SwitchFlagMarkerVisibility()
-        private async void SwitchFlagMarkerVisibility()
-        {
-            try
-            {
-                if(FlagMarkerCanvas != null)
-                {
-                    List<FlagMarker> flagMarkerCtrls = FlagMarkerCanvas.Children.OfType<FlagMarker>().ToList();
-                    double currAngle = 0.0;
-                    flagMarkerCtrls.ForEach(fm =>
-                    {
-                        fm.UpdateRotatedCanvasPosition(currAngle + 90.0);
-                    });
-                }
-            }
-            catch(Exception ex)
-            {
-                await Logger.LogExceptionAsync("SwitchFlagMarkerVisibility(...) failed unexpected!", ex);
-            }
-        }
-        #endregion // private async void SwitchFlagMarkerVisibility()
         // --------------------------------------------------------------------
                 
         // --------------------------------------------------------------------

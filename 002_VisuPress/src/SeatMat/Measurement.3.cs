@@ -17,13 +17,11 @@ using System.Windows;
 using System.Windows.Controls;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.AppConstructionKit.TouchSupport;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
 using VisuPress.Logging;
 using VisuPressPlugins;
 
-using static VisuPress.SeatMat.MathFunc;
 
 namespace VisuPress.SeatMat
 {

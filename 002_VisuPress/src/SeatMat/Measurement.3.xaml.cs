@@ -2,7 +2,6 @@ namespace VisuPress.SeatMat
 {
     using Helpers;
     using MasterDataComponents;
-    using MasterDataComponents.Pressure.Intern;
     using MeasuringComponents;
     using System;
     using System.Threading.Tasks;
@@ -13,21 +12,8 @@ namespace VisuPress.SeatMat
     using System.Xml.Serialization;
     using Talmevio.AppConstructionKit.AppControls;
     using Talmevio.AppConstructionKit.AppPage;
-    using VisuPress.appFtd;
-    using VisuPress.Converter;
-    using VisuPress.Controls;
-    using VisuPress.Controls.FastOpenCloseButton;
-    using VisuPress.Controls.SensorValueOrientation;
-    using VisuPress.Controls.SeriesListView;
-    using VisuPress.DeserializeXML;
-    using VisuPress.Drawings;
     using VisuPress.Extensions;
-    using VisuPress.Helpers;
-    using VisuPress.Localization;
     using VisuPress.Logging;
-    using VisuPress.Misc;
-    using VisuPressAPIDataModels.MasterData.Models;
-    using VisuPressData;
     using VisuPressPlugins;
 
     public partial class Measurement : SeatMatPageBase, ISupportDataVisualization2Plugin, ISupportGeneralStatisticData2Plugin, ISupportRecordDataOperationPlugin, ISupportRecordDataComparisionPlugin

@@ -2,7 +2,6 @@ using MasterDataComponents;
 using MeasuringComponents;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using StandardComponents;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -17,19 +16,11 @@ using System.Runtime.Serialization.Json;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.DataVisualization.Charting;
 using System.Windows.Controls.Primitives;
 using System.Windows.Shapes;
 using System.Xml.Serialization;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.AppConstructionKit.Backgrounds;
-using VisuPress.SeatMat.BackgroundManagement;
-using VisuPress.SeatMat.BackgroundManagement.BackgroundLayout;
-using VisuPress.SeatMat.BackgroundManagement.DataVisualization;
-using VisuPress.SeatMat.Controls;
-using VisuPress.SeatMat.DataVisualization.Parameters;
-using VisuPress.SeatMat.DataVisualization.Sprites;
 using VisuPress.Logging;
 using Helpers;
 using Microsoft.Web.WebView2.Wpf;
@@ -348,7 +339,7 @@ namespace VisuPress.SeatMat
                             m_bUseAbsoluteTimeStamps);
 
                         //export IMU History
-                        bool bIMUExported = await SaveSensorspecificFiles(SaveExportCsvDialog.FileName, onlyVisualized: false);
+                        bool bIMUExported = await SaveSensorspecificFiles(SaveExportCsvDialog.FileName, false);
                     }
                     else
                     {

@@ -18,7 +18,6 @@ using Direct2D.Controls.PressureVisualization;
 using Direct2D.Controls.Charts;
 using VisuPress.Logging;
 
-using MeasuringComponents.VectorPressureSensor;
 using VisuPress.SeatMat;
 using Talmevio.AppConstructionKit.AppPage;
 using TorbeVan;

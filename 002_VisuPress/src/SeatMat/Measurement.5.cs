@@ -5,7 +5,6 @@ using FtdiCommunication.MatrixSensor.IMU;
 using FtdiCommunication.MatrixSensor.Pressure;
 using Helpers;
 using Helpers.Extensions;
-using Helpers.WPF;
 using MeasuringComponents;
 using Microsoft.Win32;
 using System;
@@ -21,8 +20,6 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using System.Windows.Threading;
-using VisuPress.Database.MasterData;
-using VisuPress.ImportExportTransmission;
 using VisuPress.Logging;
 
 namespace VisuPress.SeatMat

@@ -10,11 +10,9 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Collections.Concurrent;
 using Direct2D.Controls.Charts;
-using VisuPress.Base.Interfaces;
 using System.IO.Ports;
 using System.Runtime.Serialization.Json;
 using Newtonsoft.Json;
-using static VisuPress.SeatMat.VisualizationBaseClass;
 using System.Linq;
 using MasterDataComponents;
 using FtdiCommunication.MatrixSensor;
@@ -755,13 +753,6 @@ namespace VisuPress.SeatMat
         #endregion VizViewSingleton
 
         #region BorderColors
-
-        private ObservableCollection<Color> m_VisualizationBorderColors = new ObservableCollection<Color>() { Colors.Red };
-
-        private ObservableCollection<MeasuringComponents.ObservableBitmapSource> m_BorderImages = new ObservableCollection<MeasuringComponents.ObservableBitmapSource>()
-        {
-            new MeasuringComponents.ObservableBitmapSource()
-        };
 
         /// <summary>
         /// The four border arrays share one index order: 0 top, 1 right, 2 bottom, 3 left. Entries

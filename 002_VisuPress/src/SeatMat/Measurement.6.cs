@@ -643,7 +643,7 @@ namespace VisuPress.SeatMat
 
                                 if (lstRecordsToDelete != null)
                                 {
-                                    bRecordsDeleted = await ExportRecRecordData(lstRecordsToDelete, RecordListWaitScreenCtrl);
+                                    bRecordsDeleted = await ExportRecRecordDataAsync(lstRecordsToDelete, RecordListWaitScreenCtrl);
                                 }
 
                                 _ = await SetCurrentMode(VisualizationMode.None);

@@ -8,11 +8,9 @@ using MeasuringComponents;
 using Newtonsoft.Json;
 using System.Net.NetworkInformation;
 using System.Linq;
-using VisuPress2.SeatMat.GaitProfile;
 using Helpers;
 using VisuPress.Logging;
 using Direct2D.Controls.Charts;
-using VisuPressBaseComponents;
 using VisuPressPlugins;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.WindowsAPICodePack.DirectX;
@@ -22,7 +20,7 @@ using Talmevio.AppConstructionKit.AppPage;
 namespace VisuPress.SeatMat
 {
     using VisuPress.DataTransfer;
-    using VisuPress.DataTransfer.Units_Wrapper;/// <summary>
+    /// <summary>
                                                /// Interaktionslogik für Measurement.xaml
                                                /// </summary>
     public partial class Measurement : SeatMatPageBase, ISupportDataVisualization2Plugin, ISupportDataVisualizationPlugin, ISupportGeneralStatisticData2Plugin, ISupportGeneralStatisticDataPlugin, ISupportPageMenuIntegrationPlugin, ISupportMasterDataOperationPlugin, ISupportRecordDataOperationPlugin, ISupportRecordDataComparisionPlugin, IVisuPressPage, ITranslation, ILoadFiles

@@ -7,7 +7,6 @@ using VisuPress.Logging;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using TorbeVan = VisuPress.SeatMat.Properties.Resources;
 using VisuPressPlugins;
 
 

@@ -440,14 +440,6 @@ namespace VisuPress.SeatMat
             }
         }
 
-
-        public enum MouseOverDisplayElement
-        {
-            None,
-            SensorDevice0,
-            HeatmapScale
-        }
-
         /// <summary>
         /// Gets or sets the enum value of currently mouse over displayed element. (Heatmap or heat map scale).
         /// </summary>

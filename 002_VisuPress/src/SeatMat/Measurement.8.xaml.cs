@@ -3,7 +3,6 @@ using Talmevio.AppConstructionKit.AppPage;
 using Talmevio.AppConstructionKit.AppControls;
 using Direct2D.Controls;
 using Direct2D.Controls.Charts;
-using Direct2D.Controls.Charts.Analyzer;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using MeasureType = MasterDataComponents.MeasureType;

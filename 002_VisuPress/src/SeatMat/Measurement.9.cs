@@ -17,9 +17,6 @@ using Talmevio.AppConstructionKit.AppControls;
 using VisuPress.CoreTypes;
 using VisuPress.Extensions;
 using VisuPress.Logging;
-using VisuPressBaseComponents;
-using VisuPRessBaseComponents;
-using VTIRemoteDataExchangeClientServer;
 
 #endregion
 

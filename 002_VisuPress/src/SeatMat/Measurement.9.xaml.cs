@@ -9,35 +9,19 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using System.Threading.Tasks;
 using Helpers;
-using Talmevio.AppConstructionKit.AppControls.DataVisualization;
 using VisuPress.Logging;
-using VisuPress.Utils;
-using Bin.Ftd2xx;
 using Direct2D;
-using Direct2D.Controls.Base;
-using Direct2D.Controls.Base.Enums;
 using Direct2D.Controls.PressureVisualization;
-using Direct2D.Controls.PressureVisualization.HMContent;
-using Direct2D.Graphics.D3D;
 using MasterDataComponents;
 using Microsoft.Win32;
 using Talmevio.AppConstructionKit.AppControls;
-using NativeRecordingGallery = VisuPress.SeatMat.RecordingGallery.SeatMatRecordingGallery;
 using Talmevio.AppConstructionKit.AppPage;
-using VisuPress.SeatMat.DeviceConnection;
 using VisuPress.CoreTypes;
-using VisuPress.Extensions.Base.ItemTemplates.VisualizationTypes;
-using VisuPress.SeatMat.DataTypes;
 using VisuPressPlugins;
-using VisuPress.SeatMat.DataVisualization;
-using VisuPress.SeatMat.RecordingGallery;
 using System.Windows.Media.Animation;
-using Talmevio.AppConstructionKit.AppControls.ToolTipHelp;
-using VisuPress.SeatMat.ToolTipHelp;
 using System.Runtime.CompilerServices;
 using ToggleButton = System.Windows.Controls.Primitives.ToggleButton;
 using Point = System.Windows.Point;
-using VisuPress.Plugins.Base;
 
 namespace VisuPress.SeatMat
 {
@@ -268,7 +252,6 @@ namespace VisuPress.SeatMat
             MaxNmScale = m_NewMaxNMScale.ToString("F1");
         }
 
-        private double m_NewMaxNMScale;
         private void MaxLimiter_MouseMove(object sender, MouseEventArgs e)
         {
             var ucmd = sender as UserControl;
@@ -296,7 +279,6 @@ namespace VisuPress.SeatMat
                 return value;
         }
 
-        private int m_MaxLimitSliderXValue;
         public double MaxLimitSliderXValue
         {
             get
@@ -386,7 +368,6 @@ namespace VisuPress.SeatMat
 
         #region ..colored visualizations
 
-        private Visibility m_VizInfoGrid_Visibility = Visibility.Collapsed;
         /// <summary>
         /// Control the visibility of KPI grid.
         /// </summary>
@@ -397,7 +378,6 @@ namespace VisuPress.SeatMat
         }
 
 
-        private Visibility m_LiveControlVisibility = Visibility.Collapsed;
         public Visibility LiveControlVisibility
         {
             get
@@ -440,7 +420,6 @@ namespace VisuPress.SeatMat
             }
         }
 
-        private Visibility m_VisualizationPage_Visibility = Visibility.Collapsed;
         public Visibility VisualizationPage_Visibility
         {
             get
@@ -455,7 +434,6 @@ namespace VisuPress.SeatMat
             }
         }
 
-        private Visibility m_StartViewPage_Visibility = Visibility.Visible;
         public Visibility StartViewPage_Visibility
         {
             get
@@ -478,7 +456,6 @@ namespace VisuPress.SeatMat
             }
         }
 
-        private Visibility m_ViewModeFlag_Live_Visibility = Visibility.Collapsed;
         public Visibility ViewModeFlag_Live_Visibility
         {
             get { return m_ViewModeFlag_Live_Visibility; }
@@ -489,7 +466,6 @@ namespace VisuPress.SeatMat
             }
         }
 
-        private Visibility m_ViewModeFlag_LiveDisturbed_Visibility = Visibility.Collapsed;
         public Visibility ViewModeFlag_LiveDisturbed_Visibility
         {
             get { return m_ViewModeFlag_LiveDisturbed_Visibility; }
@@ -516,7 +492,6 @@ namespace VisuPress.SeatMat
             }
         }
 
-        private string m_ViewModeFlag_LiveDisturbed_TooltipText = "N/A";
         public string ViewModeFlag_LiveDisturbed_TooltipText
         {
             get { return m_ViewModeFlag_LiveDisturbed_TooltipText; }
@@ -527,7 +502,6 @@ namespace VisuPress.SeatMat
             }
         }
 
-        private Visibility m_ViewModeFlag_Play_Visibility = Visibility.Collapsed;
         public Visibility ViewModeFlag_Play_Visibility
         {
             get { return m_ViewModeFlag_Play_Visibility; }
@@ -538,7 +512,6 @@ namespace VisuPress.SeatMat
             }
         }
 
-        private Visibility m_ViewModeFlag_Record_Visibility = Visibility.Collapsed;
         public Visibility ViewModeFlag_Record_Visibility
         {
             get { return m_ViewModeFlag_Record_Visibility; }
@@ -549,7 +522,6 @@ namespace VisuPress.SeatMat
             }
         }
 
-        private Visibility m_PlayModeFlag_Pause_Visibility = Visibility.Collapsed;
         public Visibility PlayModeFlag_Pause_Visibility
         {
             get { return m_PlayModeFlag_Pause_Visibility; }
@@ -560,7 +532,6 @@ namespace VisuPress.SeatMat
             }
         }
 
-        private Visibility m_PlayModeFlag_Play_Visibility = Visibility.Collapsed;
         public Visibility PlayModeFlag_Play_Visibility
         {
             get { return m_PlayModeFlag_Play_Visibility; }
@@ -571,7 +542,6 @@ namespace VisuPress.SeatMat
             }
         }
 
-        private Visibility m_CalibrationFlag_IsCalibrated_Visibility = Visibility.Collapsed;
         public Visibility CalibrationFlag_IsCalibrated_Visibility
         {
             get { return m_CalibrationFlag_IsCalibrated_Visibility; }
@@ -582,7 +552,6 @@ namespace VisuPress.SeatMat
             }
         }
 
-        private Visibility m_CalibrationFlag_IsNotCalibrated_Visibility = Visibility.Collapsed;
         public Visibility CalibrationFlag_IsNotCalibrated_Visibility
         {
             get { return m_CalibrationFlag_IsNotCalibrated_Visibility; }
@@ -593,7 +562,6 @@ namespace VisuPress.SeatMat
             }
         }
 
-        private Visibility m_CalibrationFlag_WasCalibrated_Visibility = Visibility.Collapsed;
         public Visibility CalibrationFlag_WasCalibrated_Visibility
         {
             get { return m_CalibrationFlag_WasCalibrated_Visibility; }
@@ -604,7 +572,6 @@ namespace VisuPress.SeatMat
             }
         }
 
-        private Visibility m_CalibrationFlag_WasNotCalibrated_Visibility = Visibility.Collapsed;
         public Visibility CalibrationFlag_WasNotCalibrated_Visibility
         {
             get { return m_CalibrationFlag_WasNotCalibrated_Visibility; }
@@ -616,7 +583,6 @@ namespace VisuPress.SeatMat
         }
 
 
-        private Visibility m_RSSIFlag_Visibility = Visibility.Collapsed;
         public Visibility RSSIFlag_Visibility
         {
             get { return m_RSSIFlag_Visibility; }
@@ -629,7 +595,6 @@ namespace VisuPress.SeatMat
             }
         }
 
-        private Visibility m_SOCIFlag_Visibility = Visibility.Collapsed;
         public Visibility SOCIFlag_Visibility
         {
             get { return m_SOCIFlag_Visibility; }
@@ -739,14 +704,12 @@ namespace VisuPress.SeatMat
             set { CmdCloseLiveViewButton.IsEnabled = value; }
         }
 
-        private string m_PatientLabelText = "Patient: Nothing loaded";
         public string PatientLabelText
         {
             get { return m_PatientLabelText; }
             set { m_PatientLabelText = value; NotifyPropertyChanged("PatientLabelText"); }
         }
 
-        private string m_DeviceSetLabelText = "SensorID: Nothing loaded";
         public string DeviceSetLabelText
         {
             get { return m_DeviceSetLabelText;  }
@@ -785,7 +748,6 @@ namespace VisuPress.SeatMat
             PressureUnitText = tmpUnitText;
         }
 
-        private string m_PressureUnitText = "N/cm²";
         public string PressureUnitText
         {
             get { return m_PressureUnitText; }
@@ -911,7 +873,51 @@ namespace VisuPress.SeatMat
             }
         }
 
-        private uint m_InputBufferSize = MachineConfiguration.PROBAND_SENSORS;
+        public string TtlPressurePercentLabelText
+        {
+            get
+            {
+                if (this.ShowComparisionStatisticValues && this.StatisticTableLabelPanel.ActualWidth <= this.LabelColumnWidthLimitForShorterLabels)
+                {
+                    return GetPageStringResource("TtlPressurePercentLabel_ShortText");
+                }
+                else
+                {
+                    return GetPageStringResource("TtlPressurePercentLabel_Text");
+                }
+            }
+        }
+
+        public string TtlFrontPressurePercentLabelText
+        {
+            get
+            {
+                if (this.ShowComparisionStatisticValues && this.StatisticTableLabelPanel.ActualWidth <= this.LabelColumnWidthLimitForShorterLabels)
+                {
+                    return GetPageStringResource("TtlFrontPressurePercentLabel_ShortText");
+                }
+                else
+                {
+                    return GetPageStringResource("TtlFrontPressurePercentLabel_Text");
+                }
+            }
+        }
+
+        public string TtlBackPressurePercentLabelText
+        {
+            get
+            {
+                if (this.ShowComparisionStatisticValues && this.StatisticTableLabelPanel.ActualWidth <= this.LabelColumnWidthLimitForShorterLabels)
+                {
+                    return GetPageStringResource("TtlBackPressurePercentLabel_ShortText");
+                }
+                else
+                {
+                    return GetPageStringResource("TtlBackPressurePercentLabel_Text");
+                }
+            }
+        }
+
         public uint InputBufferSize
         {
             get { return m_InputBufferSize; }
@@ -1050,7 +1056,6 @@ namespace VisuPress.SeatMat
             return m_arrSensorSOCI[clientIdx];
         }
 
-        private Color m_RSSI_Color = VisuPressMainWindow.ConnectionStatusErrorColor;
         /// <summary>
         /// Color of the received signal strength indication.
         /// </summary>

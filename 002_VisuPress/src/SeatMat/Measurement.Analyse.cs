@@ -12,12 +12,10 @@ using System.Linq;
 using MeasuringComponents;
 
 using VisuPress.Logging;
-using VisuPress.SeatMat.Resources.Utils;
 
 using Direct2D.Controls.Charts;
 
 using Talmevio.AppConstructionKit.AppControls;
-using VisuPress.SeatMat.Resources.Enums;
 using System.Windows.Media.Imaging;
 using FtdiCommunication.MatrixSensor.Pressure;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;

@@ -2,13 +2,8 @@ using Direct2D;
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
 using FtdiCommunication.MatrixSensor.Pressure;
-using FtdiCommunication.MatrixSensor.Pressure.Enums;
 using Helpers;
 using MasterDataComponents;
-using MasterDataComponents.DataDescription;
-using MasterDataComponents.DataMatchLogic;
-using MasterDataComponents.MasterDataDescription;
-using MasterDataComponents.MasterDataDescription.SeatHeight;
 using MeasuringComponents;
 using Microsoft.Win32;
 using System;
@@ -139,8 +134,6 @@ namespace VisuPress.SeatMat
 		#endregion
 
 		#region Start View
-
-		public bool UseMeasurementStartView => TorbeVan.Settings.Default.UseMeasurementStartView;
 
 		/// <summary>
 		/// The close button for a record is only offered when the start view is enabled and a
@@ -1028,7 +1021,7 @@ namespace VisuPress.SeatMat
 			}
 			try
 			{
-				DevRecordSelectionList = await InitDownloadRecordDataSelection();
+				DevRecordSelectionList = (List<FtdiCommunication.DeviceFileInfo>)await InitDownloadRecordDataSelection();
 			}
 			catch (Exception ex)
 			{

@@ -17,7 +17,6 @@ using Talmevio.AppConstructionKit.AppPage;
 using VisuPress.Logging;
 using MeasuringComponents;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
-using Talmevio.AppConstructionKit.AppBase;
 using Direct2D.Controls.Charts;
 
 namespace VisuPress.SeatMat

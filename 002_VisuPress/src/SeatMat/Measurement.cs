@@ -1,6 +1,5 @@
 using DotNetProjects.Input.Toolkit;
 using Microsoft.Web.WebView2.Core;
-using Microsoft.Xaml.Behaviors.Core;
 using System;
 using System.IO;
 using System.Linq;

@@ -26,7 +26,6 @@ using Talmevio.AppConstructionKit.AppPage;
 using TT_FTD2XX_NET;
 using VisuPressPlugins;
 using static FtdiCommunication.MatrixSensor.FtdiMatrixDataTypeDef;
-using static VisuPress.SeatMat.Defines;
 using System.Runtime.CompilerServices;
 using MeasuringComponents.Pressure.MatrixSensor;
 
@@ -35,7 +34,7 @@ namespace VisuPress.SeatMat
     /// <summary>
     /// This class provides the data visualization of a MX device
     /// </summary>
-    [Guid("BD3BD9A5-E41D-4FCA-8D47-8A678B2A1F48")]
+    [Guid("75D01F17-36C5-47C4-889F-2F746D47291D")]
     public partial class Measurement : SeatMatPageBase, ISupportDataVisualization2Plugin, ISupportDataVisualizationPlugin, ISupportGeneralStatisticData2Plugin, ISupportGeneralStatisticDataPlugin, ISupportPageMenuIntegrationPlugin, ISupportMasterDataOperationPlugin, ISupportRecordDataOperationPlugin, ISupportRecordDataComparisionPlugin, IVisuPressPage, ITranslation, ILoadFiles
     {
         #region Variables and Constants

@@ -19,8 +19,6 @@ using Helpers;
 using VisuPress.Logging;
 using Helpers.Extensions;
 using VisuPress.CoreTypes;
-using Talmevio.AppConstructionKit.MVVM;
-using Device.DataStructures;
 using Talmevio.AppConstructionKit.AppPage;
 
 #endregion Using directives
@@ -32,7 +30,6 @@ namespace VisuPress.SeatMat
     /// <summary>
     /// Interaction logic for Measurement.xaml
     /// </summary>
-    [Guid("BD3BD9A5-E41D-4FCA-8D47-8A678B2A1F48")]
     public partial class Measurement : SeatMatPageBase, VisuPressPlugins.ISupportDataVisualization2Plugin, VisuPressPlugins.ISupportDataVisualizationPlugin, VisuPressPlugins.ISupportGeneralStatisticData2Plugin, VisuPressPlugins.ISupportGeneralStatisticDataPlugin, VisuPressPlugins.ISupportPageMenuIntegrationPlugin, VisuPressPlugins.ISupportMasterDataOperationPlugin, VisuPressPlugins.ISupportRecordDataOperationPlugin, VisuPressPlugins.ISupportRecordDataComparisionPlugin
     {
         #region Types

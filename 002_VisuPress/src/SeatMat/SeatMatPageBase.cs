@@ -10,12 +10,8 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Threading.Tasks;
 
-using ZipUtilityProvider;
-using DeviceParameterProvider;
 using WebAPIClientCommunication;
 using FtdiCommunication.MatrixSensor;
-using FtdiCommunication.Testdevice;
-using VisuPress.Help;
 using VisuPress.Logging;
 using VisuPress.Extensions;
 using VisuPress.CoreTypes;
@@ -23,7 +19,6 @@ using MasterDataComponents;
 using MeasuringComponents;
 using Helpers;
 using Talmevio.AppConstructionKit.AppPage;
-using Helpers.Input;
 
 #endregion Using directives
 

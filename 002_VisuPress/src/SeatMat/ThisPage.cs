@@ -2,11 +2,9 @@
 
 using System.Windows;
 
-using ZipUtilityProvider;
 using WebAPIClientCommunication;
 using FtdiCommunication.MatrixSensor;
 using VisuPress.CoreTypes;
-using VisuPress.General;
 using VisuPress.Logging;
 using VisuPress.SeatMat;
 

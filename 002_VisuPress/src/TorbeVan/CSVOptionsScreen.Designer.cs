@@ -26,7 +26,7 @@ namespace TorbeVan {
         public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("DorroRix.DorroRixResX.OSV_Build.CSVOptionsScreen", typeof(CSVOptionsScreen).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("VisuPress.VisuPressResX.OSV_Build.CSVOptionsScreen", typeof(CSVOptionsScreen).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

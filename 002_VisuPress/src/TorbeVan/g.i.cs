@@ -883,6 +883,12 @@ namespace TorbeVan {
             }
         }
         
+        public static string PleaseConnect_Text {
+            get {
+                return ResourceManager.GetString("PleaseConnect_Text", resourceCulture);
+            }
+        }
+        
         public static string PlantaPress_Measurement_MenuItem_Icon {
             get {
                 return ResourceManager.GetString("PlantaPress_Measurement_MenuItem_Icon", resourceCulture);

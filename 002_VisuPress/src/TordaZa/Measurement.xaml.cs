@@ -1,6 +1,5 @@
 using DotNetProjects.Wpf.Toolkit;
 using MeasuringComponents;
-using MeasuringComponents.MatrixSensor.Grouping;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 using Newtonsoft.Json;
 using System;
@@ -9,24 +8,19 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using VisuPress.Implementation.Attributes.Config;
 using VisuPress.Logging;
-using VisuPress.TordaZa.Object;
-using VisuPress.Plugin.TordaZa;
 using VisuPressPlugins;
 using static Talmevio.AppConstructionKit.AppPage.AppPageBase;
-using Talmevio.AppConstructionKit.Implementation.Exceptions;
 using Microsoft.Win32;
 using System.Media;
-using static Microsoft.WindowsAPICodePack.Win32Native.WinUser.MINMAXINFO;
 using Direct2D;
 using Direct2D.Controls.PressureVisualization;
 using Direct2D.Controls.Charts;
 using static MeasuringComponents.CenterOfPressure;
 
-namespace VisuPress.TordaZa
+namespace VisuPress.PlantaPress
 {
-    public partial class Measurement : TordaZaPageBase, ISupportDataVisualization2Plugin, ISupportGeneralStatisticData2Plugin, ISupportPageMenuIntegrationPlugin, ISupportMasterDataOperationPlugin, ISupportRecordDataOperationPlugin, ISupportRecordDataComparisionPlugin
+    public partial class Measurement : PlantaPressPageBase, ISupportDataVisualization2Plugin, ISupportGeneralStatisticData2Plugin, ISupportPageMenuIntegrationPlugin, ISupportMasterDataOperationPlugin, ISupportRecordDataOperationPlugin, ISupportRecordDataComparisionPlugin
     {
         private void LimitInput_Error(object sender, ValidationErrorEventArgs e)
         {
@@ -199,7 +193,7 @@ namespace VisuPress.TordaZa
         /// <summary>
         /// Holds current device set
         /// </summary>
-        public DeviceSetInfo_TordaZa CurrentDeviceSetInfo
+        public DeviceSetInfo_PlantaPress CurrentDeviceSetInfo
         {
             get
             {
@@ -212,7 +206,7 @@ namespace VisuPress.TordaZa
                     {
                         if (CurrentDataRecord.DeviceSetInfo != null)
                         {
-                            return (DeviceSetInfo_TordaZa)CurrentDataRecord.DeviceSetInfo;
+                            return (DeviceSetInfo_PlantaPress)CurrentDataRecord.DeviceSetInfo;
                         }
                         else
                         {
@@ -227,7 +221,7 @@ namespace VisuPress.TordaZa
                 // set of the live connection is used.
                 if (ConnectionManager != null)
                 {
-                    return (DeviceSetInfo_TordaZa)ConnectionManager.Connection.CurrentConnectedDeviceSet;
+                    return (DeviceSetInfo_PlantaPress)ConnectionManager.Connection.CurrentConnectedDeviceSet;
                 }
                 return null;
             }

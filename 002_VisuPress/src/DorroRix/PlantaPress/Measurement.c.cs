@@ -5,9 +5,9 @@ using System.Windows;
 using System.Windows.Threading;
 using FtdiCommunication.MatrixSensor.Pressure;
 using MeasuringComponents;
-using DorroRix.Logging;
+using VisuPress.Logging;
 
-namespace DorroRix.PlantaPress
+namespace VisuPress.PlantaPress
 {
     #region | Base class definition |
     public partial class Measurement : PlantaPressPageBase
@@ -183,7 +183,7 @@ namespace DorroRix.PlantaPress
                             {
                                 sHWVersion = Helpers.Extensions.EnumExt.Stringified<PlantaPressHWVersion>(PlantaPressHWVersion.v20);
                             }
-                            else if (connectedSensorData.MatrixSize == 50u && connectedSensorData.SensorHWVersion == "" || connectedSensorData.SensorTypeId == DownwardCompatibility.DorroRixSensorType_PlantaPressBT)
+                            else if (connectedSensorData.MatrixSize == 50u && connectedSensorData.SensorHWVersion == "" || connectedSensorData.SensorTypeId == DownwardCompatibility.VisuPressSensorType_PlantaPressBT)
                             {
                                 sHWVersion = Helpers.Extensions.EnumExt.Stringified<PlantaPressHWVersion>(PlantaPressHWVersion.Unknown);
                             }

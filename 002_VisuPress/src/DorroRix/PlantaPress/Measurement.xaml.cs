@@ -1,6 +1,4 @@
-using GL;
 using Helpers;
-using Helpers.Exceptions;
 using MasterDataComponents;
 using Microsoft.Win32;
 using System;
@@ -12,23 +10,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Media3D;
-using Talmevio.AppConstruction.Components.AppUi;
 using Talmevio.AppConstructionKit.AppPage;
-using DorroRix.Extensions;
-using DorroRix.Logging;
-using DorroRix.PlantaPress.IdTesting.Components;
-using DorroRix.PlantaPress.MeasurementComponents;
-using DorroRix.PlantaPress.Models;
-using DorroRix.PlantaPress.UniversalPropertiesComponents;
-using DorroRix.WpfComponents;
-using DorroRixPlugins;
-using DorroRixSnapAndSend.Models;
-using Helpers.DorroRix;
-using DorroRix.PlantaPress;
+using VisuPress.Extensions;
+using VisuPress.Logging;
+using VisuPressPlugins;
 
-namespace DorroRix.PlantaPress
+namespace VisuPress.PlantaPress
 {
-    public partial class Measurement : PlantaPressPageBase, IDorroRixPage, ITranslation, ILoadFiles, ISupportDataVisualization2Plugin, ISupportDataVisualizationPlugin, ISupportGeneralStatisticData2Plugin, ISupportGeneralStatisticDataPlugin, ISupportPageMenuIntegrationPlugin, ISupportMasterDataOperationPlugin, ISupportRecordDataOperationPlugin, ISupportRecordDataComparisionPlugin
+    public partial class Measurement : PlantaPressPageBase, IVisuPressPage, ITranslation, ILoadFiles, ISupportDataVisualization2Plugin, ISupportDataVisualizationPlugin, ISupportGeneralStatisticData2Plugin, ISupportGeneralStatisticDataPlugin, ISupportPageMenuIntegrationPlugin, ISupportMasterDataOperationPlugin, ISupportRecordDataOperationPlugin, ISupportRecordDataComparisionPlugin
     {
         // Comparision stuff
         #region Comparision stuff
@@ -558,7 +547,7 @@ namespace DorroRix.PlantaPress
         {
             get
             {
-                return (DorroRixApp.IsComparisionModeRunning && (DorroRixApp.ThisInstanceComparisionType == DorroRixComparisionInstanceType.CurrentRecording));
+                return (VisuPressApp.IsComparisionModeRunning && (VisuPressApp.ThisInstanceComparisionType == VisuPressComparisionInstanceType.CurrentRecording));
             }
         }
         //Column buttons label
@@ -805,11 +794,11 @@ namespace DorroRix.PlantaPress
         /// device value goes to the left handler and every other index goes to the right one.
         /// Exceptions are logged and not rethrown, so one bad frame does not stop later frames.
         /// </summary>
-        private async Task DorroRixApp_NewCurrentStatisticDataReceivedForComparision(int visIdx, float maxPressure, float minPressure, float avgPressure, double ttlFrontPressure, double ttlBackPressure, int pressureArea, double pressureAreaMM2, ulong frameCounter)
+        private async Task VisuPressApp_NewCurrentStatisticDataReceivedForComparision(int visIdx, float maxPressure, float minPressure, float avgPressure, double ttlFrontPressure, double ttlBackPressure, int pressureArea, double pressureAreaMM2, ulong frameCounter)
         {
             try
             {
-                if(visIdx == (int) DorroRixDeviceType.Left)
+                if(visIdx == 0)
                 {
                     OnLeftCurrentStatisticDataReceivedForComparision(maxPressure, minPressure, avgPressure, ttlFrontPressure, ttlBackPressure, pressureArea, pressureAreaMM2, frameCounter);
                 }
@@ -820,7 +809,7 @@ namespace DorroRix.PlantaPress
             }
             catch (Exception ex)
             {
-                await Logger.LogExceptionAsync(nameof(DorroRixApp_NewCurrentStatisticDataReceivedForComparision) + "(...) failed!", ex);
+                await Logger.LogExceptionAsync(nameof(VisuPressApp_NewCurrentStatisticDataReceivedForComparision) + "(...) failed!", ex);
             }
         }
 
@@ -904,11 +893,11 @@ namespace DorroRix.PlantaPress
         /// only the Left device value reaches the left side and any other index goes to the right
         /// side.
         /// </summary>
-        private async Task DorroRixApp_NewOverallStatisticDataReceivedForComparision(int visIdx, float maxPressure, float minPressure, float avgPressure, double ttlFrontPressure, double ttlBackPressure, int pressureArea, double pressureAreaMM2, ulong frameCounter)
+        private async Task VisuPressApp_NewOverallStatisticDataReceivedForComparision(int visIdx, float maxPressure, float minPressure, float avgPressure, double ttlFrontPressure, double ttlBackPressure, int pressureArea, double pressureAreaMM2, ulong frameCounter)
         {
             try
             {
-                if(visIdx == (int) DorroRixDeviceType.Left)
+                if(visIdx == 0)
                 {
                     OnLeftOverallStatisticDataReceivedForComparision(maxPressure, minPressure, avgPressure, ttlFrontPressure, ttlBackPressure, pressureArea, pressureAreaMM2, frameCounter);
                 }
@@ -919,7 +908,7 @@ namespace DorroRix.PlantaPress
             }
             catch (Exception ex)
             {
-                await Logger.LogExceptionAsync(nameof(DorroRixApp_NewOverallStatisticDataReceivedForComparision) + "(...) failed!", ex);
+                await Logger.LogExceptionAsync(nameof(VisuPressApp_NewOverallStatisticDataReceivedForComparision) + "(...) failed!", ex);
             }
         }
 
@@ -954,7 +943,7 @@ namespace DorroRix.PlantaPress
             }
             catch (Exception ex)
             {
-                Logger.LogException(nameof(OnLeftStatisticDataReceivedAsync) + "(...) failed!", ex);
+                Logger.LogException(nameof(OnLeftOverallStatisticDataReceivedForComparision) + "(...) failed!", ex);
             }
         }
 

@@ -1,0 +1,587 @@
+using System;
+using System.Diagnostics;
+using System.ServiceModel;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Interop;
+using Helpers;
+using MeasuringComponents;
+using Talmevio.AppConstructionKit.AppControls;
+using Talmevio.AppConstructionKit.Navigation;
+using VisuPress.CoreTypes;
+using VisuPress.Logging;
+using VisuPressPlugins;
+using Forms = System.Windows.Forms;
+
+namespace VisuPress
+{
+    /// <summary>
+    /// Comparison of two records: the instance of the current recording starts a second instance of
+    /// the program for the reference recording. Each instance hosts a ComparisionServiceImpl on a
+    /// named pipe of this machine (one address per role) and calls the other one's service through
+    /// a client proxy (ProxySend_*). The service's events are the app's ...ForComparision events.
+    /// </summary>
+    public partial class VisuPressApp
+    {
+        #region Fields
+
+        /// <summary>
+        /// Command line of the reference instance: ComparisionArgument, the process id of the current
+        /// instance, the reference record file.
+        /// </summary>
+        private const string ComparisionArgument = "-comparision";
+        private const string ComparisionAddressFormat = "net.pipe://localhost/VisuPress/Comparision/{0}/{1}";
+
+        private readonly ComparisionServiceImpl m_ComparisionService = new ComparisionServiceImpl(VisuPressComparisionInstanceType.None);
+        private ServiceHost m_ComparisionServiceHost;
+        private DuplexChannelFactory<IIpcComparisionService> m_ComparisionChannelFactory;
+        private IIpcComparisionService m_ComparisionProxy;
+
+        /// <summary>
+        /// Process id of the current-recording instance; it names the addresses of both services.
+        /// </summary>
+        private int m_nComparisionProcessId;
+
+        #endregion
+
+        #region Comparision state
+
+        /// <summary>
+        /// Role of this instance in a comparison (None without comparison).
+        /// </summary>
+        public VisuPressComparisionInstanceType ThisInstanceComparisionType { get; private set; } = VisuPressComparisionInstanceType.None;
+
+        /// <summary>
+        /// True while this instance takes part in a comparison.
+        /// </summary>
+        public bool IsComparisionModeRunning { get; private set; }
+
+        /// <summary>
+        /// Set by the page while it prepares a comparison; StartComparision ends it.
+        /// </summary>
+        public bool IsComparisionModeStarting { get; set; }
+
+        /// <summary>
+        /// The record the reference instance shows.
+        /// </summary>
+        public RecordInfo ThisInstanceReferenceRecordingInfo { get; private set; }
+
+        /// <summary>
+        /// Window title part that tells the two instances apart.
+        /// </summary>
+        public string GetComparisionWindowsTitlePart()
+        {
+            string strRole = (ThisInstanceComparisionType == VisuPressComparisionInstanceType.ReferenceRecording)
+                ? TorbeVan.VisuPressMainWindow.ComparisionModeReference
+                : TorbeVan.VisuPressMainWindow.ComparisionModeCurrent;
+            return TorbeVan.VisuPressMainWindow.ComparisionModeWindowsTitlePart + " " + strRole;
+        }
+
+        #endregion
+
+        #region Start and finish
+
+        /// <summary>
+        /// Starts the comparison of the current with the reference record: hosts this instance's
+        /// service and starts the reference instance, which opens the reference record.
+        /// </summary>
+        public void StartComparision(Guid masterDataId, RecordInfoCore currentRecording, RecordInfoCore referenceRecording)
+        {
+            try
+            {
+                m_nComparisionProcessId = Process.GetCurrentProcess().Id;
+                ThisInstanceComparisionType = VisuPressComparisionInstanceType.CurrentRecording;
+
+                m_ComparisionService.IpcComparisionInstanceType = VisuPressComparisionInstanceType.CurrentRecording;
+                m_ComparisionService.MasterDataId = masterDataId;
+                m_ComparisionService.CurrentRecording = currentRecording;
+                m_ComparisionService.ReferenceRecording = referenceRecording;
+                m_ComparisionService.ReferenceScreenIndex = GetReferenceScreenIndex();
+                m_ComparisionService.ComparisionFinished -= ComparisionService_ComparisionFinished;
+                m_ComparisionService.ComparisionFinished += ComparisionService_ComparisionFinished;
+                m_ComparisionService.ComparisionModeStarted = true;
+                OpenComparisionServiceHost();
+
+                Process.Start(ExecutablePath, ComparisionArgument + " " + m_nComparisionProcessId + " \"" + referenceRecording.RecordFile + "\"");
+                IsComparisionModeRunning = true;
+            }
+            catch (Exception ex)
+            {
+                Logger.LogException("StartComparision() failed!", ex);
+                EndComparision();
+            }
+            finally
+            {
+                IsComparisionModeStarting = false;
+            }
+        }
+
+        /// <summary>
+        /// Reference instance: reads its role from the command line and learns the reference record
+        /// from the current instance.
+        /// </summary>
+        private async Task InitComparisionFromArguments(string[] args)
+        {
+            int nArgIdx = Array.IndexOf(args, ComparisionArgument);
+            if ((nArgIdx < 0) || (nArgIdx + 1 >= args.Length) || !int.TryParse(args[nArgIdx + 1], out m_nComparisionProcessId))
+            {
+                return;
+            }
+
+            try
+            {
+                ThisInstanceComparisionType = VisuPressComparisionInstanceType.ReferenceRecording;
+                m_ComparisionService.IpcComparisionInstanceType = VisuPressComparisionInstanceType.ReferenceRecording;
+                OpenComparisionServiceHost();
+
+                IIpcComparisionService proxy = GetComparisionProxy();
+                m_ComparisionService.MasterDataId = proxy.GetMasterDataId();
+                m_ComparisionService.ReferenceRecording = proxy.GetReferenceRecording();
+                m_ComparisionService.ComparisionModeStarted = true;
+                ThisInstanceReferenceRecordingInfo = await RecordInfo.FromCore(m_ComparisionService.ReferenceRecording);
+                IsComparisionModeRunning = true;
+            }
+            catch (Exception ex)
+            {
+                Logger.LogException("InitComparisionFromArguments() failed!", ex);
+                EndComparision();
+            }
+        }
+
+        /// <summary>
+        /// Current instance: the reference instance closes, so the comparison ends here too.
+        /// </summary>
+        private Task<bool> ComparisionService_ComparisionFinished()
+        {
+            EndComparision();
+            return Task.FromResult(true);
+        }
+
+        private void EndComparision()
+        {
+            IsComparisionModeRunning = false;
+            ThisInstanceComparisionType = VisuPressComparisionInstanceType.None;
+            m_ComparisionService.ComparisionModeStarted = false;
+            m_ComparisionService.IpcComparisionInstanceType = VisuPressComparisionInstanceType.None;
+            DropComparisionProxy(null, null);
+            m_ComparisionServiceHost?.Abort();
+            m_ComparisionServiceHost = null;
+        }
+
+        #endregion
+
+        #region Service host and proxy
+
+        private string GetComparisionAddress(VisuPressComparisionInstanceType instanceType)
+        {
+            return string.Format(ComparisionAddressFormat, m_nComparisionProcessId, instanceType);
+        }
+
+        private void OpenComparisionServiceHost()
+        {
+            m_ComparisionServiceHost = new ServiceHost(m_ComparisionService);
+            m_ComparisionServiceHost.AddServiceEndpoint(typeof(IIpcComparisionService), new NetNamedPipeBinding(), GetComparisionAddress(ThisInstanceComparisionType));
+            m_ComparisionServiceHost.Open();
+        }
+
+        /// <summary>
+        /// Client proxy to the other instance's service, created on first use; null outside a
+        /// comparison.
+        /// </summary>
+        private IIpcComparisionService GetComparisionProxy()
+        {
+            if ((m_ComparisionProxy == null) && (ThisInstanceComparisionType != VisuPressComparisionInstanceType.None))
+            {
+                VisuPressComparisionInstanceType otherInstanceType = (ThisInstanceComparisionType == VisuPressComparisionInstanceType.CurrentRecording)
+                    ? VisuPressComparisionInstanceType.ReferenceRecording
+                    : VisuPressComparisionInstanceType.CurrentRecording;
+
+                m_ComparisionChannelFactory = new DuplexChannelFactory<IIpcComparisionService>(new InstanceContext(new ClientCallback()),
+                                                                                               new NetNamedPipeBinding(),
+                                                                                               new EndpointAddress(GetComparisionAddress(otherInstanceType)));
+                m_ComparisionProxy = m_ComparisionChannelFactory.CreateChannel();
+            }
+            return m_ComparisionProxy;
+        }
+
+        /// <summary>
+        /// Drops a failed proxy (a faulted channel can't be used again), so the next call connects anew.
+        /// </summary>
+        private void DropComparisionProxy(string strCaller, Exception ex)
+        {
+            if (ex != null)
+            {
+                Logger.LogException(strCaller + "() failed!", ex);
+            }
+            m_ComparisionChannelFactory?.Abort();
+            m_ComparisionChannelFactory = null;
+            m_ComparisionProxy = null;
+        }
+
+        #endregion
+
+        #region Screens and GUI of the two instances
+
+        /// <summary>
+        /// Index of the screen the reference instance should use: another screen than the one of
+        /// this window if there is one.
+        /// </summary>
+        private int GetReferenceScreenIndex()
+        {
+            Forms.Screen[] arrScreens = Forms.Screen.AllScreens;
+            Forms.Screen ownScreen = Forms.Screen.FromHandle(new WindowInteropHelper(MainWindow).Handle);
+            int nOwnIdx = Array.IndexOf(arrScreens, ownScreen);
+            for (int i = 0; i < arrScreens.Length; i++)
+            {
+                if (i != nOwnIdx)
+                {
+                    return i;
+                }
+            }
+            return Math.Max(nOwnIdx, 0);
+        }
+
+        /// <summary>
+        /// Reference instance: moves the main window onto the screen the current instance chose.
+        /// </summary>
+        public void MoveToReferenceScreen()
+        {
+            try
+            {
+                int nScreenIdx = GetComparisionProxy().GetReferenceScreenIndex();
+                Forms.Screen[] arrScreens = Forms.Screen.AllScreens;
+                if ((nScreenIdx >= 0) && (nScreenIdx < arrScreens.Length))
+                {
+                    System.Drawing.Rectangle area = arrScreens[nScreenIdx].WorkingArea;
+                    MainWindow.WindowState = WindowState.Normal;
+                    MainWindow.Left = area.Left;
+                    MainWindow.Top = area.Top;
+                    MainWindow.Width = area.Width;
+                    MainWindow.Height = area.Height;
+                    MainWindow.WindowState = WindowState.Maximized;
+                }
+            }
+            catch (Exception ex)
+            {
+                DropComparisionProxy(nameof(MoveToReferenceScreen), ex);
+            }
+        }
+
+        /// <summary>
+        /// Reference instance: the page commands (sub menu) are given by the current instance.
+        /// </summary>
+        public void HideReferenceMeasurementPageCmdBar()
+        {
+            foreach (NavigationMenuItem menuItem in MainWindowBusinessLogic.TackMainWindow.NavigationMenu.SubMenu.MenuItemsSource)
+            {
+                MainWindowBusinessLogic.HideSubMenuItem(menuItem.Name);
+            }
+        }
+
+        /// <summary>
+        /// Reference instance: no other page than the reference record can be started (main menu).
+        /// </summary>
+        public void HideReferenceMeasurementStartMenu()
+        {
+            foreach (NavigationMenuItem menuItem in MainWindowBusinessLogic.TackMainWindow.NavigationMenu.MainMenu.MenuItemsSource)
+            {
+                MainWindowBusinessLogic.HideMainMenuItem(menuItem.Name);
+            }
+        }
+
+        /// <summary>
+        /// Playback of the compared record started: the window title names the role of this instance.
+        /// </summary>
+        public async Task UpdateGuiForStartComparision()
+        {
+            await MainWindow.Dispatcher.InvokeAsync(() =>
+            {
+                MainWindowBusinessLogic.TackMainWindow.WindowTitle = GetComparisionWindowsTitlePart();
+            });
+        }
+
+        /// <summary>
+        /// The other instance is busy (e.g. shows a plug-in screen): this window is locked meanwhile.
+        /// </summary>
+        public async Task VisuPressApp_IsGuiEnabledStatusChangedForComparision(bool newIsEnabledStatus)
+        {
+            await MainWindow.Dispatcher.InvokeAsync(() => MainWindow.IsEnabled = newIsEnabledStatus);
+        }
+
+        #endregion
+
+        #region Events of the other instance (ComparisionServiceImpl)
+
+        public event NotifyToolbarButtonPressed AnalyseToolbarButtonPressedForComparision
+        {
+            add => m_ComparisionService.AnalyseToolbarButtonPressed += value;
+            remove => m_ComparisionService.AnalyseToolbarButtonPressed -= value;
+        }
+
+        public event NotifyToolbarButtonSwitchPressed VisCmdMenuButtonPressedForComparision
+        {
+            add => m_ComparisionService.VisCmdMenuButtonPressed += value;
+            remove => m_ComparisionService.VisCmdMenuButtonPressed -= value;
+        }
+
+        public event NotifyChangeGuiIsEnabledStatus IsGuiEnabledStatusChangedForComparision
+        {
+            add => m_ComparisionService.IsGuiEnabledStatusChangedRequest += value;
+            remove => m_ComparisionService.IsGuiEnabledStatusChangedRequest -= value;
+        }
+
+        public event NotifyNewScaleLimitsReceived NewScaleLimitsReceivedForComparision
+        {
+            add => m_ComparisionService.NewScaleLimitsReceived += value;
+            remove => m_ComparisionService.NewScaleLimitsReceived -= value;
+        }
+
+        public event NotifyNewStatisticDataReceived NewCurrentStatisticDataReceivedForComparision
+        {
+            add => m_ComparisionService.NewCurrentStatisticDataReceived += value;
+            remove => m_ComparisionService.NewCurrentStatisticDataReceived -= value;
+        }
+
+        public event NotifyNewStatisticDataReceived NewOverallStatisticDataReceivedForComparision
+        {
+            add => m_ComparisionService.NewOverallStatisticDataReceived += value;
+            remove => m_ComparisionService.NewOverallStatisticDataReceived -= value;
+        }
+
+        public event NotifyReferenceMarkerItemsReceived NotifyReferenceMarkerItemsReceivedForComparision
+        {
+            add => m_ComparisionService.NewReferenceMarkerItemsReceived += value;
+            remove => m_ComparisionService.NewReferenceMarkerItemsReceived -= value;
+        }
+
+        public event NotifyReferenceRecordDescriptionAnDateRequest NotifyReferenceRecordDescriptionAndDateRequestForRecordDataComparisionPlugin
+        {
+            add => m_ComparisionService.ReferenceRecordDescriptionAndDateRequest += value;
+            remove => m_ComparisionService.ReferenceRecordDescriptionAndDateRequest -= value;
+        }
+
+        public event NotifyReferenceSensorCountRequest NotifyReferenceSensorCountRequestForRecordDataComparisionPlugin
+        {
+            add => m_ComparisionService.ReferenceSensorCountRequest += value;
+            remove => m_ComparisionService.ReferenceSensorCountRequest -= value;
+        }
+
+        public event NotifyTextFromReference NotifyPressureUnitsTextFromReferenceRequestForRecordDataComparisionPlugin
+        {
+            add => m_ComparisionService.PressureUnitsTextFromReferenceRequest += value;
+            remove => m_ComparisionService.PressureUnitsTextFromReferenceRequest -= value;
+        }
+
+        public event NotifyTextFromReference NotifySerialNumberTextFromReferenceRequestForRecordDataComparisionPlugin
+        {
+            add => m_ComparisionService.SerialNumberTextFromReferenceRequest += value;
+            remove => m_ComparisionService.SerialNumberTextFromReferenceRequest -= value;
+        }
+
+        public event NotifyTextFromReference NotifySensorTypeTextFromReferenceRequestForRecordDataComparisionPlugin
+        {
+            add => m_ComparisionService.SensorTypeTextFromReferenceRequest += value;
+            remove => m_ComparisionService.SensorTypeTextFromReferenceRequest -= value;
+        }
+
+        public event NotifyTextFromReference NotifySensorSizeTextFromReferenceRequestForRecordDataComparisionPlugin
+        {
+            add => m_ComparisionService.SensorSizeTextFromReferenceRequest += value;
+            remove => m_ComparisionService.SensorSizeTextFromReferenceRequest -= value;
+        }
+
+        public event NotifyScaleLimitFromReference NotifyScaleMinimumFromReferenceRequestForRecordDataComparisionPlugin
+        {
+            add => m_ComparisionService.ScaleMinimumFromReferenceRequest += value;
+            remove => m_ComparisionService.ScaleMinimumFromReferenceRequest -= value;
+        }
+
+        public event NotifyScaleLimitFromReference NotifyScaleMaximumFromReferenceRequestForRecordDataComparisionPlugin
+        {
+            add => m_ComparisionService.ScaleMaximumFromReferenceRequest += value;
+            remove => m_ComparisionService.ScaleMaximumFromReferenceRequest -= value;
+        }
+
+        public event NotifyIsTaraSelectedInReference NotifyIsTaraSelectedInReferenceRequestForRecordDataComparisionPlugin
+        {
+            add => m_ComparisionService.IsTaraSelectedInReferenceRequest += value;
+            remove => m_ComparisionService.IsTaraSelectedInReferenceRequest -= value;
+        }
+
+        public event NotifyReferenceMarkerFromReferenceRequest NotifyReferenceMarkerFromReferenceRequestForRecordDataComparisionPlugin
+        {
+            add => m_ComparisionService.ReferenceMarkerFromReferenceRequest += value;
+            remove => m_ComparisionService.ReferenceMarkerFromReferenceRequest -= value;
+        }
+
+        public event NotifyStatisticFramesFromReferenceRequest NotifyStatisticFramesFromReferenceRequestForRecordDataComparisionPlugin
+        {
+            add => m_ComparisionService.StatisticFramesFromReferenceRequest += value;
+            remove => m_ComparisionService.StatisticFramesFromReferenceRequest -= value;
+        }
+
+        public event NotifyStatisticFramesForReferenceMarkerFromReferenceRequest NotifyStatisticFramesForReferenceMarkerFromReferenceRequestForRecordDataComparisionPlugin
+        {
+            add => m_ComparisionService.StatisticFramesForReferenceMarkerFromReferenceRequest += value;
+            remove => m_ComparisionService.StatisticFramesForReferenceMarkerFromReferenceRequest -= value;
+        }
+
+        public event NotifyVisualizationImagesFromReference NotifyVisualizationImagesFromReferenceRequestForRecordDataComparisionPlugin
+        {
+            add => m_ComparisionService.VisualizationImagesFromReferenceRequest += value;
+            remove => m_ComparisionService.VisualizationImagesFromReferenceRequest -= value;
+        }
+
+        public event NotifyVisualizationImagesWithReferenceMarkerFromReference NotifyVisualizationImagesWithReferenceMarkerFromReferenceRequestForRecordDataComparisionPlugin
+        {
+            add => m_ComparisionService.VisualizationImagesWithReferenceMarkerFromReferenceRequest += value;
+            remove => m_ComparisionService.VisualizationImagesWithReferenceMarkerFromReferenceRequest -= value;
+        }
+
+        public event NotifyVisualizationImagesWithMasspointHistory NotifyVisualizationImagesWithMasspointHistoryFromReferenceRequestForRecordDataComparisionPlugin
+        {
+            add => m_ComparisionService.VisualizationImagesWithMasspointHistoryFromReferenceRequest += value;
+            remove => m_ComparisionService.VisualizationImagesWithMasspointHistoryFromReferenceRequest -= value;
+        }
+
+        public event NotifyVisualizationCopImage NotifyVisualizationCopImageFromReferenceRequestForRecordDataComparisionPlugin
+        {
+            add => m_ComparisionService.VisualizationCopImageFromReferenceRequest += value;
+            remove => m_ComparisionService.VisualizationCopImageFromReferenceRequest -= value;
+        }
+
+        public event NotifyVisualizationScaleImage NotifyVisualizationScaleImageFromReferenceRequestForRecordDataComparisionPlugin
+        {
+            add => m_ComparisionService.VisualizationScaleImageFromReferenceRequest += value;
+            remove => m_ComparisionService.VisualizationScaleImageFromReferenceRequest -= value;
+        }
+
+        public event NotifyVisualizationBorderImage NotifyVisualizationBorderImageFromReferenceRequestForRecordDataComparisionPlugin
+        {
+            add => m_ComparisionService.VisualizationBorderImageFromReferenceRequest += value;
+            remove => m_ComparisionService.VisualizationBorderImageFromReferenceRequest -= value;
+        }
+        #endregion
+
+        #region Calls to the other instance
+
+        /// <summary>
+        /// Calls the other instance's service. Outside a comparison, or when the call fails, the
+        /// caller gets defaultValue (the failure is logged and the proxy dropped).
+        /// </summary>
+        private T CallOtherInstance<T>(Func<IIpcComparisionService, T> call, T defaultValue, string strCaller)
+        {
+            IIpcComparisionService proxy = GetComparisionProxy();
+            if (proxy != null)
+            {
+                try
+                {
+                    return call(proxy);
+                }
+                catch (Exception ex)
+                {
+                    DropComparisionProxy(strCaller, ex);
+                }
+            }
+            return defaultValue;
+        }
+
+        private async Task<T> CallOtherInstanceAsync<T>(Func<IIpcComparisionService, Task<T>> call, T defaultValue, string strCaller)
+        {
+            IIpcComparisionService proxy = GetComparisionProxy();
+            if (proxy != null)
+            {
+                try
+                {
+                    return await call(proxy);
+                }
+                catch (Exception ex)
+                {
+                    DropComparisionProxy(strCaller, ex);
+                }
+            }
+            return defaultValue;
+        }
+
+        private Task CallOtherInstanceAsync(Func<IIpcComparisionService, Task> call, string strCaller)
+        {
+            return CallOtherInstanceAsync(async proxy => { await call(proxy); return true; }, false, strCaller);
+        }
+
+        public Task<bool> ProxySend_NotifyPressVisCmdMenuButtonForComparision(string btnName, bool newState)
+            => CallOtherInstanceAsync(proxy => proxy.NotifyPressVisCmdMenuButtonForComparision(btnName, newState), false, nameof(ProxySend_NotifyPressVisCmdMenuButtonForComparision));
+
+        public Task ProxySend_NewScaleLimits(float newMinScale, float newMaxScale)
+            => CallOtherInstanceAsync(proxy => proxy.NotifyNewScaleLimits(newMinScale, newMaxScale), nameof(ProxySend_NewScaleLimits));
+
+        public Task ProxySend_NotifyNewCurrentStatisticData(int visIdx, float maxPressure, float minPressure, float avgPressure, double ttlFrontPressure, double ttlBackPressure, int pressureArea, double pressureAreaMM2, ulong frameCounter)
+            => CallOtherInstanceAsync(proxy => proxy.NotifyNewCurrentStatisticData(visIdx, maxPressure, minPressure, avgPressure, ttlFrontPressure, ttlBackPressure, pressureArea, pressureAreaMM2, frameCounter), nameof(ProxySend_NotifyNewCurrentStatisticData));
+
+        public Task ProxySend_NotifyNewOverallStatisticData(int visIdx, float maxPressure, float minPressure, float avgPressure, double ttlFrontPressure, double ttlBackPressure, int pressureArea, double pressureAreaMM2, ulong frameCounter)
+            => CallOtherInstanceAsync(proxy => proxy.NotifyNewOverallStatisticData(visIdx, maxPressure, minPressure, avgPressure, ttlFrontPressure, ttlBackPressure, pressureArea, pressureAreaMM2, frameCounter), nameof(ProxySend_NotifyNewOverallStatisticData));
+
+        public Task ProxySend_NotifyReferenceMarkerItems(ReferenceMarkerItem[] arrReferenceMarker, ReferenceMarkerItem activeReferenceMarker = null, bool doWink = false)
+            => CallOtherInstanceAsync(proxy => proxy.NotifyReferenceMarkerItems(arrReferenceMarker, activeReferenceMarker, doWink), nameof(ProxySend_NotifyReferenceMarkerItems));
+
+        public Task ProxySend_ChangeIsGuiEnabledStatus(bool isEnabled)
+            => CallOtherInstanceAsync(proxy => proxy.ChangeIsGuiEnabledStatus(isEnabled), nameof(ProxySend_ChangeIsGuiEnabledStatus));
+
+        public Task<bool> ProxySend_NotifyFinishComparision()
+            => CallOtherInstanceAsync(proxy => proxy.NotifyFinishComparision(), false, nameof(ProxySend_NotifyFinishComparision));
+
+        public string ProxySend_GetRecordDescriptionAndDateFromReference()
+            => CallOtherInstance(proxy => proxy.GetRecordDescriptionAndDateFromReference(), null, nameof(ProxySend_GetRecordDescriptionAndDateFromReference));
+
+        public int ProxySend_GetSensorCountFromReference()
+            => CallOtherInstance(proxy => proxy.GetSensorCountFromReference(), -1, nameof(ProxySend_GetSensorCountFromReference));
+
+        public string[] ProxySend_GetPressureUnitsTextFromReference()
+            => CallOtherInstance(proxy => proxy.GetPressureUnitsTextFromReference(), null, nameof(ProxySend_GetPressureUnitsTextFromReference));
+
+        public string[] ProxySend_GetSerialNumberTextFromReference()
+            => CallOtherInstance(proxy => proxy.GetSerialNumberTextFromReference(), null, nameof(ProxySend_GetSerialNumberTextFromReference));
+
+        public string[] ProxySend_GetSensorTypeTextFromReference()
+            => CallOtherInstance(proxy => proxy.GetSensorTypeTextFromReference(), null, nameof(ProxySend_GetSensorTypeTextFromReference));
+
+        public string[] ProxySend_GetSensorSizeTextFromReference()
+            => CallOtherInstance(proxy => proxy.GetSensorSizeTextFromReference(), null, nameof(ProxySend_GetSensorSizeTextFromReference));
+
+        public float? ProxySend_GetScaleMinimumFromReference()
+            => CallOtherInstance(proxy => proxy.GetScaleMinimumFromReference(), null, nameof(ProxySend_GetScaleMinimumFromReference));
+
+        public float? ProxySend_GetScaleMaximumFromReference()
+            => CallOtherInstance(proxy => proxy.GetScaleMaximumFromReference(), null, nameof(ProxySend_GetScaleMaximumFromReference));
+
+        public bool? ProxySend_GetIsTaraSelectedInReference()
+            => CallOtherInstance(proxy => proxy.GetIsTaraSelectedInReference(), null, nameof(ProxySend_GetIsTaraSelectedInReference));
+
+        public Task<ReferenceMarkerItem[]> ProxySend_GetReferenceMarkerFromReference()
+            => CallOtherInstanceAsync(proxy => proxy.GetReferenceMarkerFromReference(), null, nameof(ProxySend_GetReferenceMarkerFromReference));
+
+        public Task<FrameStatistic[]> ProxySend_GetStatisticFramesFromReference(StatisticFrameType statisticFrameType, bool useTaredValues)
+            => CallOtherInstanceAsync(proxy => proxy.GetStatisticFramesFromReference(statisticFrameType, useTaredValues), null, nameof(ProxySend_GetStatisticFramesFromReference));
+
+        public Task<FrameStatistic> ProxySend_GetStatisticFramesForReferenceMarkerFromReference(ReferenceMarkerItem referenceMarker, bool useTaredValues)
+            => CallOtherInstanceAsync(proxy => proxy.GetStatisticFramesForReferenceMarkerFromReference(referenceMarker, useTaredValues), null, nameof(ProxySend_GetStatisticFramesForReferenceMarkerFromReference));
+
+        public Task<ImgDataContainer[]> ProxySend_GetVisualizationImagesFromReference(float[][] sensorValues, bool withMaxMarker)
+            => CallOtherInstanceAsync(proxy => proxy.GetVisualizationImagesFromReference(sensorValues, withMaxMarker), null, nameof(ProxySend_GetVisualizationImagesFromReference));
+
+        public Task<ImgDataContainer[]> ProxySend_GetVisualizationImagesWithReferenceMarkerFromReference(float[][] sensorValues, ReferenceMarkerItem[] referenceMarkers)
+            => CallOtherInstanceAsync(proxy => proxy.GetVisualizationImagesWithReferenceMarkerFromReference(sensorValues, referenceMarkers), null, nameof(ProxySend_GetVisualizationImagesWithReferenceMarkerFromReference));
+
+        public Task<ImgDataContainer[]> ProxySend_GetVisualizationImagesWithMasspointHistoryFromReference(float[][] sensorValues, bool useTaredValues)
+            => CallOtherInstanceAsync(proxy => proxy.GetVisualizationImagesWithMasspointHistoryFromReference(sensorValues, useTaredValues), null, nameof(ProxySend_GetVisualizationImagesWithMasspointHistoryFromReference));
+
+        public Task<ImgDataContainer> ProxySend_GetVisualizationCopImageFromReference(float[][] sensorValues, bool useTaredValues)
+            => CallOtherInstanceAsync(proxy => proxy.GetVisualizationCopImageFromReference(sensorValues, useTaredValues), null, nameof(ProxySend_GetVisualizationCopImageFromReference));
+
+        public Task<ImgDataContainer> ProxySend_GetVisualizationScaleImageFromReference(uint width, uint height, uint labelCount = 4)
+            => CallOtherInstanceAsync(proxy => proxy.GetVisualizationScaleImageFromReference(width, height, labelCount), null, nameof(ProxySend_GetVisualizationScaleImageFromReference));
+
+        public Task<ImgDataContainer[]> ProxySend_GetVisualizationBorderImageFromReference()
+            => CallOtherInstanceAsync(proxy => proxy.GetVisualizationBorderImageFromReference(), null, nameof(ProxySend_GetVisualizationBorderImageFromReference));
+        #endregion
+    }
+}
