@@ -42,6 +42,9 @@ namespace VisuPress
 
             try
             {
+                // Until here the logger writes errors and exceptions only
+                Logger.GetInstance().UseLogLevel = new GeneralSettings().DefinedLogLevel;
+
                 SetCurrentUICulture();
 
                 // A file given on the command line ("open with") is opened once the main window is loaded

@@ -1,4 +1,3 @@
-using DotNetProjects.Input.Toolkit;
 
 using Helpers;
 

@@ -90,7 +90,7 @@ namespace VisuPress
         {
             ushort propValue = 0xFFFF;
 
-            if (TransferData.GetDeviceProperty<ushort>(sensorProperties, BaseConstants.PROP_SENSOR_SUBTYPE, ref propValue, false))
+            if (TransferData.GetDeviceProperty<ushort>(sensorProperties, BaseConstants.PROP_SENSOR_SUBTYPE, out propValue, false))
             {
                 if (propValue == 0)
                 {

@@ -381,8 +381,8 @@ namespace VisuPress
                 HandshakeMode = ConnectionHandshakeMode,
                 SerialPortWriteTimeoutInMS = ConnectionSerialWriteTimeoutInMS,
                 SerialPortReadTimeoutInMS = ConnectionSerialReadTimeoutInMS,
-                WriteAccessTimeoutInMs = WriteAccessTimeoutInMs,
-                ReadAccessTimeoutInMs = ReadAccessTimeoutInMs
+                WriteAccessTimeoutInMs = (uint)WriteAccessTimeoutInMs,
+                ReadAccessTimeoutInMs = (uint)ReadAccessTimeoutInMs
             };
         }
 

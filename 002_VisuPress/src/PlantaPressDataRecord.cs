@@ -1231,8 +1231,8 @@ namespace VisuPress
 
         #endregion
 
-        private readonly object m_Lock_FramesetsRaw = new object();
-        private readonly object m_Lock_Framesets = new object();
+        private object m_Lock_FramesetsRaw = new object();
+        private object m_Lock_Framesets = new object();
 
         #region c'tors
         /// <summary>
@@ -1330,6 +1330,17 @@ namespace VisuPress
             // converter table. From RECORDFORMATVERSION_USESFLOAT_SENSORVALUES on they are written
             // as 4-byte floats, and below it as 8-byte doubles.
             m_Version = TorbeVan.Settings.Default.RecordVersion;
+        }
+
+        /// <summary>
+        /// Runs before the serializer fills the fields. The serializer skips the field
+        /// initialisers, so the frameset locks are created here.
+        /// </summary>
+        [OnDeserializing]
+        void OnDeserializing(StreamingContext sc)
+        {
+            m_Lock_FramesetsRaw = new object();
+            m_Lock_Framesets = new object();
         }
 
         /// <summary>

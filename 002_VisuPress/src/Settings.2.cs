@@ -1,4 +1,5 @@
 using System;
+using Helpers.Extensions;
 using VisuPress.Configuration;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;

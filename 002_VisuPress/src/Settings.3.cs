@@ -25,6 +25,8 @@ namespace VisuPress
 {
     public partial class Settings : VisuPressPageBase, IVisuPressPage
     {
+        private MessageDispatcher MessageDispatcher { get; set; }
+
         /// <summary>
         /// Returns every Client0 field to m_strInfoDefault and hides the client. Battery and signal
         /// still show their unit suffix.
@@ -841,15 +843,12 @@ namespace VisuPress
                                 });
                                 await Task.WhenAll(taskClient0GetSignalStrength, taskClient0GetBatteryStatus);
 
-                                // A client not in the Error state enables the sync button, tells
-                                // the main window to handle its config version, and selects layout
-                                // 2. A client in error selects layout 0 for channel 0 and layout 1
+                                // A client not in the Error state enables the sync button and
+                                // selects layout 2. A client in error selects layout 0 for channel 0 and layout 1
                                 // for channel 1.
                                 if ((listClients[i].metaData.ConnectionState != (int)ConnectionState.Error))
                                 {
                                     SyncToClientButtonVisibility = true;
-                                    var mainWin = DialogCoordinator.GetAppMainWindow();
-                                    ((VisuPressMainWindow)mainWin).HandleConfigVersion(listClients[i].metaData.Channel);
 
                                     iClientIndex = i;
 
@@ -895,8 +894,6 @@ namespace VisuPress
                                 if ((listClients[i].metaData.ConnectionState != (int)ConnectionState.Error))
                                 {
                                     SyncToClientButtonVisibility = true;
-                                    var mainWin = DialogCoordinator.GetAppMainWindow();
-                                    ((VisuPressMainWindow)mainWin).HandleConfigVersion(listClients[i].metaData.Channel);
 
                                     iClientIndex = i;
 
@@ -1484,7 +1481,7 @@ namespace VisuPress
                             {
                                 updateRequired = 0;
                                 // Force an Update with faulty Hash
-                                if (this.Client0FWVersion_Comm_BuildHash != Properties.BUILDVERSION.HASH)
+                                if (this.Client0FWVersion_Comm_BuildHash != VisuPressVersionBuildHash)
                                 {
                                     updateRequired = 1;
                                 }
@@ -1506,7 +1503,7 @@ namespace VisuPress
                                 }
 
                                 // Force an Update with faulty Hash
-                                if (this.Client0FWVersion_Comm_BuildHash != Properties.BUILDVERSION.HASH)
+                                if (this.Client0FWVersion_Comm_BuildHash != VisuPressVersionBuildHash)
                                 {
                                     updateRequired = 1;
                                 }
@@ -1659,7 +1656,7 @@ namespace VisuPress
                             {
                                 updateRequired = 0;
                                 // Force an Update with faulty Hash
-                                if (this.Client1FWVersion_Comm_BuildHash != Properties.BUILDVERSION.HASH)
+                                if (this.Client1FWVersion_Comm_BuildHash != VisuPressVersionBuildHash)
                                 {
                                     updateRequired = 1;
                                 }
@@ -1681,7 +1678,7 @@ namespace VisuPress
                                 }
 
                                 // Force an Update with faulty Hash
-                                if (this.Client1FWVersion_Comm_BuildHash != Properties.BUILDVERSION.HASH)
+                                if (this.Client1FWVersion_Comm_BuildHash != VisuPressVersionBuildHash)
                                 {
                                     updateRequired = 1;
                                 }
@@ -1875,8 +1872,8 @@ namespace VisuPress
             {
                 tempPercentDone = percentDone.ToString();
             }
-            (MainWindow as VisuPressMainWindow).FirmwareLibLabel = tempPercentDone;
-            (MainWindow as VisuPressMainWindow).FirmwareLibPercent = percentDone;
+            VisuPressMainWindow.FirmwareLibLabel = tempPercentDone;
+            VisuPressMainWindow.FirmwareLibPercent = percentDone;
             // The one-tick delay yields, so the caller continues asynchronously after each
             // progress update.
             await Task.Delay(TimeSpan.FromTicks(1));

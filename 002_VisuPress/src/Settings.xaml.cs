@@ -22,7 +22,6 @@ using TorbeVan;
 using System.ServiceModel.Configuration;
 using WebAPIClientCommunication;
 using Newtonsoft.Json.Linq;
-using static VisuPress.VisuPressMainWindow;
 
 namespace VisuPress
 {
@@ -208,7 +207,7 @@ namespace VisuPress
                 ConnectionManager.DeviceSetup.Master.DefaultFT4222Settings = this.GeneralSettings.GetFT4222Settings();
             }
             
-            return await SetCurrentConnectionManagerIndex(ConnectionManagerType.Setup);
+            return await VisuPressMainWindow.SetCurrentConnectionManagerIndex(ConnectionManagerType.Setup);
         }
 
         private async void Page_Loaded(object sender, RoutedEventArgs e)
@@ -314,7 +313,7 @@ namespace VisuPress
                 // The unloading handler sets this event in its finally block; waiting up to 2000
                 // ms lets that handler finish before the settings are saved. The event is reset
                 // afterwards so the next visit waits again.
-                WaitForEvent(SignalEvent_PageUnloadingFinished, TimeSpan.FromMilliseconds(2000));
+                VisuPressMainWindow.WaitForEvent(SignalEvent_PageUnloadingFinished, TimeSpan.FromMilliseconds(2000));
                 SignalEvent_PageUnloadingFinished.Reset();
 
                 UnsubscribeUSBMasterConnectionStateChangedEvent(MasterDataDetails_USBMasterConnectionStateChanged);

@@ -312,150 +312,225 @@ namespace VisuPress
 
         #region Events of the other instance (ComparisionServiceImpl)
 
+        /// <summary>
+        /// The other instance pressed an analyse toolbar button; this instance presses the same.
+        /// </summary>
         public event NotifyToolbarButtonPressed AnalyseToolbarButtonPressedForComparision
         {
             add => m_ComparisionService.AnalyseToolbarButtonPressed += value;
             remove => m_ComparisionService.AnalyseToolbarButtonPressed -= value;
         }
 
+        /// <summary>
+        /// The other instance switched a visualization command menu button; this instance switches the same.
+        /// </summary>
         public event NotifyToolbarButtonSwitchPressed VisCmdMenuButtonPressedForComparision
         {
             add => m_ComparisionService.VisCmdMenuButtonPressed += value;
             remove => m_ComparisionService.VisCmdMenuButtonPressed -= value;
         }
 
+        /// <summary>
+        /// The other instance locks or unlocks its window.
+        /// </summary>
         public event NotifyChangeGuiIsEnabledStatus IsGuiEnabledStatusChangedForComparision
         {
             add => m_ComparisionService.IsGuiEnabledStatusChangedRequest += value;
             remove => m_ComparisionService.IsGuiEnabledStatusChangedRequest -= value;
         }
 
+        /// <summary>
+        /// The other instance changed the limits of its pressure scale.
+        /// </summary>
         public event NotifyNewScaleLimitsReceived NewScaleLimitsReceivedForComparision
         {
             add => m_ComparisionService.NewScaleLimitsReceived += value;
             remove => m_ComparisionService.NewScaleLimitsReceived -= value;
         }
 
+        /// <summary>
+        /// The other instance sent the statistic of its current frame.
+        /// </summary>
         public event NotifyNewStatisticDataReceived NewCurrentStatisticDataReceivedForComparision
         {
             add => m_ComparisionService.NewCurrentStatisticDataReceived += value;
             remove => m_ComparisionService.NewCurrentStatisticDataReceived -= value;
         }
 
+        /// <summary>
+        /// The other instance sent the statistic of its whole record.
+        /// </summary>
         public event NotifyNewStatisticDataReceived NewOverallStatisticDataReceivedForComparision
         {
             add => m_ComparisionService.NewOverallStatisticDataReceived += value;
             remove => m_ComparisionService.NewOverallStatisticDataReceived -= value;
         }
 
+        /// <summary>
+        /// The other instance sent its reference markers.
+        /// </summary>
         public event NotifyReferenceMarkerItemsReceived NotifyReferenceMarkerItemsReceivedForComparision
         {
             add => m_ComparisionService.NewReferenceMarkerItemsReceived += value;
             remove => m_ComparisionService.NewReferenceMarkerItemsReceived -= value;
         }
 
+        /// <summary>
+        /// The current instance asks the reference instance for description and date of its record.
+        /// </summary>
         public event NotifyReferenceRecordDescriptionAnDateRequest NotifyReferenceRecordDescriptionAndDateRequestForRecordDataComparisionPlugin
         {
             add => m_ComparisionService.ReferenceRecordDescriptionAndDateRequest += value;
             remove => m_ComparisionService.ReferenceRecordDescriptionAndDateRequest -= value;
         }
 
+        /// <summary>
+        /// The current instance asks the reference instance for its number of sensors.
+        /// </summary>
         public event NotifyReferenceSensorCountRequest NotifyReferenceSensorCountRequestForRecordDataComparisionPlugin
         {
             add => m_ComparisionService.ReferenceSensorCountRequest += value;
             remove => m_ComparisionService.ReferenceSensorCountRequest -= value;
         }
 
+        /// <summary>
+        /// The current instance asks the reference instance for its pressure unit texts.
+        /// </summary>
         public event NotifyTextFromReference NotifyPressureUnitsTextFromReferenceRequestForRecordDataComparisionPlugin
         {
             add => m_ComparisionService.PressureUnitsTextFromReferenceRequest += value;
             remove => m_ComparisionService.PressureUnitsTextFromReferenceRequest -= value;
         }
 
+        /// <summary>
+        /// The current instance asks the reference instance for the serial numbers of its sensors.
+        /// </summary>
         public event NotifyTextFromReference NotifySerialNumberTextFromReferenceRequestForRecordDataComparisionPlugin
         {
             add => m_ComparisionService.SerialNumberTextFromReferenceRequest += value;
             remove => m_ComparisionService.SerialNumberTextFromReferenceRequest -= value;
         }
 
+        /// <summary>
+        /// The current instance asks the reference instance for the sensor type texts.
+        /// </summary>
         public event NotifyTextFromReference NotifySensorTypeTextFromReferenceRequestForRecordDataComparisionPlugin
         {
             add => m_ComparisionService.SensorTypeTextFromReferenceRequest += value;
             remove => m_ComparisionService.SensorTypeTextFromReferenceRequest -= value;
         }
 
+        /// <summary>
+        /// The current instance asks the reference instance for the sensor size texts.
+        /// </summary>
         public event NotifyTextFromReference NotifySensorSizeTextFromReferenceRequestForRecordDataComparisionPlugin
         {
             add => m_ComparisionService.SensorSizeTextFromReferenceRequest += value;
             remove => m_ComparisionService.SensorSizeTextFromReferenceRequest -= value;
         }
 
+        /// <summary>
+        /// The current instance asks the reference instance for the minimum of its pressure scale.
+        /// </summary>
         public event NotifyScaleLimitFromReference NotifyScaleMinimumFromReferenceRequestForRecordDataComparisionPlugin
         {
             add => m_ComparisionService.ScaleMinimumFromReferenceRequest += value;
             remove => m_ComparisionService.ScaleMinimumFromReferenceRequest -= value;
         }
 
+        /// <summary>
+        /// The current instance asks the reference instance for the maximum of its pressure scale.
+        /// </summary>
         public event NotifyScaleLimitFromReference NotifyScaleMaximumFromReferenceRequestForRecordDataComparisionPlugin
         {
             add => m_ComparisionService.ScaleMaximumFromReferenceRequest += value;
             remove => m_ComparisionService.ScaleMaximumFromReferenceRequest -= value;
         }
 
+        /// <summary>
+        /// The current instance asks the reference instance whether it shows tared values.
+        /// </summary>
         public event NotifyIsTaraSelectedInReference NotifyIsTaraSelectedInReferenceRequestForRecordDataComparisionPlugin
         {
             add => m_ComparisionService.IsTaraSelectedInReferenceRequest += value;
             remove => m_ComparisionService.IsTaraSelectedInReferenceRequest -= value;
         }
 
+        /// <summary>
+        /// The current instance asks the reference instance for its reference markers.
+        /// </summary>
         public event NotifyReferenceMarkerFromReferenceRequest NotifyReferenceMarkerFromReferenceRequestForRecordDataComparisionPlugin
         {
             add => m_ComparisionService.ReferenceMarkerFromReferenceRequest += value;
             remove => m_ComparisionService.ReferenceMarkerFromReferenceRequest -= value;
         }
 
+        /// <summary>
+        /// The current instance asks the reference instance for statistic frames.
+        /// </summary>
         public event NotifyStatisticFramesFromReferenceRequest NotifyStatisticFramesFromReferenceRequestForRecordDataComparisionPlugin
         {
             add => m_ComparisionService.StatisticFramesFromReferenceRequest += value;
             remove => m_ComparisionService.StatisticFramesFromReferenceRequest -= value;
         }
 
+        /// <summary>
+        /// The current instance asks the reference instance for the statistic of a reference marker.
+        /// </summary>
         public event NotifyStatisticFramesForReferenceMarkerFromReferenceRequest NotifyStatisticFramesForReferenceMarkerFromReferenceRequestForRecordDataComparisionPlugin
         {
             add => m_ComparisionService.StatisticFramesForReferenceMarkerFromReferenceRequest += value;
             remove => m_ComparisionService.StatisticFramesForReferenceMarkerFromReferenceRequest -= value;
         }
 
+        /// <summary>
+        /// The current instance asks the reference instance for visualization images of sensor values.
+        /// </summary>
         public event NotifyVisualizationImagesFromReference NotifyVisualizationImagesFromReferenceRequestForRecordDataComparisionPlugin
         {
             add => m_ComparisionService.VisualizationImagesFromReferenceRequest += value;
             remove => m_ComparisionService.VisualizationImagesFromReferenceRequest -= value;
         }
 
+        /// <summary>
+        /// The current instance asks the reference instance for visualization images with reference markers.
+        /// </summary>
         public event NotifyVisualizationImagesWithReferenceMarkerFromReference NotifyVisualizationImagesWithReferenceMarkerFromReferenceRequestForRecordDataComparisionPlugin
         {
             add => m_ComparisionService.VisualizationImagesWithReferenceMarkerFromReferenceRequest += value;
             remove => m_ComparisionService.VisualizationImagesWithReferenceMarkerFromReferenceRequest -= value;
         }
 
+        /// <summary>
+        /// The current instance asks the reference instance for visualization images with the mass point history.
+        /// </summary>
         public event NotifyVisualizationImagesWithMasspointHistory NotifyVisualizationImagesWithMasspointHistoryFromReferenceRequestForRecordDataComparisionPlugin
         {
             add => m_ComparisionService.VisualizationImagesWithMasspointHistoryFromReferenceRequest += value;
             remove => m_ComparisionService.VisualizationImagesWithMasspointHistoryFromReferenceRequest -= value;
         }
 
+        /// <summary>
+        /// The current instance asks the reference instance for its center of pressure image.
+        /// </summary>
         public event NotifyVisualizationCopImage NotifyVisualizationCopImageFromReferenceRequestForRecordDataComparisionPlugin
         {
             add => m_ComparisionService.VisualizationCopImageFromReferenceRequest += value;
             remove => m_ComparisionService.VisualizationCopImageFromReferenceRequest -= value;
         }
 
+        /// <summary>
+        /// The current instance asks the reference instance for an image of its pressure scale.
+        /// </summary>
         public event NotifyVisualizationScaleImage NotifyVisualizationScaleImageFromReferenceRequestForRecordDataComparisionPlugin
         {
             add => m_ComparisionService.VisualizationScaleImageFromReferenceRequest += value;
             remove => m_ComparisionService.VisualizationScaleImageFromReferenceRequest -= value;
         }
 
+        /// <summary>
+        /// The current instance asks the reference instance for the border images of its sensors.
+        /// </summary>
         public event NotifyVisualizationBorderImage NotifyVisualizationBorderImageFromReferenceRequestForRecordDataComparisionPlugin
         {
             add => m_ComparisionService.VisualizationBorderImageFromReferenceRequest += value;
@@ -508,78 +583,154 @@ namespace VisuPress
             return CallOtherInstanceAsync(async proxy => { await call(proxy); return true; }, false, strCaller);
         }
 
+        /// <summary>
+        /// Switches the visualization command menu button of the other instance as here; false outside a comparison.
+        /// </summary>
         public Task<bool> ProxySend_NotifyPressVisCmdMenuButtonForComparision(string btnName, bool newState)
             => CallOtherInstanceAsync(proxy => proxy.NotifyPressVisCmdMenuButtonForComparision(btnName, newState), false, nameof(ProxySend_NotifyPressVisCmdMenuButtonForComparision));
 
+        /// <summary>
+        /// Sends the new limits of the pressure scale to the other instance.
+        /// </summary>
         public Task ProxySend_NewScaleLimits(float newMinScale, float newMaxScale)
             => CallOtherInstanceAsync(proxy => proxy.NotifyNewScaleLimits(newMinScale, newMaxScale), nameof(ProxySend_NewScaleLimits));
 
-        public Task ProxySend_NotifyNewCurrentStatisticData(int visIdx, float maxPressure, float minPressure, float avgPressure, double ttlFrontPressure, double ttlBackPressure, int pressureArea, double pressureAreaMM2, ulong frameCounter)
+        /// <summary>
+        /// Sends the statistic of the current frame of a visualization to the other instance; a
+        /// caller that does not count frames sends 0 as frame counter.
+        /// </summary>
+        public Task ProxySend_NotifyNewCurrentStatisticData(int visIdx, float maxPressure, float minPressure, float avgPressure, double ttlFrontPressure, double ttlBackPressure, int pressureArea, double pressureAreaMM2, ulong frameCounter = 0)
             => CallOtherInstanceAsync(proxy => proxy.NotifyNewCurrentStatisticData(visIdx, maxPressure, minPressure, avgPressure, ttlFrontPressure, ttlBackPressure, pressureArea, pressureAreaMM2, frameCounter), nameof(ProxySend_NotifyNewCurrentStatisticData));
 
+        /// <summary>
+        /// Sends the statistic of the whole record of a visualization to the other instance.
+        /// </summary>
         public Task ProxySend_NotifyNewOverallStatisticData(int visIdx, float maxPressure, float minPressure, float avgPressure, double ttlFrontPressure, double ttlBackPressure, int pressureArea, double pressureAreaMM2, ulong frameCounter)
             => CallOtherInstanceAsync(proxy => proxy.NotifyNewOverallStatisticData(visIdx, maxPressure, minPressure, avgPressure, ttlFrontPressure, ttlBackPressure, pressureArea, pressureAreaMM2, frameCounter), nameof(ProxySend_NotifyNewOverallStatisticData));
 
+        /// <summary>
+        /// Sends the reference markers (and the active one) to the other instance.
+        /// </summary>
         public Task ProxySend_NotifyReferenceMarkerItems(ReferenceMarkerItem[] arrReferenceMarker, ReferenceMarkerItem activeReferenceMarker = null, bool doWink = false)
             => CallOtherInstanceAsync(proxy => proxy.NotifyReferenceMarkerItems(arrReferenceMarker, activeReferenceMarker, doWink), nameof(ProxySend_NotifyReferenceMarkerItems));
 
+        /// <summary>
+        /// Locks or unlocks the window of the other instance.
+        /// </summary>
         public Task ProxySend_ChangeIsGuiEnabledStatus(bool isEnabled)
             => CallOtherInstanceAsync(proxy => proxy.ChangeIsGuiEnabledStatus(isEnabled), nameof(ProxySend_ChangeIsGuiEnabledStatus));
 
+        /// <summary>
+        /// Tells the other instance that the comparison ends; false outside a comparison.
+        /// </summary>
         public Task<bool> ProxySend_NotifyFinishComparision()
             => CallOtherInstanceAsync(proxy => proxy.NotifyFinishComparision(), false, nameof(ProxySend_NotifyFinishComparision));
 
+        /// <summary>
+        /// Description and date of the reference record, or null.
+        /// </summary>
         public string ProxySend_GetRecordDescriptionAndDateFromReference()
             => CallOtherInstance(proxy => proxy.GetRecordDescriptionAndDateFromReference(), null, nameof(ProxySend_GetRecordDescriptionAndDateFromReference));
 
+        /// <summary>
+        /// Number of sensors of the reference record, or -1.
+        /// </summary>
         public int ProxySend_GetSensorCountFromReference()
             => CallOtherInstance(proxy => proxy.GetSensorCountFromReference(), -1, nameof(ProxySend_GetSensorCountFromReference));
 
+        /// <summary>
+        /// Pressure unit texts of the reference instance, or null.
+        /// </summary>
         public string[] ProxySend_GetPressureUnitsTextFromReference()
             => CallOtherInstance(proxy => proxy.GetPressureUnitsTextFromReference(), null, nameof(ProxySend_GetPressureUnitsTextFromReference));
 
+        /// <summary>
+        /// Serial numbers of the reference sensors, or null.
+        /// </summary>
         public string[] ProxySend_GetSerialNumberTextFromReference()
             => CallOtherInstance(proxy => proxy.GetSerialNumberTextFromReference(), null, nameof(ProxySend_GetSerialNumberTextFromReference));
 
+        /// <summary>
+        /// Sensor type texts of the reference record, or null.
+        /// </summary>
         public string[] ProxySend_GetSensorTypeTextFromReference()
             => CallOtherInstance(proxy => proxy.GetSensorTypeTextFromReference(), null, nameof(ProxySend_GetSensorTypeTextFromReference));
 
+        /// <summary>
+        /// Sensor size texts of the reference record, or null.
+        /// </summary>
         public string[] ProxySend_GetSensorSizeTextFromReference()
             => CallOtherInstance(proxy => proxy.GetSensorSizeTextFromReference(), null, nameof(ProxySend_GetSensorSizeTextFromReference));
 
+        /// <summary>
+        /// Minimum of the reference pressure scale, or null.
+        /// </summary>
         public float? ProxySend_GetScaleMinimumFromReference()
             => CallOtherInstance(proxy => proxy.GetScaleMinimumFromReference(), null, nameof(ProxySend_GetScaleMinimumFromReference));
 
+        /// <summary>
+        /// Maximum of the reference pressure scale, or null.
+        /// </summary>
         public float? ProxySend_GetScaleMaximumFromReference()
             => CallOtherInstance(proxy => proxy.GetScaleMaximumFromReference(), null, nameof(ProxySend_GetScaleMaximumFromReference));
 
+        /// <summary>
+        /// Whether the reference instance shows tared values, or null.
+        /// </summary>
         public bool? ProxySend_GetIsTaraSelectedInReference()
             => CallOtherInstance(proxy => proxy.GetIsTaraSelectedInReference(), null, nameof(ProxySend_GetIsTaraSelectedInReference));
 
+        /// <summary>
+        /// Reference markers of the reference instance, or null.
+        /// </summary>
         public Task<ReferenceMarkerItem[]> ProxySend_GetReferenceMarkerFromReference()
             => CallOtherInstanceAsync(proxy => proxy.GetReferenceMarkerFromReference(), null, nameof(ProxySend_GetReferenceMarkerFromReference));
 
+        /// <summary>
+        /// Statistic frames of the given kind from the reference record, or null.
+        /// </summary>
         public Task<FrameStatistic[]> ProxySend_GetStatisticFramesFromReference(StatisticFrameType statisticFrameType, bool useTaredValues)
             => CallOtherInstanceAsync(proxy => proxy.GetStatisticFramesFromReference(statisticFrameType, useTaredValues), null, nameof(ProxySend_GetStatisticFramesFromReference));
 
+        /// <summary>
+        /// Statistic of a reference marker of the reference record, or null.
+        /// </summary>
         public Task<FrameStatistic> ProxySend_GetStatisticFramesForReferenceMarkerFromReference(ReferenceMarkerItem referenceMarker, bool useTaredValues)
             => CallOtherInstanceAsync(proxy => proxy.GetStatisticFramesForReferenceMarkerFromReference(referenceMarker, useTaredValues), null, nameof(ProxySend_GetStatisticFramesForReferenceMarkerFromReference));
 
+        /// <summary>
+        /// Visualization images of the sensor values rendered by the reference instance, or null.
+        /// </summary>
         public Task<ImgDataContainer[]> ProxySend_GetVisualizationImagesFromReference(float[][] sensorValues, bool withMaxMarker)
             => CallOtherInstanceAsync(proxy => proxy.GetVisualizationImagesFromReference(sensorValues, withMaxMarker), null, nameof(ProxySend_GetVisualizationImagesFromReference));
 
+        /// <summary>
+        /// Visualization images with reference markers rendered by the reference instance, or null.
+        /// </summary>
         public Task<ImgDataContainer[]> ProxySend_GetVisualizationImagesWithReferenceMarkerFromReference(float[][] sensorValues, ReferenceMarkerItem[] referenceMarkers)
             => CallOtherInstanceAsync(proxy => proxy.GetVisualizationImagesWithReferenceMarkerFromReference(sensorValues, referenceMarkers), null, nameof(ProxySend_GetVisualizationImagesWithReferenceMarkerFromReference));
 
+        /// <summary>
+        /// Visualization images with the mass point history rendered by the reference instance, or null.
+        /// </summary>
         public Task<ImgDataContainer[]> ProxySend_GetVisualizationImagesWithMasspointHistoryFromReference(float[][] sensorValues, bool useTaredValues)
             => CallOtherInstanceAsync(proxy => proxy.GetVisualizationImagesWithMasspointHistoryFromReference(sensorValues, useTaredValues), null, nameof(ProxySend_GetVisualizationImagesWithMasspointHistoryFromReference));
 
+        /// <summary>
+        /// Center of pressure image rendered by the reference instance, or null.
+        /// </summary>
         public Task<ImgDataContainer> ProxySend_GetVisualizationCopImageFromReference(float[][] sensorValues, bool useTaredValues)
             => CallOtherInstanceAsync(proxy => proxy.GetVisualizationCopImageFromReference(sensorValues, useTaredValues), null, nameof(ProxySend_GetVisualizationCopImageFromReference));
 
+        /// <summary>
+        /// Image of the reference pressure scale, or null.
+        /// </summary>
         public Task<ImgDataContainer> ProxySend_GetVisualizationScaleImageFromReference(uint width, uint height, uint labelCount = 4)
             => CallOtherInstanceAsync(proxy => proxy.GetVisualizationScaleImageFromReference(width, height, labelCount), null, nameof(ProxySend_GetVisualizationScaleImageFromReference));
 
+        /// <summary>
+        /// Border images of the reference sensors, or null.
+        /// </summary>
         public Task<ImgDataContainer[]> ProxySend_GetVisualizationBorderImageFromReference()
             => CallOtherInstanceAsync(proxy => proxy.GetVisualizationBorderImageFromReference(), null, nameof(ProxySend_GetVisualizationBorderImageFromReference));
         #endregion

@@ -72,16 +72,25 @@ namespace VisuPress
             get { return m_arrConnectionManager; }
         }
 
+        /// <summary>
+        /// Connection manager of the settings page (device setup).
+        /// </summary>
         public MatrixConnectionManager<DeviceSetInfo_Setup> Setup_ConnectionManager
         {
             get { return (MatrixConnectionManager<DeviceSetInfo_Setup>)m_arrConnectionManager[(int)ConnectionManagerType.Setup]; }
         }
 
+        /// <summary>
+        /// Connection manager of the PlantaPress foot plates.
+        /// </summary>
         public MatrixConnectionManager<DeviceSetInfo_PlantaPress> PlantaPress_ConnectionManager
         {
             get { return (MatrixConnectionManager<DeviceSetInfo_PlantaPress>)m_arrConnectionManager[(int)ConnectionManagerType.PlantaPress]; }
         }
 
+        /// <summary>
+        /// Connection manager of the SeatMat seat mat.
+        /// </summary>
         public MatrixConnectionManager<DeviceSetInfo_SeatMat> SeatMat_ConnectionManager
         {
             get { return (MatrixConnectionManager<DeviceSetInfo_SeatMat>)m_arrConnectionManager[(int)ConnectionManagerType.SeatMat]; }
@@ -205,6 +214,9 @@ namespace VisuPress
             get { return (SensorInterpolationVariant)MeasuringComponents.Properties.Settings.Default.CurrentSensorInterpolationVariant; }
         }
 
+        /// <summary>
+        /// Interpolation of the sensor values chosen for the SeatMat visualization.
+        /// </summary>
         public SensorInterpolationVariant SeatMat_CurrentSensorInterpolationVariant
         {
             get { return (SensorInterpolationVariant)MeasuringComponents.Properties.Settings.Default.CurrentSensorInterpolationVariant; }
@@ -218,16 +230,25 @@ namespace VisuPress
             get { return m_dictPlantaPress_MultiFileRecordingSupported.Values.All(supported => supported); }
         }
 
+        /// <summary>
+        /// Timer recording is allowed when every connected client supports it.
+        /// </summary>
         public bool PlantaPress_TimerRecordingAllowed
         {
             get { return m_dictPlantaPress_TimerRecordingSupported.Values.All(supported => supported); }
         }
 
+        /// <summary>
+        /// Multi file recording of the seat mat is allowed when every connected client supports it.
+        /// </summary>
         public bool SeatMat_MultiFileRecordingAllowed
         {
             get { return m_dictSeatMat_MultiFileRecordingSupported.Values.All(supported => supported); }
         }
 
+        /// <summary>
+        /// Timer recording of the seat mat is allowed when every connected client supports it.
+        /// </summary>
         public bool SeatMat_TimerRecordingAllowed
         {
             get { return m_dictSeatMat_TimerRecordingSupported.Values.All(supported => supported); }
@@ -241,6 +262,9 @@ namespace VisuPress
             get { return true; }
         }
 
+        /// <summary>
+        /// A seat mat recording may be saved at once from the live data.
+        /// </summary>
         public bool SeatMat_FastSaveRecordAllowed
         {
             get { return true; }
@@ -254,16 +278,25 @@ namespace VisuPress
             m_dictPlantaPress_MultiFileRecordingSupported[clientIdx] = bSupported;
         }
 
+        /// <summary>
+        /// Notes whether the firmware of the client supports timer recording.
+        /// </summary>
         public void PlantaPress_SetTimerRecordingSupported(int clientIdx, bool bSupported)
         {
             m_dictPlantaPress_TimerRecordingSupported[clientIdx] = bSupported;
         }
 
+        /// <summary>
+        /// Notes whether the firmware of the seat mat client supports multi file recording.
+        /// </summary>
         public void SeatMat_SetMultiFileRecordingSupported(int clientIdx, bool bSupported)
         {
             m_dictSeatMat_MultiFileRecordingSupported[clientIdx] = bSupported;
         }
 
+        /// <summary>
+        /// Notes whether the firmware of the seat mat client supports timer recording.
+        /// </summary>
         public void SeatMat_SetTimerRecordingSupported(int clientIdx, bool bSupported)
         {
             m_dictSeatMat_TimerRecordingSupported[clientIdx] = bSupported;

@@ -1,5 +1,6 @@
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
+using FtdiCommunication.MatrixSensor.IMU;
 using FtdiCommunication.MatrixSensor.Pressure;
 using MasterDataComponents;
 using MeasuringComponents;
@@ -318,7 +319,7 @@ namespace VisuPress
                     // The scan rate is sent before the IMU data request. A failure in either is
                     // logged and the callback below still runs.
                     await SetScanRate();
-                    await SetIMUDataRequest();
+                    await SetIMUDataRequest(new IMUDataRequest());
                 }
                 catch (Exception ex)
                 {

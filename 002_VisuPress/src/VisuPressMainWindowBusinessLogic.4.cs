@@ -15,7 +15,6 @@ using System.Xml.Serialization;
 
 using Talmevio.AppConstructionKit;
 using Talmevio.AppConstructionKit.AppControls;
-using Talmevio.AppConstructionKit.Comparator;
 using Talmevio.AppConstructionKit.Navigation;
 
 using MasterDataComponents;
@@ -32,7 +31,6 @@ using VisuPress.SeatMat;
 using VisuPress.CoreTypes;
 
 using Image = System.Windows.Controls.Image;
-using TabItem = Talmevio.AppConstructionKit.TabItem;
 using System.ServiceModel;
 
 namespace VisuPress
@@ -863,7 +861,7 @@ namespace VisuPress
             // The array is prefilled with one false per connected client, so an early failure
             // reports no client as done. It is replaced by the per-client results of the device
             // call.
-            var arrResults = ArrayHelper.CreateAndInitArray(CurrentConnectionManager.Connection.Clients.ConnectionCount, false);
+            var arrResults = ArrayHelper.CreateAndInitArray((int)CurrentConnectionManager.Connection.Clients.ConnectionCount, false);
 
             try
             {
@@ -892,7 +890,7 @@ namespace VisuPress
             }
 
             // One slot per client, initially false, in the same order as the client connections.
-            var arrResults = ArrayHelper.CreateAndInitArray<bool>(CurrentConnectionManager.Connection.Clients.ConnectionCount, false);
+            var arrResults = ArrayHelper.CreateAndInitArray<bool>((int)CurrentConnectionManager.Connection.Clients.ConnectionCount, false);
             try
             {
                 // The scan frequency in Hz comes from the application settings, not from the

@@ -8,13 +8,9 @@ using System.Timers;
 
 using Helpers;
 using MasterDataComponents;
-using CalibrationModes = MeasuringComponents.MasterDataComponents.VisuPressCard.CalibrationMatrixMode;
-using MeasuringComponents.MasterDataComponents.VisuPressCard;
 
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
-
-using Units = MasterDataComponents.Units;
 
 namespace VisuPress
 {

@@ -33,7 +33,7 @@ namespace VisuPress
         /// returns false for any other connection manager, when the device connection is still
         /// open, on cancellation or on an exception.
         /// </summary>
-        public async Task<bool> ShowConnections(ConnectionScreenType screenType, ConnectionScreen connectionScreen = null, bool bForceCompleteReconnect = false)
+        public async Task<bool> ShowConnections(ConnectionScreenType screenType, VisuPress.PlantaPress.ConnectionScreen connectionScreen = null, bool bForceCompleteReconnect = false)
         {
             try
             {
@@ -191,7 +191,7 @@ namespace VisuPress
                     #region InitPlantaPress-Connection-Process
                     if (UsedPlantaPress_ConnectionScreen != null)
                     {
-                        UsedPlantaPress_ConnectionScreen.NotifyConnectionStageChanged(this, ConnectionStages.NOT_STARTED);
+                        UsedPlantaPress_ConnectionScreen.NotifyConnectionStageChanged(this, ConnectionStages.NOT_STARTED, 0, 0);
                     }
 
                     if (connectionScreen != null)

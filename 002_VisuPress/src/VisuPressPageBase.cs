@@ -16,6 +16,7 @@ using System.Threading;
 using VisuPress.CoreTypes;
 using VisuPress.Extensions;
 using Helpers;
+using Helpers.Extensions;
 using MasterDataComponents;
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
@@ -32,7 +33,7 @@ namespace VisuPress
 	/// </summary>
 	public class VisuPressPageBase : Talmevio.AppConstructionKit.AppPage.AppPageBase, IVisuPressPage, System.ComponentModel.INotifyPropertyChanged
 	{
-		public void NotifyPropertyChanged(string propertyName)
+		public void NotifyPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = "")
 		{
 			base.NotifyPropertyChanged(propertyName);
 		}
@@ -960,7 +961,7 @@ namespace VisuPress
 
 
 									// Recores with valid VisuPress record data should be uploaded
-									var resRecordInfo = await RecordDataMetaInfoReader.LoadRecordFromBinaryFile<RecordDataMetaInfo>(recFile);
+									var resRecordInfo = await MatrixSensor.SensorDataRecordConverter.LoadRecordFromBinaryFile<PlantaPressDataRecord>(recFile);
 									// Main matrix and smart seat records take this branch,
 									// standard matrix records take the next one. Any other sensor
 									// type is skipped without an error.
@@ -1866,8 +1867,8 @@ namespace VisuPress
 				{
 					// Subscribers receive both the previous and the new state, taken from the Was
 					// and Is fields.
-					USBMasterConnectionState usbConnectionState = m_bUSBMasterWasConnected ? USBMasterConnectionState.CONNECTED : USBMasterConnectionState.DISCONNECTED;
-					USBMasterConnectionState usbConnectionToState = m_bUSBMasterIsConnected ? USBMasterConnectionState.CONNECTED : USBMasterConnectionState.DISCONNECTED;
+					USBMasterConnectionState usbConnectionState = m_bUSBMasterWasConnected ? USBMasterConnectionState.Connected : USBMasterConnectionState.Disconnected;
+					USBMasterConnectionState usbConnectionToState = m_bUSBMasterIsConnected ? USBMasterConnectionState.Connected : USBMasterConnectionState.Disconnected;
 
 					if (IsUSBMasterConnectionStateChangedSubscribed)
 						await USBMasterConnectionStateChanged?.Invoke(CurrentConnectionManager.Connection.Master.CurrentUSBMasterInfo, usbConnectionState, usbConnectionToState);
@@ -2125,11 +2126,6 @@ namespace VisuPress
 			return activateDeviceSetConfigFeature;
 		}
 		#endregion USBMasterManagement
-		public Dictionary<string, App_VisuPressPlugins> VisuPressPlugins
-		{
-			get { return ((VisuPressApp)Application.Current).VisuPressPlugins; }
-		}
-
 		public Dictionary<string, VisuPressScreenPlugin> ScreenPlugins
 		{
 			get { return ((VisuPressApp)Application.Current).ScreenPlugins; }

@@ -3,7 +3,6 @@ using Newtonsoft.Json.Linq;
 using System.Windows;
 using VisuPress.CoreTypes;
 using static Helpers.DeviceType;
-using static Helpers.SensorType.Pressure;
 
 namespace VisuPress // !!! Dont change the namespace. Its the core also !!!
 {

@@ -48,7 +48,7 @@ namespace VPP_PdfReport
             string AnalyseMarkerFramesPageId = "AM-Page";
             int markerCount = 0;
             int streamCount = this.SensorCount;
-            string analyseremarksHeadline = this.GetPluginStringResource("PDFReportHeadlineText_AnalyseMarker");
+            string analyseremarksHeadline = GetPluginStringResource("PDFReportHeadlineText_AnalyseMarker");
 
             // An empty remark text, or a single remark with empty text, counts as "no remarks". No
             // marker pages are built in that case, but the script still receives a page count of
@@ -89,7 +89,7 @@ namespace VPP_PdfReport
                         // local. A marker set 90 s after the start shows an offset of 1:30.
                         TimeSpan creationDateOffset = ((NoteItemCore)marker).CreationDateTime.ToLocalTime() - this.CurrentRecordData.TimeStamp.ToLocalTime();
                         dictPageInfos.Add("marker_creationdate", creationDateOffset.AsExactTimestampString());
-                        string lastChangedDateString = this.GetPluginStringResource("PDFReportLastChanged") + ": " + ((NoteItemCore)marker).LastChangedDateTimeString;
+                        string lastChangedDateString = GetPluginStringResource("PDFReportLastChanged") + ": " + ((NoteItemCore)marker).LastChangedDateTimeString;
                         dictPageInfos.Add("marker_lastchangeddate", lastChangedDateString);
                         this.SetAnalysePageDefaultLabels(ref dictPageInfos);
 
@@ -365,8 +365,8 @@ namespace VPP_PdfReport
         /// </summary>
         private void SetAnalysePageDefaultLabels(ref Dictionary<string, string> dictPageInfos, bool forComparisionLeftPage = false, bool forComparisionRightPage = false)
         {
-            string scaleInText = this.GetPluginStringResource("PDFReportScaleInText") + " ";
-            string scaleUnit = this.GetPluginStringResource("PDFReportScaleUnitDefaultText");
+            string scaleInText = GetPluginStringResource("PDFReportScaleInText") + " ";
+            string scaleUnit = GetPluginStringResource("PDFReportScaleUnitDefaultText");
             bool forComparision = forComparisionLeftPage || forComparisionRightPage;
             //Set Unit for left and right Pressure
             
@@ -452,19 +452,19 @@ namespace VPP_PdfReport
             {
                 dictPageInfos.Add("table_col_left", this.TableHeaderLeftForComparision);
                 dictPageInfos.Add("table_col_right", this.TableHeaderRightForComparision);
-                dictPageInfos.Add("table_col_diff", this.GetPluginStringResource("PDFReportTableHeaderDiff"));
+                dictPageInfos.Add("table_col_diff", GetPluginStringResource("PDFReportTableHeaderDiff"));
             }
             else if (forComparisionLeftPage)
             {
                 dictPageInfos.Add("table_col_left", this.TableHeaderLeftForComparision);
                 dictPageInfos.Add("table_col_right", this.TableHeaderLeft);
-                dictPageInfos.Add("table_col_diff", this.GetPluginStringResource("PDFReportTableHeaderDiff"));
+                dictPageInfos.Add("table_col_diff", GetPluginStringResource("PDFReportTableHeaderDiff"));
             }
             else if (forComparisionRightPage)
             {
                 dictPageInfos.Add("table_col_left", this.TableHeaderRightForComparision);
                 dictPageInfos.Add("table_col_right", this.TableHeaderRight);
-                dictPageInfos.Add("table_col_diff", this.GetPluginStringResource("PDFReportTableHeaderDiff"));
+                dictPageInfos.Add("table_col_diff", GetPluginStringResource("PDFReportTableHeaderDiff"));
             }
             else
             {
@@ -479,13 +479,13 @@ namespace VPP_PdfReport
             dictPageInfos.Add("table_color_right_R", colorRight.R.ToString());
             dictPageInfos.Add("table_color_right_G", colorRight.G.ToString());
             dictPageInfos.Add("table_color_right_B", colorRight.B.ToString());
-            dictPageInfos.Add("labelRML", this.GetPluginStringResource("PDFReportTableLabelRefMarkerLabel"));
-            dictPageInfos.Add("labelRMV", this.GetPluginStringResource("PDFReportTableLabelRefMarkerValue"));
-            dictPageInfos.Add("label_min", this.GetPluginStringResource("PDFReportTableLabelMinPressure"));
-            dictPageInfos.Add("label_max", this.GetPluginStringResource("PDFReportTableLabelMaxPressure"));
-            dictPageInfos.Add("label_avg", this.GetPluginStringResource("PDFReportTableLabelAvgPressure"));
-            dictPageInfos.Add("label_avgarea", this.GetPluginStringResource("PDFReportTableLabelPressureAreaPrc"));
-            dictPageInfos.Add("label_avgareacm2", this.GetPluginStringResource("PDFReportTableLabelPressureArea"));
+            dictPageInfos.Add("labelRML", GetPluginStringResource("PDFReportTableLabelRefMarkerLabel"));
+            dictPageInfos.Add("labelRMV", GetPluginStringResource("PDFReportTableLabelRefMarkerValue"));
+            dictPageInfos.Add("label_min", GetPluginStringResource("PDFReportTableLabelMinPressure"));
+            dictPageInfos.Add("label_max", GetPluginStringResource("PDFReportTableLabelMaxPressure"));
+            dictPageInfos.Add("label_avg", GetPluginStringResource("PDFReportTableLabelAvgPressure"));
+            dictPageInfos.Add("label_avgarea", GetPluginStringResource("PDFReportTableLabelPressureAreaPrc"));
+            dictPageInfos.Add("label_avgareacm2", GetPluginStringResource("PDFReportTableLabelPressureArea"));
         }
 
         /// <summary>
@@ -684,8 +684,8 @@ namespace VPP_PdfReport
             string docFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
             SavePdfReportDialog.InitialDirectory = docFolder;
 
-            SavePdfReportDialog.Title = this.GetPluginStringResource("SavePdfReportDialogTitle");
-            SavePdfReportDialog.Filter = this.GetPluginStringResource("SavePdfReportDialogFilter");
+            SavePdfReportDialog.Title = GetPluginStringResource("SavePdfReportDialogTitle");
+            SavePdfReportDialog.Filter = GetPluginStringResource("SavePdfReportDialogFilter");
             // The short date follows the current culture and may contain characters such as '/',
             // which the filename filter below removes.
             string reportTimeStampString = DateTime.Now.ToString("d", System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat);
@@ -704,7 +704,7 @@ namespace VPP_PdfReport
             {
                 // The wait screen is hidden in the finally block, whatever path is taken,
                 // including exceptions.
-                await this.PluginShowWaitScreen(this, this.GetPluginStringResource("WaitScreenMsg_CreatingReport"), 0);
+                await this.PluginShowWaitScreen(this, GetPluginStringResource("WaitScreenMsg_CreatingReport"), 0);
 
                 bool bRes = false;
 
@@ -724,8 +724,8 @@ namespace VPP_PdfReport
                             if (Helpers.FileAndFolderHelper.IsFileLocked(reportFilenameToSave))
                             {
                                 //file is used by the screen
-                                new MessageDialog(string.Format(this.GetPluginStringResource("SavePDFReportWarningFileInUseDialogText"), Path.GetFileName(reportFilenameToSave)),
-                                    this.GetPluginStringResource("SavePDFReportWarningFileInUseDialogTitle"),
+                                new MessageDialog(string.Format(GetPluginStringResource("SavePDFReportWarningFileInUseDialogText"), Path.GetFileName(reportFilenameToSave)),
+                                    GetPluginStringResource("SavePDFReportWarningFileInUseDialogTitle"),
                                     MessageBoxButton.OK,
                                     MessageBoxImage.Warning).Show(false);
                                 continue;

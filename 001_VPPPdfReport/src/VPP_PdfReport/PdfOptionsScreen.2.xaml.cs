@@ -1,5 +1,6 @@
 using FtdiCommunication.MatrixSensor;
 using FtdiCommunication.MatrixSensor.Pressure;
+using Pressure = FtdiCommunication.MatrixSensor.Pressure;
 using Helpers;
 using Helpers.Extensions;
 using MeasuringComponents;

@@ -341,6 +341,7 @@ namespace VPP_PdfReport
             // selected language.
             SetCurrentUICulture();
             InitializeComponent();
+            ConnectLayoutEvents();
             // The control is its own binding source; the checkboxes bind to properties of this
             // class.
             this.DataContext = this;

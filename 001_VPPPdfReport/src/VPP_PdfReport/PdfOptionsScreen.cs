@@ -716,7 +716,7 @@ namespace VPP_PdfReport
                                             noneTaraValues = ArrayHelper.FilterNegativeValues<float>(noneTaraValues);
                                             float[] taraSet = ArrayHelper.FilterNegativeValues<float>(CurrentRecordData.SensorThresholdParameters[sensorIdx].TaraThresholds);
                                             FtdiCommunication.MatrixSensor.Pressure.SensorThresholdParameters taraMatrix = new FtdiCommunication.MatrixSensor.Pressure.SensorThresholdParameters((uint)taraSet.Length);
-                                            _ = taraMatrix.SetTaraThresholds(taraSet);
+                                            taraMatrix.SetTaraThresholds(taraSet);
                                             uint sensorSurfaceAreaInMM2 = CurrentRecordData.DeviceSetInfo.GetSensorDataByIndex(sensorIdx).SensorSurfaceAreaInMM2;
                                             // The image is drawn from the tara-adjusted values.
                                             // The statistic is built from the unadjusted values

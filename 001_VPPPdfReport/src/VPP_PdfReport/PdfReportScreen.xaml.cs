@@ -19,12 +19,6 @@ namespace VPP_PdfReport
     public partial class PdfOptionsScreen : UserControl, INotifyPropertyChanged, IVisuPressPlugin, IGeneralStatisticData2Plugin, IGeneralStatisticDataPlugin, IDataVisualizationPlugin, IVisuPressPluginMenuIntegration, IScreenPlugin, IRecordDataOperationPlugin, IMasterDataOperationPlugin, IRecordDataComparisionPlugin
     {
         /// <summary>
-        /// Fully qualified because System.Drawing is also imported and has its own Rectangle, which
-        /// would make the short name ambiguous.
-        /// </summary>
-        internal System.Windows.Shapes.Rectangle PdfHeaderImageRectangle;
-
-        /// <summary>
         /// Must run after the named elements exist, since every line dereferences one of them;
         /// running it twice would attach each handler twice.
         /// </summary>

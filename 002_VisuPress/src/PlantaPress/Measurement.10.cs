@@ -51,9 +51,8 @@ namespace VisuPress.PlantaPress
 
         /// <summary>
         /// Handles a lost link to the master unit or to a sensor. nSensorConnectionIndex is used
-        /// only in the default branch; the master cases reset all clients. Each case first runs the
-        /// plugin hooks from Do(), then switches to the UI thread for flags, resets and the
-        /// reconnect dialog.
+        /// only in the default branch; the master cases reset all clients. Each case switches to the
+        /// UI thread for flags, resets and the reconnect dialog.
         /// </summary>
         async void Measurement_OnCommunicationInterrupted(
             int nSensorConnectionIndex,
@@ -67,10 +66,6 @@ namespace VisuPress.PlantaPress
                 switch (eInterruptionType)
                 {
                     case CommunicationInterruptionType.Master:
-
-                        // Plugins are notified before any UI change. This runs on the caller's
-                        // context, not through the Dispatcher.
-                        await this.Do().OnMasterCommunicationInterrupted();
 
                         // Awaiting InvokeAsync with an async lambda only waits until the lambda
                         // reaches its first await. The rest of the lambda, including the dialog,
@@ -139,8 +134,6 @@ namespace VisuPress.PlantaPress
 
                     case CommunicationInterruptionType.MasterBadSignal:
 
-                        await this.Do().OnMasterBadSignalCommunicationInterrupted();
-
                         await this.Dispatcher.InvokeAsync(async () =>
                         {
                             this.ViewModeFlag_LiveDisturbed_Visibility = Visibility.Visible;
@@ -196,8 +189,6 @@ namespace VisuPress.PlantaPress
                         break;
 
                     case CommunicationInterruptionType.MasterAllSensor:
-
-                        await this.Do().OnMasterAllSensorCommunicationInterrupted();
 
                         await this.Dispatcher.InvokeAsync(async () =>
                         {

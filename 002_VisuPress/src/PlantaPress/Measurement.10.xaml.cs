@@ -4,7 +4,6 @@ using Microsoft.Web.WebView2.Core;
 using System;
 using System.IO.Compression;
 using System.Linq;
-using System.ServiceProcess;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -423,7 +422,7 @@ namespace VisuPress.PlantaPress
         {
             get
             {
-                return this.ThisPage.TimerRecordingAllowed;
+                return ThisPage.TimerRecordingAllowed;
             }
         }
 

@@ -1,4 +1,3 @@
-using DotNetProjects.Input.Toolkit;
 using Helpers;
 using Helpers.Extensions;
 using System;
@@ -778,7 +777,7 @@ namespace VisuPress.PlantaPress
 				{
 					if (CurrentDeviceSetInfo.IsSensorDataDefined(i))
 					{
-						int totalCellCount = CurrentDataRecord.DeviceSetInfo.GetSensorDataByIndex(i).MatrixSize;
+						int totalCellCount = (int)CurrentDataRecord.DeviceSetInfo.GetSensorDataByIndex(i).MatrixSize;
 						uint totalVisualizationSurface = VizViewSingleton.GetVisualizer(i).VisualizationSurfaceAreaInMM2;
 						HorizontalPosition hPosition = CurrentDeviceSetInfo.GetHorizontalPosition(i);
 

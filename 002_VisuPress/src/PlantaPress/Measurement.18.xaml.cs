@@ -15,7 +15,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Talmevio.AppConstructionKit;
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.AppConstructionKit.Dialogs;
 using VisuPress.Configuration;
 using VisuPress.Logging;
 using VisuPressPlugins;
@@ -27,7 +26,7 @@ namespace VisuPress.PlantaPress
     /// <summary>
     /// Interaction logic for Measurement.xaml
     /// </summary>
-    public partial class Measurement : PlantaPressPageBase, VisuPressPlugins.IVisuPressPage, Talmevio.AppConstructionKit.AppPage.ITranslation, Talmevio.AppConstructionKit.AppPage.ILoadFiles, VisuPressPlugins.ISupportDataVisualization2Plugin, VisuPressPlugins.ISupportDataVisualizationPlugin, VisuPressPlugins.ISupportGeneralStatisticData2Plugin, VisuPressPlugins.ISupportGeneralStatisticDataPlugin, VisuPressPlugins.ISupportPageMenuIntegrationPlugin, VisuPressPlugins.ISupportMasterDataOperationPlugin, VisuPressPlugins.ISupportRecordDataOperationPlugin, VisuPressPlugins.ISupportRecordDataComparisionPlugin
+    public partial class Measurement : PlantaPressPageBase, IVisuPressPage, Talmevio.AppConstructionKit.AppPage.ITranslation, Talmevio.AppConstructionKit.AppPage.ILoadFiles, VisuPressPlugins.ISupportDataVisualization2Plugin, VisuPressPlugins.ISupportDataVisualizationPlugin, VisuPressPlugins.ISupportGeneralStatisticData2Plugin, VisuPressPlugins.ISupportGeneralStatisticDataPlugin, VisuPressPlugins.ISupportPageMenuIntegrationPlugin, VisuPressPlugins.ISupportMasterDataOperationPlugin, VisuPressPlugins.ISupportRecordDataOperationPlugin, VisuPressPlugins.ISupportRecordDataComparisionPlugin
     {
         #region VisuAPI v2020.09
 

@@ -16,7 +16,7 @@ using Path = System.IO.Path;
 using System.Collections.ObjectModel;
 using MeasuringComponents;
 using FtdiCommunication.MatrixSensor.Pressure;
-using UC_Constants = FtdiCommunication.MatrixSensor.Pressure.MatrixDeviceSetInfo.MatrixDeviceSetInfoDescriptionHelper;
+using static FtdiCommunication.MatrixSensor.Pressure.MatrixDeviceSetInfo;
 using Helpers;
 using System.Windows.Media.Animation;
 

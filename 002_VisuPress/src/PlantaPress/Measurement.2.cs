@@ -1,3 +1,4 @@
+using FtdiCommunication.MatrixSensor.Pressure;
 using Helpers;
 using Microsoft.Win32;
 using Microsoft.Xaml.Behaviors;
@@ -43,7 +44,7 @@ namespace VisuPress.PlantaPress
                 // Record and scan-rate controls follow the disturbed flag only in live mode, and
                 // only when no mode switch is in progress. During a switch or in other modes the
                 // buttons are left as they are.
-                if (CurrentVisualizationMode == ViewModeType.Live)
+                if (CurrentVisualizationMode == VisualizationMode.Live)
                 {
                     if(StartingLiveMode == false && StartingPlayMode == false && StartingNoneMode == false)
                     {
@@ -423,7 +424,7 @@ namespace VisuPress.PlantaPress
 
                 int devicePositionId = CurrentDeviceSetInfo.GetSensorDataByIndex(sensorIdx).SensorPositionId;
 
-                if (devicePositionId == (int)DevicePositionId.Left || devicePositionId == (int)DevicePositionId.Right)
+                if (devicePositionId == (int)HorizontalPosition.Left || devicePositionId == (int)HorizontalPosition.Right)
                 {
                     // The position id is used as the array index, so Left and Right must fall
                     // below SensorConnectionCount or this write throws.
@@ -488,11 +489,11 @@ namespace VisuPress.PlantaPress
         {
             get
             {
-                return PressureUnitTextDevice[(int)DevicePositionId.Left];
+                return PressureUnitTextDevice[(int)HorizontalPosition.Left];
             }
             set
             {
-                PressureUnitTextDevice[(int)DevicePositionId.Left] = value;
+                PressureUnitTextDevice[(int)HorizontalPosition.Left] = value;
                 this.NotifyPropertyChanged("PressureUnitTextLeft");
             }
         }
@@ -501,11 +502,11 @@ namespace VisuPress.PlantaPress
         {
             get
             {
-                return PressureUnitTextDevice[(int)DevicePositionId.Right];
+                return PressureUnitTextDevice[(int)HorizontalPosition.Right];
             }
             set
             {
-                PressureUnitTextDevice[(int)DevicePositionId.Right] = value;
+                PressureUnitTextDevice[(int)HorizontalPosition.Right] = value;
                 this.NotifyPropertyChanged("PressureUnitTextRight");
             }
         }
@@ -1054,11 +1055,11 @@ namespace VisuPress.PlantaPress
                     // the alarm threshold gets WarnColor, at or below the alarm threshold gets
                     // AlarmColor, anything higher keeps NormalColorToolTip. Only connected
                     // compatible clients are recoloured; others keep their last colour.
-                    if (tempSOCI <= VisuPress.PlantaPressResources.AllResX.Settings.Default.SOCIThresholdStreamingWarn && tempSOCI > VisuPress.PlantaPressResources.AllResX.Settings.Default.SOCIThresholdStreamingAlarm)
+                    if (tempSOCI <= TorbeVan.Settings.Default.SOCIThresholdStreamingWarn && tempSOCI > TorbeVan.Settings.Default.SOCIThresholdStreamingAlarm)
                     {
                         SOCI_ToolTipIconColorClients[clientIdx] = WarnColor;
                     }
-                    else if (tempSOCI <= VisuPress.PlantaPressResources.AllResX.Settings.Default.SOCIThresholdStreamingAlarm)
+                    else if (tempSOCI <= TorbeVan.Settings.Default.SOCIThresholdStreamingAlarm)
                     {
                         SOCI_ToolTipIconColorClients[clientIdx] = AlarmColor;
                     }
@@ -1076,11 +1077,11 @@ namespace VisuPress.PlantaPress
             Application.Current?.Dispatcher?.Invoke(new Action(
             () =>
             {
-                if (smallerValue <= VisuPress.PlantaPressResources.AllResX.Settings.Default.SOCIThresholdStreamingWarn && smallerValue > VisuPress.PlantaPressResources.AllResX.Settings.Default.SOCIThresholdStreamingAlarm)
+                if (smallerValue <= TorbeVan.Settings.Default.SOCIThresholdStreamingWarn && smallerValue > TorbeVan.Settings.Default.SOCIThresholdStreamingAlarm)
                 {
                     SOCI_Color = WarnColor;
                 }
-                else if (smallerValue <= VisuPress.PlantaPressResources.AllResX.Settings.Default.SOCIThresholdStreamingAlarm)
+                else if (smallerValue <= TorbeVan.Settings.Default.SOCIThresholdStreamingAlarm)
                 {
                     SOCI_Color = AlarmColor;
                 }

@@ -14,6 +14,7 @@ using Talmevio.AppConstructionKit.AppControls;
 using VisuPress;
 using VisuPressPlugins;
 using FtdiCommunication;
+using MatrixSensor = FtdiCommunication.MatrixSensor;
 using Helpers;
 using MeasuringComponents;
 using System.Runtime.CompilerServices;
@@ -172,7 +173,7 @@ namespace VisuPress.PlantaPress
             {
                 HideWaitScreen();
                 // Device communication reinits needed?
-                await Helpers.CurrentAppDispatcher.InvokeAsync(()=> VisuPressApp_OnStartConnectionManager());
+                await StartConnectionView(true);
                 // The database list is reloaded after every attempt, so newly downloaded records
                 // appear.
                 await LoadDBRecordList();
@@ -209,7 +210,7 @@ namespace VisuPress.PlantaPress
             {
                 HideWaitScreen();
                 // Device communication reinits needed?
-                await Helpers.CurrentAppDispatcher.InvokeAsync(()=> VisuPressApp_OnStartConnectionManager());
+                await StartConnectionView(true);
                 PlantaPress_IsAsyncStartViewBtnClickFinished = true;
             }
         }

@@ -6,11 +6,9 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using VPCore = VisuPress.CoreTypes;
 using VPMDComp = MasterDataComponents;
-using VPRDCore = VisuPress.CoreTypes.RecordData;
 using VisuPress.Logging;
 using VisuPress.CoreTypes;
 using VisuPressPlugins;
-using Talmevio.AppConstructionKit.AppControls.AcknowledgementServices;
 using Talmevio.AppConstructionKit.AppControls;
 using Microsoft.Win32;
 using MasterDataComponents;
@@ -18,15 +16,10 @@ using Talmevio.AppConstructionKit.AppPage;
 using System.Drawing;
 using Image = System.Windows.Controls.Image;
 using System.Threading.Tasks;
-using TaskHelper = Talmevio.AppConstructionKit.HelperClasses.TaskEx;
 using FtdiCommunication;
-using Talmevio.AppConstructionKit.HelperClasses;
-using System.Printing;
 using MeasuringComponents.Pressure;
-using MeasuringComponents.BloodPressure.BpSensor;
 using MeasuringComponents.Pressure.MatrixSensor;
 using System.IO;
-using Pressurelimits = MasterDataComponents.PressureLimits;
 
 
 namespace VisuPress.PlantaPress
@@ -280,155 +273,7 @@ namespace VisuPress.PlantaPress
 
         private async Task<bool> SaveMeasurementDataAsFileWithDialog(List<VPCore.RecordInfoCore> lstDataRecordInfoToExport, WaitScreenCtrl waitScreenCtrl)
         {
-
-            if (lstDataRecordInfoToExport == null || lstDataRecordInfoToExport.Count == 0)
-            {
-                return false;
-            }
-            // Each record opens its own save dialog; cancelling any of them, or a record whose
-            // parent info or patient cannot be found, ends the whole export with false and skips
-            // the records after it.
-            for (int i = 0; i < lstDataRecordInfoToExport.Count; i++)
-            {
-                var recordToExport = lstDataRecordInfoToExport[i] as PlantaPressDataRecord;
-
-                // Matches on the record's parent id, which links the exported record to its record
-                // info and through that to its patient.
-                VPCore.RecordInfoCore curRecordInfo = FileFolderComponent.RecordInfo.GetAll().ToList().Find(elem => elem.Id == recordToExport.ParentRecordId);
-                if (curRecordInfo == null || curRecordInfo.ParentPatientId == null)
-                {
-                    return false;
-                }
-
-                VPMDComp.HumanPatientData curPatient = PlantaPressMasterData.Patients.GetById(curRecordInfo.ParentPatientId);
-                        
-                        
-                if (curPatient == null)
-                {
-                    return false;
-                }
-
-                string initialFileName = VisuPressExportMethods.GetExportFilename(curPatient, curRecordInfo, VisuPressExportType.ExportTypeFile);
-                string initialDirectory = VisuPressExportMethods.GetExportFolderOrDefault();
-                string filePath = Path.Combine(initialDirectory, initialFileName);
-
-                string exportFilterValue = VisuPressExportMethods.GetExportFilterTextOrDefault();
-
-                var saveFileDialog = new SaveFileDialog()
-                {
-                    Title = TorbeVan.FileExportDialog.SelectFileTitle,
-                    Filter = exportFilterValue,
-                    InitialDirectory = initialDirectory,
-                    FileName = initialFileName
-                };
-
-                bool? resultOnFileSelection = saveFileDialog.ShowDialog();
-
-                if (resultOnFileSelection != true)
-                {
-                    return false;
-                }
-
-                string selectedFileName = saveFileDialog.FileName;
-                // The chosen name is combined with the initial directory; when the dialog returns
-                // a full path, Path.Combine keeps that path unchanged.
-                string selectedFilePath = Path.Combine(saveFileDialog.InitialDirectory, selectedFileName);
-                string selectedFileExtension = Path.GetExtension(selectedFileName);
-                string selectedDirectoryPath = Path.GetDirectoryName(selectedFilePath);
-
-                // Without an extension in the chosen name, the dialog's default extension decides
-                // between PDF and file export.
-                if (string.IsNullOrWhiteSpace(selectedFileExtension) == true &&
-                string.IsNullOrWhiteSpace(saveFileDialog.DefaultExt) == false)
-                {
-                    selectedFileExtension = saveFileDialog.DefaultExt;
-                    selectedFileName = selectedFilePath;
-                }
-
-                bool isSuccessful = true;
-
-                VisuPressExportType exportType = VisuPressExportType.ExportTypeFile;
-
-                // The PDF type is chosen only when the extension equals the PDF export extension,
-                // ignoring case; any other extension exports as a file.
-                if (string.Equals(selectedFileExtension, VisuPressExportMethods.ExportExtensionPdf, StringComparison.InvariantCultureIgnoreCase))
-                {
-                    exportType = VisuPressExportType.ExportTypePDF;
-                }
-                // Extra export data is looked up for the exact export type first, then for the
-                // same record under any type, and a fresh empty entry is used when neither exists.
-                ST3100ExportFileInfo exportFileInfo = PatientDataExportImportCM.ListDataExportExtraData.Find(item =>
-                    item.PatientId == curPatient.DataId &&
-                    item.ParentRecordId == curRecordInfo.Id &&
-                    item.RecordId == recordToExport.DataId &&
-                    item.ExportType == exportType);
-
-                if (exportFileInfo == null)
-                {
-                    exportFileInfo = PatientDataExportImportCM.ListDataExportExtraData.Find(item =>
-                        item.PatientId == curPatient.DataId &&
-                        item.ParentRecordId == curRecordInfo.Id &&
-                        item.RecordId == recordToExport.DataId);
-                }
-
-                if (exportFileInfo == null)
-                {
-                    exportFileInfo = new ST3100ExportFileInfo();
-                }
-
-                //Before saving I want to check if Anonymisation is selected and if yes it will export an anonymised file without printscreen in serparate functions 
-                if (recordToExport.DataTypeFormat == DataTypeFormat.MatrixV2) 
-                {
-                    MatrixSensorDataRecordBase matrixRecordToExport = await new FileDataMatrixCM().LoadMatrixDataRecordFileInfoAndPictures(curRecordInfo.RecordId);
-
-                    // An anonymised export returns right after this record, so later records in
-                    // the list are never exported.
-                    if (VisuPressExportMethods.IsAnonymisationSelected() == true)
-                    {
-                        bool retBool = ExportMesuredDataWithoutPrintscreenAsAnonymisation(waitScreenCtrl, curPatient, curRecordInfo, matrixRecordToExport, exportFileInfo, selectedFilePath);
-                        return retBool;
-                    }
-                    else
-                    {
-                        isSuccessful = await ExportMeasuredDataWithPrintScreenAsFileMatrix(
-                            waitScreenCtrl, curPatient, curRecordInfo, matrixRecordToExport, exportFileInfo, selectedFilePath, (MatrixSensorDataRecordBase)matrixRecordToExport);
-                    }
-                }
-                else if (recordToExport.DataTypeFormat == DataTypeFormat.BloodPressureV3)
-                {
-                    MessageDialogEx messageBox = new MessageDialogEx(TorbeVan.FileExportDialog.BpNotYetImplementedText, null, title: TorbeVan.FileExportDialog.SaveBpAsFileDialogTitle);
-                    await messageBox.ShowAsync(false, MainWindow);
-                    return false;
-                }
-                else if (recordToExport.DataTypeFormat == DataTypeFormat.PlantaPressFourEmfledSensorBased)
-                {
-                    MessageDialogEx messageBox = new MessageDialogEx(TorbeVan.FileExportDialog.EmbeddedNotYetImplementedText, null, title: TorbeVan.FileExportDialog.SaveEmbeddedAsFileDialogTitle);
-                    await messageBox.ShowAsync(false, MainWindow);
-                    return false;
-                }
-
-
-                // The folder and filter are stored only after a successful export, so a failure
-                // keeps the previous settings for the next dialog.
-                if (isSuccessful == true)
-                {
-                    VisuPressExportMethods.SetExportFolderToSettings(selectedDirectoryPath);
-                    VisuPressExportMethods.SetExportFiltersToSettings(exportFilterValue);
-                }
-                else
-                {
-                    var messageBox = new MessageDialogEx(
-                        VisuPressPlantaPress.Properties.PlantaPressResources.FileExportDialog.ErrorSaveFileText,
-                        VisuPressPlantaPress.Properties.PlantaPressResources.FileExportDialog.ErrorSaveFileTitle
-                        );
-                    await messageBox.ShowAsync();
-                }
-            }
-
-
-            // Returns true once the loop completes, even if an export failed and its error dialog
-            // was shown.
-            return true;
+            return await ExportRecRecordData(lstDataRecordInfoToExport, waitScreenCtrl);
         }
     }
 }

@@ -24,6 +24,7 @@ using System.Runtime.ExceptionServices;
 using System.Windows.Shapes;
 using System.Runtime.InteropServices;
 using Helpers;
+using Helpers.Extensions;
 using Talmevio.AppConstructionKit;
 using Talmevio.AppConstructionKit.AppPage;
 

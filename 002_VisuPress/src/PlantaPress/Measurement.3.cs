@@ -401,7 +401,7 @@ namespace VisuPress.PlantaPress
                 // they are reset only when restoring the previous session fails. In Null mode
                 // nothing is done.
                 if (CurrentVisualizationMode == VisualizationMode.Live ||
-                    (CurrentVisualizationMode != VisualizationMode.Null &&
+                    (CurrentVisualizationMode != VisualizationMode.None &&
                     !await TryRestoreConnectionSession(false)))
                 {
                     try
@@ -466,22 +466,8 @@ namespace VisuPress.PlantaPress
                     return;
                 }
 
-                switch (eConnectionStage)
-                {
-                    case ConnectionStages.CompleteConnectionInterrupted:
-                        {
-                            await PlantaPress_DeviceConnectionsInterrupted();
-                        }
-                        break;
-                    case ConnectionStages.CompleteConnectionEstablished:
-                        {
-                            await PlantaPress_DeviceConnectionsFinished(VisuPressMainWindow.ArrayConnectionManager[VisuPressMainWindow.PlantaPress_ConnectionManagerIdx].Connection.CurrentConnectedDeviceSet);
-                        }
-                        break;
-                    case ConnectionStages.ConnectionStagesCount: //hier gibt es derzeit keine Reaktion
-                    default:
-                        break;
-                }
+                // The stage handling itself runs in the handler without sender.
+                StartViewConnectionScreen_OnConnectionStageChanged(eConnectionStage, nConnectedClients, nConnectedSensors);
             }
             catch (Exception ex)
             {
@@ -579,129 +565,13 @@ namespace VisuPress.PlantaPress
             try
             {
                 StartViewPage_Visibility = Visibility.Visible;
-                List<DeviceFileInfo> currentSelectedDevRecordItems = SelectedDevRecordItems;
-                await Dispatcher.InvokeAsync(async () =>
+                await ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_HandleDownload);
+                VisuPressMainWindow.PlantaPress_StopDeviceConnectionOperations();
+                if (await PrepareForRecordDownloadAsync())
                 {
-                    using (new WaitCursor())
-                    {
-                        // Only the first file without a destination path triggers a download. If
-                        // every selected file already has a path, the download is skipped and
-                        // saving starts at once.
-                        for (int i = 0; i < currentSelectedDevRecordItems.Count; i++)
-                        {
-                            DeviceFileInfo fileInfo = currentSelectedDevRecordItems[i];
-                            if (string.IsNullOrEmpty(fileInfo.DestinationFilePath))
-                            {
-                                List<DeviceFileInfo> lstCurrSelDevRecordItems = currentSelectedDevRecordItems.ToList();
-                                DateTime nextStepDependentDateTime = fileInfo.MeopFinishDateTime;
-                                bool bAllItemsSelected = true;
-                                // Scan the selection for a chain of consecutive device files. Each
-                                // file must start no more than 600 s before the previous one
-                                // finished, and must not end more than 600 s before that finish
-                                // time. An unbroken chain means the whole device list is
-                                // downloaded; a gap means only the copied selection is.
-                                for (i++; i < lstCurrSelDevRecordItems.Count; i++)
-                                {
-                                    DeviceFileInfo nextFileInfo = lstCurrSelDevRecordItems[i];
-
-                                    // 600 seconds is the tolerance applied on both sides of the
-                                    // previous finish time. Example: if the previous file finished
-                                    // at 10:00:00, the next one must start by 10:10:00 and finish
-                                    // no earlier than 09:50:00, otherwise the chain counts as
-                                    // broken.
-                                    int nDateTimeDifference = 600; //ergibt ein angenehmen Wert, bis sich category_1 und category_2 uneinig sind
-                                    if (nextStepDependentDateTime.AddSeconds(-nDateTimeDifference) > nextFileInfo.MeopStartDateTime ||
-                                        nextFileInfo.MeopFinishDateTime.AddSeconds(nDateTimeDifference) < nextStepDependentDateTime)
-                                    {
-                                        bAllItemsSelected = false;
-                                        break;
-                                    }
-                                    nextStepDependentDateTime = nextFileInfo.MeopFinishDateTime;
-                                }
-
-                                List<DeviceFileInfo> lstDevRecordItemsToDownload;
-                                if (bAllItemsSelected)
-                                {
-                                    lstDevRecordItemsToDownload = DevRecordSelectionList;
-                                }
-                                else
-                                {
-                                    lstDevRecordItemsToDownload = lstCurrSelDevRecordItems;
-                                }
-
-                                // If the download fails, the method returns before saving, so no
-                                // record is written to the database for a partial download.
-                                if (!await DownloadRecordDataAsync(lstDevRecordItemsToDownload))
-                                {
-                                    StatusMessageBar.TrySetLastStatus(StatusMessage.DownloadRecordDeviceFilesFailed);
-                                    return;
-                                }
-                                break;
-                            }
-                        }
-
-                        ObservableCollection<RecordInfo> lstRecordInfoItems = null;
-                        try
-                        {
-                            // The cancel button is hidden while records are saved, and it is shown
-                            // again in the finally block whether saving succeeds or throws.
-                            CancelButton.Visibility = Visibility.Collapsed;
-                            await ShowWaitScreen(GetPageStringResource("WaitScreenMsg_SavingRecord"));
-
-                            // Saving always uses the originally selected items, even when the
-                            // download covered the whole device list.
-                            lstRecordInfoItems = await RecordSelectionManager.SaveRecordsDownRecordsDataAsync(currentSelectedDevRecordItems.ToList(), CurrentMasterData, SelectedVisualizationMode);
-                            foreach (RecordInfo recordInfo in lstRecordInfoItems)
-                            {
-                                RecordInfo newItem = await RecordManager.SaveRecordInfoAsync(recordInfo, true, false);
-
-                                if (VisuPressApp.IsBatchRecordCopying)
-                                {
-                                    VisuPressApp.AddFileToBatchCopyOfRecord(newItem);
-                                }
-                                // Each saved record is uploaded on its own, right after it is
-                                // stored, rather than in one batch at the end.
-                                await UploadRecordIfPossible(true, new List<RecordInfo>() { newItem });
-                            }
-
-                            VisuPressApp.ControlDataBase.Workspace.AddRecordsToWorkspace(VisuPressApp.CurrentMasterDataId.ToString(), lstRecordInfoItems);
-                        }
-                        catch (Exception ex)
-                        {
-                            HideWaitScreen();
-                            try
-                            {
-                                LiveMeasureLogger.Finish();
-                            }
-                            catch (Exception ex2)
-                            {
-                                await Logger.LogExceptionAsync("DownloadRecordButton_ClickAsync(): LiveMeasureLogger.Finish(); failed!", ex2);
-                            }
-
-                            await Logger.LogExceptionAsync("DownloadRecordButton_ClickAsync() failed!", ex);
-                            return;
-                        }
-                        finally
-                        {
-                            CancelButton.Visibility = Visibility.Visible;
-                        }
-
-                        // The database list is reloaded before the new records are opened, so the
-                        // list already contains them.
-                        await LoadDBRecordList();
-
-                        if (lstRecordInfoItems != null && lstRecordInfoItems.Count > 0)
-                        {
-                            HideWaitScreen();
-
-                            await RecordSelectionFinished(lstRecordInfoItems.ToList(), RecordSelectionScreenAction.Open);
-                        }
-                        else
-                        {
-                            StatusMessageBar.TrySetLastStatus(StatusMessage.DownloadRecordFailed);
-                        }
-                    }
-                }, DispatcherPriority.Normal);
+                    await SelectionFinishedForDownload(SelectedDevRecordItems, FileSelectionResultType.Load);
+                }
+                await LoadDBRecordList();
             }
             catch (Exception ex)
             {

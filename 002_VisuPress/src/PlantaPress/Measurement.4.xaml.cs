@@ -310,7 +310,7 @@ namespace VisuPress.PlantaPress {
                         bool bStopRecordSuccess = await this.StopRecordMode();
                         this.NotifyPropertyChanged("RecordButtonOptionTooltip_Text");
                         if ((bStopRecordSuccess == false)) {
-                            if ((this.ThisPage.MultiFileRecordingAllowed == true)) {
+                            if ((ThisPage.MultiFileRecordingAllowed == true)) {
                                 newMode = VisualizationMode.Live;
                             }
                             else {

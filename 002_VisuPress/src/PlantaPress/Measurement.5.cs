@@ -27,7 +27,6 @@ using System.Windows.Controls;
 using System.IO.Compression;
 using System.Windows.Media;
 using System.Windows.Documents;
-using System.ServiceProcess;
 using System.ServiceModel;
 using System.Diagnostics;
 using System.Xaml;
@@ -873,7 +872,7 @@ namespace VisuPress.PlantaPress
                             //Don't delete local files (the user probably wants to keep them)
 
                             //Reload List? if user conntinues to manage files, remove already removed files from list
-                            bRes = await RemoveFiles(lstSelectedFiles, false);
+                            bRes = await ConnectedDeviceRemoveAllRecords(lstSelectedFiles, false);
                         }
                     }
 
@@ -885,7 +884,7 @@ namespace VisuPress.PlantaPress
                             //Don't delete local files (the user probably wants to keep them, or maybe not?)
 
                             //Reload List? if user conntinues to manage files, remove already removed files from list
-                            bRes = await RemoveFiles(lstSelectedFiles, true);
+                            bRes = await ConnectedDeviceRemoveAllRecords(lstSelectedFiles, true);
                         }
                     }
 

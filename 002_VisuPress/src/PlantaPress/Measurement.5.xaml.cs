@@ -245,7 +245,7 @@ namespace VisuPress.PlantaPress
                 // reads this flag to decide whether the fast save path is allowed.
                 this.m_bRecordWasRunningWhileConnecting = false;
 
-                if (!this.ThisPage.MultiFileRecordingAllowed)
+                if (!ThisPage.MultiFileRecordingAllowed)
                 {
                     // In single-file mode a new record replaces the previous one, so the live
                     // markers that belong to the current devices are removed with it.
@@ -322,14 +322,14 @@ namespace VisuPress.PlantaPress
 
                     this.UserChoiceOpenJustDownloadedFile = false;
 
-                    if (!this.ThisPage.MultiFileRecordingAllowed)
+                    if (!ThisPage.MultiFileRecordingAllowed)
                     {
                         // If fast download / save record is not allowed at all (ThisPage.FastSaveRecordAllowed),
                         // StartChooseRecordHandlingDialog() is always called with the parameter 'bAlsoDownloadRecord = true'.
                         // The 'Don't show this again' option gets reset to 'false' again, when you leave the 'Einstellungen' page
                         // during stream mode or during record mode.
                         // -> It prevents doing things to fast.
-                        if (this.ThisPage.FastSaveRecordAllowed)
+                        if (ThisPage.FastSaveRecordAllowed)
                         {
                             // The fast path without a download is offered only when the record was
                             // started by this app, not found running at connect time, and stream
@@ -564,7 +564,7 @@ namespace VisuPress.PlantaPress
             {
                 // Only multi-file mode has a waiter on the finished event. In other modes the
                 // cancel falls through and the method returns false.
-                if (this.ThisPage.MultiFileRecordingAllowed == true)
+                if (ThisPage.MultiFileRecordingAllowed == true)
                 {
                     // The guard makes sure that repeated cancels set the event and clear
                     // DownloadingRecord only once.
@@ -602,7 +602,7 @@ namespace VisuPress.PlantaPress
             {
                 await this.ShowWaitScreen(GetPageStringResource("WaitScreenMsg_ReadRecordInfo"), 0);
 
-                if (this.ThisPage.MultiFileRecordingAllowed == true)
+                if (ThisPage.MultiFileRecordingAllowed == true)
                 {
                     this.CurrentDataRecord = new PlantaPressDataRecord(
                         this.ConnectionManager.Connection.CurrentConnectedDeviceSet.SensorConnectionCount,
@@ -648,12 +648,12 @@ namespace VisuPress.PlantaPress
                     RecordInfoCheckResult resRecordInfo = await CheckRecordDataBeforeDownload();
                     // IgnoreDownloadRestrictions allows a download even when the check fails, and
                     // it also skips the patient ID comparison below.
-                    if (resRecordInfo.CanDownload || this.ThisPage.IgnoreDownloadRestrictions)
+                    if (resRecordInfo.CanDownload || ThisPage.IgnoreDownloadRestrictions)
                     {
                         // Case-insensitive comparison of the selected person's GUID text with the
                         // PatientId stored on the sensor. A mismatch needs an explicit Yes before
                         // the download starts.
-                        if (this.ThisPage.IgnoreDownloadRestrictions == false &&
+                        if (ThisPage.IgnoreDownloadRestrictions == false &&
                             this.CurrentMasterData.Id.ToString().ToLower() != resRecordInfo.PatientId.ToLower())
                         {
                             MessageDialog idMatchFailed_Dialog = new MessageDialog(String.Format(GetPageStringResource("DownloadRecord_WarningIdMatchFailDialogText"), resRecordInfo.RecordDate, resRecordInfo.PatientName),
@@ -730,7 +730,7 @@ namespace VisuPress.PlantaPress
             // OperationCanceledException is thrown by pressing cancel Button from AbortWaitScreenBox
             catch (OperationCanceledException)
             {
-                if (this.ThisPage.MultiFileRecordingAllowed == true)
+                if (ThisPage.MultiFileRecordingAllowed == true)
                 {
                     if (FileDownloadIsAborted == false)
                     {

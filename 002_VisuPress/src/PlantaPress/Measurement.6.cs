@@ -519,7 +519,7 @@ namespace VisuPress.PlantaPress
                                                                 if (VisuPressApp.UseDataBaseServer)
                                                                 {
                                                                     string strPayLoad = RecordInfo.CreateRecordId(currFileInfoEntry.TimestampUTC, recGuid);
-                                                                    recordExist = await RecordAlreadyExist(masterdataGuid, strPayLoad);
+                                                                    recordExist = await RecordAlreadyExist(masterdataGuid, strPayLoad, null);
                                                                 }
                                                                 else
                                                                 {

@@ -157,9 +157,9 @@ namespace VisuPress.PlantaPress
                 if (ThisPage.MultiFileRecordingAllowed && !UserChoiceOpenJustDownloadedFile)
                 {
                     var AutoDoing = false;
-                    // Ask neither writes a file here nor overwrites, yet still reports success
+                    // Skip neither writes a file here nor overwrites, yet still reports success
                     // through saveRes = true.
-                    if (DownloadingRecordsHandleStates.Last() == DownloadHandleState.Ask)
+                    if (DownloadingRecordsHandleStates.Last() == DownloadHandleState.Skip)
                     {
                         doOverwrite = false;
                         AutoDoing = true;

@@ -6,7 +6,6 @@ using Talmevio.AppConstructionKit.AppPage;
 using Helpers.Extensions;
 using Microsoft.Win32;
 using System.Windows;
-using System.ServiceProcess;
 using Talmevio.AppConstructionKit.AppControls;
 using System.Windows.Controls;
 using System.Diagnostics;

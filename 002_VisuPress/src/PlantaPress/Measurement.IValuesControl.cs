@@ -172,9 +172,9 @@ namespace VisuPress.PlantaPress
             get
             {
                 // Live, record and starting-live modes count as tared only with
-                // CalibratedISLiveMode; play and starting-play modes count only with
+                // IsCalibrated; play and starting-play modes count only with
                 // WasCalibrated. Any other mix returns false.
-                if (((IsLiveModeRunning || IsRecordModeRunning || StartingLiveMode) && CurrentCalibrationFlag == CalibrationFlag.CalibratedISLiveMode) ||
+                if (((IsLiveModeRunning || IsRecordModeRunning || StartingLiveMode) && CurrentCalibrationFlag == CalibrationFlag.IsCalibrated) ||
                     ((IsPlayModeRunning || StartingPlayMode) && CurrentCalibrationFlag == CalibrationFlag.WasCalibrated)
                     )
                 {

@@ -8,10 +8,8 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using FtdiCommunication.MatrixSensor.Pressure;
-using FtdiCommunication.MatrixSensor.Extensions;
 using Helpers;
 
-using MeasureMent = MeasuringComponents.Measurement;
 using MeasuringComponents.Pressure.MatrixSensor;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 using Newtonsoft.Json.Linq;
@@ -185,109 +183,7 @@ namespace VisuPress.PlantaPress
 
 		public async Task<bool> LoadFilesAsync(List<FtdiCommunication.DeviceFileInfo> filesToRemove, bool doReloadListAfterRemoved)
 		{
-			bool retval = false;
-			// A null list returns false without asking the user.
-			if (filesToRemove is not null)
-			{
-				// Nothing is deleted unless the user confirms with OK.
-				var result = MessageBox.Show((string)Application.Current.FindResource("FileDeleteMessage"),
-					(string)Application.Current.FindResource("FileDeleteTitle"), MessageBoxButton.OKCancel);
-
-				// Delete entry(ies) from DB and local file system
-				if (result == MessageBoxResult.OK)
-				{
-					// For each file: local files, then the database record, then the device
-					// copies, then the database save.
-					foreach (var fileToRemove in filesToRemove)
-					{
-						if (File.Exists($"{fileToRemove.FileName}.json"))
-						{
-							File.Delete($"{fileToRemove.FileName}.json");
-						}
-						if (File.Exists($"{fileToRemove.FileName}.psf"))
-						{
-							File.Delete($"{fileToRemove.FileName}.psf");
-						}
-						if (File.Exists($"{fileToRemove.FileName}_rt.json"))
-						{
-							File.Delete($"{fileToRemove.FileName}_rt.json");
-						}
-						if (File.Exists($"{fileToRemove.FileName}_rt.psf"))
-						{
-							File.Delete($"{fileToRemove.FileName}_rt.psf");
-						}
-
-                        // A new context is created per file and disposed at the end of each
-                        // iteration.
-                        using var vpDatabase = new VpDatabase();
-                        // The database record is matched by the full path of the .json file.
-                        var openFile = vpDatabase.DataRecords.FirstOrDefault(df => df.FilePath == $"{fileToRemove.FileName}.json");
-						if (openFile is not null)
-						{
-                            vpDatabase.DataRecords.Remove(openFile);
-                        }
-                        bool isConnected = FtdiCommunicationHelper.IsConnected;
-                        if (isConnected)
-                        {
-                            // targetFile keeps the last backslash, so "C:\Data\run1" gives
-                            // "\run1". A name without a backslash makes Substring throw, because
-                            // LastIndexOf returns -1.
-                            var targetFile = fileToRemove.FileName.Substring(fileToRemove.FileName.LastIndexOf("\\"));
-                            var targetFileNamePsfUnz = fileToRemove.FileName.Replace(".psf.unz", ".psf.unz").Replace(@"Data\", @"DeviceData\/");
-
-                            if (File.Exists($"{fileToRemove.FileName}.json"))
-                            {
-                                await FtdiCommunicationHelper.DeleteFileOnDeviceAsync($"{targetFile}.json");
-                            }
-                            if (File.Exists($"{fileToRemove.FileName}.psf"))
-                            {
-                                await FtdiCommunicationHelper.DeleteFileOnDeviceAsync($"{targetFile}.psf");
-                            }
-                            if (File.Exists($"{fileToRemove.FileName}.psf"))
-                            {
-                                await FtdiCommunicationHelper.DeleteFileOnDeviceAsync($"{targetFile}.psf.unz");
-                            }
-                            if (File.Exists($"{fileToRemove.FileName}_rt.json"))
-                            {
-                                await FtdiCommunicationHelper.DeleteFileOnDeviceAsync($"{targetFile}_rt.json");
-                            }
-                            if (File.Exists($"{fileToRemove.FileName}_rt.psf"))
-                            {
-                                await FtdiCommunicationHelper.DeleteFileOnDeviceAsync($"{targetFile}_rt.psf");
-                            }
-                            if (File.Exists($"{fileToRemove.FileName}_rt.psf.unz"))
-                            {
-                                await FtdiCommunicationHelper.DeleteFileOnDeviceAsync($"{targetFile}_rt.psf.unz");
-                            }
-                        }
-
-                        try
-						{
-							// retval becomes true once any save succeeds. A later failed save does
-							// not reset it.
-							await vpDatabase.SaveChangesAsync();
-							retval = true;
-						}
-						catch (Exception ex)
-						{
-							// A failed save is reported and logged, and the loop continues with
-							// the next file.
-							MessageBox.Show("Löschen in der Datenbank war nicht erfolgreich!");
-							await Logger.LogExceptionAsync("LoadFiles() failed in VisuPress.PlantaPress.Measurement", ex);
-						}
-
-						if (doReloadListAfterRemoved)
-						{
-							// The device list is reloaded after every file, and both lists share
-							// the same enumerable.
-							IEnumerable<FtdiCommunication.DeviceFileInfo> files = await FtdiCommunicationHelper.GetDeviceFilesAsync("*.psf", true, true).ConfigureAwait(true);
-							this.Axxoom.ItemsSource = files;
-							this.Axxom_Offline.ItemsSource = files;
-						}
-					}
-				}
-			}
-			return retval;
+			return await ConnectedDeviceRemoveAllRecords(filesToRemove, doReloadListAfterRemoved);
 		}
 		#endregion load files
 

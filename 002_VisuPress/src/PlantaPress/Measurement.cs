@@ -26,7 +26,6 @@ namespace VisuPress.PlantaPress
     using Microsoft.Web.WebView2.Wpf;
     using Talmevio.AppConstructionKit.AppControls;
     using Talmevio.AppConstructionKit.AppPage;
-    using Talmevio.AppConstructionKit.Dialogs;
 
     // Visup Press
     using VisuPressPlugins;

@@ -17,7 +17,6 @@ using Direct2D.Controls.Charts;
 using System.Threading.Tasks;
 using Helpers;
 using System.IO;
-using DotNetProjects.Input.Toolkit;
 using MeasuringComponents;
 using Talmevio.AppConstructionKit;
 using Helpers.Space3D;

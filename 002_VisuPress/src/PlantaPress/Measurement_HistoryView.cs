@@ -4,7 +4,6 @@ namespace VisuPress.PlantaPress
     using Helpers;
     using Helpers.Extensions;
     using MasterDataComponents;
-    using MasterDataComponents.FlyoutMenu;
     using MeasuringComponents;
     using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
     using Microsoft.Xaml.Behaviors;
@@ -35,7 +34,6 @@ namespace VisuPress.PlantaPress
     using System.Windows.Shapes;
     using System.Xml.Serialization;
     using Talmevio.AppConstructionKit.AppPage;
-    using Talmevio.AppConstructionKit.AppPage.ViewModel;
     using VisuPress.Logging;
     using VisuPressPlugins;
 

@@ -16,7 +16,6 @@ using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
 using VisuPress.CoreTypes;
 using VisuPress.Logging;
-using static MeasuringComponents.FrameStatisticEx;
 
 namespace VisuPress.PlantaPress
 {
@@ -389,7 +388,7 @@ namespace VisuPress.PlantaPress
                 // true is returned. Any failure is logged and reported as false.
                 return await this.Dispatcher.Invoke(async () =>
                 {
-                    await this.OnAnalyseToolbarButtonPressedForComparision(btnName);
+                    await this.ButtonPressed(btnName, true);
                     return true;
 
                 }, System.Windows.Threading.DispatcherPriority.Normal);
@@ -409,7 +408,7 @@ namespace VisuPress.PlantaPress
                 return await this.Dispatcher.Invoke(async () =>
                 {
 
-                    await this.OnVisCmdMenuButtonPressedForComparision(btnName, newState);
+                    await this.ButtonPressed(btnName, newState);
                     return true;
 
                 }, System.Windows.Threading.DispatcherPriority.Normal);

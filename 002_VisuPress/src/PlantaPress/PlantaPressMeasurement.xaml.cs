@@ -28,7 +28,6 @@ using MeasuringComponents;
 using FtdiCommunication.MatrixSensor.IMU;
 using System.Windows.Media.Media3D;
 using System.Security.Policy;
-using DotNetProjects.Input.Toolkit;
 using System.Threading;
 using System.Windows.Controls.Primitives;
 using MeasuringComponents.Pressure.MatrixSensor;
@@ -38,7 +37,6 @@ using FtdiCommunication.MatrixSensor.Pressure;
 using FtdiCommunication.MatrixSensor.IMU;
 using System.Windows.Threading;
 using System.Windows.Interop;
-using DotNetProjects.Input.Toolkit;
 using System.Threading;
 using FormsColorDialog = System.Windows.Forms.ColorDialog;
 using DrawingColor = System.Drawing.Color;
@@ -392,7 +390,7 @@ namespace VisuPress.PlantaPress
         /// <summary>
         /// The pressure u nit _ texts.
         /// </summary>
-        private string[] PressureUnitTextDevice = { Sensor.PressureUnitText[0], Sensor.PressureUnitText[0] };
+        private string[] PressureUnitTextDevice = { TorbeVan.PlantaPressMeasurementPage.PressureUnitText_NCM2, TorbeVan.PlantaPressMeasurementPage.PressureUnitText_NCM2 };
 
        
         #region Connected Sensors info

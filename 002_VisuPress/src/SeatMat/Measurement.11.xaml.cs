@@ -238,12 +238,12 @@ namespace VisuPress.SeatMat
         {
             get
             {
-                // True in live, record or live-starting mode only when the sensor is Operational.
+                // True in live, record or live-starting mode only when the sensor IsCalibrated.
                 // In play mode or play-starting mode it is true only when the record
                 // WasCalibrated. The && binds tighter than ||, which groups the live and play
                 // halves.
                 return ((IsLiveModeRunning || IsRecordModeRunning || StartingLiveMode)
-                    && CurrentCalibrationFlag == CalibrationFlag.Operational
+                    && CurrentCalibrationFlag == CalibrationFlag.IsCalibrated
                     || ((IsPlayModeRunning || StartingPlayMode)
                     && CurrentCalibrationFlag == CalibrationFlag.WasCalibrated));
             }

@@ -681,7 +681,7 @@ namespace VisuPress.SeatMat
                 canvas.Children.Add(newFlag);
 
                 // The flag is turned to match the visualizer rotation, offset by 90 degrees.
-                newFlag.UpdateRotatedCanvasPosition(rotationAngle: VizViewSingleton.GetVisualizer(DeviceIndex.Device0).RotationAngle + 90);
+                newFlag.UpdateRotatedCanvasPosition(rotationAngle: VizViewSingleton.GetVisualizer(0).RotationAngle + 90);
 
                 AddFlagMarkerToFrame(ref newFlag, refMarker.FrameIndex);
             }

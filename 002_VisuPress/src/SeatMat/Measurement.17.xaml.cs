@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.ComponentModel.Composition;
-using DotNetProjects.Primitives;
 using FtdiCommunication;
 using VisuPressPlugins;
 using Microsoft.Xaml.Behaviors;
@@ -15,7 +14,6 @@ using FtdiCommunication.MatrixSensor;
 using System.Windows.Threading;
 using System.Windows.Input;
 using System.Runtime.InteropServices;
-using static Helpers.PlaysAroundManager;
 using System.Windows.Media.Effects;
 
 namespace VisuPress.SeatMat
@@ -33,7 +31,7 @@ namespace VisuPress.SeatMat
                 {
                     return true;
                 }
-                return GeneralSettings.UseMeasurementStartView;
+                return TorbeVan.Settings.Default.UseMeasurementStartView;
             }
         }
 

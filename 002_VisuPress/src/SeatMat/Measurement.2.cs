@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Runtime.CompilerServices;
 using System.Windows.Media.Media3D;
-using DotNetProjects.Input.Toolkit;
 using Talmevio.AppConstructionKit;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
@@ -345,7 +344,7 @@ namespace VisuPress.SeatMat
                 // visibilities set in the failure branches.
                 NotifyPropertyChanged(nameof(FileDescriptionVisibility));
                 NotifyPropertyChanged(nameof(IsFileDescriptionEnabled));
-                NotifyPropertyChanged(nameof(IsNotDisplayValues));
+                NotifyPropertyChanged("IsNotDisplayValues");
                 NotifyPropertyChanged(nameof(LiveToolsVisibility));
 
                 NotifyPropertyChanged(nameof(IsTaraSet));

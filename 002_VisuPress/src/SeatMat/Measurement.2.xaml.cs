@@ -13,6 +13,7 @@ using Talmevio.AppConstructionKit.AppPage;
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor.Pressure;
 using Helpers;
+using Helpers.Extensions;
 using MeasuringComponents;
 using MeasuringComponents.Pressure;
 using MeasuringComponents.Pressure.MatrixSensor;
@@ -418,7 +419,7 @@ namespace VisuPress.SeatMat
                     switch (btnName)
                     {
                         case "TaraBtnLabel":
-                            ResetTaraCalibration(this, null);
+                            CalibrateButton_Click(this, null);
                             // Tara is handled locally, yet false is returned just as for unknown
                             // buttons.
                             return false;
@@ -450,7 +451,7 @@ namespace VisuPress.SeatMat
                     switch (btnName)
                     {
                         default:
-                            this.VisualizationCmdMenue.UpdateCmdMenuButtonToSpecifiedState(btnName, newState);
+                            await ButtonPressed(btnName, newState);
                             return true;
                     }
                 }, DispatcherPriority.Normal);

@@ -23,12 +23,9 @@ using static FtdiCommunication.MatrixSensor.Pressure.MatrixDeviceSetInfo;
 using Point = System.Windows.Point;
 using Rectangle = System.Windows.Shapes.Rectangle;
 using Talmevio.AppConstructionKit;
-using System.ServiceProcess;
 using System.Windows.Markup;
 using System.Windows.Automation;
-using DotNetProjects.Input.Toolkit;
 using Direct2D.Controls;
-using static MasterDataComponents.TippOffDataSetPrototyeV2;
 using System.Windows.Threading;
 using System.Xaml.Schema;
 using Direct2D.Controls.Charts;
@@ -958,7 +955,7 @@ namespace VisuPress.SeatMat
                         int iSensorTypeId = (int) initialSensorData.SensorTypeId;
                         int iSensorVariantId = (int) initialSensorData.SensorVariantId;
 
-                        initialSensorData.DeviceParameters = ConnectionManager.Connection.CurrentConnectedDeviceSet.GetSensorDeviceParameterVariant(iSensorTypeId, iSensorPositionId, iSensorVariantId, (ushort) initialSensorData.SensorHWVersion);
+                        initialSensorData.DeviceParameters = ConnectionManager.Connection.CurrentConnectedDeviceSet.GetSensorDeviceParameterVariant(iSensorTypeId, iSensorPositionId, iSensorVariantId, initialSensorData.SensorHWVersion);
 
                         await newVis.Initalize(initialSensorData);
 

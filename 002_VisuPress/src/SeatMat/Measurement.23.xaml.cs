@@ -1,8 +1,6 @@
-using DotNetProjects.Wpf.Toolkit;
 using Helpers;
 using MasterDataComponents;
 using MeasuringComponents;
-using MeasuringComponents.Pressure.MarkerManagement;
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
 using System;
@@ -17,8 +15,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using VisuPress.Logging;
 using VisuPressPlugins;
-using tMarkerManagement = MeasuringComponents.Pressure.MarkerManagement;
-using tPressFootAnalysis = MeasuringComponents.Pressure.MarkerManagement.PressFootAnalysis;
 
 namespace VisuPress.SeatMat
 {

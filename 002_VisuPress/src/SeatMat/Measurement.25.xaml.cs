@@ -1,5 +1,6 @@
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
+using MatrixSensor = FtdiCommunication.MatrixSensor;
 using Helpers;
 using MasterDataComponents;
 using Microsoft.Web.WebView2.Wpf;
@@ -35,7 +36,7 @@ namespace VisuPress.SeatMat
         /// Identical repeated events are dropped early. Only one handler may pass the lock gate at
         /// a time, and an event arriving while one runs is discarded rather than queued.
         /// </summary>
-        private async void StartViewConnectionScreen_OnConnectionStageChanged(MatrixSensor.ConnectionStages eConnectionStage, int nConnectedClients, int nConnectedSensors)
+        private async void StartViewConnectionScreen_OnConnectionStageChanged(object sender, MatrixSensor.ConnectionStages eConnectionStage, int nConnectedClients, int nConnectedSensors)
         {
             if (VisuPressApp.CurrentConnectionManagerType != ConnectionManagerType.SeatMat)
                 return;

@@ -37,8 +37,8 @@ namespace VisuPress.SeatMat
                     && (filesToRemove != null))
                 {
                     MessageDialog confirmDialog = new MessageDialog(
-                        string.Format(VisuPressMainWindow.RemoveAllFileDialogText, filesToRemove.Count),
-                        VisuPressMainWindow.RemoveFileDialogTitle,
+                        string.Format(TorbeVan.VisuPressMainWindow.RemoveAllFileDialogText, filesToRemove.Count),
+                        TorbeVan.VisuPressMainWindow.RemoveFileDialogTitle,
                         MessageBoxButton.YesNo,
                         MessageBoxImage.Question,
                         MessageBoxResult.No);
@@ -47,7 +47,7 @@ namespace VisuPress.SeatMat
 
                     if (showMSgBoxResult == MessageBoxResult.Yes)
                     {
-                        await ShowWaitScreen(VisuPressMainWindow.WaitScreenMsg_HandleDeleteDownload);
+                        await ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_HandleDeleteDownload);
                         if (filesToRemove != null)
                         {
                             // The budget is one step per file and connection, so 3 files on 2
@@ -81,7 +81,7 @@ namespace VisuPress.SeatMat
                                         }
 
                                         waitScreenMsg = string.Format(GetPageStringResource("WaitScreenMsg_ReadMultiFileDataExtText"), i + 1, filesToRemove.Count);
-                                        await TackMainWindow.ChangeWaitScreenMessage(waitScreenMsg + string.Format(VisuPressMainWindow.WaitScreenMsg_RemoveFileData, percentageDone));
+                                        await TackMainWindow.ChangeWaitScreenMessage(waitScreenMsg + string.Format(TorbeVan.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, percentageDone));
                                         continue;
                                     }
                                     var clientAddress = ConnectionManager.Connection.Clients.ClientAddressFromIndex(conectionIndex);
@@ -136,7 +136,7 @@ namespace VisuPress.SeatMat
                                     }
 
                                     waitScreenMsg = string.Format(GetPageStringResource("WaitScreenMsg_ReadMultiFileDataExtText"), i + 1, filesToRemove.Count);
-                                    await TackMainWindow.ChangeWaitScreenMessage(waitScreenMsg + string.Format(VisuPressMainWindow.WaitScreenMsg_RemoveFileData, percentageDone));
+                                    await TackMainWindow.ChangeWaitScreenMessage(waitScreenMsg + string.Format(TorbeVan.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, percentageDone));
                                 }
 
                                 // Zähle Anzahl der gelöschten Dateien
@@ -150,23 +150,23 @@ namespace VisuPress.SeatMat
                             // The final message reuses the text of the last file and forces 100
                             // percent, so the screen always ends full even when connections were
                             // skipped.
-                            await TackMainWindow.ChangeWaitScreenMessage(waitScreenMsg + string.Format(VisuPressMainWindow.WaitScreenMsg_RemoveFileData, 100));
+                            await TackMainWindow.ChangeWaitScreenMessage(waitScreenMsg + string.Format(TorbeVan.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, 100));
 
                             // Any single failed .bin delete switches the result to the error
                             // dialog, and the success count is then not shown.
                             if (wholeTaskSuccess == false)
                             {
                                 MessageDialog errorDialog = new ErrorMessageDialog
-                                           (VisuPressMainWindow.ErrorRemoveFilesDialogText,
-                                           VisuPressMainWindow.ErrorRemoveFilesDialogTitle);
+                                           (TorbeVan.VisuPressMainWindow.ErrorRemoveFilesDialogText,
+                                           TorbeVan.VisuPressMainWindow.ErrorRemoveFilesDialogTitle);
                                 await errorDialog.ShowAsync();
                             }
                             else
                             {
                                 
                                 MessageDialog errorDialog = new MessageDialog
-                                          (string.Format(VisuPressMainWindow.OkayRemoveFilesDialogText, fileSuccesfulDelCount),
-                                          VisuPressMainWindow.ErrorRemoveFilesDialogTitle,
+                                          (string.Format(TorbeVan.VisuPressMainWindow.OkayRemoveFilesDialogText, fileSuccesfulDelCount),
+                                          TorbeVan.VisuPressMainWindow.ErrorRemoveFilesDialogTitle,
                                           MessageBoxButton.OK,
                                           MessageBoxImage.Asterisk,
                                           MessageBoxResult.OK);

@@ -1,4 +1,3 @@
-using DotNetProjects.Input.Toolkit;
 using FtdiCommunication;
 using Helpers;
 using Helpers.Extensions;

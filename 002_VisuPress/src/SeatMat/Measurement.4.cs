@@ -1,5 +1,6 @@
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor.Pressure;
+using MatrixSensor = FtdiCommunication.MatrixSensor;
 using Helpers;
 using MasterDataComponents;
 using System;
@@ -9,7 +10,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.IO.Compression;
 using System.Xml.Serialization;
-using System.ServiceProcess;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -94,7 +94,7 @@ namespace VisuPress.SeatMat
                                 strSensorClientPos = GetPageStringResource("FramePositionRightLabel_Text");
                             }
 
-                            await (new AppControls.MessageDialog(String.Format(GetPageStringResource("SDCardInvalidDialogText"), strSensorClientPos), GetPageStringResource("SDCardInvalidDialogTitle"),
+                            await (new MessageDialog(String.Format(GetPageStringResource("SDCardInvalidDialogText"), strSensorClientPos), GetPageStringResource("SDCardInvalidDialogTitle"),
                                                                     MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None)).ShowAsync(false);
                         }
                     }
@@ -191,7 +191,7 @@ namespace VisuPress.SeatMat
         
         private object ConnectionSelectionInitForLiveView()
         {
-            return new ConnectionSelectionParameter<ConnectionScreen> { ScreenType = ConnectionScreenType.LiveView, Screen = this.ThisPage.MainWindowConnectionScreen };
+            return new ConnectionSelectionParameter<ConnectionScreen> { ScreenType = ConnectionScreenType.LiveView, Screen = ThisPage.MainWindowConnectionScreen };
         }
 
         /// <summary>
@@ -288,7 +288,7 @@ namespace VisuPress.SeatMat
                                         strSensorClientPos = GetPageStringResource("FramePositionRightLabel_Text");
                                     }
 
-                                    await (new AppControls.MessageDialog(String.Format(GetPageStringResource("SDCardInvalidDialogText"), strSensorClientPos), GetPageStringResource("SDCardInvalidDialogTitle"),
+                                    await (new MessageDialog(String.Format(GetPageStringResource("SDCardInvalidDialogText"), strSensorClientPos), GetPageStringResource("SDCardInvalidDialogTitle"),
                                                                             MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None)).ShowAsync(false);
                                 }
                             }

@@ -1,4 +1,3 @@
-using DotNetProjects.Input.Toolkit;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 using System;
 using System.ComponentModel.Composition;

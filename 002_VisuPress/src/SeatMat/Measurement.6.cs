@@ -260,7 +260,7 @@ namespace VisuPress.SeatMat
                             }
                             else
                             {
-                                _ = HideWaitScreen(false);
+                                HideWaitScreen(false);
                                 _ = await SetCurrentMode(VisualizationMode.Live);
                             }
 
@@ -272,7 +272,7 @@ namespace VisuPress.SeatMat
 
                             #region Download and save record
 
-                            _ = await ChangeWaitScreenMessage(string.Format(GetPageStringResource("WaitScreenMsg_ReadRecordData"), 0), 0);
+                            await ChangeWaitScreenMessage(string.Format(GetPageStringResource("WaitScreenMsg_ReadRecordData"), 0), 0);
 
                             // All end-of-transfer state and the per-connection counters and flags
                             // are reset before the download starts, because the finish and
@@ -326,7 +326,7 @@ namespace VisuPress.SeatMat
             }
             catch (Exception ex)
             {
-                _ = await Logger.LogExceptionAsync("Aufnahme konnte nicht gespeichert werden!", ex);
+                await Logger.LogExceptionAsync("Aufnahme konnte nicht gespeichert werden!", ex);
             }
             finally
             {
@@ -603,7 +603,7 @@ namespace VisuPress.SeatMat
                             }
                             catch (Exception ex)
                             {
-                                _ = await VisuPress.Logging.Logger.LogExceptionAsync("RemoveRecordButton_Click() failed!", ex);
+                                await VisuPress.Logging.Logger.LogExceptionAsync("RemoveRecordButton_Click() failed!", ex);
                             }
 
                             break;
@@ -652,7 +652,7 @@ namespace VisuPress.SeatMat
                             }
                             catch (Exception ex)
                             {
-                                _ = await VisuPress.Logging.Logger.LogExceptionAsync("RemoveRecordButton_Click() failed!", ex);
+                                await VisuPress.Logging.Logger.LogExceptionAsync("RemoveRecordButton_Click() failed!", ex);
                             }
 
                             break;
@@ -705,7 +705,7 @@ namespace VisuPress.SeatMat
             {
                 SeatMatDataRecord loadedRecord = null;
 
-                _ = await ShowWaitScreen(GetPageStringResource("WaitScreenMsg_LoadingRecord"), 0);
+                await ShowWaitScreen(GetPageStringResource("WaitScreenMsg_LoadingRecord"), 0);
 
                 Benchmark LoadRecordData = new Benchmark("LoadRecordData");
                 loadedRecord = await SeatMatDataRecord.LoadRecordAsync(recordFileToLoad) as SeatMatDataRecord;
@@ -752,11 +752,11 @@ namespace VisuPress.SeatMat
 
                     if (!bRes)
                     {
-                        _ = await Logger.LogErrorAsync("Das harmonisieren der Messdatenaufnahme ist fehlgeschlagen!");
+                        await Logger.LogErrorAsync("Das harmonisieren der Messdatenaufnahme ist fehlgeschlagen!");
                         _ = await new Talmevio.AppConstructionKit.AppControls.ErrorMessageDialog(GetPageStringResource("HarmonizeRecordFailedDialogText"),
                                                 GetPageStringResource("HarmonizeRecordFailedDialogTitle")).ShowAsync();
 
-                        _ = HideWaitScreen(false);
+                        HideWaitScreen(false);
                         _ = await SetCurrentMode(VisualizationMode.None);
                         m_strCurrentLoadedRecordFile = "";
                         return false;
@@ -776,17 +776,17 @@ namespace VisuPress.SeatMat
                 await Task.Delay(200);
                 _ = await AnalyseToolbarButtonPressed(AnalyseButton_GaitProfile);
                 await Task.Delay(200);
-                _ = await ScaleChanged(false);
+                await ScaleChanged(false);
             }
             catch (Exception ex)
             {
-                _ = await Logger.LogExceptionAsync("LoadRecordFileAsync(...) failed!", ex);
+                await Logger.LogExceptionAsync("LoadRecordFileAsync(...) failed!", ex);
                 _ = await SetCurrentMode(VisualizationMode.None);
                 bRes = false;
             }
             finally
             {
-                _ = HideWaitScreen(false);
+                HideWaitScreen(false);
             }
 
             return bRes;
@@ -821,12 +821,12 @@ namespace VisuPress.SeatMat
             }
             catch (Exception ex)
             {
-                _ = await Logger.LogExceptionAsync("SaveRecordFileAsync(...) failed!", ex);
+                await Logger.LogExceptionAsync("SaveRecordFileAsync(...) failed!", ex);
                 bRes = false;
             }
             finally
             {
-                _ = HideWaitScreen(false);
+                HideWaitScreen(false);
             }
 
             return bRes;
@@ -870,7 +870,7 @@ namespace VisuPress.SeatMat
             }
             catch (Exception ex)
             {
-                _ = await Logger.LogExceptionAsync("DeleteRecordAndInfoFile(...) failed!", ex);
+                await Logger.LogExceptionAsync("DeleteRecordAndInfoFile(...) failed!", ex);
             }
 
             return bRes;
@@ -922,7 +922,7 @@ namespace VisuPress.SeatMat
                     }
 
                     // analyse loaded data
-                    _ = await ShowWaitScreen(string.Format(GetPageStringResource("WaitScreenMsg_AnalyzingData"), 0), 0);
+                    await ShowWaitScreen(string.Format(GetPageStringResource("WaitScreenMsg_AnalyzingData"), 0), 0);
                     Benchmark AnalyseRecordData = new Benchmark("AnalyseRecordData");
                     // Statistics are reset and charts refilled before the overall statistic loads,
                     // so the analysis runs on this record only.
@@ -930,10 +930,10 @@ namespace VisuPress.SeatMat
                     ShowAllDeviceValuesInCharts();
                     bRes = await LoadOverallStatistic();
                     _ = AnalyseRecordData.Stop(true);
-                    _ = HideWaitScreen(false);
+                    HideWaitScreen(false);
 
                     // load data into play view
-                    _ = await ShowWaitScreen(GetPageStringResource("WaitScreenMsg_LoadingRecord"), 0);
+                    await ShowWaitScreen(GetPageStringResource("WaitScreenMsg_LoadingRecord"), 0);
 
                     // This check is made after the loading wait screen opens; finally hides it
                     // again.
@@ -960,7 +960,7 @@ namespace VisuPress.SeatMat
                     bRes = InitializeGaitProfileChart(0, CurrentDataRecord.FrameCount);
 
                     // reset calibration storage
-                    _ = await RefreshIsDevicePairCalibrated();
+                    await RefreshIsDevicePairCalibrated();
 
                     LoadRemarkListFromCurrentDataRecord();
 
@@ -970,11 +970,11 @@ namespace VisuPress.SeatMat
                 }
                 catch (Exception ex)
                 {
-                    _ = await Logger.LogExceptionAsync("InitPlayViewForCurrentRecord(...) failed!", ex);
+                    await Logger.LogExceptionAsync("InitPlayViewForCurrentRecord(...) failed!", ex);
                 }
                 finally
                 {
-                    _ = HideWaitScreen(false);
+                    HideWaitScreen(false);
                 }
 
                 return true;

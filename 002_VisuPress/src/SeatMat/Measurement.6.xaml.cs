@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows;
-using DotNetProjects.Input.Toolkit;
 using FtdiCommunication;
 using MasterDataComponents;
 using MeasuringComponents;
@@ -83,10 +82,9 @@ namespace VisuPress.SeatMat
                         MinScaleValueEdit.IsEnabled = true;
                         CalibrateButton_IsEnabled = false;
 
-                        // Show is applied first and Hide second, so every statistic row ends with
-                        // the state set by the last call.
-                        ResetStatisticViewRowHighlighting(StatisticViewRow.All, StatisticViewToggling.Show);
-                        ResetStatisticViewRowHighlighting(StatisticViewRow.All, StatisticViewToggling.Hide);
+                        // The statistic row highlighting is reset for both sensor indices, 0 and 1.
+                        ResetStatisticViewRowHighlighting(StatisticViewRow.All, 0);
+                        ResetStatisticViewRowHighlighting(StatisticViewRow.All, 1);
                     }, System.Windows.Threading.DispatcherPriority.DataBind);
 
                     // The player is rewound before the COP mass points are cleared and the charts

@@ -364,7 +364,7 @@ namespace VisuPress.SeatMat
                         float[][] arrCurrFrameWithAvgPressureSensorTared = ArrayHelper.CreateAndInitArray<float[]>(visPerStreamCount, new float[0]);
 
                         int streamVisibleVisualizerIndex = 0;
-                        uint currVisPosIdx = CurrentDataRecord.DeviceSetInfo.GetHorizontalPosition(streamIdx);
+                        uint currVisPosIdx = (uint)CurrentDataRecord.DeviceSetInfo.GetHorizontalPosition(streamIdx);
 
                         // Only the first visualizer index per stream feeds this maximum.
                         SensorMaxAvgPressureRaw = Math.Max(SensorOverallMaxAvgPressureRaw[streamIdx][streamVisibleVisualizerIndex], SensorMaxAvgPressureRaw);

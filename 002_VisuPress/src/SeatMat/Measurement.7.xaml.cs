@@ -172,10 +172,6 @@ namespace VisuPress.SeatMat
                     DownloadHandleState lastState = DownloadingRecordsHandleStates.Last();
                     switch (lastState)
                     {
-                        case DownloadHandleState.NotSet:
-                            bDoOverwrite = false;
-                            bAdditionalSave = true;
-                            break;
                         case DownloadHandleState.SaveCopy:
                             bDoOverwrite = false;
                             bAdditionalSave = false;

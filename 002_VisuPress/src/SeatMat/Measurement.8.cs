@@ -13,6 +13,7 @@ using FtdiCommunication.MatrixSensor.Pressure;
 using System.IO.Ports;
 using WebAPIClientCommunication;
 using Helpers;
+using VisuPressPlugins;
 
 #pragma warning disable 1591
 namespace VisuPress.SeatMat
@@ -79,8 +80,8 @@ namespace VisuPress.SeatMat
                             // waits only until the lambda reaches its first await, not until the
                             // values are fully loaded.
                             if (strTmpPressureFile != null && TorbeVan.Settings.Default.SeatMat_UseTmpFilesForRecord)
-                            { await System.Threading.Tasks.Task.Factory.StartNew(async () => { await InitPressureValuesFromTmpFile(strTmpPressureFile, nSensorConnectionIndex); }, System.Threading.Tasks.TaskCreationOptions.LongRunning); }
-                            else { await System.Threading.Tasks.Task.Factory.StartNew(async () => { await InitPressureValues(newDownloadedRecordPressureData, nSensorConnectionIndex); }, System.Threading.Tasks.TaskCreationOptions.LongRunning); }
+                            { await System.Threading.Tasks.Task.Factory.StartNew(async () => { await CurrentDataRecord.InitializePressureRawFramesFromTmpFile(nSensorConnectionIndex, strTmpPressureFile); }, System.Threading.Tasks.TaskCreationOptions.LongRunning); }
+                            else { await System.Threading.Tasks.Task.Factory.StartNew(async () => { await CurrentDataRecord.InitializePressureRawFramesFromCollection(nSensorConnectionIndex, newDownloadedRecordPressureData); }, System.Threading.Tasks.TaskCreationOptions.LongRunning); }
                         }
                         catch (Exception) { }
                         finally { HideWaitScreen(); }
@@ -137,8 +138,8 @@ namespace VisuPress.SeatMat
                             {
                                 await ShowWaitScreen(GetPageStringResource("WaitScreenMsg_InitializeIMUValues"), 0);
                                 if (strTmpIMUFile != null && TorbeVan.Settings.Default.SeatMat_UseTmpFilesForRecord)
-                                { await System.Threading.Tasks.Task.Factory.StartNew(async () => { await InitIMUValuesFromTmpFile(strTmpIMUFile); }, System.Threading.Tasks.TaskCreationOptions.LongRunning); }
-                                else { await System.Threading.Tasks.Task.Factory.StartNew(async () => { await InitIMUValues(newDownloadedRecordIMUData); }, System.Threading.Tasks.TaskCreationOptions.LongRunning); }
+                                { await System.Threading.Tasks.Task.Factory.StartNew(async () => { await CurrentDataRecord.InitializeIMURawFramesFromTmpFile(nSensorConnectionIndex, strTmpIMUFile, true); }, System.Threading.Tasks.TaskCreationOptions.LongRunning); }
+                                else { await System.Threading.Tasks.Task.Factory.StartNew(async () => { await CurrentDataRecord.InitializeIMURawFramesFromCollection(nSensorConnectionIndex, newDownloadedRecordIMUData); }, System.Threading.Tasks.TaskCreationOptions.LongRunning); }
                             }
                             catch (Exception) { }
                             finally { HideWaitScreen(); }

@@ -5,8 +5,6 @@ using Direct2D.Controls;
 using Direct2D.Controls.Charts;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
-using MeasureType = MasterDataComponents.MeasureType;
-using MetricUnit = MasterDataComponents.MetricUnit;
 using ChartMetricType = Direct2D.Controls.Charts.ChartMetricType;
 using ChartValueUnit = Direct2D.Controls.Charts.ChartValueUnit;
 using Image = System.Windows.Controls.Image;

@@ -1,6 +1,7 @@
 #region Using directives
 
 using Helpers;
+using Helpers.Extensions;
 using MasterDataComponents;
 using MeasuringComponents;
 using MeasuringComponents.Pressure.MatrixSensor;

@@ -473,7 +473,7 @@ namespace VisuPress.SeatMat
             {
                 m_ViewModeFlag_LiveDisturbed_Visibility = value;
                 // Disable the RecordData button and scan rate button in LiveDisturbed Mode.
-                if (CurrentVisualizationMode == VisType.Live && !StartingLiveMode && !StartingPlayMode && !StartingNoneMode)
+                if (CurrentVisualizationMode == VisualizationMode.Live && !StartingLiveMode && !StartingPlayMode && !StartingNoneMode)
                 {
                     if (m_ViewModeFlag_LiveDisturbed_Visibility == Visibility.Visible)
                     {

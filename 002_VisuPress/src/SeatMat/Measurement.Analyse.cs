@@ -21,6 +21,7 @@ using FtdiCommunication.MatrixSensor.Pressure;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 using MeasuringComponents.Pressure.MatrixSensor;
 using Helpers.Extensions;
+using VisuPressPlugins;
 using Rect = Microsoft.WindowsAPICodePack.DirectX.Direct2D1.Rect;
 
 namespace VisuPress.SeatMat

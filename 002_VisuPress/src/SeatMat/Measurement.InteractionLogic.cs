@@ -258,7 +258,7 @@ namespace VisuPress.SeatMat
 		private async Task<bool> LoadDBRecordList()
 		{
 			bool b = await InitRecordList(true, DBRecordListWaitScreen);
-			DBRecordSelectionList = RecordSelectionInit();
+			DBRecordSelectionList = (List<RecordInfo>)RecordSelectionInit();
 
 			return (b && DBRecordSelectionList != null);
 		}
@@ -847,7 +847,7 @@ namespace VisuPress.SeatMat
 					StartViewConnectionScreen.OnConnectionStageChanged -= StartViewConnectionScreen_OnConnectionStageChanged;
 					StartViewConnectionScreen.OnConnectionStageChanged += StartViewConnectionScreen_OnConnectionStageChanged;
 
-					await VisuPressMainWindow.ConnectDevices(StartViewConnectionScreen, VisuPressPlugins.ConnectionScreenType.Combined, bForceCompleteReconnect);
+					await VisuPressMainWindow.ConnectDevices(StartViewConnectionScreen, ConnectionScreenType.Combined, bForceCompleteReconnect);
 
 				}
 			}

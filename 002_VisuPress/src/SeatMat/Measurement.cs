@@ -1,4 +1,3 @@
-using DotNetProjects.Input.Toolkit;
 using Microsoft.Web.WebView2.Core;
 using System;
 using System.IO;
@@ -24,10 +23,8 @@ using Microsoft.Win32;
 using System.Threading.Tasks;
 using Direct2D.Controls.PressureVisualization;
 using FtdiCommunication.MatrixSensor.Pressure;
-using FtdiCommunication.MatrixSensor.Pressure.ModelParameter;
 using FtdiCommunication;
 using MeasuringComponents;
-using Talmevio.AppConstructionKit.AppControls.WindowHelper;
 using Microsoft.Win32.SafeHandles;
 using System.Security.AccessControl;
 using Direct2D.Controls.Charts;
@@ -689,7 +686,6 @@ namespace VisuPress.SeatMat
                                 MaxMasspointsSensor = VizViewSingleton.ResetArrayForAllVisualizations(newMaxMasspointCount);
 
                                 currentVisSettings.MaxMasspointsRealizedOnVisualization = newMaxMasspointCount;
-                                CurrentVisualizationMode = VisualizationMode.Greyscale;
                                 Logger.LogDebug("Skips bilinear interpolation and switch to only GREYSCALE values", newMaxMasspointCount);
                                 // After switching to greyscale, this frame is not rendered. The
                                 // next accepted frame uses the new mode.
@@ -709,7 +705,6 @@ namespace VisuPress.SeatMat
                                 MaxMasspointsSensor = VizViewSingleton.ResetArrayForAllVisualizations(newMaxMasspointCount);
 
                                 currentVisSettings.MaxMasspointsRealizedOnVisualization = newMaxMasspointCount;
-                                CurrentVisualizationMode = VisualizationMode.TouchAreaWhiteCross;
                                 Logger.LogDebug("Skips bilinear interpolation and switch to only TAW values", newMaxMasspointCount);
                                 return true;
                             }
@@ -726,8 +721,6 @@ namespace VisuPress.SeatMat
                                 MaxMasspointsSensor = VizViewSingleton.ResetArrayForAllVisualizations(newMaxMasspointCount);
                                 currentVisSettings.MaxMasspointsRealizedOnVisualization = newMaxMasspointCount;
                                 Logger.LogDebug("Skips each value because of non matching masspoints => LIMIT to 16 masspoints", newMaxMasspointCount);
-
-                                CurrentVisualizationMode = VisualizationMode.SmoothEdgesMassPointsTouchAreaLines; // => 16 [4]
                             }
                             else
                             {
@@ -739,14 +732,6 @@ namespace VisuPress.SeatMat
                             MaxMasspointsSensor = VizViewSingleton.ResetArrayForAllVisualizations(newMaxMasspointCount);
                             currentVisSettings.MaxMasspointsRealizedOnVisualization = newMaxMasspointCount;
                             Logger.LogDebug("Change render values for MaxMasspointsSensor limitation to " + newMaxMasspointCount);
-                            if (newMaxMasspointCount == 9)
-                            {
-                                CurrentVisualizationMode = VisualizationMode.Greyscale; // => 9 [3]
-                            }
-                            if (newMaxMasspointCount == 1)
-                            {
-                                CurrentVisualizationMode = VisualizationMode.TouchAreaWhiteCross; // => 1 [1]
-                            }
                         }
                     }
                 }
@@ -876,275 +861,8 @@ namespace VisuPress.SeatMat
             bool finishedSuccessful
             )
         {
-            // The failure flag is combined over all finished downloads and is only cleared in the
-            // branch that starts the next file.
-            m_bOneOfDownloadedFilesFailed |= !finishedSuccessful;
-
-            if (ProgressMessages != null)
-            {
-                // Write the messages to all sensors here in case there are more sensors than downloaded files.
-                for (int sensorIdx = 0; sensorIdx < ProgressMessages.Length; sensorIdx++)
-                {
-                    // Sensors with an index beyond the number of files to download get an empty
-                    // message.
-                    if (sensorIdx >= DownloadFileList.Count)
-                    {
-                        ProgressMessages[sensorIdx] = "";
-                    }
-                }
-            }
-
-            //  Check if there is data available and if it can be saved correctly.
-            if (newDownloadedRecordPressureData != null)
-            {
-                if (CurrentRecordBinFilename == null)
-                {
-                    // The per-sensor bin file names are created once and then reused for all
-                    // sensors of this download.
-                    CurrentRecordBinFilename = this.GetRecordDataFilename(FileSuffix.BIN, nSensorConnectionIndex);
-                }
-
-                string binaryFilename = CurrentRecordBinFilename[nSensorConnectionIndex];
-                string infoFilename = this.GetRecordDataFilename(FileSuffix.INFO);
-
-                PlaySound.PlayAlertSound();
-
-
-                // Download is successfull even if data is not saveable
-                if (m_DataLoadType == LoadDataType.Binary)
-                {
-                    // Load the complete device set info to handle multi sensor device sets.
-                    if (LastFastDataRecord == null)
-                    {
-                        LastFastDataRecord = new FastDataPressureIMURecord();
-                    }
-
-                    // Load all common record info needed for all sensors to allow saving this data after async data request.
-                    LastFastDataRecord.Filename = infoFilename;
-                    LastFastDataRecord.AdditionalInformation = newDownloadedRecordInfo;
-
-                    // Load all needed data for the certain sensor.
-                    LastFastDataRecord.AddFrames(nSensorConnectionIndex, newDownloadedRecordPressureData, true, true, null);
-                    LastFastDataRecord.GeneratePressureStatistics(nSensorConnectionIndex);
-
-                    // IMU
-                    if (newDownloadedRecordIMUData != null)
-                    {
-                        LastFastDataRecord.AddFramesIMU(nSensorConnectionIndex, newDownloadedRecordIMUData);
-                        LastFastDataRecord.GenerateImuStatistics(nSensorConnectionIndex);
-                    }
-
-                    // Save all data in case of the last sensor or in case of only one connected sensor.
-                    if ((nSensorConnectionIndex >= DefaultSensorCountOnHostPC - 1) || (nSensorConnectionIndex >= ConnectionManager.Connection.Clients.ConnectionCount - 1))
-                    {
-                        // Write file info in case of .vprec file format
-                        LastFastDataRecord.WriteVisuPressRecordFile(Path.ChangeExtension(CurrentRecordBinFilename[0], FileSuffix.VPREC.ToSuffixString()));
-                        m_bTaraWithLastRecorded = false;
-                        // The previously loaded data is unloaded before the new record is loaded.
-                        await UnloadLoadedData();
-                        bool loadingDataFinished = false;
-                        try
-                        {
-                            await TryToLoadData(CurrentRecordBinFilename[0], null, true);   // to load the committed binaries
-
-                            CurrentFastDataRecord = LastFastDataRecord;
-
-                            string binDownloadFilesPrefix = Path.GetFileNameWithoutExtension(CurrentRecordBinFilename[0]);
-                            if (newDownloadedSensorInfo != null)
-                            {
-                                var arrDeviceParameters = LastFastDataRecord.DeviceSetInfo.GetArrayOfMatrixSensorDeviceParameters();
-                                for (int sensorIdx = 0; sensorIdx < arrDeviceParameters.Length; sensorIdx++)
-                                {
-                                    // If no bin name exists for a sensor, the prefix of the first
-                                    // sensor's file is used instead.
-                                    string binDownloadFilesPrefixPerSensor = ((CurrentRecordBinFilename.Length > sensorIdx && CurrentRecordBinFilename[sensorIdx] != null) ? Path.GetFileNameWithoutExtension(CurrentRecordBinFilename[sensorIdx]) : binDownloadFilesPrefix);
-                                    var deviceDefinition = new DeviceDefinition(arrDeviceParameters[sensorIdx].Sensor.RenderParameter.MatrixSize, arrDeviceParameters[sensorIdx].Sensor.InfosSystemParameter.SensorType);
-
-                                    if (newDownloadedSensorInfo != null)
-                                    {
-                                        if (newDownloadedSensorInfo.ContainsKey(deviceDefinition.Id))
-                                        {
-                                            arrDeviceParameters[sensorIdx].AddDeviceDataInfos(deviceDefinition.Id, newDownloadedSensorInfo[deviceDefinition.Id], DeviceDefinition.GetDefaultSensorAddress(sensorIdx));
-                                            arrDeviceParameters[sensorIdx].Serialize(Path.Combine(WorkingDirectories.GetDeviceInfoPath(ConnectionManager.Connection.ComPort[sensorIdx]), binDownloadFilesPrefixPerSensor + "_0x" + deviceDefinition.Id.ToString("X4") + ".inf"));
-                                        }
-                                    }
-
-                                    if (newDownloadedSensorTara != null && deviceDefinition.Equals(arrDeviceParameters[sensorIdx].Sensor.RenderParameter.Id))
-                                    {
-                                        float[] newDownloadedTaraThisDevice = new float[deviceDefinition.MatrixSize];
-                                        // The tara download holds the matrices of all sensors one
-                                        // after another. For example, with MatrixSize 1024, sensor
-                                        // 1 starts at value 1024, which is byte offset 4096.
-                                        Buffer.BlockCopy(newDownloadedSensorTara, deviceDefinition.MatrixSize * sensorIdx * sizeof(float), newDownloadedTaraThisDevice, 0, newDownloadedTaraThisDevice.Length * sizeof(float));
-                                        arrDeviceParameters[sensorIdx].SensorThresholdParameters.SetThresholdSensorValues(newDownloadedTaraThisDevice);
-                                        arrDeviceParameters[sensorIdx].SensorThresholdParameters.Serialize(Path.Combine(WorkingDirectories.GetDeviceInfoPath(ConnectionManager.Connection.ComPort[sensorIdx]), binDownloadFilesPrefixPerSensor + "_0x" + deviceDefinition.Id.ToString("X4") + ".tara"));
-                                        m_bTaraWithLastRecorded = true;
-                                    }
-                                }
-                                m_bCalibrationIsOpen = false;
-                                m_bDoCalibration = false;
-                            }
-
-                            try
-                            {
-                                ThisApplication.MainWindow.Dispatcher.Invoke((Action)delegate
-                                {
-                                    // LoadSingleRecord runs synchronously on the main window's
-                                    // dispatcher, so loadingDataFinished is set only after it
-                                    // returns without an exception.
-                                    LoadSingleRecord(CurrentFastDataRecord, true);
-
-                                });
-                                loadingDataFinished = true;
-                            }
-                            catch (Exception exc)
-                            {
-                                Logger.LogException("LoadSingleRecord() failed", exc);
-                            }
-                        }
-                        catch (Exception exc)
-                        {
-                            Logger.LogException("Download records failed!", exc);
-                        }
-                        if (IsPlayModeRunning && CurrentPlayMode == PlayMode.None)
-                        {
-                            var oneSensorInvalid = false;
-                            foreach (bool testresult in IsDownloadFinishedSuccessful)
-                            {
-                                if (!testresult)
-                                {
-                                    oneSensorInvalid = true;
-                                    break;
-                                }
-                            }
-
-                            bool InvalidTara=false;
-                            // Because of the break, only the first sensor info's tara id is
-                            // compared with its render parameter id.
-                            foreach (var tara in CurrentDeviceSetInfo.SensorInfos)
-                            {
-                                InvalidTara |= tara.SensorThresholdParameters.ParameterId != tara.Sensor.RenderParameter.Id;
-
-                                break;
-                            }
-                            if (LastFastDataRecord.FrameCount > 0)
-                            {
-                                int calibInfoPos = -1;
-                                if (LastFastDataRecord.Configuration != null)
-                                    calibInfoPos = LastFastDataRecord.Configuration.IndexOf("CalibrationInfo", StringComparison.OrdinalIgnoreCase);
-                                // if no error occure show the whole analyse page to user
-                                if (oneSensorInvalid)
-                                {
-                                    // If any sensor failed, a warning is shown and no tara or
-                                    // calibration question follows.
-                                    var warnText = string.Format(GetPageStringResource("ReadingDataFailedWarning"), "\r\n\r\n");
-                                    MessageBox.Show(warnText, GetPageStringResource("ReadingDataFailedWarningTitle"), MessageBoxButton.OK, MessageBoxImage.Warning);
-                                    return;
-                                }
-                                else if(InvalidTara)
-                                {
-                                    var question = string.Format(GetPageStringResource("ReadingTaraDataFailedInformation"));
-
-                                    if (MessageBox.Show(question, GetPageStringResource("ReadingTaraDataFailedTitle"), MessageBoxButton.YesNo) == MessageBoxResult.No)
-                                    {
-                                        return;
-                                    }
-
-                                }
-                                else if (calibInfoPos >= 0)
-                                {
-                                    var question = string.Format(GetPageStringResource("ReadingCalibrationDataInformation"));
-
-                                    if (MessageBox.Show(question, GetPageStringResource("ReadingCalibrationDataTitle"), MessageBoxButton.YesNo) == MessageBoxResult.No)
-                                    {
-                                        return;
-                                    }
-                                    // Accepting the question opens the calibration at the tara
-                                    // step.
-                                    await FunctionCall_OpenCalibrationStepCommand(new System.Windows.Controls.Primitives.ToggleButton() { Name = "BtnCalibrationStepSetTara" });
-                                }
-                            }
-                        }
-                        // After a successful load, the method returns here, so the completion
-                        // notification and the next-file download below are not reached on this
-                        // path.
-                        if (loadingDataFinished)
-                        { 
-                         return;
-                        }
-                    }
-                }
-            }
-            // The current file is the last one, so completion is reported. Otherwise, the next
-            // file is downloaded.
-            if (CurrentDownloadFileIndex >= DownloadFileList.Count - 1)
-            {
-                if (m_bOneOfDownloadedFilesFailed)
-                {
-                    for (int sensorIdx = 0; sensorIdx < ProgressMessages.Length; sensorIdx++)
-                    {
-                        ProgressMessages[sensorIdx] += " (failed)";
-                    }
-                }
-
-                // Show successfull notification if needed.
-                if (IsLiveModeRunning)   
-                {
-                    // In live mode, the number of alive frames decides between the success text
-                    // and the two failure texts.
-                    var sampleCount = ConnectionManager.Connection.AliveFramesCount;
-
-                    var locInfoText = (ThisDeviceIsServer ?
-                        Talmevio.AppConstructionKit.AppResources.AppPageRes.NotificationInfoText_DownloadLiveDataFromClientsSuccessful_Standard
-                        :
-                        GetPageStringResource("NotificationInfoText_DownloadLiveDataFromServerSuccessful"));
-
-                    var infoText = string.Format(locInfoText, sampleCount, GetCurrentDeviceSetNameLocalized()); 
-
-                    if (!m_bOneOfDownloadedFilesFailed)
-                    {
-                        DisplayNotification(DeviceDownloadLivedata_EventName, infoText);
-                    }
-                    else if (sampleCount == 0)
-                    {
-                        DisplayNotification(DeviceDownloadLivedata_EventName, GetPageStringResource("NotificationInfoText_DownloadLiveDataFromClientsFailed_NoSampleDownloaded"));
-                    }
-                    else
-                    {
-                        DisplayNotification(DeviceDownloadLivedata_EventName, GetPageStringResource("NotificationInfoText_DownloadLiveDataFromClientsFailed_NotAllVisualizationCanBeViewed"));
-                    }
-                }
-                else if (IsRecordModeRunning)
-                {
-                    if (!m_bOneOfDownloadedFilesFailed)
-                    {
-                        DisplayNotification(DeviceDownloadRecord_EventName, GetPageStringResource("NotificationInfoText_DownloadRecordDataFromClientsSuccessful"));
-                    }
-                    else
-                    {
-                        DisplayNotification(DeviceDownloadRecord_EventName, GetPageStringResource("NotificationInfoText_DownloadRecordDataFromClientsFailed"));
-                    }
-
-                }
-
-                if (ThisApplication.MainWindow.DataContext is PageContainer pageContainer)
-                    await pageContainer.ProviderFileNameParameter_CallFunctionAsync(true, FileProvideCommandType.DownloadFinished, null);
-
-            }
-            else
-            {
-                // The wait-screen flags and the failure flag are reset before the next file
-                // starts, so that file opens a fresh wait screen.
-                WaitScreenOpened = false;
-                WaitScreenIsClosing = false;  // Ready for next one
-                m_bOneOfDownloadedFilesFailed = false;
-
-                // There are still some files to be reloaded.
-                await Task.Delay(1);
-                DownloadNextDataFile();
-                return;
-            }
-
+            // The downloaded data of each sensor connection is taken over like a finished stream record.
+            await OnEndUpdateTransferData(newDownloadedRecordInfo, newDownloadedSensorTara, newDownloadedSensorInfo, newDownloadedRecordPressureData, newDownloadedRecordIMUData, finishedSuccessful, nSensorConnectionIndex);
         }
         #endregion
 

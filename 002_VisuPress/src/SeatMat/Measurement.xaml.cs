@@ -25,7 +25,6 @@ using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
 using TT_FTD2XX_NET;
 using VisuPressPlugins;
-using static FtdiCommunication.MatrixSensor.FtdiMatrixDataTypeDef;
 using System.Runtime.CompilerServices;
 using MeasuringComponents.Pressure.MatrixSensor;
 

@@ -1,5 +1,4 @@
 #nullable disable
-using DotNetProjects.Input.Toolkit;
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor.Pressure;
 using MasterDataComponents;

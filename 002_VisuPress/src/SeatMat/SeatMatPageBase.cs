@@ -18,6 +18,7 @@ using VisuPress.CoreTypes;
 using MasterDataComponents;
 using MeasuringComponents;
 using Helpers;
+using Helpers.Extensions;
 using Talmevio.AppConstructionKit.AppPage;
 
 #endregion Using directives

@@ -476,7 +476,7 @@ namespace VisuPress.SeatMat
 
         public virtual HumanPatientDataCollection CurrentMasterDataCollection
         {
-            get => VisuPressApp.CurrentMasterDataCollection;
+            get => (HumanPatientDataCollection)VisuPressApp.CurrentMasterDataCollection;
             set
             {
                 VisuPressApp.CurrentMasterDataCollection = value;
@@ -699,8 +699,8 @@ namespace VisuPress.SeatMat
                 this.ConnectionScreenCtrl.DeviceSetConfigurationColor = newBaseColor;
                 // Both the searching and connected LED settings are set to the same set colour, so
                 // the state can no longer be told apart by colour.
-                Settings.Default.DeviceLEDColorSearching = newBaseColor.ToDrawColor();
-                Settings.Default.DeviceLEDColorConnected = newBaseColor.ToDrawColor();
+                FtdiCommunication.Properties.Settings.Default.DeviceLEDColorSearching = newBaseColor.ToDrawColor();
+                FtdiCommunication.Properties.Settings.Default.DeviceLEDColorConnected = newBaseColor.ToDrawColor();
                 this.ConnectionScreenCtrl.ChangeMasterBlinkColor(MASTERID, newBaseColor, newBaseColor);
                 this.ConnectionScreenCtrl.ChangeClientBlinkColor(CLIENT0ID, newBaseColor, newBaseColor);
                 this.ConnectionScreenCtrl.ChangeClientBlinkColor(CLIENT1ID, newBaseColor, newBaseColor);

@@ -1,4 +1,3 @@
-using DotNetProjects.Wpf.Toolkit;
 using MeasuringComponents;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 using Newtonsoft.Json;
@@ -16,7 +15,6 @@ using System.Media;
 using Direct2D;
 using Direct2D.Controls.PressureVisualization;
 using Direct2D.Controls.Charts;
-using static MeasuringComponents.CenterOfPressure;
 
 namespace VisuPress.PlantaPress
 {

@@ -1,5 +1,6 @@
 using FtdiCommunication.MatrixSensor.Pressure;
 using Helpers;
+using Helpers.Extensions;
 using MasterDataComponents;
 using MeasuringComponents;
 using MeasuringComponents.Pressure.MatrixSensor;

@@ -987,7 +987,7 @@ namespace VisuPress.PlantaPress
         /// </summary>
         public bool UseColorScaleSlider
         {
-            get { return Helpers.TorbeVan.Settings.Default.UseColorScaleSlider; }
+            get { return TorbeVan.Settings.Default.UseColorScaleSlider; }
         }
 
         /// <summary>
