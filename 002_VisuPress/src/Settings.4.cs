@@ -5,27 +5,17 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using Helpers;
-using Talmevio.Helpers;
 using Microsoft.Win32;
 using System.Windows.Controls;
 using MasterDataComponents;
-using MasterDataComponents.Tables;
-using MasterDataComponents.Tables.ViewModel;
 using Talmevio.AppConstructionKit.AppControls;
-using Talmevio.AppConstructionKit.Localization;
-using Talmevio.Wpf.UserControls;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Schema;
 
 #if VISUPRESS_LED
 using FtdiCommunication;
 using FtdiCommunication.PVSlaveConnector;
 using FtdiCommunication.VisuSportSki;
 #endif
-
-using VisuPress.PageData;
-
-using VPResExt = TorbeVan.GetVPResExtension;
 
 namespace VisuPress
 {
@@ -36,7 +26,7 @@ namespace VisuPress
     {
         #region Restore and Import Descendant
 
-        public override async Task<bool> RestoreDatabaseZipAsync()
+        public async Task<bool> RestoreDatabaseZipAsync()
         {
             var success = false;
             try
