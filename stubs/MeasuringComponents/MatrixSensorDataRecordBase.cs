@@ -181,13 +181,15 @@ namespace MeasuringComponents.Pressure.MatrixSensor
 
         /// <summary>
         /// Files stored as JSON may lack members; the per-stream containers are created for them.
+        /// Without a stored stream count the record class decides the count and creates them.
         /// </summary>
         [OnDeserialized]
         private void OnBaseDeserialized(StreamingContext context)
         {
             if (m_RemarkList == null)
                 m_RemarkList = new List<RemarkItem>();
-            EnsureStreamArrays();
+            if (m_StreamCount > 0)
+                EnsureStreamArrays();
         }
 
         /// <summary>

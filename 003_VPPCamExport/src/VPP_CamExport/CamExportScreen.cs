@@ -823,10 +823,6 @@ namespace VPP_CamExport
             else
             {
                 pageInfos.Add("img_data", strVisImageSrc);
-                pageInfos.Add("img_px_width", visImageWidth);
-                pageInfos.Add("img_px_height", visImageHeight);
-                pageInfos.Add("img_mm_width", sensorWidthInMM);
-                pageInfos.Add("img_mm_height", sensorHeightInMM);
 
                 pageInfos.Add("min", "-");
                 pageInfos.Add("max", "-");
@@ -1791,148 +1787,16 @@ namespace VPP_CamExport
 
         public bool AreSensorsSupported
         {
-            get
-            {
-                // CAM export generation only supported for sensors which sensorHeightInMM property is defined
-                // otherwise sensors sizes cannot be determined
-                if (this.CurrentRecordData == null)
-                {
-                    return false;
-                }
-
-                if (this.CurrentRecordData.DeviceSetInfo == null)
-                {
-                    return false;
-                }
-
-                // Every defined sensor must carry the height property. Undefined slots count as
-                // supported.
-                bool[] areSensorsSupportedArr = ArrayHelper.CreateAndInitArray((int)this.CurrentRecordData.DeviceSetInfo.SensorConnectionCount, false);
-                for (int c = 0; c < this.CurrentRecordData.DeviceSetInfo.SensorConnectionCount; ++c)
-                {
-                    if (this.CurrentRecordData.DeviceSetInfo.IsSensorDataDefined(c))
-                    {
-                        if (this.CurrentRecordData.DeviceSetInfo.GetSensorDataByIndex(c).SensorProperties != null &&
-                            this.CurrentRecordData.DeviceSetInfo.GetSensorDataByIndex(c).SensorProperties.ContainsKey(VisuPress.CoreTypes.BaseConstants.PROP_SENSOR_HEIGHT_IN_MM))
-                        {
-                            areSensorsSupportedArr[c] = true;
-                        }
-                    }
-                    else
-                    {
-                        areSensorsSupportedArr[c] = true;  // irrelevant
-                    }
-                }
-
-                return ArrayHelper.IfAll(areSensorsSupportedArr, true);
-            }
+            get { return CamExportSensorSelection.AreSensorsSupported(this.CurrentRecordData); }
         }
 
         public bool IsLeftSensorDefined
         {
-            get
-            {
-                if (this.CurrentRecordData == null)
-                {
-                    return false;
-                }
-
-                if (this.CurrentRecordData.DeviceSetInfo == null)
-                {
-                    return false;
-                }
-
-                bool isDefined = false;
-
-                int defSensorIdx = -1;
-                bool hasSensorProps = false;
-
-                // is left sensor defined
-                if (this.CurrentRecordData.StreamCount >= 1 && HorizontalPosition.Left == this.CurrentRecordData.DeviceSetInfo.GetHorizontalPosition(0))
-                {
-                    defSensorIdx = 0;
-                }
-                else if (this.CurrentRecordData.StreamCount >= 2 && HorizontalPosition.Left == this.CurrentRecordData.DeviceSetInfo.GetHorizontalPosition(1))
-                {
-                    defSensorIdx = 1;
-                }
-                else if (this.CurrentRecordData.StreamCount == 1 && HorizontalPosition.Center == (this.CurrentRecordData.DeviceSetInfo.GetHorizontalPosition(0)))
-                {
-                    // single sensor selected
-                    defSensorIdx = -1;
-                }
-
-                // Defined means sensor data exists and its properties hold the height, matching
-                // AreSensorsSupported.
-                if (defSensorIdx >= 0 &&
-                    defSensorIdx <= 1)
-                {
-                    isDefined = this.CurrentRecordData.DeviceSetInfo.IsSensorDataDefined(defSensorIdx);
-                    if (isDefined &&
-                        this.CurrentRecordData.DeviceSetInfo.GetSensorDataByIndex(defSensorIdx).SensorProperties != null)
-                    {
-                        hasSensorProps = this.CurrentRecordData.DeviceSetInfo.GetSensorDataByIndex(defSensorIdx).SensorProperties.ContainsKey(VisuPress.CoreTypes.BaseConstants.PROP_SENSOR_HEIGHT_IN_MM);
-                    }
-                }
-                else
-                {
-                    isDefined = false;
-                }
-
-                return isDefined && hasSensorProps;
-            }
+            get { return CamExportSensorSelection.IsLeftSensorDefined(this.CurrentRecordData); }
         }
         public bool IsRightSensorDefined
         {
-            get
-            {
-                if (this.CurrentRecordData == null)
-                {
-                    return false;
-                }
-
-                if (this.CurrentRecordData.DeviceSetInfo == null)
-                {
-                    return false;
-                }
-
-                bool isDefined = false;
-
-                int defSensorIdx = -1;
-                bool hasSensorProps = false;
-
-                // is right sensor defined
-                if (this.CurrentRecordData.StreamCount >= 1 && HorizontalPosition.Right == this.CurrentRecordData.DeviceSetInfo.GetHorizontalPosition(0))
-                {
-                    defSensorIdx = 0;
-                }
-                else if (this.CurrentRecordData.StreamCount >= 2 && HorizontalPosition.Right == this.CurrentRecordData.DeviceSetInfo.GetHorizontalPosition(1))
-                {
-                    defSensorIdx = 1;
-                }
-                else if (this.CurrentRecordData.StreamCount == 1 && HorizontalPosition.Center == (this.CurrentRecordData.DeviceSetInfo.GetHorizontalPosition(0)))
-                {
-                    // single sensor selected
-                    defSensorIdx = -1;
-                }
-
-                if (defSensorIdx >= 0 &&
-                    defSensorIdx <= 1)
-                {
-                    isDefined = this.CurrentRecordData.DeviceSetInfo.IsSensorDataDefined(defSensorIdx);
-                    if (isDefined &&
-                        this.CurrentRecordData.DeviceSetInfo.GetSensorDataByIndex(defSensorIdx).SensorProperties != null)
-                    {
-                        hasSensorProps = this.CurrentRecordData.DeviceSetInfo.GetSensorDataByIndex(defSensorIdx).SensorProperties.ContainsKey(VisuPress.CoreTypes.BaseConstants.PROP_SENSOR_HEIGHT_IN_MM);
-                    }
-                }
-                else
-                {
-                    isDefined = false;
-                }
-
-                return isDefined && hasSensorProps;
-            }
+            get { return CamExportSensorSelection.IsRightSensorDefined(this.CurrentRecordData); }
         }
         public bool IsLeftSensorCheckboxChecked
         {
