@@ -1,7 +1,4 @@
-using System.IO;
-using System.Runtime.Serialization;
-using System.Runtime.Serialization.Json;
-using System.Text;
+using VisuPress.Serializing;
 using Xunit;
 
 namespace VisuPress.Tests
@@ -11,21 +8,15 @@ namespace VisuPress.Tests
     /// </summary>
     public class SettingsSerializationTests
     {
+        // As the program stores them: CustomSerializer with the data contract serializer.
         private static string ToJson<T>(T value)
         {
-            using (var stream = new MemoryStream())
-            {
-                new DataContractJsonSerializer(typeof(T)).WriteObject(stream, value);
-                return Encoding.UTF8.GetString(stream.ToArray());
-            }
+            return CustomSerializer.SerializeJson<T>(value, true).Result;
         }
 
         private static T FromJson<T>(string json)
         {
-            using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(json)))
-            {
-                return (T)new DataContractJsonSerializer(typeof(T)).ReadObject(stream);
-            }
+            return CustomSerializer.DeserializeJson<T>(json, true).Result;
         }
 
         [Fact]
@@ -49,6 +40,8 @@ namespace VisuPress.Tests
             Assert.True(loaded.ZoneStatisticValues_Raw_CheckBoxIsChecked);
             Assert.False(loaded.SensorValues_Raw_CheckBoxIsChecked);
             Assert.False(loaded.IsDirty);
+            // Nothing stored yet (first start): no settings object.
+            Assert.Null(FromJson<CSVSettings>(""));
         }
 
         [Fact]
