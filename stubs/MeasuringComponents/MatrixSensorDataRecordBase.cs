@@ -128,6 +128,10 @@ namespace MeasuringComponents.Pressure.MatrixSensor
         protected string m_strParentRecordFileName = "";
         [DataMember(Name = "ParentRecordId")]
         protected string m_strParentRecordId = "";
+        /// <summary>
+        /// Folder of the parent record file, known to a child record cut from it until it is saved.
+        /// </summary>
+        private string m_strParentRecordFolder = "";
         [DataMember(Name = "RecordDescription")]
         protected string m_strRecordDescription = "";
         [DataMember(Name = "SensorValuesFramesetsRaw")]
@@ -738,9 +742,20 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                 return false;
             try
             {
+                string folder = Path.GetDirectoryName(filePath);
+                if (recordToSave.IsChildRecord && !string.IsNullOrEmpty(recordToSave.m_strParentRecordFileName))
+                {
+                    // A child record lies in the folder named after its parent, beside the parent
+                    // file; a bare file name is put there too.
+                    string childFolderName = Path.GetFileNameWithoutExtension(recordToSave.m_strParentRecordFileName);
+                    if (string.IsNullOrEmpty(folder))
+                        folder = recordToSave.m_strParentRecordFolder;
+                    if (!string.Equals(Path.GetFileName(folder), childFolderName, StringComparison.OrdinalIgnoreCase))
+                        folder = Path.Combine(folder ?? "", childFolderName);
+                    filePath = Path.Combine(folder, Path.GetFileName(filePath));
+                }
                 if (File.Exists(filePath) && !doOverwrite)
                     return false;
-                string folder = Path.GetDirectoryName(filePath);
                 if (!string.IsNullOrEmpty(folder) && !Directory.Exists(folder))
                     Directory.CreateDirectory(folder);
 
@@ -869,6 +884,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                 child.m_OriginalTimeStamp = parentRecord.OriginalTimeStamp ?? parentRecord.TimeStamp;
                 child.m_strParentRecordId = parentRecord.RecordId;
                 child.m_strParentRecordFileName = string.IsNullOrEmpty(parentRecord.LastSavedAsPath) ? "" : Path.GetFileName(parentRecord.LastSavedAsPath);
+                child.m_strParentRecordFolder = string.IsNullOrEmpty(parentRecord.LastSavedAsPath) ? "" : Path.GetDirectoryName(parentRecord.LastSavedAsPath);
 
                 DateTime cutStart = parentRecord.m_RecordStart + parentRecord.GetTimeKeyByFrameIndex(0, first);
                 DateTime cutEnd = parentRecord.m_RecordStart + parentRecord.GetTimeKeyByFrameIndex(0, last);
