@@ -28,12 +28,6 @@ namespace VisuPress
         /// <summary>Same as <see cref="RecordData"/>: the record for a report.</summary>
         [Description("RecordData")]
         Pdf = RecordData,
-        /// <summary>Same as <see cref="RecordData"/>: the record as file.</summary>
-        [Description("RecordData")]
-        ExportTypeFile = RecordData,
-        /// <summary>Same as <see cref="RecordData"/>: the record for a report.</summary>
-        [Description("RecordData")]
-        ExportTypePDF = RecordData,
 
         /// <summary>Export of master data.</summary>
         [Description("MasterData")]

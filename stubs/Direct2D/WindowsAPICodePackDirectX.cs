@@ -110,76 +110,16 @@ namespace Microsoft.WindowsAPICodePack.DirectX.Direct2D1
     }
 
     /// <summary>
-    /// A colour with float red, green, blue and alpha parts from 0 to 1.
+    /// The renderer's float colour; the program only names it in an alias.
     /// </summary>
     public struct ColorF
     {
-        /// <summary>
-        /// Creates the colour from its parts.
-        /// </summary>
-        public ColorF(float red, float green, float blue, float alpha)
-        {
-            Red = red;
-            Green = green;
-            Blue = blue;
-            Alpha = alpha;
-        }
-
-        /// <summary>
-        /// Red part.
-        /// </summary>
-        public float Red { get; set; }
-
-        /// <summary>
-        /// Green part.
-        /// </summary>
-        public float Green { get; set; }
-
-        /// <summary>
-        /// Blue part.
-        /// </summary>
-        public float Blue { get; set; }
-
-        /// <summary>
-        /// Alpha part.
-        /// </summary>
-        public float Alpha { get; set; }
     }
 
     /// <summary>
-    /// A rectangle with float edges.
+    /// The renderer's float rectangle; the program only names it in an alias.
     /// </summary>
     public struct Rect
     {
-        /// <summary>
-        /// Creates the rectangle from its edges.
-        /// </summary>
-        public Rect(float left, float top, float right, float bottom)
-        {
-            Left = left;
-            Top = top;
-            Right = right;
-            Bottom = bottom;
-        }
-
-        /// <summary>
-        /// Left edge.
-        /// </summary>
-        public float Left { get; set; }
-
-        /// <summary>
-        /// Top edge.
-        /// </summary>
-        public float Top { get; set; }
-
-        /// <summary>
-        /// Right edge.
-        /// </summary>
-        public float Right { get; set; }
-
-        /// <summary>
-        /// Bottom edge.
-        /// </summary>
-        public float Bottom { get; set; }
     }
 }

@@ -22,7 +22,6 @@ namespace MasterDataComponents
         #region Members
 
         private readonly CustomerWebAPIClient m_Client;
-        private readonly UserModel m_User;
 
         #endregion Members
 
@@ -33,7 +32,6 @@ namespace MasterDataComponents
             : base(ref settings)
         {
             m_Client = new CustomerWebAPIClient(serverHostAddress, webApiPrefix);
-            m_User = user;
         }
 
         #endregion c'tors

@@ -23,8 +23,6 @@ namespace MeasuringComponents.Pressure.MatrixSensor
         public MatrixSensorsAnalyseFrame(float[][] sensorValues, float minScale, float maxScale)
         {
             SensorValues = sensorValues ?? new float[0][];
-            MinScale = minScale;
-            MaxScale = maxScale;
         }
 
         #endregion c'tors
@@ -33,12 +31,6 @@ namespace MeasuringComponents.Pressure.MatrixSensor
 
         /// <summary>Cell values per sensor position.</summary>
         public float[][] SensorValues { get; private set; }
-
-        /// <summary>Lowest value of the color scale.</summary>
-        public float MinScale { get; private set; }
-
-        /// <summary>Highest value of the color scale.</summary>
-        public float MaxScale { get; private set; }
 
         #endregion Properties
 

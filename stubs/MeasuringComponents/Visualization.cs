@@ -78,7 +78,6 @@ namespace MeasuringComponents
         {
             SensorPositionId = sensorPositionId;
             BorderColor = borderColor;
-            Support = support;
         }
 
         #endregion c'tors
@@ -109,9 +108,6 @@ namespace MeasuringComponents
 
         /// <summary>Sensor position of the visualization.</summary>
         public int SensorPositionId { get; private set; }
-
-        /// <summary>Support value of the interpolation.</summary>
-        public int Support { get; private set; }
 
         /// <summary>Color of the sensor border.</summary>
         public Color BorderColor { get; set; }
@@ -169,15 +165,6 @@ namespace MeasuringComponents
 
         /// <summary>Weight of each cell in the pressure sums (null: all cells weigh 1).</summary>
         public float[] SensorCellMultiplierMask { get; set; }
-
-        /// <summary>Scaling of the visualization on the display.</summary>
-        public Vector DisplayScalingTransform { get; set; } = new Vector(1, 1);
-
-        /// <summary>Position of the front part in the visualization.</summary>
-        public System.Windows.Rect FrontSurfaceArea_visualizationPosition { get; set; }
-
-        /// <summary>Position of the rear part in the visualization.</summary>
-        public System.Windows.Rect RearSurfaceArea_visualizationPosition { get; set; }
 
         /// <summary>Cell positions in visualization pixels.</summary>
         public List<Point2F> SensorCoordinatesList { get; } = new List<Point2F>();
@@ -275,21 +262,6 @@ namespace MeasuringComponents
         public BitmapSource ReturnBorderBitmapSourceForCsvExport(bool withCellPositions)
         {
             return null;
-        }
-
-        /// <summary>Pressure representation image; none, as the renderer is a stand-in.</summary>
-        public BitmapSource GetDecentralizedPressureRepresentation(Color[] colorPreset, float[] sensorValues)
-        {
-            return null;
-        }
-
-        /// <summary>Image buffer as 32-bit pixels.</summary>
-        public uint[] GetImageBuffer(byte[] imageBuffer)
-        {
-            byte[] arrSource = imageBuffer ?? VisualizationBytes;
-            uint[] arrPixels = new uint[arrSource.Length / 4];
-            Buffer.BlockCopy(arrSource, 0, arrPixels, 0, arrPixels.Length * 4);
-            return arrPixels;
         }
 
         /// <summary>Color of the pixel (x, y) of a BGRA image buffer of this visualization; transparent outside.</summary>

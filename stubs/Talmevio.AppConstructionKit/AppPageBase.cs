@@ -101,14 +101,6 @@ namespace Talmevio.AppConstructionKit.AppPage
         }
 
         /// <summary>
-        /// The application's main window, or null.
-        /// </summary>
-        public Window MainWindow
-        {
-            get { return Application.Current?.MainWindow; }
-        }
-
-        /// <summary>
         /// Command bar buttons blink only while this is true.
         /// </summary>
         public bool UseHighlightning { get; set; } = false;

@@ -11,22 +11,12 @@ namespace VisuPress.CoreTypes
 
         /// <summary>Serial number of the device (string).</summary>
         public const ushort PROP_DEVICE_SERIALNUMBER = 0x0001;
-        /// <summary>Product version of the device (string).</summary>
-        public const ushort PROP_DEVICE_PRODUCTVERSION = 0x0002;
         /// <summary>Hardware version of the device (string).</summary>
         public const ushort PROP_DEVICE_HWVERSION = 0x0003;
         /// <summary>Firmware version of the communication module (string).</summary>
         public const ushort PROP_DEVICE_FWVERSION_COMMMODULE = 0x0004;
-        /// <summary>Build hash of the communication module firmware (string).</summary>
-        public const ushort PROP_DEVICE_FWVERSION_COMMMODULE_BUILDHASH = 0x0005;
-        /// <summary>Build description of the communication module firmware (string).</summary>
-        public const ushort PROP_DEVICE_FWVERSION_COMMMODULE_BUILDDESCRIPTION = 0x0006;
         /// <summary>Firmware version of the microprocessor (string).</summary>
         public const ushort PROP_DEVICE_FWVERSION_MICROPROC = 0x0007;
-        /// <summary>Build hash of the microprocessor firmware (string).</summary>
-        public const ushort PROP_DEVICE_FWVERSION_MICROPROC_BUILDHASH = 0x0008;
-        /// <summary>Build description of the microprocessor firmware (string).</summary>
-        public const ushort PROP_DEVICE_FWVERSION_MICROPROC_BUILDDESCRIPTION = 0x0009;
         /// <summary>Scan frequency asked for by the program (ushort, Hz).</summary>
         public const ushort PROP_DEVICE_DESIREDSCANFREQ = 0x000A;
         /// <summary>Scan frequency the device really uses (ushort, Hz).</summary>

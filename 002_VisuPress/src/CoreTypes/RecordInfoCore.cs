@@ -23,14 +23,6 @@ namespace VisuPress.CoreTypes
         public string Id { get; set; }
 
         /// <summary>
-        /// Same as <see cref="Id"/>.
-        /// </summary>
-        public string RecordId
-        {
-            get { return Id; }
-        }
-
-        /// <summary>
         /// Sensor type of the record, as <c>VisuPressSensorType.Stringified()</c>.
         /// </summary>
         [DataMember]

@@ -98,14 +98,6 @@ namespace VisuPress.Logging
             return m_Instance.WriteAsync(LogLevel.Info, message, null);
         }
 
-        /// <summary>
-        /// Writes a plain message at information level without blocking the caller.
-        /// </summary>
-        public static Task LogMessageAsync(string message)
-        {
-            return m_Instance.WriteAsync(LogLevel.Info, message, null);
-        }
-
         #endregion Info
 
         #region Warning

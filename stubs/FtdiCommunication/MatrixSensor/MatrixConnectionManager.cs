@@ -91,22 +91,6 @@ namespace FtdiCommunication.MatrixSensor
         MatrixRecord Record { get; }
         /// <summary>Files on the devices.</summary>
         MatrixFiles Files { get; }
-        /// <summary>Supported communication firmware versions of the master.</summary>
-        List<string> SupportedFW_Master_Comm { get; }
-        /// <summary>Supported major versions of the master communication firmware.</summary>
-        List<int> SupportedFW_Master_Comm_MAJOR { get; }
-        /// <summary>Supported communication firmware versions of the clients.</summary>
-        List<string> SupportedFW_Client_Comm { get; }
-        /// <summary>Supported major versions of the client communication firmware.</summary>
-        List<int> SupportedFW_Client_Comm_MAJOR { get; }
-        /// <summary>Supported microcontroller firmware versions of the clients.</summary>
-        List<string> SupportedFW_Client_uC { get; }
-        /// <summary>Supported major versions of the client microcontroller firmware.</summary>
-        List<int> SupportedFW_Client_uC_MAJOR { get; }
-        /// <summary>Supported hardware versions of the clients.</summary>
-        List<string> SupportedHW_Client { get; }
-        /// <summary>Supported major hardware versions of the clients.</summary>
-        List<int> SupportedHW_Client_MAJOR { get; }
         /// <summary>The stored session with the id, null when none is stored.</summary>
         ConnectionSession<MatrixDeviceSetInfo> GetSession(string strSessionId);
     }
@@ -184,12 +168,9 @@ namespace FtdiCommunication.MatrixSensor
     /// <summary>Drives the connection screen control during a connection.</summary>
     public class MatrixConnectionControl
     {
-        private ConnectionScreenCtrl m_ConnectionScreenCtrl;
-
         /// <summary>Sets the control that shows the connection process.</summary>
         public void InitConnectionProcessControl(ConnectionScreenCtrl connectionScreenCtrl)
         {
-            m_ConnectionScreenCtrl = connectionScreenCtrl;
         }
 
         /// <summary>Resets the shown topology (master, clients, sensors).</summary>
@@ -229,12 +210,6 @@ namespace FtdiCommunication.MatrixSensor
         public MatrixConnectionControl ConnectionControl { get; } = new MatrixConnectionControl();
         /// <summary>COM port per connection.</summary>
         public string[] ComPort { get; }
-        /// <summary>Alive frames received; none.</summary>
-        public int AliveFramesCount
-        {
-            get { return 0; }
-        }
-
         /// <summary>The connected device set; null, none is ever connected.</summary>
         public MatrixDeviceSetInfo CurrentConnectedDeviceSet
         {
@@ -434,12 +409,6 @@ namespace FtdiCommunication.MatrixSensor
             return sbyte.MinValue;
         }
 
-        /// <summary>Charge of a client: none received.</summary>
-        public byte GetSOCI(int nClientIdx)
-        {
-            return 0;
-        }
-
         /// <summary>Pauses handshake operations; none run.</summary>
         public void SetHandshakeOperationsPauseState(bool bPause, int nTimeoutInMs)
         {
@@ -568,12 +537,6 @@ namespace FtdiCommunication.MatrixSensor
 
         /// <summary>False: nothing is listened to.</summary>
         public bool IsListeningForStreamData
-        {
-            get { return false; }
-        }
-
-        /// <summary>False: nothing is read.</summary>
-        public bool IsReadingData
         {
             get { return false; }
         }
@@ -793,11 +756,6 @@ namespace FtdiCommunication.MatrixSensor
             return Task.FromResult<byte[]>(null);
         }
 
-        /// <summary>No master answers: no properties.</summary>
-        public Task<Dictionary<ushort, byte[]>> GetMasterDeviceProperties(string strPnPDeviceId)
-        {
-            return Task.FromResult<Dictionary<ushort, byte[]>>(null);
-        }
     }
 
     /// <summary>Properties of the clients.</summary>
@@ -809,11 +767,6 @@ namespace FtdiCommunication.MatrixSensor
             return Task.FromResult<byte[]>(null);
         }
 
-        /// <summary>No client answers: no properties.</summary>
-        public Task<Dictionary<ushort, byte[]>> GetClientDeviceProperties(string strPnPDeviceId, ushort nAddress)
-        {
-            return Task.FromResult<Dictionary<ushort, byte[]>>(null);
-        }
     }
 
     /// <summary>Properties of the sensors.</summary>
@@ -825,11 +778,6 @@ namespace FtdiCommunication.MatrixSensor
             return Task.FromResult<byte[]>(null);
         }
 
-        /// <summary>No sensor answers: no properties.</summary>
-        public Task<Dictionary<ushort, byte[]>> GetSensorDeviceProperties(string strPnPDeviceId, ushort nAddress)
-        {
-            return Task.FromResult<Dictionary<ushort, byte[]>>(null);
-        }
     }
 
     #endregion Parts

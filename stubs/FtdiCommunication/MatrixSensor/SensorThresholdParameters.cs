@@ -149,15 +149,6 @@ namespace FtdiCommunication.MatrixSensor.Pressure
             return ApplyThresholds(arrSensorValues, TaraThresholds, TaraMultiplierThresholds);
         }
 
-        /// <summary>
-        /// Untared values: each raw value minus its working threshold, clamped at 0, times its
-        /// working multiplier.
-        /// </summary>
-        public float[] WorkingSensorValues(float[] arrSensorValues)
-        {
-            return ApplyThresholds(arrSensorValues, WorkingThresholds, WorkingMultiplierThresholds);
-        }
-
         private static float[] ApplyThresholds(float[] arrSensorValues, float[] arrThresholds, float[] arrMultipliers)
         {
             float[] arrResult = new float[arrSensorValues.Length];
