@@ -79,6 +79,8 @@ namespace VisuPress.PlantaPress
 
                 // Datenverarbeitungspipeline aufsetzen
                 SubscribeAllDataProcessingEventHandler();
+                SystemEvents.SessionEnding += new SessionEndingEventHandler(SystemEvents_SessionEnding);
+                SystemEvents.SessionSwitch += new SessionSwitchEventHandler(SystemEvents_SessionSwitch);
 
                 // necessary for showing the first visualization one the first measurement data is availible (new modus of showing both Erg visualizations at the same time!)
                 IsPlayControlVisible = false;

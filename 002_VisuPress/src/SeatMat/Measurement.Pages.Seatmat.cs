@@ -65,6 +65,8 @@ namespace VisuPress.SeatMat
                 VizualizationCancellationTokenSource = new System.Threading.CancellationTokenSource();
 
                 SubscribeAllDataProcessingEventHandler();
+                Microsoft.Win32.SystemEvents.SessionEnding += SystemEvents_SessionEnding;
+                Microsoft.Win32.SystemEvents.SessionSwitch += SystemEvents_SessionSwitch;
 
                 IsPlayControlVisible = false;
 
