@@ -488,6 +488,39 @@ namespace VisuPress
 
 
         }
+
+        /// <summary>
+        /// The languages the program can be shown in (see InitLanguageSelection).
+        /// </summary>
+        public List<System.Globalization.CultureInfo> TranslationLanguages
+        {
+            get
+            {
+                return m_lstTranslationLanguages;
+            }
+        }
+
+        /// <summary>
+        /// The chosen language. A change is stored at once; the start applies it (VisuPressApp.SetCurrentUICulture),
+        /// and as a restart after a translation change it opens this page again.
+        /// </summary>
+        public System.Globalization.CultureInfo CurrentTranslationLanguage
+        {
+            get
+            {
+                return m_lstTranslationLanguages.FirstOrDefault(language => language.Name == GeneralSettings.CurrentLanguage);
+            }
+            set
+            {
+                // The restart indication is set first, so the save of the language stores both.
+                if ((this.GeneralSettings != null) && (value != null) && (value.Name != GeneralSettings.CurrentLanguage))
+                {
+                    TorbeVan.Settings.Default.AppRestartIndication = (int)AppRestartIndication.TranslationChanged;
+                    GeneralSettings.CurrentLanguage = value.Name;
+                }
+                NotifyPropertyChanged();
+            }
+        }
         #endregion // Personalisation/Language
 
         #region Device Setup/Configuration
@@ -719,10 +752,9 @@ namespace VisuPress
                 uint serialReadTimeoutInMS = Convert.ToUInt32(value);
                 if ((this.GeneralSettings != null) && (serialReadTimeoutInMS >= 0) && (serialReadTimeoutInMS <= uint.MaxValue))
                 {
-                    ConnectionManager.DeviceSetup.Master.DefaultPortSettings.ReadAccessTimeoutInMs = serialReadTimeoutInMS;
-                    // Read back as int, so any value above int.MaxValue becomes negative in
-                    // storage.
-                    GeneralSettings.ConnectionSerialReadTimeoutInMS = (int)ConnectionManager.DeviceSetup.Master.DefaultPortSettings.ReadAccessTimeoutInMs;
+                    // Stored as int, so any value above int.MaxValue becomes negative.
+                    ConnectionManager.DeviceSetup.Master.DefaultPortSettings.SerialPortReadTimeoutInMS = (int)serialReadTimeoutInMS;
+                    GeneralSettings.ConnectionSerialReadTimeoutInMS = ConnectionManager.DeviceSetup.Master.DefaultPortSettings.SerialPortReadTimeoutInMS;
                 }
                 NotifyPropertyChanged();
             }
@@ -739,8 +771,8 @@ namespace VisuPress
                 uint serialWriteTimeoutInMS = Convert.ToUInt32(value);
                 if ((this.GeneralSettings != null) && (serialWriteTimeoutInMS >= 0) && (serialWriteTimeoutInMS <= uint.MaxValue))
                 {
-                    ConnectionManager.DeviceSetup.Master.DefaultPortSettings.WriteAccessTimeoutInMs = serialWriteTimeoutInMS;
-                    GeneralSettings.ConnectionSerialWriteTimeoutInMS = (int)ConnectionManager.DeviceSetup.Master.DefaultPortSettings.WriteAccessTimeoutInMs;
+                    ConnectionManager.DeviceSetup.Master.DefaultPortSettings.SerialPortWriteTimeoutInMS = (int)serialWriteTimeoutInMS;
+                    GeneralSettings.ConnectionSerialWriteTimeoutInMS = ConnectionManager.DeviceSetup.Master.DefaultPortSettings.SerialPortWriteTimeoutInMS;
                 }
                 NotifyPropertyChanged();
             }
@@ -757,8 +789,6 @@ namespace VisuPress
                 uint readAccessTimeoutInMS = Convert.ToUInt32(value);
                 if ((this.GeneralSettings != null) && (readAccessTimeoutInMS >= 0) && (readAccessTimeoutInMS <= uint.MaxValue))
                 {
-                    // This writes the same port field as the serial read timeout, so whichever of
-                    // the two was set last is the one the port uses.
                     ConnectionManager.DeviceSetup.Master.DefaultPortSettings.ReadAccessTimeoutInMs = readAccessTimeoutInMS;
                     GeneralSettings.ReadAccessTimeoutInMs = (int)ConnectionManager.DeviceSetup.Master.DefaultPortSettings.ReadAccessTimeoutInMs;
                 }
@@ -777,8 +807,6 @@ namespace VisuPress
                 uint writeAccessTimeoutInMS = Convert.ToUInt32(value);
                 if ((this.GeneralSettings != null) && (writeAccessTimeoutInMS >= 0) && (writeAccessTimeoutInMS <= uint.MaxValue))
                 {
-                    // Shares the port field with the serial write timeout, so the setting changed
-                    // most recently is the one that applies.
                     ConnectionManager.DeviceSetup.Master.DefaultPortSettings.WriteAccessTimeoutInMs = writeAccessTimeoutInMS;
                     GeneralSettings.WriteAccessTimeoutInMs = (int)ConnectionManager.DeviceSetup.Master.DefaultPortSettings.WriteAccessTimeoutInMs;
                 }

@@ -101,13 +101,12 @@ namespace FtdiCommunication
         Space
     }
 
-    /// <summary>Stop bits of the serial port.</summary>
+    /// <summary>Stop bits of the serial port, in the order the settings page lists them.</summary>
     public enum StopBits : uint
     {
-        None = 0,
-        One,
-        Two,
-        OnePointFive
+        One = 0,
+        OnePointFive,
+        Two
     }
 
     /// <summary>Handshake of the serial port.</summary>

@@ -146,7 +146,7 @@ namespace TorbeVan {
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("1")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0")]
         public uint ConnectionStopBits {
             get {
                 return ((uint)(this["ConnectionStopBits"]));
@@ -695,7 +695,7 @@ namespace TorbeVan {
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("Settings")]
+        [global::System.Configuration.DefaultSettingValueAttribute("Settings_MenuItem")]
         public string OpenPageAfterRestartApplication {
             get {
                 return ((string)(this["OpenPageAfterRestartApplication"]));
