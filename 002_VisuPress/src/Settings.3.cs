@@ -25,7 +25,7 @@ namespace VisuPress
 {
     public partial class Settings : VisuPressPageBase, IVisuPressPage
     {
-        private MessageDispatcher MessageDispatcher { get; set; }
+        private MessageDispatcher MessageDispatcher { get; set; } = new MessageDispatcher();
 
         /// <summary>
         /// Returns every Client0 field to m_strInfoDefault and hides the client. Battery and signal
@@ -1364,7 +1364,7 @@ namespace VisuPress
             }
             catch (Exception ex)
             {
-                await Logger.LogExceptionAsync("LiveViewButton_Click() failed!", ex);
+                await Logger.LogExceptionAsync("RefreshVersionButton_Click() failed!", ex);
             }
             finally
             {
@@ -1394,7 +1394,9 @@ namespace VisuPress
             }
             catch (Exception ex)
             {
-                await Logger.LogExceptionAsync("LiveViewButton_Click() failed!", ex);
+                // A failed update is no longer running, so the button starts the next one.
+                m_bUpdateRunning = false;
+                await Logger.LogExceptionAsync("FirmwareUpdateButton_Click() failed!", ex);
             }
             finally
             {
@@ -1774,6 +1776,14 @@ namespace VisuPress
                 m_bUpdateRunning = false;
                 await FirmwareUpdateStateChanged(UpdateState.UpdateSuccess);
                 this.VisuPressApp.bUpdating = false;
+            }
+
+            // No client pass ended the update it started (no client on either channel): it ends
+            // as failed, which enables the panels again.
+            if (m_bUpdateRunning)
+            {
+                m_bUpdateRunning = false;
+                await FirmwareUpdateStateChanged(UpdateState.UpdateFinished, false, "No client found!");
             }
 
             //SyncToClientButtonClick

@@ -21,6 +21,8 @@ namespace Helpers
     /// </summary>
     public enum DeviceSubType
     {
+        /// <summary>No device has reported a sub type.</summary>
+        eDeviceSubType_None = -1,
         eDeviceSubType_BoundSensor,
         eDeviceSubType_TackPro,
         eDeviceSubType_TackLive

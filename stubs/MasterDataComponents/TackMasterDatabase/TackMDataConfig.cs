@@ -27,9 +27,9 @@ namespace MasterDataComponents.TackMasterDatabase.TackMDataConfig
             public static TackMDevicesClient Instance { get; } = new TackMDevicesClient();
 
             /// <summary>
-            /// Product sub type of the client.
+            /// Product sub type of the client; none until the client reports one.
             /// </summary>
-            public DeviceSubType eProductSubType { get; set; }
+            public DeviceSubType eProductSubType { get; set; } = DeviceSubType.eDeviceSubType_None;
 
             /// <summary>
             /// Whether a sensor is bound to the client.
