@@ -34,6 +34,12 @@ namespace Talmevio.AppConstructionKit.AppPage
     }
 
     /// <summary>
+    /// Handler of a page's navigation hooks; gets the page and the name of the other page of the
+    /// navigation (empty if there is none).
+    /// </summary>
+    public delegate Task<bool> PageNavigationEventHandler(AppPageBase sender, string pageName);
+
+    /// <summary>
     /// Base class of the application's pages.
     /// </summary>
     public class AppPageBase : Page, INotifyPropertyChanged
@@ -74,6 +80,20 @@ namespace Talmevio.AppConstructionKit.AppPage
         public AppPageBase()
         {
         }
+        #endregion
+
+        #region Events
+        /// <summary>
+        /// Raised when the main window's frame starts to navigate to this page, before it is
+        /// loaded; the name is the one of the page shown so far.
+        /// </summary>
+        public event PageNavigationEventHandler PageLoading;
+
+        /// <summary>
+        /// Raised when the main window's frame starts to navigate away from this page, before it
+        /// is unloaded; the name is the one of the page shown next.
+        /// </summary>
+        public event PageNavigationEventHandler PageUnloading;
         #endregion
 
         #region INotifyPropertyChanged
@@ -135,6 +155,31 @@ namespace Talmevio.AppConstructionKit.AppPage
             SortedDictionary<DateTime, FtdiCommunication.MatrixSensor.IMU.MatrixIMUData> newDownloadedRecordIMUData, bool finishedSuccessful, int nSensorConnectionIndex)
         {
             return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Runs the PageLoading (or PageUnloading) handlers one after the other; a handler that
+        /// fails is logged and the next one runs.
+        /// </summary>
+        internal async Task RaisePageNavigationHook(bool bIsLoading, string otherPageName)
+        {
+            PageNavigationEventHandler handlers = bIsLoading ? PageLoading : PageUnloading;
+            if (handlers == null)
+            {
+                return;
+            }
+
+            foreach (PageNavigationEventHandler handler in handlers.GetInvocationList())
+            {
+                try
+                {
+                    await handler(this, otherPageName ?? string.Empty);
+                }
+                catch (Exception e)
+                {
+                    await VisuPress.Logging.Logger.LogExceptionAsync("Page navigation hook of " + Name + " failed!", e);
+                }
+            }
         }
         #endregion
 

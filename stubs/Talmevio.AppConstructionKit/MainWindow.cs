@@ -11,6 +11,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Talmevio.AppConstructionKit.AppControls;
+using Talmevio.AppConstructionKit.AppPage;
 using Talmevio.AppConstructionKit.Navigation;
 
 namespace Talmevio.AppConstructionKit
@@ -67,6 +68,7 @@ namespace Talmevio.AppConstructionKit
             PageFrame = new Frame { NavigationUIVisibility = System.Windows.Navigation.NavigationUIVisibility.Hidden };
             BackButton = new Button { Content = "\u2190", Margin = new Thickness(2), Padding = new Thickness(6, 2, 6, 2), HorizontalAlignment = HorizontalAlignment.Left };
             BackButton.Click += BackButtonClick;
+            PageFrame.Navigating += PageFrame_Navigating;
 
             NavigationMenu = new NavigationMenu { IsEnabled = false };
             NavigationMenu.MainMenu.MenuItemClicked += NavigationMenu_MenuItemClicked;
@@ -208,6 +210,25 @@ namespace Talmevio.AppConstructionKit
             {
                 m_bIsGoingBack = false;
             }
+        }
+
+        /// <summary>
+        /// Before the frame changes its page, the page shown so far gets its PageUnloading hook
+        /// and the new page its PageLoading hook, each with the other page's name. The frame does
+        /// not wait for them: the pages wait for what their hooks do in their Loaded and Unloaded
+        /// handlers. Reloading the shown page raises neither.
+        /// </summary>
+        private void PageFrame_Navigating(object sender, System.Windows.Navigation.NavigatingCancelEventArgs e)
+        {
+            AppPageBase oldPage = PageFrame.Content as AppPageBase;
+            AppPageBase newPage = e.Content as AppPageBase;
+            if (e.NavigationMode == System.Windows.Navigation.NavigationMode.Refresh || ReferenceEquals(oldPage, newPage))
+            {
+                return;
+            }
+
+            oldPage?.RaisePageNavigationHook(false, newPage?.Name);
+            newPage?.RaisePageNavigationHook(true, oldPage?.Name);
         }
 
         private void NavigationMenu_MenuItemClicked(NavigationMenuItem menuItem, MenuType menuType)
