@@ -117,6 +117,10 @@ namespace VisuPress
             m_NewUserImageFile = null;
             m_UserImageFileWasRemoved = false;
 
+            // Gespeichertes Bild des geöffneten Datensatzes anzeigen
+            if (CurrentMasterDataMode != MasterDataMode.AddData)
+                await CurrentMasterData.InitMasterDataImageAsync();
+
             // Tags laden
             LoadRemarkListFromCurrentMasterData();
             // Works on a copy of the tags. Changes reach CurrentMasterData only when the add and
