@@ -80,8 +80,10 @@ namespace Talmevio.AppConstructionKit.AppControls
 
         #region Constructors
         /// <summary>
-        /// Creates a remark with a new id, created and changed now.
+        /// Creates a remark with a new id, created and changed now. Json.NET creates stored remarks
+        /// (e.g. of master data) with it and then sets their stored members.
         /// </summary>
+        [JsonConstructor]
         public RemarkItem(string label, string text)
         {
             m_strLabel = label;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using MasterDataComponents;
+using Talmevio.AppConstructionKit.AppControls;
 using Xunit;
 
 namespace VisuPress.Tests
@@ -90,6 +91,24 @@ namespace VisuPress.Tests
             {
                 File.Delete(archive);
             }
+        }
+
+        /// <summary>
+        /// A remark written on MasterDataDetails (UpdateRemarkItem, then Save) stays with the
+        /// patient when the collection is loaded at the next start.
+        /// </summary>
+        [Fact]
+        public async Task PatientWithRemarkIsLoadedAgain()
+        {
+            Assert.True(await m_Collection.LoadCollectionAsync(null));
+            HumanPatientData anna = await AddPatientAsync("Anna", "Berg", "Runner");
+            anna.RemarkList.Insert(0, new RemarkItem(new RemarkItem("", "Flat feet")));
+            Assert.True(await anna.SaveMasterDataAsync());
+
+            Assert.True(await m_Collection.LoadCollectionAsync(null));
+            RemarkItem remark = ((HumanPatientData)m_Collection.GetDataById(anna.Id)).RemarkList.Single();
+            Assert.Equal("Flat feet", remark.Text);
+            Assert.Equal(anna.RemarkList[0].Id, remark.Id);
         }
     }
 }

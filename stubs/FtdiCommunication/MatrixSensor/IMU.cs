@@ -48,6 +48,8 @@ namespace FtdiCommunication.MatrixSensor.IMU
     /// </summary>
     public class IMUDataRequest
     {
+        // Stored as "BitMask" where a record keeps its IMU frames as JSON (Json.NET).
+        [Newtonsoft.Json.JsonProperty("BitMask")]
         private readonly byte m_byBitMask;
 
         /// <summary>Requests nothing.</summary>
