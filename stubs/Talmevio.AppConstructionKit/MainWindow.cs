@@ -431,7 +431,9 @@ namespace Talmevio.AppConstructionKit
             if (!closingArgs.Cancel)
             {
                 m_bClosingHandled = true;
-                Close();
+                // When no handler had to wait, this still runs inside the Closing event, where
+                // Close() is not allowed; the window closes once the event is over.
+                Dispatcher.BeginInvoke(new Action(Close));
             }
         }
 
