@@ -60,6 +60,9 @@ namespace VisuPress
                 // The business logic subscribes to every connection manager in its constructor
                 InitConnectionManagers();
 
+                // The business logic subscribes to the database server's function calls in its constructor
+                await InitDataBaseServerClients();
+
                 MainWindowBusinessLogic = new VisuPressMainWindowBusinessLogic();
                 MainWindow = MainWindowBusinessLogic.TackMainWindow;
 

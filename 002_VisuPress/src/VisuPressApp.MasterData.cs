@@ -85,9 +85,6 @@ namespace VisuPress
                     string strApiPrefix = TorbeVan.Settings.Default.WebAPIServerApiPrefix;
 
                     m_PatientDataCollection = new PatientDataCollection(ref TorbeVan.Settings.VisuPressSettings, strHostAddress, strApiPrefix);
-                    RecordDataWebAPIClient = new RecordDataWebAPIClient(strHostAddress, strApiPrefix);
-                    MasterDataWebAPIClient = new MasterDataWebAPIClient(strHostAddress, strApiPrefix);
-                    FunctionsWebAPIClient = new FunctionsWebAPIClient(strHostAddress, strApiPrefix);
                     IsDataBaseServerFound = false;
                 }
                 else
@@ -135,6 +132,32 @@ namespace VisuPress
         #endregion
 
         #region Database server clients
+
+        /// <summary>
+        /// Creates the clients of the database server (with UseDataBaseServer) and subscribes this
+        /// instance to the server's function calls. Runs before the main window logic is created,
+        /// which subscribes to the function calls of FunctionsWebAPIClient.
+        /// </summary>
+        private async Task InitDataBaseServerClients()
+        {
+            try
+            {
+                if (UseDataBaseServer)
+                {
+                    string strHostAddress = BuildSettings.GetValue<string>("WebAPIServerHostAddress");
+                    string strApiPrefix = TorbeVan.Settings.Default.WebAPIServerApiPrefix;
+
+                    RecordDataWebAPIClient = new RecordDataWebAPIClient(strHostAddress, strApiPrefix);
+                    MasterDataWebAPIClient = new MasterDataWebAPIClient(strHostAddress, strApiPrefix);
+                    FunctionsWebAPIClient = new FunctionsWebAPIClient(strHostAddress, strApiPrefix);
+                    await FunctionsWebAPIClient.SubscribeFunctionsAPI(TorbeVan.Settings.Default.VisuPressInstanceId);
+                }
+            }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("InitDataBaseServerClients() failed!", ex);
+            }
+        }
 
         /// <summary>
         /// Records of the customers on the database server; null without UseDataBaseServer.

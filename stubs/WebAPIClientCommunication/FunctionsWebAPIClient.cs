@@ -26,7 +26,7 @@ namespace WebAPIClientCommunication
 
         /// <summary>
         /// Raised for each function the server calls on the subscribed instance (the argument is the
-        /// call as the server sends it). The local server calls none.
+        /// call as the server sends it: a FunctionCallInfo as JSON text). The local server calls none.
         /// </summary>
         public event System.EventHandler<string> OnNewFunctionCall;
 
