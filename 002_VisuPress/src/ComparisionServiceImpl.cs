@@ -31,6 +31,25 @@ namespace VisuPress
         #endregion Ctor.:	ComparisionServiceImpl(VisuPressComparisionInstanceType eIpcComparisionInstance)
 
 		///////////////////////////////////////////////////////
+		#region Binding
+
+        /// <summary>
+        /// Binding of the service and of the other instance's proxy: a named pipe of this machine
+        /// whose message size and reader quotas admit the images and statistic frames the
+        /// operations carry (WCF's defaults stop at 64 KB and arrays of 16384 items).
+        /// </summary>
+        public static NetNamedPipeBinding CreateBinding()
+        {
+            return new NetNamedPipeBinding()
+            {
+                MaxReceivedMessageSize = int.MaxValue,
+                MaxBufferSize = int.MaxValue,
+                ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max
+            };
+        }
+        #endregion Binding
+
+		///////////////////////////////////////////////////////
 		#region Test 
 
         public async Task<bool> Ping()

@@ -102,7 +102,12 @@ namespace VisuPress
                 m_ComparisionService.ComparisionModeStarted = true;
                 OpenComparisionServiceHost();
 
-                Process.Start(ExecutablePath, ComparisionArgument + " " + m_nComparisionProcessId + " \"" + referenceRecording.RecordFile + "\"");
+                // The reference instance opens its record as a record file given on the command line:
+                // with the database server, a file named by the record id in the folder of the master data
+                string strReferenceFile = UseDataBaseServer
+                    ? System.IO.Path.Combine(masterDataId.ToString(), referenceRecording.Id + new GeneralSettings().GetVisuPressRecordDataFileExtension())
+                    : referenceRecording.RecordFile;
+                Process.Start(ExecutablePath, ComparisionArgument + " " + m_nComparisionProcessId + " \"" + strReferenceFile + "\"");
                 IsComparisionModeRunning = true;
             }
             catch (Exception ex)
@@ -180,7 +185,7 @@ namespace VisuPress
         private void OpenComparisionServiceHost()
         {
             m_ComparisionServiceHost = new ServiceHost(m_ComparisionService);
-            m_ComparisionServiceHost.AddServiceEndpoint(typeof(IIpcComparisionService), new NetNamedPipeBinding(), GetComparisionAddress(ThisInstanceComparisionType));
+            m_ComparisionServiceHost.AddServiceEndpoint(typeof(IIpcComparisionService), ComparisionServiceImpl.CreateBinding(), GetComparisionAddress(ThisInstanceComparisionType));
             m_ComparisionServiceHost.Open();
         }
 
@@ -197,7 +202,7 @@ namespace VisuPress
                     : VisuPressComparisionInstanceType.CurrentRecording;
 
                 m_ComparisionChannelFactory = new DuplexChannelFactory<IIpcComparisionService>(new InstanceContext(new ClientCallback()),
-                                                                                               new NetNamedPipeBinding(),
+                                                                                               ComparisionServiceImpl.CreateBinding(),
                                                                                                new EndpointAddress(GetComparisionAddress(otherInstanceType)));
                 m_ComparisionProxy = m_ComparisionChannelFactory.CreateChannel();
             }
@@ -621,10 +626,18 @@ namespace VisuPress
             => CallOtherInstanceAsync(proxy => proxy.ChangeIsGuiEnabledStatus(isEnabled), nameof(ProxySend_ChangeIsGuiEnabledStatus));
 
         /// <summary>
-        /// Tells the other instance that the comparison ends; false outside a comparison.
+        /// Tells the other instance that the comparison ends; false outside a comparison. The
+        /// reference instance closes on it, so the current instance ends the comparison here.
         /// </summary>
-        public Task<bool> ProxySend_NotifyFinishComparision()
-            => CallOtherInstanceAsync(proxy => proxy.NotifyFinishComparision(), false, nameof(ProxySend_NotifyFinishComparision));
+        public async Task<bool> ProxySend_NotifyFinishComparision()
+        {
+            bool bRes = await CallOtherInstanceAsync(proxy => proxy.NotifyFinishComparision(), false, nameof(ProxySend_NotifyFinishComparision));
+            if (ThisInstanceComparisionType == VisuPressComparisionInstanceType.CurrentRecording)
+            {
+                EndComparision();
+            }
+            return bRes;
+        }
 
         /// <summary>
         /// Description and date of the reference record, or null.
