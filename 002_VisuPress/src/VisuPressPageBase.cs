@@ -1556,49 +1556,12 @@ namespace VisuPress
                 string exportPath = Path.Combine(Path.GetTempPath(), tempDirectory);
                 string exportFilepathName = Path.Combine(exportPath, exportFileName);
 
-                // FileMode.Create replaces any existing package, so this export always holds
-                // exactly one record plus its master data.
-                using (FileStream zipToOpen = new FileStream(exportFilepathName, FileMode.Create))
-				{
-					// Now copy the data into the new Package
-					using (ZipArchive archive = new ZipArchive(zipToOpen, ZipArchiveMode.Update))
-					{
-						//Add a markerfile for VisuPress to identify the package as VisuPress Export
-						if (exportType != VisuPressExportType.None)
-						{
-							string typeDescription = "";
-							if (exportType == VisuPressExportType.RecordData)
-								typeDescription = "This is a VisuPress RecordDataExport";
-							else if (exportType == VisuPressExportType.MasterData)
-								typeDescription = "This is a VisuPress MasterData Export";
+                Directory.CreateDirectory(exportPath);
 
-							// Here the entry root is the full DataFolderPath, whereas the web
-							// variant uses only its last folder name.
-							ZipArchiveEntry readme = archive.CreateEntry(Path.Combine(dataFolderPath, EnumExt.Stringified(exportType)));
-							using (StreamWriter writer = new StreamWriter(readme.Open()))
-							{
-								writer.WriteLine(typeDescription);
-							}
-						}
-
-						//Add the master data to be exportet
-						if (File.Exists(personalDataFilePath))
-							archive.CreateEntryFromFile(personalDataFilePath, Path.Combine(dataFolderPath, GeneralSettings.GetVisuPressMasterDataFilename()), System.IO.Compression.CompressionLevel.Optimal);
-
-						if (File.Exists(personalImageFilePath))
-							archive.CreateEntryFromFile(personalImageFilePath, Path.Combine(dataFolderPath, GeneralSettings.GetVisuPressMasterDataImageFilename() + ".png"), System.IO.Compression.CompressionLevel.Optimal);
-
-						//Add record file to be exported
-						if (File.Exists(recordDataFilePath))
-							archive.CreateEntryFromFile(recordDataFilePath, Path.Combine(dataFolderPath, recordFileName), System.IO.Compression.CompressionLevel.Optimal);
-
-						// Add child files to be exported
-						if (hasChilds & bDoIncludeChildRecords)
-						{
-							ZipArchiveExtension.CreateEntryFromAny(archive, childFolderPath, System.IO.Compression.CompressionLevel.Optimal, dataFolderPath);
-						}
-					}
-				}
+                // The package is added to, so an export of several records holds them all with
+                // their master data.
+                VisuPressExportPackage.AddRecordData(exportFilepathName, exportType, dataFolderPath, personalDataFilePath, personalImageFilePath, recordDataFilePath,
+                                                     (hasChilds & bDoIncludeChildRecords) ? childFolderPath : null);
 
 				//  Return the path to the newly created export
 				return exportFilepathName;

@@ -979,26 +979,25 @@ namespace MeasuringComponents.Pressure.MatrixSensor
             try
             {
                 CultureInfo culture = CultureInfo.CurrentCulture;
-                int totalSteps = Math.Max(1, (int)m_StreamCount * 5);
-                int step = 0;
                 for (int stream = 0; stream < m_StreamCount; stream++)
                 {
+                    int step = 0;
                     SensorThresholdParameters thresholds = (m_SensorThresholdParameters != null && stream < m_SensorThresholdParameters.Length) ? m_SensorThresholdParameters[stream] : null;
                     if (exportRawValues)
                         WriteFramesCsv(GetExportFileName(exportFilePath, stream, "SensorValuesRaw", useAbsoluteTimeStamps), stream, null, useAbsoluteTimeStamps, culture);
-                    await ReportExportProgress(percentProgressedCallback, exportFilePath, ++step, totalSteps);
+                    await ReportExportProgress(percentProgressedCallback, stream, ++step);
                     if (exportTaredValues && thresholds != null)
                         WriteFramesCsv(GetExportFileName(exportFilePath, stream, "SensorValuesTared", useAbsoluteTimeStamps), stream, thresholds, useAbsoluteTimeStamps, culture);
-                    await ReportExportProgress(percentProgressedCallback, exportFilePath, ++step, totalSteps);
+                    await ReportExportProgress(percentProgressedCallback, stream, ++step);
                     if (exportRawStatistics)
                         WriteStatisticsCsv(GetExportFileName(exportFilePath, stream, "StatisticsRaw", useAbsoluteTimeStamps), stream, null, useAbsoluteTimeStamps, culture);
-                    await ReportExportProgress(percentProgressedCallback, exportFilePath, ++step, totalSteps);
+                    await ReportExportProgress(percentProgressedCallback, stream, ++step);
                     if (exportTaredStatistics && thresholds != null)
                         WriteStatisticsCsv(GetExportFileName(exportFilePath, stream, "StatisticsTared", useAbsoluteTimeStamps), stream, thresholds, useAbsoluteTimeStamps, culture);
-                    await ReportExportProgress(percentProgressedCallback, exportFilePath, ++step, totalSteps);
+                    await ReportExportProgress(percentProgressedCallback, stream, ++step);
                     if (exportIMUValues && m_IMUValuesFramesets[stream].Count > 0)
                         WriteIMUCsv(GetExportFileName(exportFilePath, stream, "IMUValues", useAbsoluteTimeStamps), stream, useAbsoluteTimeStamps, culture);
-                    await ReportExportProgress(percentProgressedCallback, exportFilePath, ++step, totalSteps);
+                    await ReportExportProgress(percentProgressedCallback, stream, ++step);
                 }
                 if (exportRecordInfo)
                     WriteRecordInfoCsv(GetExportFileName(exportFilePath, -1, "RecordInfo", useAbsoluteTimeStamps), culture);
@@ -1011,10 +1010,14 @@ namespace MeasuringComponents.Pressure.MatrixSensor
             }
         }
 
-        private static async Task ReportExportProgress(Func<string, int, Task> percentProgressedCallback, string exportFilePath, int step, int totalSteps)
+        /// <summary>
+        /// Reports the progress of one stream: the message is the stream index (the pages' progress
+        /// handlers read it as the device index), the percent counts that stream's five steps.
+        /// </summary>
+        private static async Task ReportExportProgress(Func<string, int, Task> percentProgressedCallback, int stream, int step)
         {
             if (percentProgressedCallback != null)
-                await percentProgressedCallback(Path.GetFileName(exportFilePath), 100 * step / totalSteps);
+                await percentProgressedCallback(stream.ToString(CultureInfo.InvariantCulture), 100 * step / 5);
         }
 
         private string FormatTimeKey(TimeSpan timeKey, bool useAbsoluteTimeStamps, CultureInfo culture)

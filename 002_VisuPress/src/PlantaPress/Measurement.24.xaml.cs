@@ -192,9 +192,9 @@ namespace VisuPress.PlantaPress
                                     tmpRecord.RemarkList.Add(remark);
                                 }
                             }
-                            // On the first local record tmpZipRecFilePath is still null, so an
-                            // empty or null zip name is passed in.
-                            string zipFileName = System.IO.Path.GetFileName(tmpZipRecFilePath);
+                            // On the first local record tmpZipRecFilePath is still null, so the
+                            // archive is started under the default export name.
+                            string zipFileName = System.IO.Path.GetFileName(tmpZipRecFilePath ?? tmpFileName);
 
                             tmpZipRecFilePath = await ExportRecordDataAsync(zipFileName, tmpRecord, System.IO.Path.GetFileName(filePath), exportType, incMotionData, incChildRecs, isAdditionalForChildRec);
                             if (tmpZipRecFilePath == null)

@@ -100,7 +100,7 @@ namespace VisuPress.PlantaPress
                 }
                 else
                 {
-                    strTempFilename = await ExportRecordDataAsync(strDefaultFilename, CurrentDataRecord, m_CurrentLoadedFilename, cultureExportType);
+                    strTempFilename = await ExportRecordDataAsync(strDefaultFilename, CurrentDataRecord, Path.GetFileName(m_strCurrentLoadedRecordFile), cultureExportType);
                 }
 
                 // This covers a null master data export path on the server branch, or a null

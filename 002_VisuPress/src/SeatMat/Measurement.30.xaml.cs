@@ -96,7 +96,7 @@ namespace VisuPress.SeatMat
                 {
                     // Without the database server the archive is built locally from the loaded
                     // record file.
-                    archiveFilePath = await ExportRecordDataAsync(recordDataArchiveName, CurrentDataRecord, m_CurrentLoadedFilename, exportType);
+                    archiveFilePath = await ExportRecordDataAsync(recordDataArchiveName, CurrentDataRecord, filenameOriginal, exportType);
                 }
 
                 if (archiveFilePath == null)

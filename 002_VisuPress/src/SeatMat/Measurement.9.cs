@@ -71,9 +71,9 @@ namespace VisuPress.SeatMat
                     Int32 intRecordNumber = 1;
                     Boolean bRecordIsChildRecord;
 
-                    // Only a suggested name for the save dialog; colons, dots and spaces are
-                    // stripped from the timestamp so it forms a valid file name. The archive
-                    // itself is built elsewhere.
+                    // The suggested name for the save dialog, also the name a local export starts
+                    // its archive under; colons, dots and spaces are stripped from the timestamp
+                    // so it forms a valid file name.
                     strTargetFilePath = "VisuPress RecordData Export " + DateTime.Now.AsTimestampString(false).Replace(":", "").Replace(".", "").Replace(" ", "_") + this.GeneralSettings.GetVisuPressArchivDataFileExtension();
                     strTargetFilePath = RegexUtil.RgxFilterInvalidFileName.Replace(strTargetFilePath, "");
 
@@ -165,9 +165,9 @@ namespace VisuPress.SeatMat
                         }
                         else
                         {
-                            MatrixSensorDataRecordBase recordDataReference = await PlantaPressDataRecord.LoadRecordAsync(recordPath);
+                            MatrixSensorDataRecordBase recordDataReference = await SeatMatDataRecord.LoadRecordAsync(recordPath);
 
-                            PlantaPressDataRecord recordData = recordDataReference as PlantaPressDataRecord;
+                            SeatMatDataRecord recordData = recordDataReference as SeatMatDataRecord;
 
                             if (recordData != null)
                             {
@@ -231,12 +231,11 @@ namespace VisuPress.SeatMat
                                     }
                                 }
 
-                                // On the first local record strSourceFilePath is still null, so a
-                                // null name is passed and the export call must start a new
-                                // archive.
-                                string sourceFilePath = Path.GetFileName(strSourceFilePath);
+                                // On the first local record strSourceFilePath is still null, so the
+                                // export call starts a new archive under the suggested name.
+                                string sourceFilePath = Path.GetFileName(strSourceFilePath ?? strTargetFilePath);
 
-                                strSourceFilePath = await ExportRecordDataAsync<PlantaPressDataRecord>(sourceFilePath, recordData, Path.GetFileName(recordPath), exportType, bUseTrendlines, bExportChildRecordsAsWell, bRecordIsChildRecord);
+                                strSourceFilePath = await ExportRecordDataAsync<SeatMatDataRecord>(sourceFilePath, recordData, Path.GetFileName(recordPath), exportType, bUseTrendlines, bExportChildRecordsAsWell, bRecordIsChildRecord);
 
                                 if (strSourceFilePath != null)
                                 {
