@@ -300,6 +300,11 @@ namespace VisuPress
         /// </summary>
         public void SeatMat_StopDeviceConnectionOperations()
         {
+            // A closed connection runs no operation that could signal its end.
+            if (m_arrDeviceConnectionClosed[SeatMat_ConnectionManagerIdx])
+            {
+                return;
+            }
             SeatMat_CancelAndWaitForDeviceConnectionOperationsFinished();
             m_arrDeviceConnectionClosed[SeatMat_ConnectionManagerIdx] = true;
         }

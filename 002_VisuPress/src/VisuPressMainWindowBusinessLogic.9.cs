@@ -39,7 +39,7 @@ namespace VisuPress
         /// when streaming data is already being received, on an exception, or when the current
         /// manager is not the seat mat one.
         /// </summary>
-        private async Task<bool> SeatMat_VisuPressConnectMatrixSensor(ConnectionScreenType screenType, VisuPress.SeatMat.ConnectionScreen connectionScreen, bool bForceCompleteReconnect)
+        public async Task<bool> SeatMat_VisuPressConnectMatrixSensor(ConnectionScreenType screenType, VisuPress.SeatMat.ConnectionScreen connectionScreen, bool bForceCompleteReconnect)
         {
             try
             {

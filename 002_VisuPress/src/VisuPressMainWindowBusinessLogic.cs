@@ -196,7 +196,10 @@ namespace VisuPress
                 // screen. Any other type throws an invalid cast, which the catch turns into false.
                 ConnectionSelectionParameter<VisuPress.PlantaPress.ConnectionScreen> initParam = (ConnectionSelectionParameter<VisuPress.PlantaPress.ConnectionScreen>)OnInitSelection.Invoke();
 
-                return await ConnectDevices(initParam.Screen, initParam.ScreenType);
+                // A connection the start view still runs is stopped first; the connection automat
+                // starts only on a closed connection.
+                PlantaPress_StopDeviceConnectionOperations();
+                return await ShowConnections(initParam.ScreenType, initParam.Screen);
             }
             catch (Exception ex)
             {
@@ -472,6 +475,10 @@ namespace VisuPress
         /// </summary>
         public void PlantaPress_StopDeviceConnectionOperations()
         {
+            // A closed connection runs no operation that could signal its end, so there is
+            // nothing to wait for.
+            if (m_arrDeviceConnectionClosed[PlantaPress_ConnectionManagerIdx])
+                return;
             // Event handshake operations cancellation
             PlantaPress_CancelAndWaitForDeviceConnectionOperationsFinished();
             // closing the device fully
@@ -815,7 +822,9 @@ namespace VisuPress
                 // screen. Any other type throws an invalid cast, which the catch turns into false.
                 ConnectionSelectionParameter<VisuPress.SeatMat.ConnectionScreen> initParam = (ConnectionSelectionParameter<VisuPress.SeatMat.ConnectionScreen>)OnInitSelection.Invoke();
 
-                return await ConnectDevices(initParam.Screen, initParam.ScreenType);
+                // As for PlantaPress: a running start view connection is stopped first.
+                SeatMat_StopDeviceConnectionOperations();
+                return await SeatMat_VisuPressConnectMatrixSensor(initParam.ScreenType, initParam.Screen, false);
             }
             catch (Exception ex)
             {

@@ -397,11 +397,11 @@ namespace VisuPress.PlantaPress
             {
                 DeviceSetLabel.Visibility = Visibility.Collapsed;
                 DeviceSetLabel.UpdateLayout();
-                // The connections are reset and rebuilt in live mode. In any other non-null mode
-                // they are reset only when restoring the previous session fails. In Null mode
-                // nothing is done.
+                // The connections are reset and rebuilt in live mode. In any other mode but
+                // Record they are reset only when restoring the previous session fails. In Record
+                // mode nothing is done.
                 if (CurrentVisualizationMode == VisualizationMode.Live ||
-                    (CurrentVisualizationMode != VisualizationMode.None &&
+                    (CurrentVisualizationMode != VisualizationMode.Record &&
                     !await TryRestoreConnectionSession(false)))
                 {
                     try
@@ -438,7 +438,7 @@ namespace VisuPress.PlantaPress
                     StartViewConnectionScreen.OnConnectionStageChanged -= StartViewConnectionScreen_OnConnectionStageChanged;
                     StartViewConnectionScreen.OnConnectionStageChanged += StartViewConnectionScreen_OnConnectionStageChanged;
 
-                    await VisuPressMainWindow.ConnectDevices(StartViewConnectionScreen, ConnectionScreenType.Combined, bForceCompleteReconnect);
+                    await VisuPressMainWindow.ShowConnections(ConnectionScreenType.Combined, StartViewConnectionScreen, bForceCompleteReconnect);
 
                     
                 }                

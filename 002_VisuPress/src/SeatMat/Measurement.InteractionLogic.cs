@@ -296,7 +296,7 @@ namespace VisuPress.SeatMat
 
 					// Device connection operations are stopped on a worker thread without
 					// awaiting, so loading the record does not wait for the device.
-					Task.Run(() => VisuPressMainWindow.PlantaPress_StopDeviceConnectionOperations());
+					Task.Run(() => VisuPressMainWindow.SeatMat_StopDeviceConnectionOperations());
 
 					await Dispatcher.InvokeAsync(async () =>
 					{
@@ -847,7 +847,7 @@ namespace VisuPress.SeatMat
 					StartViewConnectionScreen.OnConnectionStageChanged -= StartViewConnectionScreen_OnConnectionStageChanged;
 					StartViewConnectionScreen.OnConnectionStageChanged += StartViewConnectionScreen_OnConnectionStageChanged;
 
-					await VisuPressMainWindow.ConnectDevices(StartViewConnectionScreen, ConnectionScreenType.Combined, bForceCompleteReconnect);
+					await VisuPressMainWindow.SeatMat_VisuPressConnectMatrixSensor(ConnectionScreenType.Combined, StartViewConnectionScreen, bForceCompleteReconnect);
 
 				}
 			}

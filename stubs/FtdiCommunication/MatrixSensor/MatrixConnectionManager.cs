@@ -168,9 +168,22 @@ namespace FtdiCommunication.MatrixSensor
     /// <summary>Drives the connection screen control during a connection.</summary>
     public class MatrixConnectionControl
     {
+        /// <summary>
+        /// Shows a line on the control that shows the connection process, on the control's thread;
+        /// null until a control is set. Kept as a delegate, so the part loads without WPF.
+        /// </summary>
+        private Action<string> m_ShowDescription;
+
         /// <summary>Sets the control that shows the connection process.</summary>
         public void InitConnectionProcessControl(ConnectionScreenCtrl connectionScreenCtrl)
         {
+            m_ShowDescription = strDescription => connectionScreenCtrl.Dispatcher.InvokeAsync(() => connectionScreenCtrl.Description = strDescription);
+        }
+
+        /// <summary>Shows a line on the control, if one is set.</summary>
+        internal void ShowDescription(string strDescription)
+        {
+            m_ShowDescription?.Invoke(strDescription);
         }
 
         /// <summary>Resets the shown topology (master, clients, sensors).</summary>
@@ -187,7 +200,7 @@ namespace FtdiCommunication.MatrixSensor
         /// <summary>Creates the part for nConnectionCount connections.</summary>
         public MatrixConnection(uint nConnectionCount)
         {
-            Master = new MatrixMaster();
+            Master = new MatrixMaster(ConnectionControl);
             Clients = new MatrixClients(nConnectionCount);
             Sensors = new MatrixSensors(nConnectionCount);
             ComPort = new string[nConnectionCount];
@@ -289,6 +302,15 @@ namespace FtdiCommunication.MatrixSensor
         /// <summary>Time a search for a master takes before it gives up.</summary>
         private const int m_nMasterSearchTimeoutInMs = 1000;
 
+        /// <summary>Shows the search's result on the connection screen control.</summary>
+        private readonly MatrixConnectionControl m_ConnectionControl;
+
+        /// <summary>Creates the master part that reports to connectionControl.</summary>
+        public MatrixMaster(MatrixConnectionControl connectionControl)
+        {
+            m_ConnectionControl = connectionControl;
+        }
+
         /// <summary>The USB master in use; null, none is ever found.</summary>
         public FTDI_USBDeviceInfo CurrentUSBMasterInfo
         {
@@ -349,18 +371,14 @@ namespace FtdiCommunication.MatrixSensor
         }
 
         /// <summary>
-        /// Searches for a master for the search time (or until cancelled) and finds none:
-        /// returns -1 (no master); otherwise it returns the number of masters found.
+        /// Searches for a master for the search time and finds none: shows so on the connection
+        /// screen control and returns -1 (no master); otherwise it returns the number of masters
+        /// found. A cancel ends the search with an OperationCanceledException.
         /// </summary>
         public async Task<int> HandleMasterHandshake(CancellationToken cancellationToken, NotifyHandshakeState onHandshakeState)
         {
-            try
-            {
-                await Task.Delay(m_nMasterSearchTimeoutInMs, cancellationToken);
-            }
-            catch (TaskCanceledException)
-            {
-            }
+            await Task.Delay(m_nMasterSearchTimeoutInMs, cancellationToken);
+            m_ConnectionControl.ShowDescription(TorbeVan.VisuPressMainWindow.ConnectionScreenMsg_NoUsbDeviceFound);
             return FtdiCommunicationGlobals.FDI_RESULT.NO_DEVICE;
         }
     }
