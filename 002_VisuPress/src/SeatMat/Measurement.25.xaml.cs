@@ -182,6 +182,67 @@ namespace VisuPress.SeatMat
 
         #endregion // Connection view
 
+        #region remove temporarily saved live view records
+
+        /// <summary>
+        /// Shares the busy flag with the other start-view buttons. Clicks made while any of them is
+        /// running are skipped.
+        /// </summary>
+        private async void RemoveRecordButton_ClickAsync(object sender, RoutedEventArgs e)
+        {
+            lock (AsyncStartViewBtnLock)
+            {
+                if (SeatMat_IsAsyncStartViewBtnClickFinished == false)
+                {
+                    // another asynchronous function is currently running -> skip new button press
+                    return;
+                }
+
+                SeatMat_IsAsyncStartViewBtnClickFinished = false;
+            }
+
+            Exception asyncException = null;
+
+            try
+            {
+                await ShowWaitScreen(string.Format(TorbeVan.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, 0));
+
+                try
+                {
+                    // Device connection operations are stopped before the selected records are
+                    // removed from the device.
+                    VisuPressMainWindow.SeatMat_StopDeviceConnectionOperations();
+
+                    await SelectionFinishedForDownload(SelectedDevRecordItems, FileSelectionResultType.Remove);
+                }
+                catch (Exception ex)
+                {
+                    Logger.LogException("RemoveRecordButton_ClickAsync() failed!", ex);
+                }
+            }
+            catch (Exception ex)
+            {
+                asyncException = ex;
+            }
+
+            // always remove wait screen and let async window fade in
+            base.HideWaitScreen(false);
+            await CurrentAppDispatcher.InvokeAsync(async () =>
+            {
+                await Task.Delay(500);
+                return true;
+            });
+
+            // The flag is released only after the fade delay, so clicks made during the fade are
+            // still ignored.
+            SeatMat_IsAsyncStartViewBtnClickFinished = true;
+
+            if (asyncException != null)
+                ExceptionDispatchInfo.Capture(asyncException).Throw();
+        }
+
+        #endregion // remove temporarily saved live view records
+
         #region Download Live View Record
 
         private async void DownloadRecordButton_Click(object sender, RoutedEventArgs e)
