@@ -595,8 +595,7 @@ namespace VisuPress.PlantaPress
 										string strFilePath = null;
 										// With the database server the record Id is the key,
 										// loaded below as account/Id. BaseType checks also accept
-										// direct subclasses. In file mode only the exact types are
-										// accepted, and RecordFile is the path.
+										// direct subclasses. In file mode RecordFile is the path.
 										if (selectionResult.GetType() == typeof(RecordInfo) || selectionResult.GetType().BaseType == typeof(RecordInfo))
 										{
 											strFilePath = ((RecordInfo)selectionResult).Id;
@@ -623,7 +622,7 @@ namespace VisuPress.PlantaPress
 								else
 								{
 									string strFilePath = null;
-									if (selectionResult.GetType() == typeof(RecordInfo))
+									if (selectionResult.GetType() == typeof(RecordInfo) || selectionResult.GetType().BaseType == typeof(RecordInfo))
 									{
 										strFilePath = ((RecordInfo)selectionResult).RecordFile;
 									}
@@ -684,7 +683,7 @@ namespace VisuPress.PlantaPress
 								deletedSelected = false;
 
 								List<RecordInfoCore> lstRecordsToDelete = null;
-								if (selectionResult.GetType() == typeof(RecordInfo))
+								if (selectionResult.GetType() == typeof(RecordInfo) || selectionResult.GetType().BaseType == typeof(RecordInfo))
 								{
 									var recToDelete = await RecordInfo.ToCore((RecordInfo)selectionResult);
 									if (recToDelete != null)
@@ -752,7 +751,7 @@ namespace VisuPress.PlantaPress
 								// used here for the export selection. Entries that fail to convert
 								// are skipped.
 								List<RecordInfoCore> lstRecordsToDelete = null;
-								if (selectionResult.GetType() == typeof(RecordInfo))
+								if (selectionResult.GetType() == typeof(RecordInfo) || selectionResult.GetType().BaseType == typeof(RecordInfo))
 								{
 									var recToDelete = await RecordInfo.ToCore((RecordInfo)selectionResult);
 									if (recToDelete != null)

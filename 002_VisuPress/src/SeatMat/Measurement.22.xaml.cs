@@ -875,10 +875,10 @@ namespace VisuPress.SeatMat
 
         private ObservableCollection<ObservableBitmapSource> m_BorderImages = new ObservableCollection<ObservableBitmapSource>()
         {
-            null,
-            null,
-            null,
-            null
+            new ObservableBitmapSource(),
+            new ObservableBitmapSource(),
+            new ObservableBitmapSource(),
+            new ObservableBitmapSource()
         };
         #endregion
         #region Properties
@@ -960,8 +960,6 @@ namespace VisuPress.SeatMat
                         await newVis.Initalize(initialSensorData);
 
                         VizViewSingleton.SetVisualizer(visIdx, newVis);
-                        // BorderImages holds nulls initially; this assignment throws if the entry
-                        // is still null, and the exception is logged.
                         BorderImages[visIdx].Value = VizViewSingleton.GetVisualizer(visIdx).BorderImage.Value;
                         VizViewSingleton.GetVisualizer(visIdx).RemoveNewVizDataEvents();
 

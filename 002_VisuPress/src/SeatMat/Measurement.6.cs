@@ -433,10 +433,8 @@ namespace VisuPress.SeatMat
                                 if (VisuPressApp.IsDataBaseServerFound)
                                 {
                                     string strRecordId = null;
-                                    // With a database server, a subclass of RecordInfo or
-                                    // List<RecordInfo> is also accepted. The file branch below
-                                    // matches the exact types only. For a list, only the first
-                                    // record is opened.
+                                    // A subclass of RecordInfo or List<RecordInfo> is also
+                                    // accepted. For a list, only the first record is opened.
                                     if (selectionResult.GetType() == typeof(RecordInfo) || selectionResult.GetType().BaseType == typeof(RecordInfo))
                                     {
                                         strRecordId = ((RecordInfo)selectionResult).Id;
@@ -469,7 +467,7 @@ namespace VisuPress.SeatMat
 
                                 string strSelectedRecordFile = null;
 
-                                if (selectionResult.GetType() == typeof(RecordInfo))
+                                if (selectionResult.GetType() == typeof(RecordInfo) || selectionResult.GetType().BaseType == typeof(RecordInfo))
                                 {
                                     strSelectedRecordFile = ((RecordInfo)selectionResult).RecordFile;
                                 }
@@ -539,7 +537,7 @@ namespace VisuPress.SeatMat
                                 // that converts to nothing still reaches the delete call as an
                                 // empty list.
                                 List<RecordInfoCore> lstRecordsToDelete = null;
-                                if (selectionResult.GetType() == typeof(RecordInfo))
+                                if (selectionResult.GetType() == typeof(RecordInfo) || selectionResult.GetType().BaseType == typeof(RecordInfo))
                                 {
                                     var internalInfo = await RecordInfo.ToCore((RecordInfo)selectionResult);
                                     if (internalInfo != null)
@@ -616,7 +614,7 @@ namespace VisuPress.SeatMat
                                 bool bRecordsDeleted = false;
 
                                 List<RecordInfoCore> lstRecordsToDelete = null;
-                                if (selectionResult.GetType() == typeof(RecordInfo))
+                                if (selectionResult.GetType() == typeof(RecordInfo) || selectionResult.GetType().BaseType == typeof(RecordInfo))
                                 {
                                     var internalInfo = await RecordInfo.ToCore((RecordInfo)selectionResult);
                                     if (internalInfo != null)
