@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
+using Helpers.Extensions;
 using VisuPress.CoreTypes;
 using VisuPress.Logging;
 using VisuPress.Serializing;
@@ -166,6 +167,22 @@ namespace MeasuringComponents
         {
             return m_Version >= FORMATVERSION && !string.IsNullOrEmpty(Id) && !string.IsNullOrEmpty(RecordStart) && !string.IsNullOrEmpty(RecordEnd) &&
                    RecordDescription != null && RemarksShortString != null && MasterDataDisplayString != null;
+        }
+
+        /// <summary>
+        /// Text of the info in the record lists: the start in local time (the original one where
+        /// known), the length and the description in quotes, e.g. "2024-05-17 14:03:09  (00:01:30)  'Walk'".
+        /// </summary>
+        public override string ToString()
+        {
+            DateTime recordStart = RecordStart.ConvertToDateTimeEx();
+            string text = (OriginalTimeStamp ?? recordStart).AsLocalTime().AsTimestampString(false);
+            DateTime recordEnd = RecordEnd.ConvertToDateTimeEx();
+            if (!recordStart.IsEmptyDate() && !recordEnd.IsEmptyDate())
+                text += string.Format(CultureInfo.InvariantCulture, "  ({0:hh\\:mm\\:ss})", (recordEnd - recordStart).Duration());
+            if (!string.IsNullOrEmpty(RecordDescription))
+                text += "  '" + RecordDescription + "'";
+            return text;
         }
 
         /// <summary>Record id from the (original) record start and the record guid.</summary>
