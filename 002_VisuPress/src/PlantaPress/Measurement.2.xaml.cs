@@ -293,6 +293,7 @@ namespace VisuPress.PlantaPress
 
             // update and doublechecked
             InitRecordTimeSettings();
+            InitScanRateSettings();
             // Raised after InitRecordTimeSettings so the bindings pick up the new record-time
             // values.
             NotifyPropertyChanged("MaxRecordTimeInMinutes");

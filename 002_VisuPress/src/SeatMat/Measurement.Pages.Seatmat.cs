@@ -289,6 +289,7 @@ namespace VisuPress.SeatMat
 
             // Init time settings
             InitRecordTimeSettings();
+            InitScanRateSettings();
             NotifyPropertyChanged(nameof(MaxRecordTimeInMinutes));
             NotifyPropertyChanged(nameof(RecordTimeSliderLabel));
             NotifyPropertyChanged(nameof(MinRecordTimeText));
