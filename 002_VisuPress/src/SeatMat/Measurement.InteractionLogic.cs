@@ -296,7 +296,7 @@ namespace VisuPress.SeatMat
 
 					// Device connection operations are stopped on a worker thread without
 					// awaiting, so loading the record does not wait for the device.
-					Task.Run(() => VisuPressMainWindow.PlantaPress_StopDeviceConnectionOperations());
+					Task.Run(() => VisuPressMainWindow.SeatMat_StopDeviceConnectionOperations());
 
 					await Dispatcher.InvokeAsync(async () =>
 					{
