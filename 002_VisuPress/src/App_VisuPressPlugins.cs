@@ -238,6 +238,10 @@ namespace VisuPress
             {
                 InitDataVisualizationSupport(sender);
             }
+            if (sender is ISupportDataVisualization2Plugin)
+            {
+                InitDataVisualization2Support(sender);
+            }
             if (sender is ISupportPageMenuIntegrationPlugin)
             {
                 InitMenuIntegrationSupport(sender);
@@ -274,6 +278,10 @@ namespace VisuPress
             if (sender is ISupportDataVisualizationPlugin)
             {
                 DeinitDataVisualizationSupport(sender);
+            }
+            if (sender is ISupportDataVisualization2Plugin)
+            {
+                DeinitDataVisualization2Support(sender);
             }
             if (sender is ISupportPageMenuIntegrationPlugin)
             {

@@ -1,6 +1,7 @@
 // Stand-in for the maker's measurement library MeasuringComponents: one analysed frame (current,
 // maximum, average or difference frame) of all sensor positions, with its statistics. The sensor
-// images are the renderer's work; the renderer is a stand-in and they are not drawn.
+// images are the renderer's work; the renderer is a stand-in and they are blank images of the
+// visualizations' sizes.
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
@@ -49,48 +50,79 @@ namespace MeasuringComponents.Pressure.MatrixSensor
 
         #endregion Statistics
 
-        #region Images (renderer stand-in: no image is drawn)
+        #region Images (renderer stand-in: blank images)
 
-        /// <summary>Heat map of a sensor position; none, as the renderer is a stand-in.</summary>
+        /// <summary>
+        /// Heat map of a sensor position: a blank image of the size of the visualization
+        /// <paramref name="bufferIndex"/> (the slot the pages rotate it with), as the renderer is a stand-in.
+        /// </summary>
         public BitmapSource GetSensorBitmapImage(int visIndex, int bufferIndex, ref MatrixVisualizationViewSingleton visualization, float minScale, float maxScale, ZoneDraw zoneDraw = ZoneDraw.NormalViz)
         {
-            return null;
+            return BlankImage(VisualizationImageSize(visualization, bufferIndex));
         }
 
-        /// <summary>Heat map with a marker at the maximum; none, as the renderer is a stand-in.</summary>
+        /// <summary>Heat map with a marker at the maximum: blank, of the size of the visualization <paramref name="bufferIndex"/>.</summary>
         public BitmapSource GetSensorBitmapImageWithMaxPressureMarkerPoint(int visIndex, int bufferIndex, ref MatrixVisualizationViewSingleton visualization, int markerSize, int markerThickness,
                                                                            Color markerColor, float minScale, float maxScale, ZoneDraw zoneDraw = ZoneDraw.NormalViz)
         {
-            return null;
+            return BlankImage(VisualizationImageSize(visualization, bufferIndex));
         }
 
-        /// <summary>Heat map with a reference marker flag; none, as the renderer is a stand-in.</summary>
+        /// <summary>
+        /// Heat map with a reference marker flag over the background image: blank, of the size of
+        /// the background image (of the visualization <paramref name="bufferIndex"/> without one).
+        /// </summary>
         public BitmapSource GetSensorBitmapImageWithReferenceMarkerFlag(int visIndex, int bufferIndex, ref MatrixVisualizationViewSingleton visualization, BitmapSource backgroundImage,
                                                                         BitmapSource flagImage, Point flagPosition, float minScale, float maxScale)
         {
-            return null;
+            if (backgroundImage != null)
+            {
+                return BlankImage(new Size(backgroundImage.PixelWidth, backgroundImage.PixelHeight));
+            }
+            return BlankImage(VisualizationImageSize(visualization, bufferIndex));
         }
 
-        /// <summary>Heat map with the centre of pressure history; none, as the renderer is a stand-in.</summary>
+        /// <summary>Heat map with the centre of pressure history: blank, of the size of the visualization <paramref name="bufferIndex"/>.</summary>
         public BitmapSource GetSensorBitmapImageWithMasspointHistory(int visIndex, int bufferIndex, ref MatrixVisualizationViewSingleton visualization, List<Point2F> masspoints, Color lineColor,
                                                                      float lineThickness, float pointSize, Color pointColor, float minScale, float maxScale, bool bAddRGBFilter = true)
         {
-            return null;
+            return BlankImage(VisualizationImageSize(visualization, bufferIndex));
         }
 
-        /// <summary>Heat maps of two sensor positions with the centre of pressure diagram; none, as the renderer is a stand-in.</summary>
+        /// <summary>
+        /// Heat maps of two sensor positions side by side with the centre of pressure diagram:
+        /// blank, as wide as the visualizations <paramref name="bufferIndexFirst"/> and
+        /// <paramref name="bufferIndexSecond"/> together and as high as the higher one.
+        /// </summary>
         public BitmapSource GetBitmapImageWithCopDiagram(int visIndexFirst, int bufferIndexFirst, int visIndexSecond, int bufferIndexSecond, ref MatrixVisualizationViewSingleton visualization,
                                                          List<Point2F> masspoints, Color lineColor, float lineThickness, float pointSize, Color pointColor, float minScale, float maxScale, bool mirrorSecond)
         {
-            return null;
+            Size first = VisualizationImageSize(visualization, bufferIndexFirst);
+            Size second = VisualizationImageSize(visualization, bufferIndexSecond);
+            return BlankImage(new Size(first.Width + second.Width, System.Math.Max(first.Height, second.Height)));
         }
 
-        /// <summary>Image of a flag marker; none, as the renderer is a stand-in.</summary>
+        /// <summary>Image of a flag marker: blank, of the size asked for.</summary>
         public BitmapSource GetFlagMarkerImage(FlagMarker flagMarker, int width, int height)
         {
-            return null;
+            return BlankImage(new Size(width, height));
         }
 
-        #endregion Images (renderer stand-in: no image is drawn)
+        /// <summary>Image size of the visualization at <paramref name="visIndex"/> (empty without one).</summary>
+        private static Size VisualizationImageSize(MatrixVisualizationViewSingleton visualization, int visIndex)
+        {
+            SensorVisualizationBase visualizer = visualization?.GetVisualizer(visIndex);
+            return (visualizer != null) ? visualizer.VisualizationImageSize : new Size(0, 0);
+        }
+
+        /// <summary>A transparent image of the size (at least one pixel each way).</summary>
+        internal static BitmapSource BlankImage(Size size)
+        {
+            int width = System.Math.Max(1, (int)size.Width);
+            int height = System.Math.Max(1, (int)size.Height);
+            return Helpers.ImageUtil.BytesToImage(new byte[width * height * 4], width, height);
+        }
+
+        #endregion Images (renderer stand-in: blank images)
     }
 }

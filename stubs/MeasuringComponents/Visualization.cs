@@ -1,7 +1,8 @@
 // Stand-in for the maker's measurement library MeasuringComponents: the visualization data holders
 // (the view singleton with one visualizer per sensor position). The heat-map renderer itself is not
-// rebuilt: image members keep what they are given and draw nothing. The statistics a visualizer
-// reports and the centre of pressure of known cell positions are calculated for real.
+// rebuilt: image members keep what they are given, draw nothing and return blank images. The
+// statistics a visualizer reports and the centre of pressure of known cell positions are
+// calculated for real.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -252,16 +253,16 @@ namespace MeasuringComponents
             return new byte[VisualizationBytes.Length];
         }
 
-        /// <summary>Border image; none, as the renderer is a stand-in.</summary>
+        /// <summary>Border image: blank, of the visualization's size, as the renderer is a stand-in.</summary>
         public BitmapSource ReturnBorderBitmapSource(Color borderColor, Effect borderEffect, MeasuringComponents.Pressure.MatrixSensor.ZoneDraw zoneDraw)
         {
-            return null;
+            return MeasuringComponents.Pressure.MatrixSensor.MatrixSensorsAnalyseFrame.BlankImage(VisualizationImageSize);
         }
 
-        /// <summary>Border image for the CSV export; none, as the renderer is a stand-in.</summary>
+        /// <summary>Border image for the CSV export: blank, of the visualization's size, as the renderer is a stand-in.</summary>
         public BitmapSource ReturnBorderBitmapSourceForCsvExport(bool withCellPositions)
         {
-            return null;
+            return MeasuringComponents.Pressure.MatrixSensor.MatrixSensorsAnalyseFrame.BlankImage(VisualizationImageSize);
         }
 
         /// <summary>Color of the pixel (x, y) of a BGRA image buffer of this visualization; transparent outside.</summary>
