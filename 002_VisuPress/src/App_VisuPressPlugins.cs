@@ -838,6 +838,7 @@ namespace VisuPress
                 if (sender is ISupportDataVisualizationPlugin)
                 {
                     VPP_DataVisualization.GetVisualizationImages -= new CalculateVisualizationImages(((ISupportDataVisualizationPlugin)sender).GetVisualizationImages);
+                    VPP_DataVisualization.GetVisualizationImagesWithReferenceMarker -= new CalculateVisualizationImagesWithReferenceMarker(((ISupportDataVisualizationPlugin)sender).GetVisualizationImagesWithReferenceMarker);
                     VPP_DataVisualization.GetVisualizationImagesWithMasspointHistory -= new CalculateVisualizationImagesWithMasspointHistory(((ISupportDataVisualizationPlugin)sender).GetVisualizationImagesWithMasspointHistory);
                     VPP_DataVisualization.GetVisualizationCopImage -= new CalculateVisualizationCopImage(((ISupportDataVisualizationPlugin)sender).GetVisualizationCopImage);
                     VPP_DataVisualization.GetVisualizationScaleImage -= new CalculateVisualizationScaleImage(((ISupportDataVisualizationPlugin)sender).GetVisualizationScaleImage);

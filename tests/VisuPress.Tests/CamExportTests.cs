@@ -90,10 +90,12 @@ namespace VisuPress.Tests
         }
 
         [Fact]
-        public void SingleSeatSensorIsNoSideAndNoDeviceSetOffersNothing()
+        public void SingleSeatSensorIsOfferedOnTheLeftAndNoDeviceSetOffersNothing()
         {
-            SeatMatDataRecord seat = WithDeviceParameters(Read<SeatMatDataRecord>("{\"SensorDeviceCount\":1}"), Sensor(Left, true));
-            Assert.False(CamExportSensorSelection.IsLeftSensorDefined(seat));
+            // A seat mat's single sensor is shown in the page's one visualization (the left place);
+            // the dialog's left check box is labelled as the seat mat sensor.
+            SeatMatDataRecord seat = WithDeviceParameters(Read<SeatMatDataRecord>("{\"SensorDeviceCount\":1}"), Sensor(Right, true));
+            Assert.True(CamExportSensorSelection.IsLeftSensorDefined(seat));
             Assert.False(CamExportSensorSelection.IsRightSensorDefined(seat));
             Assert.True(CamExportSensorSelection.AreSensorsSupported(seat));
 

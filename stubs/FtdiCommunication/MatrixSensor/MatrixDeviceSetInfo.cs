@@ -289,8 +289,9 @@ namespace FtdiCommunication.MatrixSensor.Pressure
         }
 
         /// <summary>
-        /// Side of a connection's sensor: Center for a single connection, otherwise from the
-        /// sensor's position id (0 left, 1 right).
+        /// Side of a connection's sensor: the first (left) place for a single connection (a seat
+        /// mat, whose page has one visualization), otherwise from the sensor's position id (0 left,
+        /// 1 right).
         /// </summary>
         public HorizontalPosition GetHorizontalPosition(int nIndex)
         {
@@ -301,7 +302,7 @@ namespace FtdiCommunication.MatrixSensor.Pressure
             }
             if (SensorConnectionCount == 1)
             {
-                return HorizontalPosition.Center;
+                return HorizontalPosition.Left;
             }
             switch (sensorData.SensorPositionId)
             {
