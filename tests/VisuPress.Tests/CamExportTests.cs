@@ -92,7 +92,7 @@ namespace VisuPress.Tests
         [Fact]
         public void SingleSeatSensorIsNoSideAndNoDeviceSetOffersNothing()
         {
-            SeatMatDataRecord seat = WithDeviceParameters(Read<SeatMatDataRecord>("{\"SensorDeviceCount\":1}"), Sensor(Left, true));
+            SeatMatDataRecord seat = WithDeviceParameters(Read<SeatMatDataRecord>("{\"SensorDeviceCount\":1}"), Sensor("2", true));
             Assert.False(CamExportSensorSelection.IsLeftSensorDefined(seat));
             Assert.False(CamExportSensorSelection.IsRightSensorDefined(seat));
             Assert.True(CamExportSensorSelection.AreSensorsSupported(seat));

@@ -3,33 +3,37 @@
 // ever found, so its data only comes from the program and from loaded records.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Runtime.Serialization;
+using VisuPress.CoreTypes;
+using VisuPress.DataTransfer;
 
 namespace FtdiCommunication.MatrixSensor.Pressure
 {
     /// <summary>
-    /// Side on which a sensor sits.
+    /// Side on which a sensor sits. The names of a value share its text (Stringified), the one the
+    /// resource keys of the pages are built with.
     /// </summary>
     public enum HorizontalPosition
     {
-        Undefined = -1,
-        None = Undefined,
-        NONE = Undefined,
-        NA = Undefined,
-        NotSet = Undefined,
-        Unset = Undefined,
-        ClientUnset = Undefined,
-        Left = 0,
-        LeftPosition = Left,
-        LeftSensor = Left,
-        LeftMostPress = Left,
-        HP_Left = Left,
-        Right = 1,
-        RightPosition = Right,
-        RightSensor = Right,
-        RightMostPress = Right,
-        HP_Right = Right,
+        [Description("Undefined")] Undefined = -1,
+        [Description("Undefined")] None = Undefined,
+        [Description("Undefined")] NONE = Undefined,
+        [Description("Undefined")] NA = Undefined,
+        [Description("Undefined")] NotSet = Undefined,
+        [Description("Undefined")] Unset = Undefined,
+        [Description("Undefined")] ClientUnset = Undefined,
+        [Description("Left")] Left = 0,
+        [Description("Left")] LeftPosition = Left,
+        [Description("Left")] LeftSensor = Left,
+        [Description("Left")] LeftMostPress = Left,
+        [Description("Left")] HP_Left = Left,
+        [Description("Right")] Right = 1,
+        [Description("Right")] RightPosition = Right,
+        [Description("Right")] RightSensor = Right,
+        [Description("Right")] RightMostPress = Right,
+        [Description("Right")] HP_Right = Right,
         Center = 2,
         HP_Both = 3
     }
@@ -60,10 +64,16 @@ namespace FtdiCommunication.MatrixSensor.Pressure
             }
 
             /// <summary>
-            /// Creates the data of a sensor.
+            /// Creates the data of a sensor; its properties tell its identity as a sensor reports
+            /// it (read back by GetSensorParameters).
             /// </summary>
             public MatrixSensorData(ushort sensorTypeId, ushort sensorSubTypeId, ushort sensorVariantId, int sensorPositionId, ushort matrixSize, string sensorHWVersion)
             {
+                SensorProperties[BaseConstants.PROP_SENSOR_TYPE] = TransferData.ConvertToBytesFrom(sensorTypeId, BaseConstants.CommunicationIsBigEndian);
+                SensorProperties[BaseConstants.PROP_SENSOR_SUBTYPE] = TransferData.ConvertToBytesFrom(sensorSubTypeId, BaseConstants.CommunicationIsBigEndian);
+                SensorProperties[BaseConstants.PROP_SENSOR_MODEL] = TransferData.ConvertToBytesFrom(sensorVariantId, BaseConstants.CommunicationIsBigEndian);
+                SensorProperties[PROP_SENSOR_MATRIXSIZE] = TransferData.ConvertToBytesFrom(matrixSize, BaseConstants.CommunicationIsBigEndian);
+                SensorProperties[BaseConstants.PROP_SENSOR_HWVERSION] = TransferData.StringToByteArray(sensorHWVersion, IMU.Endianess.LittleEndian);
                 SensorTypeId = sensorTypeId;
                 SensorSubTypeId = sensorSubTypeId;
                 SensorVariantId = sensorVariantId;
@@ -90,8 +100,23 @@ namespace FtdiCommunication.MatrixSensor.Pressure
             [DataMember] public string SensorSerialNumber { get; set; }
             /// <summary>Serial number of the client the sensor is plugged into.</summary>
             [DataMember] public string DeviceSerialNumber { get; set; }
-            /// <summary>Sensor surface in mm².</summary>
-            [DataMember] public uint SensorSurfaceAreaInMM2 { get; set; }
+            /// <summary>Sensor surface in mm²; unless set, the width times the height its properties give.</summary>
+            [DataMember]
+            public uint SensorSurfaceAreaInMM2
+            {
+                get
+                {
+                    float fWidth, fHeight;
+                    return (m_nSensorSurfaceAreaInMM2 == 0 && TryGetSizeInMM(out fWidth, out fHeight)) ? (uint)Math.Round(fWidth * fHeight) : m_nSensorSurfaceAreaInMM2;
+                }
+                set { m_nSensorSurfaceAreaInMM2 = value; }
+            }
+
+            private uint m_nSensorSurfaceAreaInMM2;
+
+            /// <summary>Property id under which the sensor reports its number of cells.</summary>
+            private const ushort PROP_SENSOR_MATRIXSIZE = 0x010C;
+
             /// <summary>Properties read from the client.</summary>
             [DataMember] public Dictionary<ushort, byte[]> ClientProperties { get; set; } = new Dictionary<ushort, byte[]>();
             /// <summary>Properties read from the sensor.</summary>
@@ -108,12 +133,34 @@ namespace FtdiCommunication.MatrixSensor.Pressure
             [DataMember] public bool IsInitialized { get; private set; }
 
             /// <summary>
-            /// Reads type, sub type, variant, matrix size and hardware version from sensor properties.
-            /// This stand-in knows no property layout of a device, so it reports false.
+            /// Reads type, sub type, variant, matrix size and hardware version from sensor properties
+            /// (the ones a sensor reports, in the communication byte order); false when type or
+            /// matrix size are missing.
             /// </summary>
             public static bool GetSensorParameters(Dictionary<ushort, byte[]> sensorProperties, ref ushort nSensorType, ref ushort nSensorSubType, ref ushort nSensorVariant, ref ushort nMatrixSize, ref string strSensorHWVersion)
             {
-                return false;
+                ushort nValue;
+                byte[] arrHWVersion;
+                if (TransferData.GetDeviceProperty(sensorProperties, BaseConstants.PROP_SENSOR_SUBTYPE, out nValue))
+                    nSensorSubType = nValue;
+                if (TransferData.GetDeviceProperty(sensorProperties, BaseConstants.PROP_SENSOR_MODEL, out nValue))
+                    nSensorVariant = nValue;
+                if (sensorProperties != null && sensorProperties.TryGetValue(BaseConstants.PROP_SENSOR_HWVERSION, out arrHWVersion))
+                    strSensorHWVersion = TransferData.ByteArrayToString(arrHWVersion, false);
+                bool bType = TransferData.GetDeviceProperty(sensorProperties, BaseConstants.PROP_SENSOR_TYPE, out nValue);
+                if (bType)
+                    nSensorType = nValue;
+                bool bMatrixSize = TransferData.GetDeviceProperty(sensorProperties, PROP_SENSOR_MATRIXSIZE, out nValue);
+                if (bMatrixSize)
+                    nMatrixSize = nValue;
+                return bType && bMatrixSize;
+            }
+
+            /// <summary>Width and height of the sensor area in mm as its properties give them; false without them.</summary>
+            internal bool TryGetSizeInMM(out float fWidth, out float fHeight)
+            {
+                return TransferData.GetDeviceProperty(SensorProperties, BaseConstants.PROP_SENSOR_WIDTH_IN_MM, out fWidth, false) &
+                       TransferData.GetDeviceProperty(SensorProperties, BaseConstants.PROP_SENSOR_HEIGHT_IN_MM, out fHeight, false) && fWidth > 0 && fHeight > 0;
             }
 
             /// <summary>
@@ -146,7 +193,7 @@ namespace FtdiCommunication.MatrixSensor.Pressure
         protected int[] m_arrVisualizationPositions = new int[0];
 
         /// <summary>Registered device parameter variants by sensor type, sub type, variant and hardware version.</summary>
-        private readonly Dictionary<string, MatrixSensorDeviceParametersBase> m_dicDeviceParameterVariants = new Dictionary<string, MatrixSensorDeviceParametersBase>();
+        private Dictionary<string, MatrixSensorDeviceParametersBase> m_dicDeviceParameterVariants = new Dictionary<string, MatrixSensorDeviceParametersBase>();
 
         /// <summary>Wildcard for type, sub type and variant.</summary>
         private const int m_nWildcard = -1;
@@ -194,6 +241,16 @@ namespace FtdiCommunication.MatrixSensor.Pressure
             {
                 m_dicDeviceParameterVariants[kv.Key] = kv.Value;
             }
+        }
+
+        /// <summary>
+        /// A set read from a stored record is made without constructor: it starts with no
+        /// registered variant.
+        /// </summary>
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            m_dicDeviceParameterVariants = new Dictionary<string, MatrixSensorDeviceParametersBase>();
         }
 
         #endregion Constructors
@@ -289,8 +346,8 @@ namespace FtdiCommunication.MatrixSensor.Pressure
         }
 
         /// <summary>
-        /// Side of a connection's sensor: Center for a single connection, otherwise from the
-        /// sensor's position id (0 left, 1 right).
+        /// Side of a connection's sensor from its position id (0 left, 1 right); the pages also use
+        /// it as the index of the sensor's visualization (a seat mat's only one is 0).
         /// </summary>
         public HorizontalPosition GetHorizontalPosition(int nIndex)
         {
@@ -298,10 +355,6 @@ namespace FtdiCommunication.MatrixSensor.Pressure
             if (sensorData == null)
             {
                 return HorizontalPosition.Undefined;
-            }
-            if (SensorConnectionCount == 1)
-            {
-                return HorizontalPosition.Center;
             }
             switch (sensorData.SensorPositionId)
             {
