@@ -1,16 +1,21 @@
 // Stand-in for the maker's measurement library MeasuringComponents: the statistics of one pressure
-// frame (minimum, maximum, average and total pressure, loaded area, front/back split).
+// frame (minimum, maximum, average and total pressure, loaded area, front/back split, centre of
+// pressure). The cells' shapes are not known here: a sensor's cells are taken to lie row by row on
+// an even grid over its area (GetCellPositions).
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Windows;
 using FtdiCommunication.MatrixSensor.Pressure;
+using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 
 namespace MeasuringComponents
 {
     /// <summary>
     /// Statistics of one frame of sensor cell values. A cell counts as loaded when its value is
-    /// above zero, or above its tara threshold when CalculateWithThresholds is set. Pressure values
-    /// are taken over the loaded cells; a cell multiplier mask weights the cells' share of the total.
+    /// above zero, or above its tara threshold when CalculateWithThresholds is set; then its tared
+    /// value (SensorThresholdParameters.TaraSensorValues) is used. Pressure values are taken over the
+    /// loaded cells; a cell multiplier mask weights the cells' share of the total.
     /// </summary>
     [DataContract]
     public class FrameStatistic
@@ -151,7 +156,7 @@ namespace MeasuringComponents
             if (SensorValues == null || SensorValues.Length == 0)
                 return;
 
-            float[] arrThresholds = (m_bCalculateWithThresholds && m_ThresholdParameters != null) ? m_ThresholdParameters.TaraThresholds : null;
+            float[] arrValues = GetCalculationValues();
             int frontStart = Math.Max(0, m_nFrontCellsStartIndex);
             float min = float.MaxValue;
             float max = 0f;
@@ -161,9 +166,8 @@ namespace MeasuringComponents
             int loadedCells = 0;
             for (int i = 0; i < SensorValues.Length; i++)
             {
-                float threshold = (arrThresholds != null && i < arrThresholds.Length) ? arrThresholds[i] : 0f;
-                float value = SensorValues[i];
-                if (float.IsNaN(value) || value <= threshold)
+                float value = arrValues[i];
+                if (float.IsNaN(value) || value <= 0f)
                     continue;
                 loadedCells++;
                 min = Math.Min(min, value);
@@ -183,6 +187,51 @@ namespace MeasuringComponents
             TtlBackPressure = ttlBack;
             PercPressureArea = 100 * loadedCells / SensorValues.Length;
             PressureAreaMM2 = (int)Math.Round((double)m_nCompleteSensorAreaInMM2 * loadedCells / SensorValues.Length);
+        }
+
+        /// <summary>The cell values the statistics are taken of: tared with CalculateWithThresholds.</summary>
+        private float[] GetCalculationValues()
+        {
+            return (m_bCalculateWithThresholds && m_ThresholdParameters != null) ? m_ThresholdParameters.TaraSensorValues(SensorValues) : SensorValues;
+        }
+
+        /// <summary>
+        /// Centre of pressure over the given cell positions: the positions of the loaded cells
+        /// weighted with their values; null without load or positions.
+        /// </summary>
+        public Point? CalculateMasspoint(IList<Point2F> cellPositions)
+        {
+            if (cellPositions == null || SensorValues == null)
+                return null;
+            float[] arrValues = GetCalculationValues();
+            double sum = 0, sumX = 0, sumY = 0;
+            for (int i = 0; i < arrValues.Length && i < cellPositions.Count; i++)
+            {
+                if (float.IsNaN(arrValues[i]) || arrValues[i] <= 0f)
+                    continue;
+                sum += arrValues[i];
+                sumX += arrValues[i] * cellPositions[i].X;
+                sumY += arrValues[i] * cellPositions[i].Y;
+            }
+            return (sum > 0) ? new Point(sumX / sum, sumY / sum) : (Point?)null;
+        }
+
+        /// <summary>
+        /// Centres of the cells of a sensor with <paramref name="cellCount"/> cells on an area of
+        /// <paramref name="width"/> x <paramref name="height"/>: row by row on a grid whose cells
+        /// are as near to square as the area allows (e.g. 6 cells on 30 x 20: 3 columns, 2 rows,
+        /// the first cell at 5, 5). Empty without cells or area.
+        /// </summary>
+        public static List<Point2F> GetCellPositions(int cellCount, double width, double height)
+        {
+            List<Point2F> lstPositions = new List<Point2F>();
+            if (cellCount <= 0 || width <= 0 || height <= 0)
+                return lstPositions;
+            int columns = Math.Max(1, (int)Math.Round(Math.Sqrt(cellCount * width / height)));
+            int rows = (cellCount + columns - 1) / columns;
+            for (int i = 0; i < cellCount; i++)
+                lstPositions.Add(new Point2F((float)((i % columns + 0.5) * width / columns), (float)((i / columns + 0.5) * height / rows)));
+            return lstPositions;
         }
 
         #endregion Calculation

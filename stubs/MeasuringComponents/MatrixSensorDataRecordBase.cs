@@ -14,6 +14,7 @@ using System.Windows.Media;
 using FtdiCommunication.MatrixSensor.IMU;
 using Helpers.Extensions;
 using FtdiCommunication.MatrixSensor.Pressure;
+using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 using Talmevio.AppConstructionKit.AppControls;
 using VisuPress;
 using VisuPress.CoreTypes;
@@ -313,10 +314,15 @@ namespace MeasuringComponents.Pressure.MatrixSensor
             set { m_RecordGuid = value; }
         }
 
-        /// <summary>Record id, built from the original start time and the record guid.</summary>
+        /// <summary>
+        /// Record id: the name (without extension) of the record file the record was last saved to
+        /// or loaded from, as the record lists and the info file name read it; otherwise (also on
+        /// the database server, "&lt;account&gt;/&lt;id&gt;") built from the original start time and
+        /// the record guid.
+        /// </summary>
         public string RecordId
         {
-            get { return RecordInfo.CreateRecordId(OriginalTimeStamp ?? TimeStamp, m_RecordGuid); }
+            get { return (!string.IsNullOrEmpty(LastSavedAsPath) && Path.IsPathRooted(LastSavedAsPath)) ? Path.GetFileNameWithoutExtension(LastSavedAsPath) : RecordInfo.CreateRecordId(OriginalTimeStamp ?? TimeStamp, m_RecordGuid); }
         }
 
         /// <summary>Account number of the master data the record belongs to.</summary>
@@ -473,11 +479,11 @@ namespace MeasuringComponents.Pressure.MatrixSensor
             get { return m_SensorValuesFramesetsRaw; }
         }
 
-        /// <summary>Statistics of the raw frames per stream.</summary>
+        /// <summary>Statistics of the raw frames per stream; an empty slot set gets an empty statistics set.</summary>
         public SortedDictionary<DateTime, FrameStatistic>[] SensorStatisticsFramesetsRaw
         {
             get { return m_SensorStatisticsFramesetsRaw; }
-            set { m_SensorStatisticsFramesetsRaw = value; }
+            set { m_SensorStatisticsFramesetsRaw = Resize(value, (int)m_StreamCount, () => new SortedDictionary<DateTime, FrameStatistic>()); }
         }
 
         /// <summary>Time-aligned IMU frames per stream.</summary>
@@ -828,7 +834,8 @@ namespace MeasuringComponents.Pressure.MatrixSensor
         }
 
         /// <summary>
-        /// Deletes a record file together with the folder of its child records.
+        /// Deletes a record file, given as its path or as "&lt;account number&gt;/&lt;path&gt;". Its child
+        /// records are left to the caller, which deletes them or moves them up.
         /// </summary>
         public static async Task<bool> DeleteRecordDataAsync(string filePath)
         {
@@ -836,12 +843,10 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                 return false;
             try
             {
+                filePath = RecordInfo.GetExistingFilePath(filePath);
                 if (!File.Exists(filePath))
                     return false;
                 File.Delete(filePath);
-                string childFolder = Path.Combine(Path.GetDirectoryName(filePath), Path.GetFileNameWithoutExtension(filePath));
-                if (Directory.Exists(childFolder))
-                    Directory.Delete(childFolder, true);
                 return true;
             }
             catch (Exception e)
@@ -867,7 +872,9 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                 if (last < first)
                     return null;
 
-                T child = new T();
+                // Made as the loaders make a record: the device set the constructor builds would
+                // be replaced by the parent's.
+                T child = await CustomSerializer.DeserializeJson<T>("{\"SensorDeviceCount\":" + parentRecord.m_StreamCount + "}", true);
                 child.m_StreamCount = parentRecord.m_StreamCount;
                 child.EnsureStreamArrays();
                 child.m_Version = parentRecord.m_Version;
@@ -881,7 +888,6 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                 child.m_SensorThresholdParameters = (SensorThresholdParameters[])parentRecord.m_SensorThresholdParameters.Clone();
                 child.m_arrIMUDataRequestBitMaskByte = (byte[])parentRecord.m_arrIMUDataRequestBitMaskByte.Clone();
                 child.m_Remarks = parentRecord.m_Remarks;
-                child.m_OriginalTimeStamp = parentRecord.OriginalTimeStamp ?? parentRecord.TimeStamp;
                 child.m_strParentRecordId = parentRecord.RecordId;
                 child.m_strParentRecordFileName = string.IsNullOrEmpty(parentRecord.LastSavedAsPath) ? "" : Path.GetFileName(parentRecord.LastSavedAsPath);
                 child.m_strParentRecordFolder = string.IsNullOrEmpty(parentRecord.LastSavedAsPath) ? "" : Path.GetDirectoryName(parentRecord.LastSavedAsPath);
@@ -912,6 +918,8 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                 List<DateTime> lstKeys = child.m_SensorValuesFramesetsRaw.SelectMany(frames => frames.Keys).ToList();
                 child.m_RecordStart = lstKeys.Count > 0 ? lstKeys.Min() : cutStart;
                 child.m_RecordEnd = lstKeys.Count > 0 ? lstKeys.Max() : cutEnd;
+                // A child starts at its first frame (its file is named after that time).
+                child.m_OriginalTimeStamp = (parentRecord.OriginalTimeStamp ?? parentRecord.TimeStamp) + (child.m_RecordStart - parentRecord.m_RecordStart);
                 child.CalculateComplementedRecordFramesets();
                 child.m_strRecordDescription = child.GetRecordInfoString();
                 child.LastModified = DateTimeOffset.UtcNow;
@@ -1053,13 +1061,18 @@ namespace MeasuringComponents.Pressure.MatrixSensor
 
         private void WriteStatisticsCsv(string filePath, int stream, SensorThresholdParameters thresholds, bool useAbsoluteTimeStamps, CultureInfo culture)
         {
-            uint areaInMM2 = (m_DeviceSetInfo != null && m_DeviceSetInfo.IsSensorDataDefined(stream)) ? m_DeviceSetInfo.GetSensorDataByIndex(stream).SensorSurfaceAreaInMM2 : 0;
+            MatrixDeviceSetInfo.MatrixSensorData sensorData = (m_DeviceSetInfo != null && m_DeviceSetInfo.IsSensorDataDefined(stream)) ? m_DeviceSetInfo.GetSensorDataByIndex(stream) : null;
+            uint areaInMM2 = (sensorData != null) ? sensorData.SensorSurfaceAreaInMM2 : 0;
+            // The centre of pressure is given in mm on the sensor area (see FrameStatistic.GetCellPositions).
+            float width, height;
+            List<Point2F> lstCellPositions = (sensorData != null && sensorData.TryGetSizeInMM(out width, out height)) ? FrameStatistic.GetCellPositions((int)sensorData.MatrixSize, width, height) : null;
             using (StreamWriter writer = CreateCsvWriter(filePath))
             {
                 writer.WriteLine(string.Join(";", useAbsoluteTimeStamps ? "Time" : "Time [ms]", "MinPressure", "MaxPressure", "AvgPressure", "TtlPressure", "PressureArea [mm2]", "PressureArea [%]", "COP X", "COP Y"));
                 foreach (KeyValuePair<TimeSpan, float[]> frame in m_SensorValuesFramesets[stream])
                 {
                     FrameStatistic statistic = new FrameStatistic(frame.Value, thresholds, areaInMM2) { CalculateWithThresholds = thresholds != null };
+                    statistic.Masspoint = statistic.CalculateMasspoint(lstCellPositions);
                     writer.WriteLine(string.Join(";", FormatTimeKey(frame.Key, useAbsoluteTimeStamps, culture),
                                                  statistic.MinPressure.ToString("F2", culture), statistic.MaxPressure.ToString("F2", culture),
                                                  statistic.AvgPressure.ToString("F2", culture), statistic.TtlPressure.ToString("F2", culture),

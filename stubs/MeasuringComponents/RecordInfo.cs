@@ -84,8 +84,16 @@ namespace MeasuringComponents
         [DataMember]
         public string Id { get; set; }
 
-        /// <summary>Path of the record file (not stored in the info file; it is where the info file lies).</summary>
+        /// <summary>Path of the record file (the info file keeps its name only: it lies beside it).</summary>
         public string RecordFile { get; set; }
+
+        /// <summary>Name of the record file as the info file keeps it (read as RecordInfoCore.RecordFile).</summary>
+        [DataMember(Name = "RecordFile")]
+        private string RecordFileName
+        {
+            get { return string.IsNullOrEmpty(RecordFile) ? RecordFile : Path.GetFileName(RecordFile); }
+            set { RecordFile = value; }
+        }
 
         /// <summary>File of the parent record (child records only).</summary>
         [DataMember]
@@ -110,8 +118,19 @@ namespace MeasuringComponents
         public string AccountNumber { get; set; }
 
         /// <summary>Start of the record (round-trip "O" format).</summary>
-        [DataMember]
         public string RecordStart { get; set; }
+
+        /// <summary>Start of the record as the info file keeps it (a date, read as RecordInfoCore.RecordStart).</summary>
+        [DataMember(Name = "RecordStart", EmitDefaultValue = false)]
+        private DateTime? RecordStartUtc
+        {
+            get
+            {
+                DateTime recordStart;
+                return DateTime.TryParse(RecordStart, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out recordStart) ? recordStart : (DateTime?)null;
+            }
+            set { RecordStart = value.HasValue ? value.Value.ToUniversalTime().ToString("O") : null; }
+        }
 
         /// <summary>End of the record (round-trip "O" format).</summary>
         [DataMember]
@@ -226,11 +245,30 @@ namespace MeasuringComponents
             }
         }
 
-        /// <summary>Deletes an info file; true when it is gone.</summary>
+        /// <summary>
+        /// The path of an existing file given as its path or, as the pages pass a record to
+        /// delete, as "&lt;account number&gt;/&lt;path&gt;"; the path as given when neither exists.
+        /// </summary>
+        internal static string GetExistingFilePath(string filePath)
+        {
+            int idx = filePath.IndexOf('/');
+            if (File.Exists(filePath) || idx <= 0)
+                return filePath;
+            // The rest after the account number, or, for a rooted path of this system, from the '/' on.
+            foreach (string candidate in new string[] { filePath.Substring(idx + 1), filePath.Substring(idx) })
+            {
+                if (File.Exists(candidate))
+                    return candidate;
+            }
+            return filePath;
+        }
+
+        /// <summary>Deletes an info file (given as GetExistingFilePath takes it); true when it is gone.</summary>
         public static async Task<bool> DeleteRecordDataTmpInfoFileAsync(string infoFilePath)
         {
             try
             {
+                infoFilePath = GetExistingFilePath(infoFilePath);
                 if (File.Exists(infoFilePath))
                     File.Delete(infoFilePath);
                 return true;

@@ -187,7 +187,8 @@ namespace MeasuringComponents
 
         /// <summary>
         /// Takes the sensor shown: cell count, image size, surface area and front split come from
-        /// its render parameters.
+        /// its render parameters; the cell positions lie on the grid FrameStatistic.GetCellPositions
+        /// gives over the image and, when the sensor tells its size, over its area in mm.
         /// </summary>
         public Task Initalize(MatrixDeviceSetInfo.MatrixSensorData sensorData)
         {
@@ -205,6 +206,12 @@ namespace MeasuringComponents
                 RotationAngle = genericParameter.RotationAngle;
             }
             VisualizationBytes = new byte[VisualizationWidthInPixel * VisualizationHeightInPixel * 4];
+            SensorCoordinatesList.Clear();
+            SensorCoordinatesList.AddRange(FrameStatistic.GetCellPositions((int)VisualizationCellCount, VisualizationImageSize.Width, VisualizationImageSize.Height));
+            RealSensorCoordinatesList.Clear();
+            float widthInMM, heightInMM;
+            if (sensorData != null && sensorData.TryGetSizeInMM(out widthInMM, out heightInMM))
+                RealSensorCoordinatesList.AddRange(FrameStatistic.GetCellPositions((int)VisualizationCellCount, widthInMM, heightInMM));
             m_nFrameCounter = 0;
             IsInitialized = true;
             return Task.CompletedTask;
@@ -303,28 +310,14 @@ namespace MeasuringComponents
         }
 
         /// <summary>
-        /// Centre of pressure of a frame over the known cell positions (cells compared with the
-        /// tara thresholds when <paramref name="useThresholds"/> is set); null without load or
-        /// cell positions.
+        /// Centre of pressure of a frame over the cell positions (tared values when
+        /// <paramref name="useThresholds"/> is set); null without load or cell positions.
         /// </summary>
         public Point? FastCalculateCurrentMasspoint(float[] sensorValues, SensorThresholdParameters thresholdParameters, bool useThresholds)
         {
-            if (sensorValues == null || SensorCoordinatesList.Count == 0)
+            if (sensorValues == null)
                 return null;
-            float[] arrThresholds = (useThresholds && thresholdParameters != null) ? thresholdParameters.TaraThresholds : null;
-            double sum = 0, sumX = 0, sumY = 0;
-            for (int i = 0; i < sensorValues.Length && i < SensorCoordinatesList.Count; i++)
-            {
-                float threshold = (arrThresholds != null && i < arrThresholds.Length) ? arrThresholds[i] : 0f;
-                if (sensorValues[i] <= threshold)
-                    continue;
-                sum += sensorValues[i];
-                sumX += sensorValues[i] * SensorCoordinatesList[i].X;
-                sumY += sensorValues[i] * SensorCoordinatesList[i].Y;
-            }
-            if (sum <= 0)
-                return null;
-            return new Point(sumX / sum, sumY / sum);
+            return new FrameStatistic(sensorValues, thresholdParameters, 0) { CalculateWithThresholds = useThresholds }.CalculateMasspoint(SensorCoordinatesList);
         }
 
         /// <summary>Waits for a running rendering; there is none, as the renderer is a stand-in.</summary>
