@@ -478,7 +478,9 @@ namespace VisuPress
             // A closed connection runs no operation that could signal its end, so there is
             // nothing to wait for.
             if (m_arrDeviceConnectionClosed[PlantaPress_ConnectionManagerIdx])
+            {
                 return;
+            }
             // Event handshake operations cancellation
             PlantaPress_CancelAndWaitForDeviceConnectionOperationsFinished();
             // closing the device fully
