@@ -38,10 +38,10 @@ namespace MeasuringComponents.Pressure.MatrixSensor
         #region Statistics
 
         /// <summary>
-        /// Statistics of the values of sensor position <paramref name="bufferIndex"/> (shown by the
-        /// visualization <paramref name="visIndex"/>).
+        /// Statistics of the values <paramref name="bufferIndex"/> (the pages keep a stream's frame
+        /// at 0), shown by the visualization <paramref name="visIndex"/>.
         /// </summary>
-        public FrameStatistic GetSensorFrameStatistic(int visIndex, int bufferIndex, SensorThresholdParameters thresholdParameters, bool calculateWithThresholds = false,
+        public FrameStatistic GetSensorFrameStatistic(int bufferIndex, int visIndex, SensorThresholdParameters thresholdParameters, bool calculateWithThresholds = false,
                                                       uint sensorSurfaceAreaInMM2 = 0, float[] cellMultiplierMask = null)
         {
             float[] values = (bufferIndex >= 0 && bufferIndex < SensorValues.Length) ? SensorValues[bufferIndex] : null;
