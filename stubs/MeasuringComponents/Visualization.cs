@@ -363,6 +363,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
         private readonly SensorVisualizationBase[] m_arrVisualizers;
         private List<Point2F> m_lstCommonSensorCoordinates = new List<Point2F>();
         private Size m_CommonCoordinatesSize;
+        private double m_dblSecondPositionOffsetX;
 
         #endregion Members
 
@@ -458,21 +459,24 @@ namespace MeasuringComponents.Pressure.MatrixSensor
 
         /// <summary>
         /// Common centre of pressure of the sensor positions (each position's centre weighted by its
-        /// total pressure); null without load.
+        /// total pressure), the second position lying beside the first as
+        /// GenerateLeftRightSensorCoordinateMapping placed it; with switched sides the first values
+        /// are those of the second position. Null without load.
         /// </summary>
-        public Point? FastCalculateCurrentMasspoint(int visIndexFirst, float[][] sensorValues, SensorThresholdParameters[] thresholdParameters, bool useThresholds, bool mirrorSecond)
+        public Point? FastCalculateCurrentMasspoint(int visIndexFirst, float[][] sensorValues, SensorThresholdParameters[] thresholdParameters, bool switchedSides, bool useThresholds)
         {
             double sum = 0, sumX = 0, sumY = 0;
             for (int i = 0; sensorValues != null && i < sensorValues.Length; i++)
             {
-                SensorVisualizationBase visualizer = GetVisualizer(visIndexFirst + i);
+                int position = switchedSides ? sensorValues.Length - 1 - i : i;
+                SensorVisualizationBase visualizer = GetVisualizer(visIndexFirst + position);
                 SensorThresholdParameters thresholds = (thresholdParameters != null && i < thresholdParameters.Length) ? thresholdParameters[i] : null;
                 Point? masspoint = visualizer?.FastCalculateCurrentMasspoint(sensorValues[i], thresholds, useThresholds);
                 if (!masspoint.HasValue)
                     continue;
                 double weight = new FrameStatistic(sensorValues[i], thresholds, 0) { CalculateWithThresholds = useThresholds }.TtlPressure;
                 sum += weight;
-                sumX += weight * masspoint.Value.X;
+                sumX += weight * (masspoint.Value.X + (position > 0 ? m_dblSecondPositionOffsetX : 0));
                 sumY += weight * masspoint.Value.Y;
             }
             if (sum <= 0)
@@ -482,10 +486,10 @@ namespace MeasuringComponents.Pressure.MatrixSensor
 
         /// <summary>Common centre of pressure of two sensor positions.</summary>
         public Point? FastCalculateCurrentMasspoint(int visIndexFirst, float[] sensorValuesFirst, float[] sensorValuesSecond, SensorThresholdParameters thresholdsFirst,
-                                                   SensorThresholdParameters thresholdsSecond, bool useThresholds, bool mirrorSecond)
+                                                   SensorThresholdParameters thresholdsSecond, bool switchedSides, bool useThresholds)
         {
             return FastCalculateCurrentMasspoint(visIndexFirst, new float[][] { sensorValuesFirst, sensorValuesSecond },
-                                                 new SensorThresholdParameters[] { thresholdsFirst, thresholdsSecond }, useThresholds, mirrorSecond);
+                                                 new SensorThresholdParameters[] { thresholdsFirst, thresholdsSecond }, switchedSides, useThresholds);
         }
 
         /// <summary>
@@ -498,8 +502,8 @@ namespace MeasuringComponents.Pressure.MatrixSensor
             SensorVisualizationBase second = GetVisualizer(switchedHorizontalPosition ? visIndexFirst : visIndexSecond);
             if (first == null || second == null)
                 return;
-            double offsetX = first.VisualizationImageSize.Width + spacerWidth;
-            m_lstCommonSensorCoordinates = first.SensorCoordinatesList.Concat(second.SensorCoordinatesList.Select(p => new Point2F((float)(p.X + offsetX), p.Y))).ToList();
+            m_dblSecondPositionOffsetX = first.VisualizationImageSize.Width + spacerWidth;
+            m_lstCommonSensorCoordinates = first.SensorCoordinatesList.Concat(second.SensorCoordinatesList.Select(p => new Point2F((float)(p.X + m_dblSecondPositionOffsetX), p.Y))).ToList();
             m_CommonCoordinatesSize = maxSize;
         }
 
