@@ -438,6 +438,9 @@ namespace VisuPress.PlantaPress
                     StartViewConnectionScreen.OnConnectionStageChanged -= StartViewConnectionScreen_OnConnectionStageChanged;
                     StartViewConnectionScreen.OnConnectionStageChanged += StartViewConnectionScreen_OnConnectionStageChanged;
 
+                    // A connection still running (e.g. after a record was opened from the history)
+                    // is stopped first; the connection automat starts only on a closed connection.
+                    VisuPressMainWindow.PlantaPress_StopDeviceConnectionOperations();
                     await VisuPressMainWindow.ShowConnections(ConnectionScreenType.Combined, StartViewConnectionScreen, bForceCompleteReconnect);
 
                     

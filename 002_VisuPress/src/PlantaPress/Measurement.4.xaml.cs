@@ -633,11 +633,10 @@ namespace VisuPress.PlantaPress {
                 this.DeviceSetLabel.UpdateLayout();
 
                 // A new connection selection starts when already in Live mode, or when a restore
-                // of the session fails in a mode other than None. In None mode, and when the
-                // restore succeeds, nothing more happens.
+                // of the session fails, as on the SeatMat page. When the restore succeeds, nothing
+                // more happens.
                 if ((this.CurrentVisualizationMode == VisualizationMode.Live) 
-                            || ((this.CurrentVisualizationMode != VisualizationMode.None) 
-                            && (await this.TryRestoreConnectionSession(false) == false))) 
+                            || (await this.TryRestoreConnectionSession(false) == false)) 
                 {
                     await ShowWaitScreen(GetPageStringResource("WaitScreenMsg_StartingLiveView"));
                     await this.StartConnectionSelection(false);

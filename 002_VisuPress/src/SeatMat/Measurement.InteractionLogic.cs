@@ -847,6 +847,8 @@ namespace VisuPress.SeatMat
 					StartViewConnectionScreen.OnConnectionStageChanged -= StartViewConnectionScreen_OnConnectionStageChanged;
 					StartViewConnectionScreen.OnConnectionStageChanged += StartViewConnectionScreen_OnConnectionStageChanged;
 
+					// As for PlantaPress: a connection still running is stopped first.
+					VisuPressMainWindow.SeatMat_StopDeviceConnectionOperations();
 					await VisuPressMainWindow.SeatMat_VisuPressConnectMatrixSensor(ConnectionScreenType.Combined, StartViewConnectionScreen, bForceCompleteReconnect);
 
 				}
