@@ -264,11 +264,12 @@ namespace MeasuringComponents
 
         /// <summary>
         /// The path of an existing file given as its path or, as the pages pass a record to
-        /// delete, as "&lt;account number&gt;/&lt;path&gt;"; the path as given when neither exists.
+        /// delete, as "&lt;account number&gt;/&lt;path&gt;" (for its info file with '\' instead of '/', as
+        /// Path.GetDirectoryName gives it under Windows); the path as given when neither exists.
         /// </summary>
         internal static string GetExistingFilePath(string filePath)
         {
-            int idx = filePath.IndexOf('/');
+            int idx = filePath.IndexOfAny(new char[] { '/', '\\' });
             if (File.Exists(filePath) || idx <= 0)
                 return filePath;
             // The rest after the account number, or, for a rooted path of this system, from the '/' on.
