@@ -458,9 +458,9 @@ namespace MeasuringComponents.Pressure.MatrixSensor
 
         /// <summary>
         /// Common centre of pressure of the sensor positions (each position's centre weighted by its
-        /// total pressure); null without load.
+        /// total pressure; tared values when <paramref name="useThresholds"/> is set); null without load.
         /// </summary>
-        public Point? FastCalculateCurrentMasspoint(int visIndexFirst, float[][] sensorValues, SensorThresholdParameters[] thresholdParameters, bool useThresholds, bool mirrorSecond)
+        public Point? FastCalculateCurrentMasspoint(int visIndexFirst, float[][] sensorValues, SensorThresholdParameters[] thresholdParameters, bool mirrorSecond, bool useThresholds)
         {
             double sum = 0, sumX = 0, sumY = 0;
             for (int i = 0; sensorValues != null && i < sensorValues.Length; i++)
@@ -482,10 +482,10 @@ namespace MeasuringComponents.Pressure.MatrixSensor
 
         /// <summary>Common centre of pressure of two sensor positions.</summary>
         public Point? FastCalculateCurrentMasspoint(int visIndexFirst, float[] sensorValuesFirst, float[] sensorValuesSecond, SensorThresholdParameters thresholdsFirst,
-                                                   SensorThresholdParameters thresholdsSecond, bool useThresholds, bool mirrorSecond)
+                                                   SensorThresholdParameters thresholdsSecond, bool mirrorSecond, bool useThresholds)
         {
             return FastCalculateCurrentMasspoint(visIndexFirst, new float[][] { sensorValuesFirst, sensorValuesSecond },
-                                                 new SensorThresholdParameters[] { thresholdsFirst, thresholdsSecond }, useThresholds, mirrorSecond);
+                                                 new SensorThresholdParameters[] { thresholdsFirst, thresholdsSecond }, mirrorSecond, useThresholds);
         }
 
         /// <summary>
