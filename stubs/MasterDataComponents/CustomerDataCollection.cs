@@ -22,6 +22,7 @@ namespace MasterDataComponents
         #region Members
 
         private readonly CustomerWebAPIClient m_Client;
+        private readonly RecordDataWebAPIClient m_RecordClient;
 
         #endregion Members
 
@@ -32,6 +33,7 @@ namespace MasterDataComponents
             : base(ref settings)
         {
             m_Client = new CustomerWebAPIClient(serverHostAddress, webApiPrefix);
+            m_RecordClient = new RecordDataWebAPIClient(serverHostAddress, webApiPrefix);
         }
 
         #endregion c'tors
@@ -85,6 +87,13 @@ namespace MasterDataComponents
         internal protected override Task<bool> StoreImageAsync(HumanPatientData data, byte[] arrPng)
         {
             return m_Client.Http_PutCustomerImageAsync(data.Id.ToString(), arrPng);
+        }
+
+        /// <summary>True when the server keeps records of the customer (under its account number).</summary>
+        internal bool HasStoredRecords(HumanPatientData data)
+        {
+            List<VisuPress.CoreTypes.RecordShortInfo> lstRecords = m_RecordClient.Http_GetCustomerRecordListAsync(data.AccountNumber).GetAwaiter().GetResult();
+            return lstRecords != null && lstRecords.Count > 0;
         }
 
         #endregion Storage (database server)
