@@ -123,9 +123,9 @@ namespace VisuPress.PlantaPress
             NotifyPropertyChanged("CloseLiveViewButtonVisibility");
 
             DeviceRecordsLoaded = false;
-            // The connection view is started on the app dispatcher and its result is awaited
-            // before the record list is loaded.
-            await Helpers.CurrentAppDispatcher.InvokeAsync<Task<bool>>(async () =>
+            // The connection view is started on the dispatcher; it searches for the devices (until
+            // they are found or the search is stopped) while the record list is loaded.
+            await Dispatcher.InvokeAsync<Task<bool>>(async () =>
             {
                 return await this.StartConnectionView(false);
             });

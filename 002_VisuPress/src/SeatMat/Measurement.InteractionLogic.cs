@@ -239,7 +239,8 @@ namespace VisuPress.SeatMat
 			// Cleared before connecting; LoadDevRecordList sets it again once the device list was
 			// fetched, whether or not that succeeded.
 			DeviceRecordsLoaded = false;
-			await Helpers.CurrentAppDispatcher.InvokeAsync(async () =>
+			// Started on the dispatcher, the connection searches while the record list is loaded.
+			await Dispatcher.InvokeAsync(async () =>
 			{
 				return await StartConnectionView(false);
 			});
