@@ -703,7 +703,7 @@ namespace VisuPress
                     // This cast requires the current collection to be a
                     // HumanPatientDataCollection. Any other collection throws here, and the
                     // exception is logged as an empty result.
-                    var customers = ((HumanPatientDataCollection)(CustomerDataCollection)VisuPressApp.CurrentMasterDataCollection).Collection
+                    var customers = ((HumanPatientDataCollection)VisuPressApp.CurrentMasterDataCollection).Collection
                                     .Where(customer => customer.AccountNumber == accountNumber);
                     if ((customers != null) && customers.Count() >=1)
                     { 

@@ -402,6 +402,7 @@ namespace WebAPIClientCommunication
                     lstResult.Add(new RecordShortInfo
                     {
                         Id = WebAPIServerStorage.FromFileName(Path.GetFileName(strRecordFolder)),
+                        AccountNumber = info.Info?.AccountNumber,
                         RecordInfoTypeId = info.Info?.RecordInfoTypeId,
                         LastModified = info.LastModified
                     });
