@@ -216,10 +216,13 @@ namespace Talmevio.AppConstructionKit
         /// Before the frame changes its page, the page shown so far gets its PageUnloading hook
         /// and the new page its PageLoading hook, each with the other page's name. The frame does
         /// not wait for them: the pages wait for what their hooks do in their Loaded and Unloaded
-        /// handlers. Reloading the shown page raises neither.
+        /// handlers. Reloading the shown page raises neither. The page the frame navigates to is
+        /// noted for RefreshPageContent.
         /// </summary>
         private void PageFrame_Navigating(object sender, System.Windows.Navigation.NavigatingCancelEventArgs e)
         {
+            PageFrameExt.SetNavigationTarget(PageFrame, e.Content);
+
             AppPageBase oldPage = PageFrame.Content as AppPageBase;
             AppPageBase newPage = e.Content as AppPageBase;
             if (e.NavigationMode == System.Windows.Navigation.NavigationMode.Refresh || ReferenceEquals(oldPage, newPage))
@@ -497,13 +500,19 @@ namespace Talmevio.AppConstructionKit
         private static readonly DependencyProperty IsRefreshingPageContentProperty =
             DependencyProperty.RegisterAttached("IsRefreshingPageContent", typeof(bool), typeof(PageFrameExt), new PropertyMetadata(false));
 
+        private static readonly DependencyProperty NavigationTargetProperty =
+            DependencyProperty.RegisterAttached("NavigationTarget", typeof(object), typeof(PageFrameExt), new PropertyMetadata(null));
+
         /// <summary>
         /// Navigates the frame to its current page again, so the page runs its Loaded handling
-        /// once more. Until the page is shown again, IsRefreshingPageContent returns true.
+        /// once more. While the frame has yet to navigate to another page, that page is reloaded
+        /// once the frame has navigated to it; refreshing at once would stop that navigation.
+        /// Until the page is shown again, IsRefreshingPageContent returns true.
         /// </summary>
         public static void RefreshPageContent(this Frame frame)
         {
-            if (frame.Content == null)
+            bool bNavigationPending = !ReferenceEquals(frame.GetValue(NavigationTargetProperty), frame.Content);
+            if (frame.Content == null && !bNavigationPending)
             {
                 return;
             }
@@ -511,7 +520,15 @@ namespace Talmevio.AppConstructionKit
             frame.SetValue(IsRefreshingPageContentProperty, true);
             frame.ContentRendered -= Frame_ContentRendered;
             frame.ContentRendered += Frame_ContentRendered;
-            frame.Refresh();
+            frame.Navigated -= Frame_Navigated;
+            if (bNavigationPending)
+            {
+                frame.Navigated += Frame_Navigated;
+            }
+            else
+            {
+                frame.Refresh();
+            }
         }
 
         /// <summary>
@@ -527,6 +544,22 @@ namespace Talmevio.AppConstructionKit
             Frame frame = (Frame)sender;
             frame.ContentRendered -= Frame_ContentRendered;
             frame.SetValue(IsRefreshingPageContentProperty, false);
+        }
+
+        private static void Frame_Navigated(object sender, System.Windows.Navigation.NavigationEventArgs e)
+        {
+            Frame frame = (Frame)sender;
+            frame.Navigated -= Frame_Navigated;
+            frame.Refresh();
+        }
+
+        /// <summary>
+        /// Notes the content the frame navigates to; the frame shows it once its Content is that
+        /// content.
+        /// </summary>
+        internal static void SetNavigationTarget(Frame frame, object content)
+        {
+            frame.SetValue(NavigationTargetProperty, content);
         }
     }
 }
