@@ -598,12 +598,97 @@ namespace VisuPress.SeatMat
             return false;
         }
 
+        /// <summary>
+        /// Writes the centre of pressure of each frame of the record as raw and/or tared CSV files
+        /// next to exportFilePath ("_CopPointsRaw" and "_CopPointsTared" added to its name). The
+        /// points are taken from the visualizer as the frame rendering takes them and scaled to
+        /// -100..+100 around the middle of the visualization. It returns true even when nothing is
+        /// written; it returns false only on an exception.
+        /// </summary>
+        /// <param name="exportFilePath">File path chosen for the export</param>
+        /// <param name="doWrite_CopPoints_Raw">Write the raw COP file</param>
+        /// <param name="doWrite_CopPoints_Tared">Write the tared COP file</param>
+        /// <param name="bUseAbsoluteTimeStamps">Time stamps as "dd.MM.yyyy HH:mm:ss.fff Z" instead of milliseconds since the record start</param>
+        /// <param name="delimiter">csv separator</param>
+        /// <returns></returns>
         private async Task<bool> ExportCopCSV(string exportFilePath, bool doWrite_CopPoints_Raw, bool doWrite_CopPoints_Tared, bool bUseAbsoluteTimeStamps = false, string delimiter = ";")
         {
             if (exportFilePath == null)
                 return false;
             if (delimiter == null)
                 return false;
+
+            try
+            {
+                int streamIdx = 0;
+                int deviceVisIdx = 0;
+
+                if (CurrentDataRecord != null && (doWrite_CopPoints_Raw || doWrite_CopPoints_Tared)
+                    && VizViewSingleton != null && VizViewSingleton.IsVisualizerInitialized(deviceVisIdx))
+                {
+                    string fileName = Path.GetFileNameWithoutExtension(exportFilePath);
+                    string fileExt = Path.GetExtension(exportFilePath);
+                    string path = Path.GetDirectoryName(exportFilePath);
+                    string copRawFilePath = Path.Combine(path, fileName + "_CopPointsRaw" + fileExt);
+                    string copTaredFilePath = Path.Combine(path, fileName + "_CopPointsTared" + fileExt);
+
+                    SensorVisualizationBase visualizer = VizViewSingleton.GetVisualizer(deviceVisIdx);
+                    var thrshPara = CurrentDataRecord.SensorThresholdParameters[streamIdx];
+
+                    StringBuilder csvCopRaw = new StringBuilder();
+                    csvCopRaw.AppendLine("sep =" + delimiter);
+                    StringBuilder csvCopTared = new StringBuilder();
+                    csvCopTared.AppendLine("sep =" + delimiter);
+                    string headerLine = (bUseAbsoluteTimeStamps ? "Timestamp(0:dd.MM.yyyy HH:mm:ss.fff Z)" : "Timestamp(ms)") + delimiter + "X-ScaledCoordinate" + delimiter + "Y-ScaledCoordinate";
+                    csvCopRaw.AppendLine(headerLine);
+                    csvCopTared.AppendLine(headerLine);
+
+                    // The middle of the visualization and every point get the same vertical flip,
+                    // so Y grows upwards; both axes are scaled by the larger half of the image.
+                    var visSize = new Microsoft.WindowsAPICodePack.DirectX.Direct2D1.SizeF((float)visualizer.VisualizationImageSize.Width, (float)visualizer.VisualizationImageSize.Height);
+                    var middlePt = SensorVisualizationBase.CorrectPixelOrientation(false, true, new Microsoft.WindowsAPICodePack.DirectX.Direct2D1.Point2F(visSize.Width / 2.0f, visSize.Height / 2.0f), visSize);
+
+                    foreach (var frame in CurrentDataRecord.SensorValuesFramesets[streamIdx])
+                    {
+                        // Relative time stamps are the frame's milliseconds since the record start.
+                        string strTimestamp = bUseAbsoluteTimeStamps
+                            ? string.Format("{0:dd.MM.yyyy HH:mm:ss.fff Z}", new DateTimeOffset(CurrentDataRecord.TimeStamp + frame.Key))
+                            : frame.Key.TotalMilliseconds.ToString();
+
+                        // Raw and tared centre of pressure as the analysis takes them; a frame
+                        // without load gets (-1, -1) as there.
+                        Point ptRaw = visualizer.FastCalculateCurrentMasspoint(frame.Value, thrshPara, false) ?? new Point(-1, -1);
+                        Point ptTared = visualizer.FastCalculateCurrentMasspoint(frame.Value, thrshPara, true) ?? new Point(-1, -1);
+
+                        var scaledPtRaw = ConvertPointToScaled4SectorCoordinateSystem(SensorVisualizationBase.CorrectPixelOrientation(false, true, new Microsoft.WindowsAPICodePack.DirectX.Direct2D1.Point2F((float)ptRaw.X, (float)ptRaw.Y), visSize), middlePt, 100.0d);
+                        var scaledPtTared = ConvertPointToScaled4SectorCoordinateSystem(SensorVisualizationBase.CorrectPixelOrientation(false, true, new Microsoft.WindowsAPICodePack.DirectX.Direct2D1.Point2F((float)ptTared.X, (float)ptTared.Y), visSize), middlePt, 100.0d);
+
+                        csvCopRaw.AppendLine(strTimestamp + delimiter + scaledPtRaw.X.ToString("F1", CultureInfo.CurrentCulture) + delimiter + scaledPtRaw.Y.ToString("F1", CultureInfo.CurrentCulture));
+                        csvCopTared.AppendLine(strTimestamp + delimiter + scaledPtTared.X.ToString("F1", CultureInfo.CurrentCulture) + delimiter + scaledPtTared.Y.ToString("F1", CultureInfo.CurrentCulture));
+                    }
+
+                    if (doWrite_CopPoints_Raw)
+                    {
+                        using (StreamWriter sw = new StreamWriter(copRawFilePath))
+                        {
+                            await sw.WriteAsync(csvCopRaw.ToString());
+                        }
+                    }
+
+                    if (doWrite_CopPoints_Tared)
+                    {
+                        using (StreamWriter sw = new StreamWriter(copTaredFilePath))
+                        {
+                            await sw.WriteAsync(csvCopTared.ToString());
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("ExportCopCSV() failed! Could not create COP export files!", ex);
+                return false;
+            }
 
             return true;
         }
