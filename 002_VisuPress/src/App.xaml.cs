@@ -182,8 +182,8 @@ namespace VisuPress
         #region Software update
 
         /// <summary>
-        /// The update server can't be reached from this build, so the update manager never knows a
-        /// newer release.
+        /// Knows the newer release found by CheckForUpdate. The update server can't be reached from
+        /// this build, so the update manager never knows a newer release.
         /// </summary>
         public UpdateManagement.UpdateManager UpdateManager { get; } = new UpdateManagement.UpdateManager();
 
@@ -196,28 +196,39 @@ namespace VisuPress
         }
 
         /// <summary>
-        /// Asks for a newer release. There is no update server for this build, so no newer release
-        /// is ever found.
+        /// Asks the update manager for a newer release; IsUpdateAvailable and UpdateManager.NewRelease
+        /// tell the answer. There is no update server for this build, so no newer release is ever found.
         /// </summary>
         public async Task CheckForUpdate()
         {
-            await Logger.LogInfoAsync("CheckForUpdate(): no update server, no newer release found.");
+            if (!await UpdateManager.CheckForNewerRelease())
+            {
+                await Logger.LogInfoAsync("CheckForUpdate(): no newer release found.");
+            }
         }
 
         /// <summary>
-        /// Downloads the newer release; without a known release there is nothing to download.
+        /// Downloads the newer release through the update manager; without a known release there is
+        /// nothing to download.
         /// </summary>
         public async Task DownloadNewerRelease()
         {
-            await Logger.LogInfoAsync("DownloadNewerRelease(): no newer release known.");
+            if (!await UpdateManager.DownloadNewerRelease())
+            {
+                await Logger.LogInfoAsync("DownloadNewerRelease(): no newer release known.");
+            }
         }
 
         /// <summary>
-        /// Opens the changelog of the newer release; without a known release there is none.
+        /// Opens the changelog of the newer release through the update manager; without a known
+        /// release there is none.
         /// </summary>
         public async Task OpenChangelog()
         {
-            await Logger.LogInfoAsync("OpenChangelog(): no newer release known.");
+            if (!await UpdateManager.OpenChangelog())
+            {
+                await Logger.LogInfoAsync("OpenChangelog(): no newer release known.");
+            }
         }
 
         #endregion

@@ -154,7 +154,7 @@ namespace VisuPress
         }
 
         /// <summary>
-        /// Current instance: the reference instance closes, so the comparison ends here too.
+        /// Current instance: the reference instance ends the comparison, so it ends here too.
         /// </summary>
         private Task<bool> ComparisionService_ComparisionFinished()
         {
@@ -626,16 +626,14 @@ namespace VisuPress
             => CallOtherInstanceAsync(proxy => proxy.ChangeIsGuiEnabledStatus(isEnabled), nameof(ProxySend_ChangeIsGuiEnabledStatus));
 
         /// <summary>
-        /// Tells the other instance that the comparison ends; false outside a comparison. The
-        /// reference instance closes on it, so the current instance ends the comparison here.
+        /// Tells the other instance that the comparison ends; false outside a comparison. The other
+        /// instance ends its side on it (the reference instance closes); this instance ends its own
+        /// side here and closes its service host, so a next comparison can host at its address.
         /// </summary>
         public async Task<bool> ProxySend_NotifyFinishComparision()
         {
             bool bRes = await CallOtherInstanceAsync(proxy => proxy.NotifyFinishComparision(), false, nameof(ProxySend_NotifyFinishComparision));
-            if (ThisInstanceComparisionType == VisuPressComparisionInstanceType.CurrentRecording)
-            {
-                EndComparision();
-            }
+            EndComparision();
             return bRes;
         }
 
