@@ -6,6 +6,10 @@ using System.Threading.Tasks;
 using VisuPress.Logging;
 using Xunit;
 
+// Mono reads its configuration sections lazily and not thread-safely ("Item has already been added.
+// Key ... 'system.runtime.serialization'" was seen), so the test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace VisuPress.Tests
 {
     /// <summary>
