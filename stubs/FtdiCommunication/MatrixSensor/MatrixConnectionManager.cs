@@ -1,8 +1,10 @@
 // Stand-in for the device library FtdiCommunication: the connection manager of the matrix sensor
 // devices (USB master, wireless clients, sensors). No device is ever found: the USB master list
 // is empty and every device operation answers as the driver does with nothing plugged in
-// (not found, not connected, false, null). The data events are declared and never raised,
-// because no device ever sends data.
+// (not found, not connected, false, null). The connection still holds a device set of the
+// manager's kind, as it is before any connection, from which the pages take the initial sensor
+// data and device parameters (a stored record is opened without a device). The data events are
+// declared and never raised, because no device ever sends data.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -103,7 +105,7 @@ namespace FtdiCommunication.MatrixSensor
         /// <summary>Creates the manager for nConnectionCount sensor connections.</summary>
         public MatrixConnectionManager(uint nConnectionCount) : base(nConnectionCount)
         {
-            Connection = new MatrixConnection(nConnectionCount);
+            Connection = new MatrixConnection(nConnectionCount, () => Activator.CreateInstance<T>());
             DeviceSetup = new MatrixDeviceSetup();
             Measure = new MatrixMeasure();
             Record = new MatrixRecord();
@@ -197,9 +199,16 @@ namespace FtdiCommunication.MatrixSensor
     /// </summary>
     public class MatrixConnection
     {
-        /// <summary>Creates the part for nConnectionCount connections.</summary>
-        public MatrixConnection(uint nConnectionCount)
+        /// <summary>
+        /// The device set of the manager's kind, made on its first read (its device parameters
+        /// need the running application, which is there when the pages first read it).
+        /// </summary>
+        private readonly Lazy<MatrixDeviceSetInfo> m_CurrentDeviceSet;
+
+        /// <summary>Creates the part for nConnectionCount connections and the device set createDeviceSet makes.</summary>
+        public MatrixConnection(uint nConnectionCount, Func<MatrixDeviceSetInfo> createDeviceSet)
         {
+            m_CurrentDeviceSet = new Lazy<MatrixDeviceSetInfo>(createDeviceSet, LazyThreadSafetyMode.PublicationOnly);
             Master = new MatrixMaster(ConnectionControl);
             Clients = new MatrixClients(nConnectionCount);
             Sensors = new MatrixSensors(nConnectionCount);
@@ -223,10 +232,13 @@ namespace FtdiCommunication.MatrixSensor
         public MatrixConnectionControl ConnectionControl { get; } = new MatrixConnectionControl();
         /// <summary>COM port per connection.</summary>
         public string[] ComPort { get; }
-        /// <summary>The connected device set; null, none is ever connected.</summary>
+        /// <summary>
+        /// The device set of the connection: the manager's kind with its initial sensor data, as
+        /// it is before any connection; none is ever connected to it.
+        /// </summary>
         public MatrixDeviceSetInfo CurrentConnectedDeviceSet
         {
-            get { return null; }
+            get { return m_CurrentDeviceSet.Value; }
         }
 
         /// <summary>False: no device set is connected.</summary>
