@@ -27,9 +27,10 @@ namespace Direct2D
         #region Properties
 
         /// <summary>
-        /// Whether the window of the gait profile chart is shown.
+        /// Whether the window of the gait profile chart is shown: it is, until a page hides it (the
+        /// pages hide it for their analysis views and show it again for the normal view).
         /// </summary>
-        public bool ShowPreviewWindow { get; set; }
+        public bool ShowPreviewWindow { get; set; } = true;
 
         /// <summary>
         /// Whether the markers are shown.

@@ -25,6 +25,9 @@ namespace MeasuringComponents
         [DataMember(Name = "Version")]
         protected double m_Version;
 
+        /// <summary>Id of the parent record as given (the database server gives it).</summary>
+        private string m_strParentRecordId;
+
         #endregion Members
 
         #region c'tors
@@ -100,9 +103,16 @@ namespace MeasuringComponents
         [DataMember]
         public string ParentRecordFileName { get; set; }
 
-        /// <summary>Id of the parent record (child records only).</summary>
+        /// <summary>
+        /// Id of the parent record (child records only). Unless given, the name of the parent's
+        /// record file without extension: a record's id in the folder of its master data.
+        /// </summary>
         [DataMember]
-        public string ParentRecordId { get; set; }
+        public string ParentRecordId
+        {
+            get { return (string.IsNullOrEmpty(m_strParentRecordId) && !string.IsNullOrEmpty(ParentRecordFileName)) ? Path.GetFileNameWithoutExtension(ParentRecordFileName) : m_strParentRecordId; }
+            set { m_strParentRecordId = value; }
+        }
 
         /// <summary>True for a child record.</summary>
         public bool IsChildRecord
