@@ -69,10 +69,13 @@ namespace MasterDataComponents
             return m_lstData.FirstOrDefault(d => d.Id.Equals(id));
         }
 
-        /// <summary>No patient is active any more.</summary>
+        /// <summary>
+        /// Leaves no patient selected. The collection keeps no selection of its own (the overview's
+        /// items carry theirs). The active patient is no selection and stays: the overview calls
+        /// this when it unloads, after it made the chosen patient active for the details page.
+        /// </summary>
         public void DeselectAllData()
         {
-            ActiveDataId = Guid.Empty;
         }
 
         /// <summary>Collects the tags of all patients anew.</summary>
