@@ -308,12 +308,17 @@ namespace MeasuringComponents
             }
         }
 
-        /// <summary>The info as the product's core type (for the comparison and the database server).</summary>
+        /// <summary>
+        /// The info as the product's core type (for the comparison and the database server). Without
+        /// an original time stamp of its own, the record's start is its original time stamp, as the
+        /// record files keep it.
+        /// </summary>
         public static Task<RecordInfoCore> ToCore(RecordInfo recordInfo)
         {
             if (recordInfo == null)
                 return Task.FromResult<RecordInfoCore>(null);
             DateTime recordStart;
+            bool bHasRecordStart = DateTime.TryParse(recordInfo.RecordStart, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out recordStart);
             RecordInfoCore core = new RecordInfoCore()
             {
                 Id = recordInfo.Id,
@@ -322,8 +327,8 @@ namespace MeasuringComponents
                 AccountNumber = recordInfo.AccountNumber,
                 ParentRecordId = recordInfo.ParentRecordId,
                 ParentRecordFileName = recordInfo.ParentRecordFileName,
-                RecordStart = DateTime.TryParse(recordInfo.RecordStart, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out recordStart) ? recordStart : DateTime.MinValue,
-                OriginalTimeStamp = recordInfo.OriginalTimeStamp
+                RecordStart = bHasRecordStart ? recordStart : DateTime.MinValue,
+                OriginalTimeStamp = recordInfo.OriginalTimeStamp ?? (bHasRecordStart ? recordStart : (DateTime?)null)
             };
             return Task.FromResult(core);
         }
