@@ -107,7 +107,7 @@ namespace FtdiCommunication.MatrixSensor
         {
             Connection = new MatrixConnection(nConnectionCount, () => Activator.CreateInstance<T>());
             DeviceSetup = new MatrixDeviceSetup();
-            Measure = new MatrixMeasure();
+            Measure = new MatrixMeasure(nConnectionCount);
             Record = new MatrixRecord();
             Files = new MatrixFiles();
         }
@@ -560,6 +560,14 @@ namespace FtdiCommunication.MatrixSensor
     /// </summary>
     public class MatrixMeasure
     {
+        private readonly uint m_nConnectionCount;
+
+        /// <summary>Creates the part for nConnectionCount clients.</summary>
+        public MatrixMeasure(uint nConnectionCount)
+        {
+            m_nConnectionCount = nConnectionCount;
+        }
+
         /// <summary>New pressure frame of a sensor; never raised, no device sends data.</summary>
         public event NotifyNewPressureData OnNewPressureData;
         /// <summary>New IMU data of a sensor; never raised, no device sends data.</summary>
@@ -622,16 +630,16 @@ namespace FtdiCommunication.MatrixSensor
             return Task.FromResult<KeyValuePair<string, float[]>?>(null);
         }
 
-        /// <summary>Fails for every client: none answers.</summary>
+        /// <summary>Fails for every client: none answers (false for each).</summary>
         public Task<bool[]> SetIMUDataRequest(string strIMUVersion, IMUDataRequest request)
         {
-            return Task.FromResult<bool[]>(null);
+            return Task.FromResult(new bool[m_nConnectionCount]);
         }
 
-        /// <summary>Fails for every client: none answers.</summary>
+        /// <summary>Fails for every client: none answers (false for each).</summary>
         public Task<bool[]> SetScanRate(int nScanRateInHz)
         {
-            return Task.FromResult<bool[]>(null);
+            return Task.FromResult(new bool[m_nConnectionCount]);
         }
     }
 
