@@ -164,6 +164,13 @@ namespace VisuPress
 
         private void EndComparision()
         {
+            // The current instance hid its navigation menu for the side-by-side view (single
+            // monitor): it is back once the comparison is over
+            if (IsComparisionModeRunning && (ThisInstanceComparisionType == VisuPressComparisionInstanceType.CurrentRecording) && (MainWindowBusinessLogic != null))
+            {
+                MainWindowBusinessLogic.TackMainWindow.Dispatcher.Invoke(() => MainWindowBusinessLogic.TackMainWindow.NavigationMenu.Visibility = Visibility.Visible);
+            }
+
             IsComparisionModeRunning = false;
             ThisInstanceComparisionType = VisuPressComparisionInstanceType.None;
             m_ComparisionService.ComparisionModeStarted = false;
