@@ -209,6 +209,10 @@ namespace VisuPress.PlantaPress
                         NotifyPropertyChanged("RightColumnWidth");
                     }
 
+                    // The comparison-dependent bindings (reference and difference columns, their widths,
+                    // the labels) follow the mode this record opens in, also once a comparison has ended.
+                    await OnComparisionModeStarted();
+
                     if (CurrentDataRecord != null)
                     {
                         // The overall statistics are sent to the linked instance: channel 0 carries the
