@@ -603,7 +603,7 @@ namespace VisuPress.SeatMat
         /// next to exportFilePath ("_CopPointsRaw" and "_CopPointsTared" added to its name). The
         /// points are taken from the visualizer as the frame rendering takes them and scaled to
         /// -100..+100 around the middle of the visualization. It returns true even when nothing is
-        /// written; it returns false only on an exception.
+        /// written; it returns false without a path or delimiter and on an exception.
         /// </summary>
         /// <param name="exportFilePath">File path chosen for the export</param>
         /// <param name="doWrite_CopPoints_Raw">Write the raw COP file</param>

@@ -560,6 +560,7 @@ namespace FtdiCommunication.MatrixSensor
     /// </summary>
     public class MatrixMeasure
     {
+        /// <summary>Number of clients; an answer per client has this length.</summary>
         private readonly uint m_nConnectionCount;
 
         /// <summary>Creates the part for nConnectionCount clients.</summary>
