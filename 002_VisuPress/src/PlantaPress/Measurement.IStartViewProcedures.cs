@@ -223,8 +223,8 @@ namespace VisuPress.PlantaPress
             {
                 if (e.Key == Key.Return)
                 {
-                    // Return opens the item the handler is attached to, not the current selection.
-                    RecordInfo selectedItem = (sender as ListViewItem).Content as RecordInfo;
+                    // Return opens the focused list item the key came from, not the current selection.
+                    RecordInfo selectedItem = (e.OriginalSource as ListViewItem).Content as RecordInfo;
                     await OpenRecordAsync(selectedItem);
                 }
                 else if (e.Key == Key.A)

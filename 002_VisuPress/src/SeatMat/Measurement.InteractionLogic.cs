@@ -351,7 +351,7 @@ namespace VisuPress.SeatMat
 				//cannot use a ListViewItem.KeyDown event as it will be called twice and therefore opens the record also twice
 				if (e.Key == System.Windows.Input.Key.Return)
 				{
-					var item = sender as ListViewItem;
+					var item = e.OriginalSource as ListViewItem;
 
 					RecordInfo selectedItem = item.Content as RecordInfo;
 					await OpenRecordAsync(selectedItem);
