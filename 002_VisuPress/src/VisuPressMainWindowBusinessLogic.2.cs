@@ -543,7 +543,7 @@ namespace VisuPress
 
         private async Task SeatMat_RemoveClickAsync(object sender, List<DeviceFileInfo> filesToRemove)
         {
-            if (SeatMat_CallbackForOnSelectionFinished != null) await SeatMat_CallbackForOnSelectionFinished?.Invoke(filesToRemove, FileSelectionResultType.Remove);
+            if (SeatMat_CallbackForOnSelectionFinished != null) await SeatMat_CallbackForOnSelectionFinished?.Invoke(filesToRemove, FileSelectionResultType.RemoveAndReload);
         }
 
         private async Task SeatMat_DownloadClickAsync(object sender, List<DeviceFileInfo> filesToDownload)

@@ -755,7 +755,7 @@ namespace VisuPress
         private async Task PlantaPress_RemoveClickAsync(object sender, List<DeviceFileInfo> filesToRemove)
         {
             if (PlantaPress_CallbackForOnSelectionFinished != null)
-                await PlantaPress_CallbackForOnSelectionFinished?.Invoke(filesToRemove, FileSelectionResultType.Remove);
+                await PlantaPress_CallbackForOnSelectionFinished?.Invoke(filesToRemove, FileSelectionResultType.RemoveAndReload);
         }
 
         /// <summary>
