@@ -48,6 +48,12 @@ namespace FtdiCommunication
         public string LocationID { get; }
         /// <summary>Plug and play id.</summary>
         public string PnPDeviceId { get; }
+
+        /// <summary>The display name, as the USB master selection lists the device.</summary>
+        public override string ToString()
+        {
+            return Name;
+        }
     }
 
     /// <summary>
@@ -155,6 +161,12 @@ namespace FtdiCommunication
         protected void NotifyPropertyChanged(string strPropertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(strPropertyName));
+        }
+
+        /// <summary>The file name, as the download selection lists the file.</summary>
+        public override string ToString()
+        {
+            return FileName;
         }
 
         #endregion Methods
