@@ -1839,39 +1839,11 @@ namespace VisuPress
                 }
                 else
                 {
-                    if (null == CurrentConnectionManager.Connection.Master.CurrentUSBMasterInfo)
+                    // With the master connected, the list comes from the device. A missing device
+                    // id or id list ends early, and the finally block still runs.
+                    if (!await AddDeviceSetConfigsOfUSBMaster(CurrentConnectionManager, tmpListDeviceSetConfigList))
                     {
                         return false;
-                    }
-
-                    string strDeviceId = CurrentConnectionManager.Connection.Master.CurrentUSBMasterInfo.PnPDeviceId;
-                    if (strDeviceId == null)
-                    {
-                        return false;
-                    }
-
-                    // With the master connected, the list comes from the device. Id "0" is the
-                    // default and always goes to index 0. A missing device id or id list ends
-                    // early, and the finally block still runs.
-                    List<string> lstIDs = await CurrentConnectionManager.Connection.ClientSets.GetListOfClientSetCfgs(strDeviceId);
-                    if (null == lstIDs)
-                    {
-                        return false;
-                    }
-                    foreach (string strId in lstIDs)
-                    {
-                        DeviceSetConfigCore clientSetConfig = await CurrentConnectionManager.Connection.ClientSets.GetClientSetCfg(strDeviceId, strId);
-                        if (null != clientSetConfig)
-                        {
-                            if (strId == "0")
-                            {
-                                tmpListDeviceSetConfigList.Insert(0, new DeviceSetConfigContainer(clientSetConfig) { IsDefaultConfig = true, Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text });
-                            }
-                            else
-                            {
-                                tmpListDeviceSetConfigList.Add(new DeviceSetConfigContainer(clientSetConfig));
-                            }
-                        }
                     }
                 }
 

@@ -72,36 +72,9 @@ namespace VisuPress
                 }
                 else
                 {
-                    if (null == ConnectionManager.Connection.Master.CurrentUSBMasterInfo)
+                    if (!await AddDeviceSetConfigsOfUSBMaster(ConnectionManager, tmpListDeviceSetConfigList))
                     {
                         return false;
-                    }
-
-                    string strDeviceId = ConnectionManager.Connection.Master.CurrentUSBMasterInfo.PnPDeviceId;
-                    if (strDeviceId == null)
-                    {
-                        return false;
-                    }
-
-                    List<string> lstIDs = await ConnectionManager.Connection.ClientSets.GetListOfClientSetCfgs(strDeviceId);
-                    if (null == lstIDs)
-                    {
-                        return false;
-                    }
-                    foreach (string strId in lstIDs)
-                    {
-                        DeviceSetConfigCore clientSetConfig = await ConnectionManager.Connection.ClientSets.GetClientSetCfg(strDeviceId, strId);
-                        if (null != clientSetConfig)
-                        {
-                            if (strId == "0")
-                            {
-                                tmpListDeviceSetConfigList.Insert(0, new DeviceSetConfigContainer(clientSetConfig) { IsDefaultConfig = true, Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text });
-                            }
-                            else
-                            {
-                                tmpListDeviceSetConfigList.Add(new DeviceSetConfigContainer(clientSetConfig));
-                            }
-                        }
                     }
                 }
 

@@ -2088,6 +2088,47 @@ namespace VisuPress
 			NotifyPropertyChanged(nameof(IsDeviceSetConfigFeature_Enabled));
 			return activateDeviceSetConfigFeature;
 		}
+
+		/// <summary>
+		/// Adds the device set configurations that the USB master of connectionManager keeps to
+		/// lstDeviceSetConfigs; id "0" is the default and goes to index 0. False when the master, its
+		/// device id or its list of ids is missing.
+		/// </summary>
+		protected async Task<bool> AddDeviceSetConfigsOfUSBMaster(IMatrixConnectionManager connectionManager, List<DeviceSetConfigContainer> lstDeviceSetConfigs)
+		{
+			if (null == connectionManager.Connection.Master.CurrentUSBMasterInfo)
+			{
+				return false;
+			}
+
+			string strDeviceId = connectionManager.Connection.Master.CurrentUSBMasterInfo.PnPDeviceId;
+			if (strDeviceId == null)
+			{
+				return false;
+			}
+
+			List<string> lstIDs = await connectionManager.Connection.ClientSets.GetListOfClientSetCfgs(strDeviceId);
+			if (null == lstIDs)
+			{
+				return false;
+			}
+			foreach (string strId in lstIDs)
+			{
+				DeviceSetConfigCore clientSetConfig = await connectionManager.Connection.ClientSets.GetClientSetCfg(strDeviceId, strId);
+				if (null != clientSetConfig)
+				{
+					if (strId == "0")
+					{
+						lstDeviceSetConfigs.Insert(0, new DeviceSetConfigContainer(clientSetConfig) { IsDefaultConfig = true, Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text });
+					}
+					else
+					{
+						lstDeviceSetConfigs.Add(new DeviceSetConfigContainer(clientSetConfig));
+					}
+				}
+			}
+			return true;
+		}
 		#endregion USBMasterManagement
 		public Dictionary<string, VisuPressScreenPlugin> ScreenPlugins
 		{
