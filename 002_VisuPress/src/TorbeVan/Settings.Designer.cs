@@ -1154,7 +1154,9 @@ namespace TorbeVan {
         }
         
         private readonly global::System.Collections.Generic.Dictionary<string, string> m_dictColorScaleSettingPreferences = new global::System.Collections.Generic.Dictionary<string, string>() {
-            { "Default", "Default" }
+            { "Default", "Default" },
+            { "Preset 2", "Preset 2" },
+            { "Preset 3", "Preset 3" }
         };
         
         /// <summary>
