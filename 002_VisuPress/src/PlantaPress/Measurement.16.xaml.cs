@@ -588,6 +588,12 @@ namespace VisuPress.PlantaPress
                             }
                             else
                             {
+                                if (await DeleteRecordAndInfoFile($"{customerId_}/{currRecId}") == false)
+                                {
+                                    MessageDialog dlgError_ = new ErrorMessageDialog(GetPageStringResource("DeleteRecordFailedDialogText"), GetPageStringResource("DeleteRecordFailedDialogTitle"));
+                                    await dlgError_.ShowAsync(false);
+                                }
+
                                 // Move childs together with their infos out of the record folder
                                 foreach (string childRecFile in lstChildRecordFiles)
                                 {

@@ -473,6 +473,10 @@ namespace VisuPress.SeatMat {
                                 }
                             }
                             else {
+                                if (!await DeleteRecordAndInfoFile(customerId + "/" + currRecId)) {
+                                    await new ErrorMessageDialog(GetPageStringResource("DeleteRecordFailedDialogText"), GetPageStringResource("DeleteRecordFailedDialogTitle")).ShowAsync();
+                                }
+
                                 // Locally, kept children whose info file names this parent are
                                 // moved up into the parent's folder and their parent link is
                                 // cleared.
