@@ -75,6 +75,9 @@ namespace VisuPress.PlantaPress
         private async Task SetPlayerToFrame(int frameIndex)
         {
             int sensorCount = 0;
+            // The current-frame analysis belongs to one frame, so it is built anew for this one.
+            m_Analyse_CurrentlySelectedFrameRaw = null;
+            m_Analyse_CurrentlySelectedFrameTared = null;
 
             // No frame is rendered while a switch to live or to none is in progress.
             if (StartingLiveMode || StartingNoneMode)

@@ -878,8 +878,8 @@ namespace VisuPress.PlantaPress
 
         /// <summary>
         /// Builds the raw and tared analysis of the current frame for each sensor connection. A
-        /// client already computed is skipped, so the cached arrays must be reset elsewhere
-        /// whenever the frame or record changes.
+        /// client already computed is skipped; SetPlayerToFrame resets the cached arrays for every
+        /// frame it is given, as loading and closing a record do.
         /// </summary>
         private async Task<bool> CalculateCurrentSelectionStatistic()
         {

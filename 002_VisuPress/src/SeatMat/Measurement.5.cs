@@ -29,6 +29,9 @@ namespace VisuPress.SeatMat
         private async Task SetPlayerToFrame(int frameIndex)
         {
             int sensorCount = 0;
+            // The current-frame analysis belongs to one frame, so it is built anew for this one.
+            m_Analyse_CurrentlySelectedFrameRaw = null;
+            m_Analyse_CurrentlySelectedFrameTared = null;
             // Seeking is ignored while switching to live or none mode, outside play mode, and for
             // an empty or missing record.
             if (this.StartingLiveMode || this.StartingNoneMode)

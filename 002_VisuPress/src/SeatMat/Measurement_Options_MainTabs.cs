@@ -100,8 +100,8 @@ namespace VisuPress.SeatMat
                 int measurementCount = (int)(VizViewSingleton.VisualizationCount / CurrentDataRecord.DeviceSetInfo.SensorConnectionCount);
 
                 // The cache is built once and kept across calls. An entry is only filled while it
-                // is still null, so it must be cleared elsewhere whenever the record or the
-                // current frame changes, or stale statistics are returned.
+                // is still null; SetPlayerToFrame clears it for every frame it is given, as
+                // loading and closing a record do.
                 if (m_Analyse_CurrentlySelectedFrameRaw == null)
                 {
                     m_Analyse_CurrentlySelectedFrameRaw = new MatrixSensorsAnalyseFrame[CurrentDataRecord.DeviceSetInfo.SensorConnectionCount];
