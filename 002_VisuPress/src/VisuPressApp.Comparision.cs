@@ -164,6 +164,8 @@ namespace VisuPress
 
         private void EndComparision()
         {
+            bool bWasComparisionModeRunning = IsComparisionModeRunning;
+
             // The current instance hid its navigation menu for the side-by-side view (single
             // monitor): it is back once the comparison is over
             if (IsComparisionModeRunning && (ThisInstanceComparisionType == VisuPressComparisionInstanceType.CurrentRecording) && (MainWindowBusinessLogic != null))
@@ -178,6 +180,18 @@ namespace VisuPress
             DropComparisionProxy(null, null);
             m_ComparisionServiceHost?.Abort();
             m_ComparisionServiceHost = null;
+
+            // The measurement page shown now leaves the ended comparison (either side ended it):
+            // with the state reset above, its bindings drop the reference and difference columns
+            // and the comparison label, and its statistic tabs and compare marker pairs are reset
+            if (bWasComparisionModeRunning && (MainWindowBusinessLogic != null))
+            {
+                MainWindowBusinessLogic.TackMainWindow.Dispatcher.Invoke(() =>
+                {
+                    (MainWindowBusinessLogic.TackMainWindow.CurrentPage as PlantaPress.Measurement)?.OnComparisionModeStopped();
+                    (MainWindowBusinessLogic.TackMainWindow.CurrentPage as SeatMat.Measurement)?.OnComparisionModeStopped();
+                });
+            }
         }
 
         #endregion

@@ -506,6 +506,11 @@ namespace VisuPress
                     if (IsNewsPageUpdated == true)
                     {
                         // An updated news page replaces the start item, so it is shown first.
+                        // The frame shows the preloaded page already, so activating it raises
+                        // none of the page's events and no first Unloaded ends its preload: the
+                        // preload ends here, as that Unloaded would end it.
+                        IsNewsPagePreloading = false;
+                        m_NewsPagePreloaded.Visibility = Visibility.Visible;
                         NavigationMenu.MainMenu.DefineAsStartItem("NewsPage_MenuItem");
                         NavigationMenu.MainMenu.Activate(NavigationMenu.MenuStartItem);
                     }
