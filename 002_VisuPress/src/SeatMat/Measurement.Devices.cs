@@ -20,10 +20,17 @@ namespace VisuPress.SeatMat
         #region Rendering
 
         /// <summary>
-        /// Called with the sensor values of a visualization right before they are rendered; null
-        /// when no hook is set.
+        /// Called with the sensor values of a visualization right before they are rendered: the
+        /// frame's visualization (the one CheckMustRender has just kept this very array for)
+        /// calculates their statistics, which its OnNewStatisticDataReceivedEvent2 hands to the
+        /// statistics panel.
         /// </summary>
-        public Action<float[]> RawPreRenderingHook { get; set; }
+        public Action<float[]> RawPreRenderingHook => arrSensorValues =>
+        {
+            int visIdx = Array.IndexOf(CachedLastSensorValues, arrSensorValues);
+            var visualizer = VizViewSingleton.GetVisualizer(visIdx);
+            visualizer?.CalculateStatisticData(visIdx, arrSensorValues, CurrentDeviceSetInfo.GetSensorDataByIndex(visIdx / (VizViewSingleton.VisualizationCount / (int)CurrentDeviceSetInfo.SensorConnectionCount)).SensorThresholdParameters, false, visualizer.FrontCellsStartIndex);
+        };
 
         #endregion Rendering
     }
