@@ -316,13 +316,13 @@ namespace MeasuringComponents.Pressure.MatrixSensor
 
         /// <summary>
         /// Record id: the name (without extension) of the record file the record was last saved to
-        /// or loaded from, as the record lists and the info file name read it; otherwise (also on
-        /// the database server, "&lt;account&gt;/&lt;id&gt;") built from the original start time and
-        /// the record guid.
+        /// or loaded from, as the record lists and the info file name read it; for a record read from
+        /// the database server ("&lt;account&gt;/&lt;id&gt;" or "&lt;account&gt;/&lt;parent id&gt;/&lt;id&gt;") the id
+        /// the server keeps it under; otherwise built from the original start time and the record guid.
         /// </summary>
         public string RecordId
         {
-            get { return (!string.IsNullOrEmpty(LastSavedAsPath) && Path.IsPathRooted(LastSavedAsPath)) ? Path.GetFileNameWithoutExtension(LastSavedAsPath) : RecordInfo.CreateRecordId(OriginalTimeStamp ?? TimeStamp, m_RecordGuid); }
+            get { return string.IsNullOrEmpty(LastSavedAsPath) ? RecordInfo.CreateRecordId(OriginalTimeStamp ?? TimeStamp, m_RecordGuid) : Path.IsPathRooted(LastSavedAsPath) ? Path.GetFileNameWithoutExtension(LastSavedAsPath) : LastSavedAsPath.Substring(LastSavedAsPath.LastIndexOf('/') + 1); }
         }
 
         /// <summary>Account number of the master data the record belongs to.</summary>
