@@ -813,6 +813,12 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                     result.OriginalTimeStamp = result.TimeStamp;
                 if (string.IsNullOrEmpty(result.RecordDescription))
                     result.RecordDescription = result.GetRecordInfoString();
+                // A child record whose parent is found neither in the folder above nor as a folder
+                // beside it stands alone (a child kept when its parent was deleted moves up).
+                string recordFolder = Path.GetDirectoryName(Path.GetFullPath(filePath));
+                if (result.IsChildRecord && !File.Exists(Path.Combine(Path.GetDirectoryName(recordFolder) ?? recordFolder, result.ParentRecordFileName ?? "")) &&
+                    !Directory.Exists(Path.Combine(recordFolder, result.ParentRecordFileName ?? "")))
+                    result.IsChildRecord = false;
 
                 // The sensors of the device set share the record's threshold parameters.
                 for (int i = 0; result.DeviceSetInfo != null && i < result.DeviceSetInfo.SensorConnectionCount && i < result.SensorThresholdParameters.Length; i++)

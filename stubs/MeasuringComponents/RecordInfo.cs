@@ -25,6 +25,9 @@ namespace MeasuringComponents
         [DataMember(Name = "Version")]
         protected double m_Version;
 
+        /// <summary>File of the parent record.</summary>
+        private string m_strParentRecordFileName;
+
         /// <summary>Id of the parent record as given (the database server gives it).</summary>
         private string m_strParentRecordId;
 
@@ -99,9 +102,21 @@ namespace MeasuringComponents
             set { RecordFile = value; }
         }
 
-        /// <summary>File of the parent record (child records only).</summary>
+        /// <summary>
+        /// File of the parent record (child records only). Cleared, it unlinks the child: a parent
+        /// id given before is dropped with it.
+        /// </summary>
         [DataMember]
-        public string ParentRecordFileName { get; set; }
+        public string ParentRecordFileName
+        {
+            get { return m_strParentRecordFileName; }
+            set
+            {
+                m_strParentRecordFileName = value;
+                if (string.IsNullOrEmpty(value))
+                    m_strParentRecordId = null;
+            }
+        }
 
         /// <summary>
         /// Id of the parent record (child records only). Unless given, the name of the parent's
@@ -343,8 +358,8 @@ namespace MeasuringComponents
                 Id = core.Id,
                 RecordInfoTypeId = core.RecordInfoTypeId,
                 AccountNumber = core.AccountNumber,
-                ParentRecordId = core.ParentRecordId,
                 ParentRecordFileName = core.ParentRecordFileName,
+                ParentRecordId = core.ParentRecordId,
                 RecordStart = core.RecordStart.ToString("O"),
                 OriginalTimeStamp = core.OriginalTimeStamp,
                 IsInitialized = true

@@ -196,7 +196,8 @@ namespace VisuPress.PlantaPress
                                         // The parent files are removed first. Children are handled
                                         // only when that works, because matching them relies on
                                         // the parent's path in currRecId.
-                                        if (await DeleteRecordAndInfoFile(patientAccountNumber + "/" + currRecId))
+                                        arrRecordsDeleted[i] = await DeleteRecordAndInfoFile(patientAccountNumber + "/" + currRecId);
+                                        if (arrRecordsDeleted[i])
                                         {
                                             // Parent record successfully deleted!
                                             // Delete all child records which belongs to deleted parent record

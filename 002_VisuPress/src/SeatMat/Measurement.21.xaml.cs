@@ -164,7 +164,8 @@ namespace VisuPress.SeatMat {
                                 if (lstChildRecordFiles != null) {
                                     // The parent must be deleted first. If that fails, none of its
                                     // children are touched.
-                                    if (await DeleteRecordAndInfoFile(customerId + "/" + currRecId)) {
+                                    arrRecordsDeleted[idx] = await DeleteRecordAndInfoFile(customerId + "/" + currRecId);
+                                    if (arrRecordsDeleted[idx]) {
                                         //Child-Records löschen.
                                         foreach (var childRecFile in lstChildRecordFiles) {
                                             var childRecId = Path.GetFileNameWithoutExtension(childRecFile);
