@@ -533,11 +533,19 @@ namespace VisuPress
         }
 
         /// <summary>
-        /// On close, the instance first unsubscribes from the functions web API. Playback on both
-        /// measurement pages is stopped next, then all sensor connections.
+        /// On close, a running comparison ends first, then the instance unsubscribes from the
+        /// functions web API. Playback on both measurement pages is stopped next, then all sensor
+        /// connections.
         /// </summary>
         private async System.Threading.Tasks.Task TackMainWindow_OnMainWindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            // Ends it as leaving the page does: once the application shuts down, the page gets no
+            // Unloaded that would send the finish to the other instance
+            if (VisuPressApp.IsComparisionModeRunning)
+            {
+                await VisuPressApp.ProxySend_NotifyFinishComparision();
+            }
+
             // -> send app instance unsubscribe info
             if (VisuPressApp.UseDataBaseServer == true && VisuPressApp.FunctionsWebAPIClient != null)
             {
