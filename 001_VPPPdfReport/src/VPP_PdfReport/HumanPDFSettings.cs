@@ -29,7 +29,10 @@ namespace VPP_PdfReport
             set
             {
                 m_IsDirty = value;
-                NotifyPropertyChanged();
+                if (PropertyChanged != null)
+                {
+                    PropertyChanged(this, new PropertyChangedEventArgs("IsDirty"));
+                }
             }
         }
 
@@ -43,8 +46,8 @@ namespace VPP_PdfReport
         {
             if (PropertyChanged != null)
             {
-                // Setting IsDirty re-enters this method for "IsDirty". The recursion stops because
-                // m_IsDirty is already true by then. The IsDirty notification is raised before the
+                // Setting IsDirty raises the notification for "IsDirty" from its own setter without
+                // re-entering this method. The IsDirty notification is raised before the
                 // one for the changed property.
                 if(!m_IsDirty)
                 {
