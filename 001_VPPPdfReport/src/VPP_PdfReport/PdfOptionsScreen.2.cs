@@ -116,7 +116,7 @@ namespace VPP_PdfReport
                             }
                             else if (horzPos == HorizontalPosition.Right)
                             {
-                                visIdx = 1;
+                                visIdx = Math.Min(1, this.SensorCount - 1);
                             }
                             else if (horzPos == HorizontalPosition.Undefined)
                                 continue;
@@ -512,7 +512,7 @@ namespace VPP_PdfReport
                 avgPressure = string.Format("{0:F2}", statistic.AvgPressure);
                 percPressureArea = string.Format("{0:F2}", statistic.PercPressureArea);
                 // Dividing by 100 turns mm² into cm². For example, 2530 mm² becomes "25.30 cm²".
-                pressureAreaMm2 = string.Format("{0:F2}", statistic.PressureAreaMM2 / 100);
+                pressureAreaMm2 = string.Format("{0:F2}", statistic.PressureAreaMM2 / 100d);
             }
 
             dictPageInfos.Add("min_" + id, minPressure + unitPressure);
@@ -560,13 +560,13 @@ namespace VPP_PdfReport
                 maxPressureRef = string.Format("{0:F2}", statisticRef.MaxPressure);
                 avgPressureRef = string.Format("{0:F2}", statisticRef.AvgPressure);
                 percPressureAreaRef = string.Format("{0:F2}", statisticRef.PercPressureArea);
-                pressureAreaMm2Ref = string.Format("{0:F2}", statisticRef.PressureAreaMM2 / 100);
+                pressureAreaMm2Ref = string.Format("{0:F2}", statisticRef.PressureAreaMM2 / 100d);
 
                 minPressureCur = string.Format("{0:F2}", statisticCur.MinPressure);
                 maxPressureCur = string.Format("{0:F2}", statisticCur.MaxPressure);
                 avgPressureCur = string.Format("{0:F2}", statisticCur.AvgPressure);
                 percPressureAreaCur = string.Format("{0:F2}", statisticCur.PercPressureArea);
-                pressureAreaMm2Cur = string.Format("{0:F2}", statisticCur.PressureAreaMM2 / 100);
+                pressureAreaMm2Cur = string.Format("{0:F2}", statisticCur.PressureAreaMM2 / 100d);
 
                 float minPressureDiff_ = statisticCur.MinPressure - statisticRef.MinPressure;
                 float maxPressureDiff_ = statisticCur.MaxPressure - statisticRef.MaxPressure;
@@ -645,7 +645,7 @@ namespace VPP_PdfReport
                 maxPressureLeft = string.Format("{0:F2}", leftStatistic.MaxPressure);
                 avgPressureLeft = string.Format("{0:F2}", leftStatistic.AvgPressure);
                 percPressureAreaLeft = string.Format("{0:F2}", leftStatistic.PercPressureArea);
-                pressureAreaMm2Left = string.Format("{0:F2}", leftStatistic.PressureAreaMM2 / 100);
+                pressureAreaMm2Left = string.Format("{0:F2}", leftStatistic.PressureAreaMM2 / 100d);
             }
 
             if (rightStatistic != null)
@@ -654,7 +654,7 @@ namespace VPP_PdfReport
                 maxPressureRight = string.Format("{0:F2}", rightStatistic.MaxPressure);
                 avgPressureRight = string.Format("{0:F2}", rightStatistic.AvgPressure);
                 percPressureAreaRight = string.Format("{0:F2}", rightStatistic.PercPressureArea);
-                pressureAreaMm2Right = string.Format("{0:F2}", rightStatistic.PressureAreaMM2 / 100);
+                pressureAreaMm2Right = string.Format("{0:F2}", rightStatistic.PressureAreaMM2 / 100d);
             }
 
             dictPageInfos.Add("min_left", minPressureLeft + unitPressureLeft);
