@@ -332,8 +332,12 @@ namespace VPP_PdfReport
 
 				this.IsPluginStarted = await this.InitializePluginGui();
 
-				// With no subscribers this awaits null and throws NullReferenceException.
-				await this.PluginStarted?.Invoke(this, this.IsPluginStarted);
+				// Awaited only when handlers are subscribed.
+				var pluginStarted = this.PluginStarted;
+				if (pluginStarted != null)
+				{
+					await pluginStarted.Invoke(this, this.IsPluginStarted);
+				}
 			}
 			else
 			{
