@@ -667,11 +667,13 @@ namespace VPP_PdfReport
                         {
                             // The settings are cleared to null so that the following refresh finds
                             // no match for this slot.
+                            PdfHeaderItemA = null;
                             PDFSettings.PdfHeaderItemAImageFile = null;
                             PDFSettings.PdfHeaderItemASignature = null;
                         }
                         if (isItemBInUse == true)
                         {
+                            PdfHeaderItemB = null;
                             PDFSettings.PdfHeaderItemBImageFile = null;
                             PDFSettings.PdfHeaderItemBSignature = null;
                         }
