@@ -747,7 +747,7 @@ namespace VPP_PdfReport
             try
             {
                 // The result value tells the caller which button closed the option selection.
-                OptionSelectionFinished(PdfOptionsDialogResult.Cancel);
+                await OptionSelectionFinished(PdfOptionsDialogResult.Cancel);
             }
             catch (Exception ex)
             {
@@ -759,7 +759,7 @@ namespace VPP_PdfReport
         {
             try
             {
-                OptionSelectionFinished(PdfOptionsDialogResult.Send);
+                await OptionSelectionFinished(PdfOptionsDialogResult.Send);
             }
             catch (Exception ex)
             {
@@ -771,7 +771,7 @@ namespace VPP_PdfReport
         {
             try
             {
-                OptionSelectionFinished(PdfOptionsDialogResult.Store);
+                await OptionSelectionFinished(PdfOptionsDialogResult.Store);
             }
             catch (Exception ex)
             {
