@@ -353,7 +353,7 @@ namespace VPP_PdfReport
             double[][] frameSource = ArrayHelper.CreateAndInitArray<double[]>(this.SensorCount, null);
             if (frameStatistics != null)
             {
-                for (int frameIdx = 0; frameIdx < sensorCount; frameIdx++)
+                for (int frameIdx = 0; frameIdx < sensorCount && frameIdx < frameStatistics.Length; frameIdx++)
                 {
                     if (frameStatistics[frameIdx] != null)
                     {
@@ -373,7 +373,7 @@ namespace VPP_PdfReport
                 bool noGraphDefined = false;
                 // Indices beyond the statistics array, or with no statistic, get a zero-sized
                 // empty image and "-" values instead of being left out.
-                if (sensorIdx >= frameStatistics.Length)
+                if ((frameStatistics == null) || (sensorIdx >= frameStatistics.Length))
                 {
                     noGraphDefined = true;
                 }
@@ -698,7 +698,7 @@ namespace VPP_PdfReport
                                                 dataItemIdx = 0;
                                                 break;
                                             case FtdiCommunication.MatrixSensor.Pressure.HorizontalPosition.Right:
-                                                dataItemIdx = 1;
+                                                dataItemIdx = Math.Min(1, this.SensorCount - 1);
                                                 break;
                                             case FtdiCommunication.MatrixSensor.Pressure.HorizontalPosition.Undefined:
                                                 // Inside a switch, continue moves on to the next
