@@ -1045,14 +1045,16 @@ namespace VisuPress
                 {
                     if (CurrentPage is ISupportMasterDataOperationPlugin)
                     {
-                        // The visibility test uses the visualization mode even for master data, so
-                        // the page's definition must be a measurement definition.
+                        // The visibility test uses the master-data mode for a master-data details
+                        // definition and the visualization mode otherwise.
                         VisualizationMode mode = ((IVisuPressPage)sender).CurrentVisualizationMode;
 
                         PageIntegrationDefinition definition = null;
                         if (IntegrationDefinition.IntegratePluginInPage.TryGetValue(((IVisuPressPage)sender).VisuPressPageType, out definition))
                         {
-                            if (((MeasurementPageIntegrationDefinition)(definition)).GetPluginVisibilityInMode(mode) == Visibility.Visible)
+                            if ((definition is MasterDataDetailsPageIntegrationDefinition
+                                ? ((MasterDataDetailsPageIntegrationDefinition)definition).GetPluginVisibilityInMode(((IVisuPressPage)sender).CurrentMasterDataMode)
+                                : ((MeasurementPageIntegrationDefinition)(definition)).GetPluginVisibilityInMode(mode)) == Visibility.Visible)
                             {
                                 if (e.PropertyName == "*")
                                 {
@@ -1371,10 +1373,15 @@ namespace VisuPress
             }, System.Windows.Threading.DispatcherPriority.Normal);
         }
 
-        protected void PluginHideWaitScreenCallback(IVisuPressPlugin sender, bool ignoreMinimumDisplayTime = false)
+        protected async void PluginHideWaitScreenCallback(IVisuPressPlugin sender, bool ignoreMinimumDisplayTime = false)
         {
-            // This call is not marshalled, so it must arrive on the UI thread.
-            TackMainWindow?.HideWaitScreen(ignoreMinimumDisplayTime);
+            // Plugins may call from any thread, so the window call is marshalled to the UI
+            // dispatcher.
+            await CurrentAppDispatcher.InvokeAsync(() =>
+            {
+                TackMainWindow?.HideWaitScreen(ignoreMinimumDisplayTime);
+
+            }, System.Windows.Threading.DispatcherPriority.Normal);
         }
         #endregion
     }
