@@ -78,7 +78,7 @@ namespace VisuPress
             set
             {
                 m_IsDirty = value;
-                NotifyPropertyChanged("IsDirty");
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsDirty"));
             }
         }
 
@@ -101,8 +101,8 @@ namespace VisuPress
             {
                 if (!m_IsDirty)
                 {
-                    // Setting IsDirty calls back into this method; the !m_IsDirty check makes that
-                    // inner call skip this branch, so the recursion ends after one level.
+                    // Setting IsDirty raises its own change event directly, without calling back
+                    // into this method.
                     IsDirty = true;
                 }
 
