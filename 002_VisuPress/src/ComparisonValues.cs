@@ -10,10 +10,10 @@ namespace VisuPress
 	public class ComparisonValues : DependencyObject
 	{
 		public static readonly DependencyProperty MaxValueProperty =
-			DependencyProperty.Register("MaxValue", typeof(float), typeof(ComparisonValues), new PropertyMetadata(0f));
+			DependencyProperty.Register("MaxValue", typeof(float), typeof(ComparisonValues), new PropertyMetadata(0f, OnValueChanged));
 
 		public static readonly DependencyProperty MinValueProperty =
-			DependencyProperty.Register("MinValue", typeof(float), typeof(ComparisonValues), new PropertyMetadata(0f));
+			DependencyProperty.Register("MinValue", typeof(float), typeof(ComparisonValues), new PropertyMetadata(0f, OnValueChanged));
 
 		public float MaxValue
 		{
@@ -29,8 +29,8 @@ namespace VisuPress
 
 		private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			// OnValueChanged is not registered as a callback on either value property, so changing
-			// MinValue or MaxValue does not run it.
+			// OnValueChanged is registered as a callback on both value properties, so changing
+			// MinValue or MaxValue runs it.
 			var bindingExpr = BindingOperations.GetBindingExpressionBase((ComparisonValues)d, BindingToTriggerProperty);
 
 			// Does nothing when BindingToTrigger has no binding.
