@@ -126,7 +126,7 @@ namespace VisuPress
   {
     public RenderParameter_PlantaPressCC_StumpShapeV10_Left() : base() { }
 
-    public RenderParameter_PlantaPressCC_StumpShapeV10_Left(RenderParameter_PlantaPressCC_StumpShapeV10_Left  other) : base() { }
+    public RenderParameter_PlantaPressCC_StumpShapeV10_Left(RenderParameter_PlantaPressCC_StumpShapeV10_Left  other) : base(other) { }
 
     public override object Clone()
     {
@@ -138,7 +138,7 @@ namespace VisuPress
   {
     public RenderParameter_PlantaPressCC_StumpShapeV10_Right() : base() { }
 
-    public RenderParameter_PlantaPressCC_StumpShapeV10_Right(RenderParameter_PlantaPressCC_StumpShapeV10_Right other) : base() { }
+    public RenderParameter_PlantaPressCC_StumpShapeV10_Right(RenderParameter_PlantaPressCC_StumpShapeV10_Right other) : base(other) { }
 
     public override object Clone()
     {
