@@ -32,7 +32,9 @@ namespace VisuPress
             Client = new ClientParameterBase(other.Client);
             Sensor = new SensorParameterBase_PlantaPress(other.Sensor)
             {
-                RenderParameter = new RenderParameter_PlantaPressCC_WideShapeV10_Left((RenderParameter_PlantaPressCC_WideShapeV10_Left)other.Sensor.RenderParameter)
+                RenderParameter = other.Sensor.RenderParameter is RenderParameter_PlantaPressCC_WideShapeV10_Left
+                    ? new RenderParameter_PlantaPressCC_WideShapeV10_Left((RenderParameter_PlantaPressCC_WideShapeV10_Left)other.Sensor.RenderParameter)
+                    : Sensor.RenderParameter
             };
         }
 
