@@ -150,7 +150,7 @@ namespace VisuPress
             {
                 // Queued on the dispatcher at Normal priority so the subscriber runs after the
                 // current input event has been handled.
-                await Dispatcher.InvokeAsync(async () =>
+                await await Dispatcher.InvokeAsync(async () =>
                 {
                     if (OnItemSelected != null)
                     {
@@ -180,7 +180,7 @@ namespace VisuPress
 
             if (item != null)
             {
-                await Dispatcher.InvokeAsync(async () =>
+                await await Dispatcher.InvokeAsync(async () =>
                 {
                     if (OnItemSelected != null)
                     {
