@@ -228,6 +228,7 @@ namespace VisuPress
             }
             finally
             {
+                DeviceSetLEDColor = DeviceSetLEDColor;
                 AllPropertiesChanged();
             }
 
