@@ -21,7 +21,7 @@ namespace VisuPress
         /// This array has one entry per client and holds the parsed microprocessor firmware
         /// version. CompareForClientCompatibility fills it and CompareForSensorCompatibility reads
         /// it. The constructor sizes it to 2, so clientIdx must be 0 or 1. The copy constructor
-        /// does not set it, so it is null on a clone.
+        /// copies it, so a clone has its own array.
         /// </summary>
         private Version[] m_arrClientFWMicroProcVersions;
 
@@ -59,6 +59,7 @@ namespace VisuPress
         public DeviceSetInfo_PlantaPress(DeviceSetInfo_PlantaPress other)
             : base(other)
         {
+            m_arrClientFWMicroProcVersions = (Version[])other.m_arrClientFWMicroProcVersions?.Clone() ?? new Version[2];
         }
 
         public override object Clone()
@@ -220,8 +221,8 @@ namespace VisuPress
 
             // The first two entries register the template itself, not a clone, under a wildcard
             // product version. The first uses hardware "Unknown" and the second uses the given
-            // hardware version. Later changes to the template's SensorVariantString therefore also
-            // reach these entries.
+            // hardware version. Variant strings are set only on clones, so these entries keep the
+            // template's own SensorVariantString.
             AddSensorRenderParameterVariant(normalDevParam, sensorType, sensorSubType, wildCardProdcutVersion, wildCardHWVersion);
             AddSensorRenderParameterVariant(normalDevParam, sensorType, sensorSubType, wildCardProdcutVersion, sensorHWVersion);
 
@@ -236,41 +237,43 @@ namespace VisuPress
                 if (size < 1000) // Normal shape variants
                 {
                     // Only variants above 200, or above 1200 and 2200 for wide and stump, set the
-                    // variant string. The string is written on the shared template, not on a
-                    // clone, so it stays in place for every later variant that is cloned from that
-                    // template.
+                    // variant string. The string is written on a clone, not on the shared
+                    // template, so the template keeps its own string.
+                    MatrixSensorDeviceParametersBase normalVariant = (MatrixSensorDeviceParametersBase)normalDevParam.Clone();
                     if (size > 200)
                     {
-                        if (normalDevParam.Sensor.RenderParameter is IGenericContourAndTaxelFile)
+                        if (normalVariant.Sensor.RenderParameter is IGenericContourAndTaxelFile)
                         {
-                            normalDevParam.Sensor.RenderParameter.SensorVariantString = ((PlantaPressVariants)size).Stringified();
+                            normalVariant.Sensor.RenderParameter.SensorVariantString = ((PlantaPressVariants)size).Stringified();
                         }
                     }
-                    // The template is cloned, so each registered variant keeps the
-                    // SensorVariantString it had at this moment.
-                    AddSensorRenderParameterVariant((MatrixSensorDeviceParametersBase)normalDevParam.Clone(), sensorType, sensorSubType, size, sensorHWVersion);
+                    // Each registered variant is its own clone with its own
+                    // SensorVariantString.
+                    AddSensorRenderParameterVariant(normalVariant, sensorType, sensorSubType, size, sensorHWVersion);
                 }
                 else if (size > 1000 && size < 2000) // Wide shape variants
                 {
+                    MatrixSensorDeviceParametersBase wideVariant = (MatrixSensorDeviceParametersBase)wideDevParam.Clone();
                     if (size > 1200)
                     {
-                        if (wideDevParam.Sensor.RenderParameter is IGenericContourAndTaxelFile)
+                        if (wideVariant.Sensor.RenderParameter is IGenericContourAndTaxelFile)
                         {
-                            wideDevParam.Sensor.RenderParameter.SensorVariantString = ((PlantaPressVariants)size).Stringified();
+                            wideVariant.Sensor.RenderParameter.SensorVariantString = ((PlantaPressVariants)size).Stringified();
                         }
                     }
-                    AddSensorRenderParameterVariant((MatrixSensorDeviceParametersBase)wideDevParam.Clone(), sensorType, sensorSubType, size, sensorHWVersion);
+                    AddSensorRenderParameterVariant(wideVariant, sensorType, sensorSubType, size, sensorHWVersion);
                 }
                 else if (size > 2000 && stumpDevParam != null) // Stump shape variants
                 {
+                    MatrixSensorDeviceParametersBase stumpVariant = (MatrixSensorDeviceParametersBase)stumpDevParam.Clone();
                     if (size > 2200)
                     {
-                        if (stumpDevParam.Sensor.RenderParameter is IGenericContourAndTaxelFile)
+                        if (stumpVariant.Sensor.RenderParameter is IGenericContourAndTaxelFile)
                         {
-                            stumpDevParam.Sensor.RenderParameter.SensorVariantString = ((PlantaPressVariants)size).Stringified();
+                            stumpVariant.Sensor.RenderParameter.SensorVariantString = ((PlantaPressVariants)size).Stringified();
                         }
                     }
-                    AddSensorRenderParameterVariant((MatrixSensorDeviceParametersBase)stumpDevParam.Clone(), sensorType, sensorSubType, size, sensorHWVersion);
+                    AddSensorRenderParameterVariant(stumpVariant, sensorType, sensorSubType, size, sensorHWVersion);
                 }
 
             }
