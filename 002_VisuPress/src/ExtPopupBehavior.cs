@@ -119,7 +119,7 @@ namespace VisuPress
 				// is set.
 				if ((double)e.OldValue != 0)
 				{
-					popup.UpdateVerticalOffset((double)e.NewValue - (double)e.OldValue);
+					popup.UpdateVerticalOffset();
 				}
 			}
 		}
