@@ -7,7 +7,7 @@ namespace VisuPress
     /// <summary>
     /// Named colour entry for the LED palette: RGB in R, G, B order plus an enabled flag.
     /// </summary>
-    public class LEDColorContainer
+    public class LEDColorContainer : INotifyPropertyChanged
     {
         protected virtual void NotifyPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
