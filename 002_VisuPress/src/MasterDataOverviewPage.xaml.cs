@@ -657,6 +657,7 @@ namespace VisuPress
 
                         if (isSelected == true)
                         {
+                            TorbeVan.Settings.Default.SearchFilterButtonDefault = "";
                             TorbeVan.Settings.Default.SearchBoxTextDefault = selectedSearchResultItem.MasterDataTag;
                         }
                     }
@@ -674,6 +675,7 @@ namespace VisuPress
                     m_FilteredDataItems = FilterAndGetSearchItemsBySearchStringFilter(selectedSearchResultItem.MasterDataTag);
                     if (isSelected == true)
                     {
+                        TorbeVan.Settings.Default.SearchFilterButtonDefault = "";
                         TorbeVan.Settings.Default.SearchBoxTextDefault = selectedSearchResultItem.MasterDataTag;
                         // A confirmed tag in tag mode switches to master-data mode and re-runs
                         // InitSearch, which restores the saved tag text and so lists the people
@@ -833,7 +835,8 @@ namespace VisuPress
             
             if (SearchResultCardListView != null && SearchResultCardListView.Items != null && SearchResultCardListView.Items.Count > 0)
             {
-                double actualWidth = ((ListViewItem)SearchResultCardListView.ItemContainerGenerator.ContainerFromItem(SearchResultCardListView.Items[0])).ActualWidth;
+                ListViewItem firstContainer = SearchResultCardListView.ItemContainerGenerator.ContainerFromItem(SearchResultCardListView.Items[0]) as ListViewItem;
+                double actualWidth = firstContainer != null ? firstContainer.ActualWidth : 0;
                 // NaN never equals anything, so this NaN comparison is always true; only the zero
                 // test has an effect.
                 if (actualWidth != Double.NaN && actualWidth != 0)
@@ -1258,7 +1261,9 @@ namespace VisuPress
             }
             catch (Exception ex)
             {
-
+                await Logger.LogExceptionAsync("ExportSelectedData(...) failed! ", ex);
+                HideWaitScreen();
+                await (new ErrorMessageDialog(GetPageStringResource("ExportDatabaseFailedText"), GetPageStringResource("ExportDatabaseFailedTitle"))).ShowAsync(false);
             }
             finally
             {
@@ -1449,8 +1454,12 @@ namespace VisuPress
                 }
                 return false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await Logger.LogExceptionAsync("DeleteSelectedData(...) failed! ", ex);
+                HideWaitScreen();
+                await (new ErrorMessageDialog(GetPageStringResource("DeleteRecordFailedDialogText"), GetPageStringResource("DeleteRecordFailedDialogTitle"))).ShowAsync(false);
+                return true;
             }
             finally
             {
@@ -1592,6 +1601,8 @@ namespace VisuPress
             }
             catch (Exception ex)
             {
+                await Logger.LogExceptionAsync("AddTagToSelectedData(...) failed! ", ex);
+                return true;
             }
             finally
             {
