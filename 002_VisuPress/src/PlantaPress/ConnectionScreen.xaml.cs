@@ -35,6 +35,7 @@ namespace VisuPress.PlantaPress
         private bool m_bUSBMasterIsConnected  = false;
 
         DeviceSetConfigContainer m_LastUsedDevSetConfig = null;
+        private bool m_bLastUsedDevSetConfigChanged = false;
 
         #endregion Private Member
 
@@ -726,7 +727,9 @@ namespace VisuPress.PlantaPress
                     m_LastUsedDevSetConfig = value;
                     if ((CurrentMasterData != null) && (m_LastUsedDevSetConfig != null))
                     {
-                        CurrentMasterData.LastUsedDeviceSetConfiguration = m_LastUsedDevSetConfig.GetAsStringDictionary(";");
+                        string strNewDevSetConfig = m_LastUsedDevSetConfig.GetAsStringDictionary(";");
+                        m_bLastUsedDevSetConfigChanged |= (CurrentMasterData.LastUsedDeviceSetConfiguration != strNewDevSetConfig);
+                        CurrentMasterData.LastUsedDeviceSetConfiguration = strNewDevSetConfig;
                         LastUsedDevSetConfigId = m_LastUsedDevSetConfig.Id.ToString();
                     }
                 }
@@ -754,32 +757,43 @@ namespace VisuPress.PlantaPress
 
                     // Client handshake operations are paused for the whole query-and-activate
                     // sequence, so that configuration traffic and handshakes do not overlap on the
-                    // base station. The pause is lifted below whatever the activation returns. An
-                    // exception in the awaited calls would skip the resume.
+                    // base station. The pause is lifted below whatever the activation returns,
+                    // including when the awaited calls throw.
                     CurrentConnectionManager.Connection.Clients.SetHandshakeOperationsPauseState(true, 1000);
 
-                    // The base station is asked to activate a configuration only when it differs
-                    // from the one already active. This avoids a needless round trip. It also
-                    // means the OK button stays enabled when nothing has to change.
-                    if (strDevSetCfgIdToActivate != (await CurrentConnectionManager.Connection.ClientSets.GetActiveClientSetCfg(strPnPDeviceId)))
+                    try
                     {
-                        // The OK button is disabled only while an activation is in progress.
-                        // Nothing in this method enables it again.
-                        DeviceConnectionOkayButton.IsEnabled = false;
-                        bRes = await CurrentConnectionManager.Connection.ClientSets.ActivateClientSetCfg(strPnPDeviceId, strDevSetCfgIdToActivate);
+                        // The base station is asked to activate a configuration only when it differs
+                        // from the one already active. This avoids a needless round trip. It also
+                        // means the OK button stays enabled when nothing has to change.
+                        if (strDevSetCfgIdToActivate != (await CurrentConnectionManager.Connection.ClientSets.GetActiveClientSetCfg(strPnPDeviceId)))
+                        {
+                            // The OK button is disabled only while an activation is in progress.
+                            // Nothing in this method enables it again.
+                            DeviceConnectionOkayButton.IsEnabled = false;
+                            bRes = await CurrentConnectionManager.Connection.ClientSets.ActivateClientSetCfg(strPnPDeviceId, strDevSetCfgIdToActivate);
+                        }
                     }
-
-                    CurrentConnectionManager.Connection.Clients.SetHandshakeOperationsPauseState(false, 1000);
+                    catch (Exception ex)
+                    {
+                        bRes = false;
+                        Logger.LogException("CurrentDevSetConfigComboBox_SelectionChanged() failed!", ex);
+                    }
+                    finally
+                    {
+                        CurrentConnectionManager.Connection.Clients.SetHandshakeOperationsPauseState(false, 1000);
+                    }
                     
                     if (bRes)
                     {
                         Color clrConvTmp = m_lstDeviceSetConfigList[m_nCurrentDeviceSetConfigListIndex].DeviceSetLEDColor;
                         SetCurrentDeviceSetConfigBaseColor(clrConvTmp);
-                        // The patient record is saved only when its stored configuration string
-                        // differs from the newly selected one. Reselecting the same entry
-                        // therefore causes no write.
-                        if (CurrentMasterData.LastUsedDeviceSetConfiguration != m_lstDeviceSetConfigList[m_nCurrentDeviceSetConfigListIndex].GetAsStringDictionary(";"))
+                        // The patient record is saved only when the selection changed its stored
+                        // configuration string. Reselecting the same entry therefore causes no
+                        // write.
+                        if (m_bLastUsedDevSetConfigChanged)
                         {
+                            m_bLastUsedDevSetConfigChanged = false;
                             await CurrentMasterData.SaveMasterDataAsync();
                         }
                     }
