@@ -104,7 +104,6 @@ namespace VisuPress.PlantaPress
                     frameIndex >= 0)
                 {
                     m_MainTimeKey = m_arrFramesTimeKeyLine[frameIndex];
-                    ChooseNextTimeKey(m_MainTimeKey);
                 }
 
                 for (int sensorIdx = 0; sensorIdx < sensorCount; sensorIdx++)
