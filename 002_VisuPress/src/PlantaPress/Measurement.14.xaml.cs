@@ -532,7 +532,7 @@ namespace VisuPress.PlantaPress
                 GetMaxChartFrameIndex();
                 CalcChartPageAndIndexByFrameIndex( frameIndex );
                 // On the first item of a later page the data is loaded starting at the frame
-                // itself. Otherwise the fixed range 0..size is loaded.
+                // itself. Otherwise the range of the current page is loaded.
                 if( ( ( m_ChartItemIndex == 0 )
                       &&
                       ( m_ChartPage > 0 ) )
@@ -555,8 +555,8 @@ namespace VisuPress.PlantaPress
                 }
                 else
                 {
-                    int beginIdx = 0;
-                    int endIdx = m_ChartItemsSize;
+                    int beginIdx = m_ChartPage * m_ChartItemsSize;
+                    int endIdx = beginIdx + m_ChartItemsSize;
 
                     for( int nStreamIdx = 0; nStreamIdx < ConnectionManager.Connection.Clients.ConnectionCount; nStreamIdx++ )
                     {
