@@ -101,6 +101,7 @@ namespace VisuPress.PlantaPress
                 if ((await SetCurrentMode(VisualizationMode.Play) != VisualizationMode.Play))
                 {
                     await SetCurrentMode(VisualizationMode.None);
+                    bRes = false;
                 }
                 else
                 {
@@ -109,6 +110,7 @@ namespace VisuPress.PlantaPress
                     await AnalyseToolbarButtonPressed(AnalyseButton_GaitProfile);
                     await Task.Delay(200);
                     await ScaleChanged(false);
+                    bRes = true;
                 }
 
             }
@@ -123,8 +125,7 @@ namespace VisuPress.PlantaPress
                 HideWaitScreen();
             }
 
-            // bRes stays false when no harmonizing was needed, so a successful load without it
-            // still returns false.
+            // bRes is true only when the switch to play mode and its setup succeeded.
             return bRes;
         }
 
@@ -297,8 +298,8 @@ namespace VisuPress.PlantaPress
                     HideWaitScreen();
                 }
                 // This is reached only after an exception, which is logged and then reported as
-                // success.
-                return true;
+                // failure.
+                return false;
             }
             return false;
         }
