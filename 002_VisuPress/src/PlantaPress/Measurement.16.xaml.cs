@@ -63,7 +63,7 @@ namespace VisuPress.PlantaPress
                     }
                     else
                     {
-                        await ShowWaitScreen(string.Format(GetPageStringResource("WaitScreenMessageDeleteRecordList    "), 0));
+                        await ShowWaitScreen(string.Format(GetPageStringResource("WaitScreenMessageDeleteRecordList"), 0));
                     }
                 }
 
@@ -245,11 +245,11 @@ namespace VisuPress.PlantaPress
                                                             {
                                                                 // Move the child record to the same location as the parent record
                                                                 string newFolder = Path.GetDirectoryName(currRecId);
+                                                                string newTmpInfoPath = CreateAlternateFileNameForExistingFile(Path.Combine(newFolder, RecordInfo.GetTmpInfoFilenameForStorageFile(childRecFile)));
                                                                 if (await MoveRecordAndInfoFile(childRecFile, newFolder))
                                                                 {
                                                                     // Remove the binding between the child record and the parent record (which is now deleted)
                                                                     tmpChildRecordInfo.ParentRecordFileName = "";
-                                                                    string newTmpInfoPath = Path.Combine(newFolder, Path.GetFileNameWithoutExtension(childRecFile) + GeneralSettings.GetVisuPressRecordDataTmpInfoFileExtension());
                                                                     await RecordInfo.SaveRecordDataTmpInfoAsync<RecordInfo>(tmpChildRecordInfo, newTmpInfoPath);
                                                                 }
                                                             }
@@ -454,7 +454,9 @@ namespace VisuPress.PlantaPress
                         }
                         else
                         {
-                            currRecId = Path.Combine(recordOwner.DataFolderPath, currentDataRecordInfo.RecordFile);
+                            currRecId = currentDataRecordInfo.IsChildRecord
+                                ? Path.Combine(recordOwner.DataFolderPath, Path.GetFileNameWithoutExtension(currentDataRecordInfo.ParentRecordFileName), currentDataRecordInfo.RecordFile)
+                                : Path.Combine(recordOwner.DataFolderPath, currentDataRecordInfo.RecordFile);
                             // The children of a local record live in a folder named like the
                             // record file, without its extension, next to that file.
                             strChildRecordFilepath = Path.Combine(Path.GetDirectoryName(currRecId), Path.GetFileNameWithoutExtension(currRecId));
@@ -609,11 +611,11 @@ namespace VisuPress.PlantaPress
                                             {
                                                 // Move the child record to the same location as the parent record
                                                 string newFolder = Path.GetDirectoryName(currRecId);
+                                                string newTmpInfoPath = CreateAlternateFileNameForExistingFile(Path.Combine(newFolder, RecordInfo.GetTmpInfoFilenameForStorageFile(childRecFile)));
                                                 if (await MoveRecordAndInfoFile(childRecFile, newFolder))
                                                 {
                                                     // Remove the binding between the child record and the parent record
                                                     tmpChildRecordInfo.ParentRecordFileName = "";
-                                                    string newTmpInfoPath = Path.Combine(newFolder, Path.GetFileNameWithoutExtension(childRecFile) + GeneralSettings.GetVisuPressRecordDataTmpInfoFileExtension());
                                                     await RecordInfo.SaveRecordDataTmpInfoAsync<RecordInfo>(tmpChildRecordInfo, newTmpInfoPath);
                                                 }
                                             }
