@@ -184,6 +184,10 @@ namespace VisuPress.PlantaPress {
             }
         }
         #endregion Statistic Values
+        // Tells whether the overall minimum of a side already holds a measured value since the
+        // last reset.
+        private bool m_bLeftOverallMinSet = false;
+        private bool m_bRightOverallMinSet = false;
         /// <summary>
         /// Resets both sides; with bResetCurrentValsOnly set, only current values and comparison
         /// values are cleared, and the overall arrays and rolling lists stay.
@@ -242,6 +246,7 @@ namespace VisuPress.PlantaPress {
             m_TaredOverallMaxPressure[(int)ViewLocation.Left] = 0;
             m_RawOverallMinPressure[(int)ViewLocation.Left] = 0;
             m_TaredOverallMinPressure[(int)ViewLocation.Left] = 0;
+            m_bLeftOverallMinSet = false;
 
             NotifyPropertyChanged(nameof(LeftOverallAvgPressure));
             NotifyPropertyChanged(nameof(LeftOverallTtlPressurePercent));
@@ -303,6 +308,7 @@ namespace VisuPress.PlantaPress {
             m_TaredOverallMaxPressure[(int)ViewLocation.Right] = 0;
             m_RawOverallMinPressure[(int)ViewLocation.Right] = 0;
             m_TaredOverallMinPressure[(int)ViewLocation.Right] = 0;
+            m_bRightOverallMinSet = false;
             NotifyPropertyChanged(nameof(RightOverallAvgPressure));
             NotifyPropertyChanged(nameof(RightOverallTtlPressurePercent));
             NotifyPropertyChanged(nameof(RightOverallTtlFrontPressurePercent));
@@ -414,10 +420,10 @@ namespace VisuPress.PlantaPress {
                             // The overall maximum only grows; after a reset it starts at zero, so
                             // it follows the first frame that is above zero.
                             LeftOverallMaxPressure = Math.Max(LeftCurrentMaxPressure, LeftOverallMaxPressure);
-                            // The overall minimum starts at zero after a reset, so with
-                            // non-negative readings Math.Min keeps it at zero until the next
-                            // reset.
-                            LeftOverallMinPressure = Math.Min(LeftCurrentMinPressure, LeftOverallMinPressure);
+                            // The overall minimum takes the first frame after a reset and only
+                            // shrinks from there until the next reset.
+                            LeftOverallMinPressure = m_bLeftOverallMinSet ? Math.Min(LeftCurrentMinPressure, LeftOverallMinPressure) : LeftCurrentMinPressure;
+                            m_bLeftOverallMinSet = true;
                         }
                         LeftFrameCounter = frameCounter;
                     }
@@ -481,10 +487,11 @@ namespace VisuPress.PlantaPress {
                             // truncates, e.g. 201 and 100 give 150.
                             RightOverallAvgPressureArea = (RightOverallAvgPressureArea + pressureArea) / 2;
                             RightOverallAvgPressureAreaCM2 = (RightOverallAvgPressureAreaCM2 + (pressureAreaMM2 / 100d)) / 2;
-                            // Max only grows and Min starts at zero after a reset, as on the left
-                            // side.
+                            // Max only grows and Min takes the first frame after a reset, as on
+                            // the left side.
                             RightOverallMaxPressure = Math.Max(RightCurrentMaxPressure, RightOverallMaxPressure);
-                            RightOverallMinPressure = Math.Min(RightCurrentMinPressure, RightOverallMinPressure);
+                            RightOverallMinPressure = m_bRightOverallMinSet ? Math.Min(RightCurrentMinPressure, RightOverallMinPressure) : RightCurrentMinPressure;
+                            m_bRightOverallMinSet = true;
                         }
                         RightFrameCounter = frameCounter;
                     }
