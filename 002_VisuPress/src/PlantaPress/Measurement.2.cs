@@ -403,8 +403,8 @@ namespace VisuPress.PlantaPress
             {
                 bool sensorCalibrationDataExists = false;
 
-                // A missing sensor record means the calibration is not validated. The later
-                // SensorPositionId read does not check for null, though.
+                // A missing sensor record means the calibration is not validated. Such a slot
+                // has no position, so it is skipped before the SensorPositionId read.
                 if (CurrentDeviceSetInfo.GetSensorDataByIndex(sensorIdx) != null)
                 {
                     sensorCalibrationDataExists = CurrentDeviceSetInfo.GetSensorDataByIndex(sensorIdx).SensorCalibrationParametersValidated;
@@ -420,6 +420,11 @@ namespace VisuPress.PlantaPress
                     {
                         pressureUnitText = TorbeVan.PlantaPressMeasurementPage.PressureUnitText_RAW;
                     }
+                }
+
+                if (CurrentDeviceSetInfo.GetSensorDataByIndex(sensorIdx) == null)
+                {
+                    continue;
                 }
 
                 int devicePositionId = CurrentDeviceSetInfo.GetSensorDataByIndex(sensorIdx).SensorPositionId;
