@@ -52,14 +52,18 @@ namespace VisuPress.PlantaPress
         /// </summary>
         ~Measurement()
         {
-            // Cleanup code in case Page_Unloaded wasn't called (when closing app)
-            if (ConnectionManager != null)
+            try
             {
-                ConnectionManager.Measure.AbortStreamingAndListening();
-            }
+                // Cleanup code in case Page_Unloaded wasn't called (when closing app)
+                if (ConnectionManager != null)
+                {
+                    ConnectionManager.Measure.AbortStreamingAndListening();
+                }
 
-            // forShutdownPage true skips switching the visualization mode through the dispatcher.
-            ResetPage(true, true);
+                // forShutdownPage true skips switching the visualization mode through the dispatcher.
+                ResetPage(true, true);
+            }
+            catch (Exception) { }
         }
 
         /// <summary>
@@ -500,6 +504,11 @@ namespace VisuPress.PlantaPress
                             {
                                 for (int i = 0; i < VisCtrls.Length; i++)
                                 {
+                                    if (VisCtrls[i] == null)
+                                    {
+                                        continue;
+                                    }
+
                                     if (!VisCtrls[i].IsRendering)
                                     {
                                         VisCtrls[i].StartRender();
@@ -518,6 +527,10 @@ namespace VisuPress.PlantaPress
                             {
                                 for (int i = 0; i < CopCtrls.Length; i++)
                                 {
+                                    if (CopCtrls[i] == null)
+                                    {
+                                        continue;
+                                    }
 
                                     if (!CopCtrls[i].IsRendering)
                                     {
@@ -634,8 +647,11 @@ namespace VisuPress.PlantaPress
 
                 // Each cop control is fed by the two adjacent sensor controls (0 and 1, 2 and 3),
                 // so the sensor controls must be built before this loop runs.
-                m_arrCopCtrls[i] = new D2DVisualizationCtrlCop2Sensors(m_arrCopCtrlsCanvas[i], VisCtrls[firstIndex], VisCtrls[secondIndex], newInterpWidth);
-                m_arrCopCtrlsCanvas[i].InvalidateVisual();
+                if (i < m_arrCopCtrlsCanvas.Length)
+                {
+                    m_arrCopCtrls[i] = new D2DVisualizationCtrlCop2Sensors(m_arrCopCtrlsCanvas[i], VisCtrls[firstIndex], VisCtrls[secondIndex], newInterpWidth);
+                    m_arrCopCtrlsCanvas[i].InvalidateVisual();
+                }
 
                 m_arrLiveCopCache[i] = new Point2F[0];
                 m_arrCopMasspointTimestamps[i] = new List<DateTime>();
@@ -660,7 +676,7 @@ namespace VisuPress.PlantaPress
             {
                 for (int i = 0; i < m_arrVisCtrls.Length; i++)
                 {
-                    if (!m_arrVisCtrls[i].IsDisposed)
+                    if (m_arrVisCtrls[i] != null && !m_arrVisCtrls[i].IsDisposed)
                     {
                         m_arrVisCtrls[i].Dispose();
                     }
@@ -672,7 +688,7 @@ namespace VisuPress.PlantaPress
             {
                 for (int i = 0; i < m_arrCopCtrls.Length; i++)
                 {
-                    if (!m_arrCopCtrls[i].IsDisposed)
+                    if (m_arrCopCtrls[i] != null && !m_arrCopCtrls[i].IsDisposed)
                     {
                         m_arrCopCtrls[i].Dispose();
                     }
