@@ -529,7 +529,7 @@ namespace VisuPress.PlantaPress
             if (m_AnalyseToolBarButtons[AnalyseButton_AvgPressureComputed])
             {
                 //the clicked object must have any value for routed event handling which detect that the btn has called before clicking...
-                AnalyseButton_MaxPressureFrame.Tag = "called by color change";
+                AnalyseButton_AvgPressureComputed.Tag = "called by color change";
                 DoAnalyseToolbarButtonPressed(AnalyseButton_AvgPressureComputed);
                 return;
             }
