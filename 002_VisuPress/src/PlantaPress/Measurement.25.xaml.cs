@@ -242,7 +242,7 @@ namespace VisuPress.PlantaPress
                 }
             }
 
-            string masterDataString = masterData.MasterDataShortDisplayString;
+            string masterDataString = masterData?.MasterDataShortDisplayString ?? "";
             // An empty name shows up as "()" in the short display string. For example, "Doe ()"
             // becomes "Doe (no name)".
             if (masterDataString.Contains("()"))
