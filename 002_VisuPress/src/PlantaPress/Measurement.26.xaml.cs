@@ -87,7 +87,7 @@ namespace VisuPress.PlantaPress
                             for (int iVizPos = 0; iVizPos < iVizCount; ++iVizPos)
                             {
                                 // Calc visualisation idx and check initialization
-                                int iVisualizationIdx = CurrentDataRecord.DeviceSetInfo.GetVisualizationPos(iChildIdx);
+                                int iVisualizationIdx = CurrentDataRecord.DeviceSetInfo.GetVisualizationPos(iChildIdx) * iVizCount + iVizPos;
                                 // Flat index into the file-name list, stream-major. For example,
                                 // stream 1 with 2 visualizations per stream at position 0 gives
                                 // index 2. The list must hold at least StreamCount * iVizCount
