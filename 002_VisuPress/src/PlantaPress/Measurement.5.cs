@@ -646,11 +646,14 @@ namespace VisuPress.PlantaPress
                                 }
                                 else
                                 {
-                                    // A remembered Cancel matches neither branch here, so
-                                    // doOverwrite keeps its default of true and doSkip stays
-                                    // false. A remembered Skip therefore does not skip later
-                                    // records.
-                                    if ((uint)MessageBoxResult.Yes == TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult)
+                                    // A remembered Cancel skips later existing records, Yes
+                                    // overwrites them and No saves a copy.
+                                    if ((uint)MessageBoxResult.Cancel == TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult)
+                                    {
+                                        doOverwrite = false;
+                                        doSkip = true;
+                                    }
+                                    else if ((uint)MessageBoxResult.Yes == TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult)
                                     {
                                         doOverwrite = true;
                                     }
@@ -676,7 +679,7 @@ namespace VisuPress.PlantaPress
                         lock (AsyncDownloadQueueLock)
                         {
                             //Start download and save process
-                            if (DownloadingRecordsHandleStates.Last() != DownloadHandleState.Skip)
+                            if (!ThisPage.MultiFileRecordingAllowed || DownloadingRecordsHandleStates.Last() != DownloadHandleState.Skip)
                             {
                                 // The lambda reads m_CurrentDownloadFileIndex when it runs, not
                                 // when it is queued. The wait on
@@ -700,6 +703,9 @@ namespace VisuPress.PlantaPress
                                             // because the loop waits on the finished event before
                                             // reading the result.
                                             bResAll = false;
+                                            // No transfer runs to set the finished event, so it
+                                            // is set here to release the wait below.
+                                            SignalEvent_DownloadAndSaveRecordFinished.Set();
                                         }
                                     }
                                 }
