@@ -385,10 +385,13 @@ namespace VisuPress.PlantaPress
                             this.UserChoiceOpenJustDownloadedFile = true;
 
                             // if record was stopped, send stop record cmd allready done in 'StopRecord'
-                            await DownloadRecordData(this.ConnectionManager.Record.CurrentRecordDeviceFile);
+                            bool bDownloadStarted = await DownloadRecordData(this.ConnectionManager.Record.CurrentRecordDeviceFile);
 
                             // Only one file is allowd (FileName: RecordData.bin; RecordInfo.ini) 
-                            VisuPressMainWindow.WaitForEvent(SignalEvent_DownloadAndSaveRecordFinished, TimeSpan.FromMilliseconds(-1));
+                            if (bDownloadStarted)
+                            {
+                                VisuPressMainWindow.WaitForEvent(SignalEvent_DownloadAndSaveRecordFinished, TimeSpan.FromMilliseconds(-1));
+                            }
 
                             // Reset so that the next download in multi-file mode waits again.
                             SignalEvent_DownloadAndSaveRecordFinished.Reset();
