@@ -601,6 +601,12 @@ namespace VisuPress.PlantaPress
                                         catch (Exception ex)
                                         {
                                             await Logger.LogExceptionAsync($"GetDeviceFileList() Create FileInfo failed unexpected!", ex);
+                                            lstRecFiles[fileIdx] = null; // -> keep files on device
+                                            lstInfoFiles[infoIdx] = null; // -> keep files on device
+                                            if (taraIdx != -1)
+                                            {
+                                                lstTaraFiles[taraIdx] = null; // -> keep files on device
+                                            }
                                         }
                                     }
 
@@ -712,7 +718,7 @@ namespace VisuPress.PlantaPress
                             for (int i = 0; i < filteredFiles.Count; i++)
                             {
                                 string sFileName = filteredFiles[i];
-                                if ((sFileName != null) && (sFileName != "") && (Path.GetExtension(sFileName).ToLower() == targetFileExt))
+                                if ((sFileName != null) && (sFileName != "") && ((targetFileExt == null) || (Path.GetExtension(sFileName).ToLower() == targetFileExt)))
                                 {
                                     PlantaPressSystemFile currFileInfoEntry = new PlantaPressSystemFile(sFileName, null, clientIdx);
                                     currFileInfoEntry.IsFromSupportedSensor = true;
