@@ -45,11 +45,8 @@ namespace VisuPress.PlantaPress
                 m_Analyse_AvgPressureFrameTared = new MatrixSensorsAnalyseFrame[numberOfStreams];
                 m_Analyse_DiffPressureFrameRaw = new MatrixSensorsAnalyseFrame[numberOfStreams];
                 m_Analyse_DiffPressureFrameTared = new MatrixSensorsAnalyseFrame[numberOfStreams];
-                // The same int[] instance is passed as the fill value; if the helper stores that
-                // reference, every stream shares one array, so a write for one stream shows up for
-                // all.
-                m_FrameIndexWithMaxPressureSensorRaw = Helpers.ArrayHelper.CreateAndInitArray<int[]>(numberOfStreams, new int[visPerStreamCount]);
-                m_FrameIndexWithMaxPressureSensorTared = Helpers.ArrayHelper.CreateAndInitArray<int[]>(numberOfStreams, new int[visPerStreamCount]);
+                m_FrameIndexWithMaxPressureSensorRaw = Helpers.JaggedArray.CreateJaggedArray<int[][]>((uint)numberOfStreams, (uint)visPerStreamCount);
+                m_FrameIndexWithMaxPressureSensorTared = Helpers.JaggedArray.CreateJaggedArray<int[][]>((uint)numberOfStreams, (uint)visPerStreamCount);
                 m_arrAnalyseSensorMassPointsRaw = new Point2F[numberOfStreams][][];
                 m_arrAnalyseSensorMassPointsTared = new Point2F[numberOfStreams][][];
                 // One combined centre-of-pressure point per frame for all streams together, unlike
@@ -99,9 +96,8 @@ namespace VisuPress.PlantaPress
                 int[][] SensorOverallAvgPressureAreaRaw = Helpers.JaggedArray.CreateJaggedArray<int[][]>((uint)numberOfStreams, (uint)visPerStreamCount);
                 float[][] SensorOverallAvgPressureAreaMM2Raw = Helpers.JaggedArray.CreateJaggedArray<float[][]>((uint)numberOfStreams, (uint)visPerStreamCount);
                 float[][] SensorOverallMaxPressureRaw = Helpers.JaggedArray.CreateJaggedArray<float[][]>((uint)numberOfStreams, (uint)visPerStreamCount);
-                // The min accumulators start at zero as well, so Math.Min over non-negative
-                // pressures keeps them at zero; the double.MaxValue check further down only
-                // matters if the helper fills them differently.
+                // The min accumulators start at float.MaxValue so that Math.Min picks up the
+                // smallest measured pressure; slots never updated are reset to zero further down.
                 float[][] SensorOverallMinPressureRaw = Helpers.JaggedArray.CreateJaggedArray<float[][]>((uint)numberOfStreams, (uint)visPerStreamCount);
 
                 // Taredata
@@ -116,6 +112,14 @@ namespace VisuPress.PlantaPress
 
                 float[][] SensorOverallMaxPressureTared = Helpers.JaggedArray.CreateJaggedArray<float[][]>((uint)numberOfStreams, (uint)visPerStreamCount);
                 float[][] SensorOverallMinPressureTared = Helpers.JaggedArray.CreateJaggedArray<float[][]>((uint)numberOfStreams, (uint)visPerStreamCount);
+                for (int minStreamIdx = 0; minStreamIdx < numberOfStreams; minStreamIdx++)
+                {
+                    for (int minVisIdx = 0; minVisIdx < visPerStreamCount; minVisIdx++)
+                    {
+                        SensorOverallMinPressureRaw[minStreamIdx][minVisIdx] = float.MaxValue;
+                        SensorOverallMinPressureTared[minStreamIdx][minVisIdx] = float.MaxValue;
+                    }
+                }
 
                 int percentOld = 0;
 
@@ -382,12 +386,15 @@ namespace VisuPress.PlantaPress
                         //--------
                         for (int visIndex = 0; visIndex < visPerStreamCount; visIndex++)
                         {
-                            // Float compared with double.MaxValue; float.MaxValue widened to
-                            // double does not equal it, so this reset never fires for the
-                            // float.MaxValue sentinel.
-                            if (SensorOverallMinPressureRaw[streamIdx][visIndex] == double.MaxValue)
+                            // Slots still holding the float.MaxValue start value were never
+                            // updated and are reset to zero.
+                            if (SensorOverallMinPressureRaw[streamIdx][visIndex] == float.MaxValue)
                             {
                                 SensorOverallMinPressureRaw[streamIdx][visIndex] = 0;
+                            }
+                            if (SensorOverallMinPressureTared[streamIdx][visIndex] == float.MaxValue)
+                            {
+                                SensorOverallMinPressureTared[streamIdx][visIndex] = 0;
                             }
                             maxNmScale = Math.Max(SensorOverallMaxPressureRaw[streamIdx][visIndex], maxNmScale);
                             minNmScale = Math.Min(SensorOverallMinPressureRaw[streamIdx][visIndex], minNmScale);
