@@ -376,9 +376,10 @@ namespace VisuPress.PlantaPress
             set
             {
                 m_bIsLeftReferenceMarkerSet = value;
-                // The status symbol and tooltip depend on this flag, but only this property raises
-                // a change notification.
+                // The status symbol and tooltip depend on this flag, so they are notified as well.
                 NotifyPropertyChanged(nameof(IsLeftReferenceMarkerSet));
+                NotifyPropertyChanged(nameof(LeftReferenceMarkerButton_MarkerStatusSymbol));
+                NotifyPropertyChanged(nameof(LeftReferenceMarkerButton_Tooltip));
             }
         }
 
@@ -421,6 +422,8 @@ namespace VisuPress.PlantaPress
             {
                 m_bIsRightReferenceMarkerSet = value;
                 NotifyPropertyChanged(nameof(IsRightReferenceMarkerSet));
+                NotifyPropertyChanged(nameof(RightReferenceMarkerButton_MarkerStatusSymbol));
+                NotifyPropertyChanged(nameof(RightReferenceMarkerButton_Tooltip));
             }
         }
 
