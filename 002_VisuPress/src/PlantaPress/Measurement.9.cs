@@ -67,9 +67,8 @@ namespace VisuPress.PlantaPress
 						}
 					}
 
-					// newDownloadedRecordInfo is dereferenced here without the null check used for
-					// the timestamp above, so record info must be present at this point.
-					if (!this.m_OnEndRecordTransferData_RecordGuid.HasValue)
+					// newDownloadedRecordInfo is checked for null here as for the timestamp above.
+					if (!this.m_OnEndRecordTransferData_RecordGuid.HasValue && (newDownloadedRecordInfo != null))
 					{
 						// Extrahiere aus dem Datensatz-Header-Infos den RecordGuid, wobei der ursprünglichste Guid des aktuellen Davices bekannt werden soll...
 						string recordguidString = null;
@@ -88,9 +87,12 @@ namespace VisuPress.PlantaPress
 					string strTmpPressureFile = null;
 					// Temporary file names are keyed per client, for example
 					// "TmpPressureFileClient1" for index 1.
-					newDownloadedRecordInfo.TryGetValue("TmpPressureFileClient" + nSensorConnectionIndex.ToString(), out strTmpPressureFile);
 					string strTmpIMUFile = null;
-					newDownloadedRecordInfo.TryGetValue("TmpIMUFileClient" + nSensorConnectionIndex.ToString(), out strTmpIMUFile);
+					if (newDownloadedRecordInfo != null)
+					{
+						newDownloadedRecordInfo.TryGetValue("TmpPressureFileClient" + nSensorConnectionIndex.ToString(), out strTmpPressureFile);
+						newDownloadedRecordInfo.TryGetValue("TmpIMUFileClient" + nSensorConnectionIndex.ToString(), out strTmpIMUFile);
+					}
 
 					#endregion
 
@@ -105,14 +107,13 @@ namespace VisuPress.PlantaPress
 							// reported.
 							if ((strTmpPressureFile != null) && TorbeVan.Settings.Default.PlantaPress_UseTmpFilesForRecord)
 							{
-								// The outer await completes once the async lambda reaches its
-								// first await, so the returned inner task is not awaited here and
-								// loading may still be running when the wait screen is hidden.
-								await Task.Factory.StartNew(async () => await this.CurrentDataRecord.InitializePressureRawFramesFromTmpFile(nSensorConnectionIndex, strTmpPressureFile), TaskCreationOptions.LongRunning);
+								// The returned inner task is unwrapped and awaited, so loading has
+								// finished when the wait screen is hidden.
+								await Task.Factory.StartNew(async () => await this.CurrentDataRecord.InitializePressureRawFramesFromTmpFile(nSensorConnectionIndex, strTmpPressureFile), TaskCreationOptions.LongRunning).Unwrap();
 							}
 							else
 							{
-								await Task.Factory.StartNew(async () => await this.CurrentDataRecord.InitializePressureRawFramesFromCollection(nSensorConnectionIndex, newDownloadedRecordPressureData), TaskCreationOptions.LongRunning);
+								await Task.Factory.StartNew(async () => await this.CurrentDataRecord.InitializePressureRawFramesFromCollection(nSensorConnectionIndex, newDownloadedRecordPressureData), TaskCreationOptions.LongRunning).Unwrap();
 							}
 						}
 						catch (Exception)
@@ -194,11 +195,11 @@ namespace VisuPress.PlantaPress
 
 								if ((strTmpIMUFile != null) && TorbeVan.Settings.Default.PlantaPress_UseTmpFilesForRecord)
 								{
-									await Task.Factory.StartNew(async () => await this.CurrentDataRecord.InitializeIMURawFramesFromTmpFile(nSensorConnectionIndex, strTmpIMUFile, true), TaskCreationOptions.LongRunning);
+									await Task.Factory.StartNew(async () => await this.CurrentDataRecord.InitializeIMURawFramesFromTmpFile(nSensorConnectionIndex, strTmpIMUFile, true), TaskCreationOptions.LongRunning).Unwrap();
 								}
 								else
 								{
-									await Task.Factory.StartNew(async () => await this.CurrentDataRecord.InitializeIMURawFramesFromCollection(nSensorConnectionIndex, newDownloadedRecordIMUData), TaskCreationOptions.LongRunning);
+									await Task.Factory.StartNew(async () => await this.CurrentDataRecord.InitializeIMURawFramesFromCollection(nSensorConnectionIndex, newDownloadedRecordIMUData), TaskCreationOptions.LongRunning).Unwrap();
 								}
 							}
 							catch (Exception)
