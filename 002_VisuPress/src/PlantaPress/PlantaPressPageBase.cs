@@ -104,11 +104,11 @@ namespace VisuPress.PlantaPress
 
         #region Data Record Handling: WebAPI
         /// <summary>
-        /// The id argument is not used; the list always comes from CurrentMasterData.AccountNumber.
+        /// The list comes from the account given by the id argument.
         /// </summary>
         public async Task<List<RecordShortInfo>> GetCustomerRecordShortInfoListFromWebAPIAsync(string id)
         {
-            var lstTemp = await VisuPressApp.RecordDataWebAPIClient.Http_GetCustomerRecordListAsync(CurrentMasterData.AccountNumber);
+            var lstTemp = await VisuPressApp.RecordDataWebAPIClient.Http_GetCustomerRecordListAsync(id);
 
             // Only records whose type is one of the two PlantaPress sensors are kept.
             var lstResult = lstTemp.Where(it => it.RecordInfoTypeId == VisuPressSensorType.PlantaPress_Sensor0.Stringified() || it.RecordInfoTypeId == VisuPressSensorType.PlantaPress_Sensor1.Stringified()).ToList();
