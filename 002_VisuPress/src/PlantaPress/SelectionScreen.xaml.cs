@@ -302,7 +302,7 @@ namespace VisuPress.PlantaPress
         {
             if (((ListViewItem)sender).Content is DeviceFileInfo selectedItem)
             {
-                await this.Dispatcher.InvokeAsync(async () =>
+                await await this.Dispatcher.InvokeAsync(async () =>
                 {
                     if (OnItemSelected != null)
                     {
@@ -321,7 +321,7 @@ namespace VisuPress.PlantaPress
 
             if (((ListViewItem)sender).Content is DeviceFileInfo selectedItem)
             {
-                await this.Dispatcher.InvokeAsync(async () =>
+                await await this.Dispatcher.InvokeAsync(async () =>
                 {
                     if (OnItemSelected != null)
                     {
@@ -389,7 +389,7 @@ namespace VisuPress.PlantaPress
         public event FilesSelectedHandler OnRemoveClick;
         public delegate Task FilesSelectedHandler(object sender, List<FtdiCommunication.DeviceFileInfo> selectedItems);
         /// <summary>
-        /// Passes SelectedItemList itself, not a copy, so a later selection change alters the list
+        /// Passes a copy of SelectedItemList, so a later selection change does not alter the list
         /// the handler receives.
         /// </summary>
         private void SelectionRemove_ClickAsync(object sender, RoutedEventArgs e)
@@ -398,7 +398,7 @@ namespace VisuPress.PlantaPress
             {
                 if (OnRemoveClick != null)
                 {
-                    _ = OnRemoveClick.Invoke(sender, SelectedItemList);
+                    _ = OnRemoveClick.Invoke(sender, new List<FtdiCommunication.DeviceFileInfo>(SelectedItemList));
                 }
             }, System.Windows.Threading.DispatcherPriority.Normal);
         }
@@ -433,7 +433,7 @@ namespace VisuPress.PlantaPress
             {
                 if (OnDownloadClick != null)
                 {
-                    _ = OnDownloadClick.Invoke(sender, SelectedItemList);
+                    _ = OnDownloadClick.Invoke(sender, new List<FtdiCommunication.DeviceFileInfo>(SelectedItemList));
                 }
             }, System.Windows.Threading.DispatcherPriority.Normal);
         }
@@ -526,8 +526,8 @@ namespace VisuPress.PlantaPress
 
 
         /// <summary>
-        /// Rebuilds the list in place, keeping the same instance that was handed to earlier
-        /// handlers. Only PlantaPress and seat mat files are copied; other item types are dropped.
+        /// Rebuilds the list in place, keeping the same instance. Only PlantaPress and seat mat
+        /// files are copied; other item types are dropped.
         /// </summary>
         public void UpdateSelection()
         {
