@@ -181,7 +181,7 @@ namespace VisuPress
             {
                 // Queues the subscriber on the dispatcher at Normal priority and awaits it, so the
                 // open action runs after the current input processing instead of inside it.
-                await Dispatcher.InvokeAsync(async () =>
+                await await Dispatcher.InvokeAsync(async () =>
                 {
                     if (OnItemSelectedAction != null)
                     {
@@ -200,7 +200,7 @@ namespace VisuPress
             RecordInfo selectedItem = ((ListViewItem)sender).Content as RecordInfo;
             if (selectedItem != null)
             {
-                await Dispatcher.InvokeAsync(async () =>
+                await await Dispatcher.InvokeAsync(async () =>
                 {
                     if (OnItemSelectedAction != null)
                     {
@@ -293,7 +293,7 @@ namespace VisuPress
                                 RecordInfo selectedItem = (RecordInfo)((ListView)contextMenu.PlacementTarget).SelectedItem;
                                 if (selectedItem != null)
                                 {
-                                    await Dispatcher.InvokeAsync(async () =>
+                                    await await Dispatcher.InvokeAsync(async () =>
                                     {
                                         if (OnItemSelectedAction != null)
                                         {
@@ -326,7 +326,7 @@ namespace VisuPress
                                 RecordInfo selectedItem = (RecordInfo)((ListView)contextMenu.PlacementTarget).SelectedItem;
                                 if (selectedItem != null)
                                 {
-                                    await Dispatcher.InvokeAsync(async () =>
+                                    await await Dispatcher.InvokeAsync(async () =>
                                     {
                                         if (OnItemSelectedAction != null)
                                         {
