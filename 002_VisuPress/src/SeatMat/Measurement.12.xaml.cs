@@ -110,7 +110,7 @@ namespace VisuPress.SeatMat
                                 var currentFile = lstFilteredNames[fileIdx];
 
                                 //only allow files with matching extensions   
-                                if (currentFile != null && currentFile != "" && Path.GetExtension(currentFile).ToLower() == targetFileExt)
+                                if (currentFile != null && currentFile != "" && (targetFileExt == null || Path.GetExtension(currentFile).ToLower() == targetFileExt))
                                 {
                                     // clientIdx is the connection index, not the client address,
                                     // so the file stays tied to the position of its device in the
