@@ -324,8 +324,8 @@ namespace VisuPress.SeatMat
 				int iIndex = CalcChartPageAndIndexByFrameIndex(frameIndex);
 				iPageLimit = m_ChartPage;
 				// Chart data is reloaded from frameIndex only when the frame starts a later page,
-				// or when the player jumps back to frame 0 from a later page. Otherwise the first
-				// page, 0 to m_ChartItemsSize, is loaded.
+				// or when the player jumps back to frame 0 from a later page. Otherwise the page
+				// holding the frame is loaded.
 				if (((m_ChartItemIndex == 0) && (m_ChartPage > 0)) || (reCalc == true))
 				{
 					for (int idxStream = 0; idxStream < ConnectionManager.Connection.Clients.ConnectionCount; idxStream++)
@@ -336,8 +336,8 @@ namespace VisuPress.SeatMat
 				}
 				else
 				{
-					int idxStart = 0;
-					int idxEnd = m_ChartItemsSize;
+					int idxStart = m_ChartPage * m_ChartItemsSize;
+					int idxEnd = idxStart + m_ChartItemsSize;
 					for (int idxStream = 0; idxStream < ConnectionManager.Connection.Clients.ConnectionCount; idxStream++)
 					{
 						int iStreamVisIdx = 0;
@@ -701,6 +701,7 @@ namespace VisuPress.SeatMat
 				switch (UpdateMode)
 				{
 					case ChartUpdateMode.CompleteMode:
+					case ChartUpdateMode.ScopeMode:
 					default:
 						// Maps the pixel to a frame on the current page: page start plus the share
 						// of the render width times the items on the page. Example: page 1 of 1334
@@ -709,8 +710,7 @@ namespace VisuPress.SeatMat
 						break;
 
 					case ChartUpdateMode.StripMode:
-					case ChartUpdateMode.ScopeMode:
-						// In strip and scope mode the offset is the first visible chart index
+						// In strip mode the offset is the first visible chart index
 						// instead of a page start.
 						iRet = StartChartIndex + ((ChartItemMaxIndex * (x - (int)margin)) / (int)pixelwidth);
 						break;
