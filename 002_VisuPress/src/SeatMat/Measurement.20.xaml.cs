@@ -157,7 +157,7 @@ namespace VisuPress.SeatMat
                     if (VisuPressApp.IsDataBaseServerFound)
                     {
                         // The list is cleared before the remote call and then replaced by its
-                        // result, so on failure it may end up empty or null rather than keeping
+                        // result, so on failure it may end up empty rather than keeping
                         // the old entries.
                         m_recordList.Clear();
                         if (showProgress)
