@@ -185,8 +185,8 @@ namespace VisuPress.SeatMat
             }
             catch (Exception ex)
             {
-                // An exception is only logged; the return value then stays whatever it was before
-                // the failure, which can still be true.
+                // An exception is logged and the whole task is reported as failed.
+                wholeTaskSuccess = false;
                 await Logger.LogExceptionAsync("RemoveAllFiles(...) failed!", ex);
             }
             finally
