@@ -246,9 +246,8 @@ namespace VisuPress.SeatMat
                 }
             }
             
-            // Throws when no athlete is active on the page; the exception occurs before the try
-            // block, so it reaches the caller unlogged.
-            var patientName = currentPatientOnMeasurementPage.MasterDataShortDisplayString;
+            // When no athlete is active on the page, the name part of the file name stays empty.
+            var patientName = currentPatientOnMeasurementPage?.MasterDataShortDisplayString ?? string.Empty;
 
             if (patientName.Contains("()"))
             {
