@@ -634,7 +634,7 @@ namespace VisuPress.SeatMat
             {
                 if (CurrentDeviceSetInfo.IsSensorDataDefined(i))
                 {
-                    int clientIdxForTara = 0;
+                    int clientIdxForTara = i;
 
                     arrRelevantClients[clientIdxForTara] = true;
 
@@ -642,11 +642,11 @@ namespace VisuPress.SeatMat
                     {
                         if (CurrentCalibratedThresholds[i].WasCalibrated)
                         {
-                            VisuPressMainWindow.TaraScreen.ShowTaredState(MatrixSensor.Pressure.HorizontalPosition.LeftPosition, true);
+                            VisuPressMainWindow.TaraScreen.ShowTaredState((MatrixSensor.Pressure.HorizontalPosition)i, true);
                         }
                         else
                         {
-                            VisuPressMainWindow.TaraScreen.ShowTaredState(MatrixSensor.Pressure.HorizontalPosition.LeftPosition, false);
+                            VisuPressMainWindow.TaraScreen.ShowTaredState((MatrixSensor.Pressure.HorizontalPosition)i, false);
                         }
 
                         // Index 0 supplies the left device image and index 1 the right one. Other
