@@ -82,10 +82,9 @@ namespace VisuPress.SeatMat
             {
                 if (item is SeatMatDeviceFile)
                 {
-                    // System files never block the download, but this resets the flag, so a system
-                    // file later in the selection clears a block set by an earlier file.
-                    if (item is SeatMatSystemFile) { wrongCasing = false; }
-                    else
+                    // System files never block the download and leave a block set by another
+                    // file in place.
+                    if (!(item is SeatMatSystemFile))
                     {
                         
                         if (!((SeatMatDeviceFile)item).MasterDataId.Contains(id)) { wrongCasing = true; }
