@@ -52,7 +52,7 @@ namespace VisuPress.SeatMat
                 // Value is read without a null check; the early returns above make sure the record
                 // and its device set exist.
                 sensorCount = (int)connectionCount.Value;
-                if (this.m_arrFramesTimeKeyLine != null && frameIndex < ((IEnumerable<TimeSpan>)this.m_arrFramesTimeKeyLine).Count<TimeSpan>() && frameIndex >= 0)
+                if (!this.IsPlaying && this.m_arrFramesTimeKeyLine != null && frameIndex < ((IEnumerable<TimeSpan>)this.m_arrFramesTimeKeyLine).Count<TimeSpan>() && frameIndex >= 0)
                 {
                     this.m_MainTimeKey = this.m_arrFramesTimeKeyLine[frameIndex];
                     // Seeking resets the running time key to the frame's own key, so continued
