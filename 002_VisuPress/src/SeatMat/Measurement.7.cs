@@ -47,8 +47,8 @@ namespace VisuPress.SeatMat
                 m_Analyse_AvgPressureFrameTared = new MatrixSensorsAnalyseFrame[sensorCountAll];
                 m_Analyse_DiffPressureFrameRaw = new MatrixSensorsAnalyseFrame[sensorCountAll];
                 m_Analyse_DiffPressureFrameTared = new MatrixSensorsAnalyseFrame[sensorCountAll];
-                m_FrameIndexWithMaxPressureSensorRaw = ArrayHelper.CreateAndInitArray<int[]>(sensorCountAll, new int[visPerStreamCount]);
-                m_FrameIndexWithMaxPressureSensorTared = ArrayHelper.CreateAndInitArray<int[]>(sensorCountAll, new int[visPerStreamCount]);
+                m_FrameIndexWithMaxPressureSensorRaw = JaggedArray.CreateJaggedArray<int[][]>(new uint[] { (uint)sensorCountAll, (uint)visPerStreamCount });
+                m_FrameIndexWithMaxPressureSensorTared = JaggedArray.CreateJaggedArray<int[][]>(new uint[] { (uint)sensorCountAll, (uint)visPerStreamCount });
                 m_arrAnalyseSensorMassPointsRaw = new Point2F[sensorCountAll][][];
                 m_arrAnalyseSensorMassPointsTared = new Point2F[sensorCountAll][][];
 
@@ -98,6 +98,14 @@ namespace VisuPress.SeatMat
                 float[][] SensorOverallAvgPressureAreaMM2Tared = JaggedArray.CreateJaggedArray<float[][]>(new uint[] { (uint)sensorCountAll, (uint)visPerStreamCount });
                 float[][] SensorOverallMaxPressureTared = JaggedArray.CreateJaggedArray<float[][]>(new uint[] { (uint)sensorCountAll, (uint)visPerStreamCount });
                 float[][] SensorOverallMinPressureTared = JaggedArray.CreateJaggedArray<float[][]>(new uint[] { (uint)sensorCountAll, (uint)visPerStreamCount });
+                for (int streamIdx = 0; streamIdx < sensorCountAll; streamIdx++)
+                {
+                    for (int strVisIdx = 0; strVisIdx < visPerStreamCount; strVisIdx++)
+                    {
+                        SensorOverallMinPressureRaw[streamIdx][strVisIdx] = float.MaxValue;
+                        SensorOverallMinPressureTared[streamIdx][strVisIdx] = float.MaxValue;
+                    }
+                }
 
                 int percOld = 0;
                 // Frames per second come from the average frame duration. For example, 10000 ms
@@ -308,8 +316,10 @@ namespace VisuPress.SeatMat
 
                         for (int visibleVisualizerOfCurrSensor = 0; visibleVisualizerOfCurrSensor < visPerStreamCount; visibleVisualizerOfCurrSensor++)
                         {
-                            if (SensorOverallMinPressureRaw[streamIdx][visibleVisualizerOfCurrSensor] == double.MaxValue)
+                            if (SensorOverallMinPressureRaw[streamIdx][visibleVisualizerOfCurrSensor] == float.MaxValue)
                                 SensorOverallMinPressureRaw[streamIdx][visibleVisualizerOfCurrSensor] = 0.0f;
+                            if (SensorOverallMinPressureTared[streamIdx][visibleVisualizerOfCurrSensor] == float.MaxValue)
+                                SensorOverallMinPressureTared[streamIdx][visibleVisualizerOfCurrSensor] = 0.0f;
                             // The colour scale top takes the highest per-stream maximum pressure,
                             // not an average.
                             SensorMaxAvgPressure = Math.Max(SensorOverallMaxPressureRaw[streamIdx][visibleVisualizerOfCurrSensor], SensorMaxAvgPressure);
