@@ -221,10 +221,12 @@ namespace VisuPress.SeatMat
                             bRes =                                     CurrentDataRecord.RemarkList.Remove(_rem);
                             bRes = RemarkList.Remove(activeRemarkItem);
 
-                            // The analysis marker dictionaries are emptied so the following
+                            // The marker dictionaries are emptied so the following
                             // rebuild drops the deleted marker's chart point.
                             m_dictAnalysisChartMarkers.Clear();
                             m_dictAnalysisPreviewChartMarkers.Clear();
+                            m_dictLiveChartMarkers.Clear();
+                            m_dictLivePreviewChartMarkers.Clear();
 
                             CleanAndResortRemarkList();
 
