@@ -718,9 +718,8 @@ namespace VisuPress.SeatMat
 
         private void UpdatePressureUnit()
         {
-            // The unit starts as N/cm² and is never reset inside the loop. Once a sensor with
-            // defined data switches it to RAW, every later device and the page-wide unit stay RAW
-            // as well.
+            // The unit starts as N/cm² and is reset for each device inside the loop, so a
+            // sensor with defined data switches only its own device to RAW.
             string tmpUnitText = TorbeVan.SeatMatMeasurementPage.PressureUnitText_NCM2;
 
             // Create array for device pressure unit
@@ -729,6 +728,7 @@ namespace VisuPress.SeatMat
             // Check every device whether there is imported calibration data
             for (int i = 0; i < CurrentDeviceSetInfo.SensorConnectionCount; i++)
             {
+                tmpUnitText = TorbeVan.SeatMatMeasurementPage.PressureUnitText_NCM2;
                 // Validated calibration does not change the unit here. Only the
                 // IsSensorDataDefined check below affects the result.
                 if (CurrentDeviceSetInfo.GetSensorDataByIndex(i) != null && CurrentDeviceSetInfo.GetSensorDataByIndex(i).SensorCalibrationParametersValidated)
