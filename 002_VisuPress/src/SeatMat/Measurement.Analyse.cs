@@ -621,7 +621,7 @@ namespace VisuPress.SeatMat
 
                     // The buffer keeps a borders-only rendering of the same values, separate from
                     // the full image shown above.
-                    this.VisImageBuffer[iVisIndex] = this.VizViewSingleton.GetVisualizer(streamVisIndex).ReturnImageArrayFromSensorValues(analyseFrame.SensorValues[streamVisIndex], MINSCALE, MAXSCALE, ZoneDraw.OnlyBorders);
+                    this.VisImageBuffer[iVisIndex] = this.VizViewSingleton.GetVisualizer(nStreamIdx).ReturnImageArrayFromSensorValues(analyseFrame.SensorValues[streamVisIndex], MINSCALE, MAXSCALE, ZoneDraw.OnlyBorders);
 
 
                     // Stores a copy, so later changes to the analyse frame do not alter the
