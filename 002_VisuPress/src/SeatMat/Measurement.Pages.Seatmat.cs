@@ -32,15 +32,19 @@ namespace VisuPress.SeatMat
         /// </summary>
         ~Measurement()
         {
-            // The connection manager can be null at finalization, so streaming is only aborted
-            // when one exists.
-            if (ConnectionManager != null)
+            try
             {
-                ConnectionManager.Measure.AbortStreamingAndListening();
-            }
+                // The connection manager can be null at finalization, so streaming is only aborted
+                // when one exists.
+                if (ConnectionManager != null)
+                {
+                    ConnectionManager.Measure.AbortStreamingAndListening();
+                }
 
-            // Call further cleanup code:
-            ResetPage(true, true);
+                // Call further cleanup code:
+                ResetPage(true, true);
+            }
+            catch (Exception) { }
         }
         #endregion
 
@@ -639,11 +643,11 @@ namespace VisuPress.SeatMat
         #endregion Handle Device Start/Stop/Abort
 
         /// <summary>
-        /// lCount is computed but not used below. The division throws when ConnectionCount is 0.
+        /// lCount is computed but not used below. The division is skipped when ConnectionCount is 0.
         /// </summary>
         private void StartD2DControls()
         {
-            long lCount = VizViewSingleton.VisualizationCount / (long)ConnectionManager.Connection.Clients.ConnectionCount;
+            long lCount = (ConnectionManager.Connection.Clients.ConnectionCount != 0) ? VizViewSingleton.VisualizationCount / (long)ConnectionManager.Connection.Clients.ConnectionCount : 0;
 
             //-- Display canvas (visualization) and visualization manager --//
             //---------------------------------------------------------------// 
@@ -696,11 +700,10 @@ namespace VisuPress.SeatMat
 
             if (m_arrVisCtrls != null)
             {
-                // The entries are not null-checked. Slots left empty by StartD2DControls (index 1
-                // and above) would throw here.
+                // Slots left empty by StartD2DControls (index 1 and above) are skipped here.
                 for (int i = 0; i < m_arrVisCtrls.Length; i++)
                 {
-                    if (!m_arrVisCtrls[i].IsDisposed)
+                    if ((m_arrVisCtrls[i] != null) && !m_arrVisCtrls[i].IsDisposed)
                     {
                         m_arrVisCtrls[i].Dispose();
                     }
@@ -913,10 +916,10 @@ namespace VisuPress.SeatMat
 
                     // FPS is 1000 divided by the milliseconds per rendered frame. For example,
                     // 10000 ms and 250 renders give 25.00. A zero RenderCounter gives infinity,
-                    // not an exception, because the arithmetic is double. VisCtrls[1] has to exist
-                    // here.
+                    // not an exception, because the arithmetic is double. Without a control in
+                    // VisCtrls[1] the device 1 value is "-".
                     string strRealMixedFPS_VisDevice0 = String.Format("{0:F2}", 1000 / (RealPlayTime.TotalMilliseconds / VisCtrls[0].RenderCounter));
-                    string strRealMixedFPS_VisDevice1 = String.Format("{0:F2}", 1000 / (RealPlayTime.TotalMilliseconds / VisCtrls[1].RenderCounter));
+                    string strRealMixedFPS_VisDevice1 = ((VisCtrls.Length > 1) && (VisCtrls[1] != null)) ? String.Format("{0:F2}", 1000 / (RealPlayTime.TotalMilliseconds / VisCtrls[1].RenderCounter)) : "-";
 
                     string strRealRawFPS_Device0 = String.Format("{0:F2}", 1000 / (RealPlayTime.TotalMilliseconds / this.CurrentDataRecord.GetRawFramesCount(0)));
                     string strRealRawFPS_Device1 = strRealRawFPS_Device0;
