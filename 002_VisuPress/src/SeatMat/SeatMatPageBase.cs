@@ -127,11 +127,11 @@ namespace VisuPress.SeatMat
 
         /// <summary>
         /// Keeps only records whose type id matches the seat-mat sensor type. The id argument is
-        /// not used; the account number of the current master data is queried instead.
+        /// the account number that is queried.
         /// </summary>
         public async Task<List<RecordShortInfo>> GetCustomerRecordShortInfoListFromWebAPIAsync(string id)
         {
-            return (await VisuPressApp.RecordDataWebAPIClient.Http_GetCustomerRecordListAsync(CurrentMasterData.AccountNumber)).Where(it => it.RecordInfoTypeId == (VisuPressSensorType.SeatMat).Stringified()).ToList();
+            return (await VisuPressApp.RecordDataWebAPIClient.Http_GetCustomerRecordListAsync(id)).Where(it => it.RecordInfoTypeId == (VisuPressSensorType.SeatMat).Stringified()).ToList();
         }
 
         /// <summary>
