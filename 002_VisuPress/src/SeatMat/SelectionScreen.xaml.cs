@@ -353,7 +353,7 @@ namespace VisuPress.SeatMat
             DeviceFileInfo selectedItem = ((ListViewItem)sender).Content as DeviceFileInfo;
             if (null != selectedItem)
             {
-                await Dispatcher.InvokeAsync(async () =>
+                await await Dispatcher.InvokeAsync(async () =>
                 {
                     if (OnItemSelected != null) await OnItemSelected?.Invoke(this, selectedItem);
                 }, System.Windows.Threading.DispatcherPriority.Normal);
@@ -370,7 +370,7 @@ namespace VisuPress.SeatMat
             DeviceFileInfo selectedItem = ((ListViewItem)sender).Content as DeviceFileInfo;
             if (null != selectedItem)
             {
-                await Dispatcher.InvokeAsync(async () =>
+                await await Dispatcher.InvokeAsync(async () =>
                 {
                     if (OnItemSelected != null) await OnItemSelected?.Invoke(this, selectedItem);
                 }, System.Windows.Threading.DispatcherPriority.Normal);
@@ -438,14 +438,14 @@ namespace VisuPress.SeatMat
         public event FilesSelectedHandler OnRemoveClick;
 
         /// <summary>
-        /// Hands over the SelectedItemList instance itself; it is cleared and refilled on the next
-        /// selection change, so handlers that keep it should copy it.
+        /// Hands over a copy of SelectedItemList, so the next selection change, which clears and
+        /// refills it, does not alter the list a handler is still working on.
         /// </summary>
         private void SelectionRemove_ClickAsync(object sender, RoutedEventArgs e)
         {
             Dispatcher.Invoke(() =>
             {
-                if (OnRemoveClick != null) OnRemoveClick?.Invoke(sender, SelectedItemList);
+                if (OnRemoveClick != null) OnRemoveClick?.Invoke(sender, new List<DeviceFileInfo>(SelectedItemList));
             }, System.Windows.Threading.DispatcherPriority.Normal);
         }
 
@@ -479,7 +479,7 @@ namespace VisuPress.SeatMat
         {
             Dispatcher.Invoke(() =>
             {
-                if (OnDownloadClick != null) OnDownloadClick?.Invoke(sender, SelectedItemList);
+                if (OnDownloadClick != null) OnDownloadClick?.Invoke(sender, new List<DeviceFileInfo>(SelectedItemList));
             }, System.Windows.Threading.DispatcherPriority.Normal);
         }
 
@@ -516,7 +516,7 @@ namespace VisuPress.SeatMat
 
         /// <summary>
         /// Remove is allowed for any non-empty selection; Download only when every selected item is
-        /// a SeatMatDeviceFile whose MasterDataId contains the active person's id.
+        /// a SeatMatDeviceFile whose MasterDataId equals the active person's id.
         /// </summary>
         public void UpdateButtonEnabledState()
         {
@@ -543,9 +543,9 @@ namespace VisuPress.SeatMat
                     else
                     if (selectedItem is SeatMatDeviceFile selectedSeatMatDeviceFile)
                     {
-                        // Substring test: an active id of "12" also matches a MasterDataId of
+                        // Exact match: an active id of "12" does not match a MasterDataId of
                         // "112".
-                        if (!selectedSeatMatDeviceFile.MasterDataId.Contains(activeDataId))
+                        if (!String.Equals(selectedSeatMatDeviceFile.MasterDataId, activeDataId))
                         {
                             haveUnMatchingPlantaPressFile = true;
                         }
