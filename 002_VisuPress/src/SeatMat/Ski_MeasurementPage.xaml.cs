@@ -249,10 +249,12 @@ namespace VisuPress.SeatMat
                     break;
             }
 
-            // This runs after every mode, including mode 1 where a visualisation thread may just
-            // have been started above. Any setup that has to survive must therefore happen after
-            // this method returns.
-            DestroyDataVisualization();
+            // This runs after every mode except mode 1, where a visualisation thread may just
+            // have been started above.
+            if (ApplicationState != 1)
+            {
+                DestroyDataVisualization();
+            }
             // Remarks are set up last, after the visualisation state is final.
             InitializeRemarks();
         }        
@@ -923,7 +925,7 @@ namespace VisuPress.SeatMat
                 //textbox einstellungen für rückgängig machen 
                 ChangeHandler.ActionUndone -= UndoRecordingDescriptionChange;
                 ChangeHandler.ActionRedone-= RedoRecordingDescriptionChange;
-                ResetUndoRedoHandling(CurrentRecording.FileName + "; ");
+                ResetUndoRedoHandling(CurrentRecording?.FileName + "; ");
 
                 EveryPageButton.Focus(); //to remove focus from textbox
                 // This marks the window title as changed, which triggers writing the XML when the
@@ -940,12 +942,14 @@ namespace VisuPress.SeatMat
                 b.Visibility = Visibility.Collapsed;
 
                 //textbox einstellungen für rückgängig machen 
+                ChangeHandler.ActionUndone -= UndoRecordingDescriptionChange;
+                ChangeHandler.ActionRedone -= RedoRecordingDescriptionChange;
                 ChangeHandler.ActionUndone += UndoRecordingDescriptionChange;
                 ChangeHandler.ActionRedone += RedoRecordingDescriptionChange;
 
                 // The undo context for a described file also includes RecordingInfo, for example
                 // "rec1.vrec; info".
-                ResetUndoRedoHandling(CurrentRecording.FileName+"; "+ CurrentRecording.RecordingInfo);
+                ResetUndoRedoHandling(CurrentRecording?.FileName+"; "+ CurrentRecording?.RecordingInfo);
 
                 FileDescription.Text = tempVLEditDescription;
             }
@@ -1322,15 +1326,16 @@ namespace VisuPress.SeatMat
             base.TranslateUI();
             UpdateFileDescriptionLabel();
 
-            // The pause and empty branches read CurrentRecording.Person without a null check, so a
-            // recording must exist in those states. Only the last branch handles null.
+            // The pause branch reads CurrentRecording.Person without a null check, so a recording
+            // must exist in that state. The empty branch runs only with a recording; the last
+            // branch handles null.
             if (VisuStatus == VisuStates.VisuPause)
             {
                 SetMeasurementLabel(CurrentRecording.Person.LastName.ToUpper() + ", " + CurrentRecording.Person.FirstName.ToUpper(), CurrentRecording.FileDescription);
                 Auto_Min.IsChecked = CurrentRecording.AutoScaleMinChecked ?? false;
                 Auto_Max.IsChecked = CurrentRecording.AutoScaleMaxChecked ?? false;
             }
-            else if (VisuStatus == VisuStates.VisuEmpty)
+            else if (VisuStatus == VisuStates.VisuEmpty && CurrentRecording != null)
             {
                 SetMeasurementLabel(CurrentRecording.Person.LastName.ToUpper() + ", " + CurrentRecording.Person.FirstName.ToUpper(), LanguageController.LocalizeText("Device not connected."));
                 Auto_Min.IsChecked = CurrentRecording.AutoScaleMinChecked ?? false;
