@@ -44,6 +44,7 @@ namespace VisuPress.SeatMat
         private List<DeviceSetConfigContainer> m_lstDeviceSetConfigList = new List<DeviceSetConfigContainer>();
         private int m_nCurrentDeviceSetConfigListIndex = -1;
         private DeviceSetConfigContainer m_LastUsedDevSetConfig = null;
+        private bool m_bLastUsedDevSetConfigChanged = false;
         private string m_LastUsedDevSetConfigId = "0";
 
         public ConnectionScreen()
@@ -631,7 +632,9 @@ namespace VisuPress.SeatMat
                     // LastUsedDevSetConfigId is updated.
                     if (CurrentMasterData != null && m_LastUsedDevSetConfig != null)
                     {
-                        CurrentMasterData.LastUsedDeviceSetConfiguration = m_LastUsedDevSetConfig.GetAsStringDictionary(";");
+                        string strNewDevSetConfig = m_LastUsedDevSetConfig.GetAsStringDictionary(";");
+                        m_bLastUsedDevSetConfigChanged |= (CurrentMasterData.LastUsedDeviceSetConfiguration != strNewDevSetConfig);
+                        CurrentMasterData.LastUsedDeviceSetConfiguration = strNewDevSetConfig;
                         LastUsedDevSetConfigId = m_LastUsedDevSetConfig.Id.ToString();
                     }
                 }
@@ -658,15 +661,26 @@ namespace VisuPress.SeatMat
                     // Activation is only sent when the master's active set differs from the
                     // selection. Reselecting the set that is already active therefore costs one
                     // query and no write, and bRes stays true.
-                    if (devSetCfgIdToActivate != await this.CurrentConnectionManager.Connection.ClientSets.GetActiveClientSetCfg(strDeviceID))
+                    try
                     {
-                        // The Okay button is disabled here, and nothing in this class enables it
-                        // again.
-                        DeviceConnectionOkayButton.IsEnabled = false;
-                        bRes = await this.CurrentConnectionManager.Connection.ClientSets.ActivateClientSetCfg(strDeviceID, devSetCfgIdToActivate);
+                        if (devSetCfgIdToActivate != await this.CurrentConnectionManager.Connection.ClientSets.GetActiveClientSetCfg(strDeviceID))
+                        {
+                            // The Okay button is disabled here, and nothing in this class enables it
+                            // again.
+                            DeviceConnectionOkayButton.IsEnabled = false;
+                            bRes = await this.CurrentConnectionManager.Connection.ClientSets.ActivateClientSetCfg(strDeviceID, devSetCfgIdToActivate);
+                        }
                     }
-                    // Den Client_HandshakeHelper wieder starten.
-                    this.CurrentConnectionManager.Connection.Clients.SetHandshakeOperationsPauseState(false, 1000);
+                    catch (Exception ex)
+                    {
+                        bRes = false;
+                        VisuPress.Logging.Logger.LogException(@"CurrentDevSetConfigComboBox_SelectionChanged() failed!", ex);
+                    }
+                    finally
+                    {
+                        // Den Client_HandshakeHelper wieder starten.
+                        this.CurrentConnectionManager.Connection.Clients.SetHandshakeOperationsPauseState(false, 1000);
+                    }
                     // LED colours are applied and the record is saved only when activation
                     // succeeded or was not needed. A failed activation leaves the old colours and
                     // the stored record untouched.
@@ -674,12 +688,11 @@ namespace VisuPress.SeatMat
                     {
                         Color devSetLEDColor = m_lstDeviceSetConfigList[m_nCurrentDeviceSetConfigListIndex].DeviceSetLEDColor;
                         SetCurrentDeviceSetConfigBaseColor(devSetLEDColor);
-                        // The record is saved only when its stored dictionary string differs from
-                        // the selected set. The LastUsedDevSetConfig setter may already have
-                        // copied the new string into the record, and in that case this comparison
-                        // finds them equal.
-                        if (CurrentMasterData.LastUsedDeviceSetConfiguration != m_lstDeviceSetConfigList[m_nCurrentDeviceSetConfigListIndex].GetAsStringDictionary(";"))
+                        // The record is saved only when the selection changed its stored
+                        // dictionary string.
+                        if (m_bLastUsedDevSetConfigChanged)
                         {
+                            m_bLastUsedDevSetConfigChanged = false;
                             // Die zugehörigen MasterData speichern.
                             await CurrentMasterData.SaveMasterDataAsync();
                         }
