@@ -336,7 +336,7 @@ namespace VisuPress
                                     // Handling for old records!
                                     this.m_SensorThresholdParameters[iSensor] = new SensorThresholdParameters(sensorData.MatrixSize);
                                 }
-                                if (deserializeTask.Result[iSensor] != null && deserializeTask.Result[iSensor].MatrixSize == sensorData.MatrixSize)
+                                if (deserializeTask.Result[iSensor] != null && sensorData != null && deserializeTask.Result[iSensor].MatrixSize == sensorData.MatrixSize)
                                 {
                                     this.m_SensorThresholdParameters[iSensor] = deserializeTask.Result[iSensor];
                                 }
