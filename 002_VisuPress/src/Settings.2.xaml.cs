@@ -258,15 +258,18 @@ namespace VisuPress
             XMLValues.portBaudRate = (Baudrate)BaudRateComboBox.SelectedIndex;
             XMLValues.serialPortStopBits = (StopBits)StopBitsComboBox.SelectedIndex;
 
-            // Unlike the fields above, these use int.Parse, so a non-numeric entry throws here,
-            // after the earlier values were already written to XMLValues but before Store is
-            // called.
-            XMLValues.serialPortDataBits = int.Parse(DataBitsTextBox.Text);
-            XMLValues.serialPortReadTimeout = int.Parse(SerialPortReadTimeoutTextBox.Text);
-            XMLValues.serialPortWriteTimeout = int.Parse(SerialPortWriteTimeoutTextBox.Text);
+            // Like the fields above, a non-numeric entry restores the stored value in its box.
+            if (int.TryParse(DataBitsTextBox.Text, out res)) XMLValues.serialPortDataBits = res;
+            else DataBitsTextBox.Text = XMLValues.serialPortDataBits.ToString();
+            if (int.TryParse(SerialPortReadTimeoutTextBox.Text, out res)) XMLValues.serialPortReadTimeout = res;
+            else SerialPortReadTimeoutTextBox.Text = XMLValues.serialPortReadTimeout.ToString();
+            if (int.TryParse(SerialPortWriteTimeoutTextBox.Text, out res)) XMLValues.serialPortWriteTimeout = res;
+            else SerialPortWriteTimeoutTextBox.Text = XMLValues.serialPortWriteTimeout.ToString();
 
-            XMLValues.serialPortReadAccessTimeout = int.Parse(ReadAccessTimeoutTextBox.Text);
-            XMLValues.serialPortWriteAccessTimeout = int.Parse(WriteAccessTimeoutTextBox.Text);
+            if (int.TryParse(ReadAccessTimeoutTextBox.Text, out res)) XMLValues.serialPortReadAccessTimeout = res;
+            else ReadAccessTimeoutTextBox.Text = XMLValues.serialPortReadAccessTimeout.ToString();
+            if (int.TryParse(WriteAccessTimeoutTextBox.Text, out res)) XMLValues.serialPortWriteAccessTimeout = res;
+            else WriteAccessTimeoutTextBox.Text = XMLValues.serialPortWriteAccessTimeout.ToString();
 
             #endregion SerialPort Setup
 
