@@ -82,6 +82,10 @@ namespace VisuPress
                                     success = await VisuPressApp.CurrentMasterDataCollection.LoadCollectionAsync(new PercentProgressCallback(VisuPressMainWindow.ShowLoadedDatabasePercent));
                                 }
                             }
+                            else
+                            {
+                                success = true;
+                            }
                         }
                     }
                     else
@@ -96,8 +100,11 @@ namespace VisuPress
 
                     return success;
                 }
-                catch (Exception)
+                catch (Exception exc)
                 {
+                    await Logging.Logger.LogExceptionAsync("RestoreDatabaseZipAsync() failed!", exc);
+                    HideWaitScreen(false);
+                    await new ErrorMessageDialog(GetPageStringResource("ImportDatabaseFailedText"), GetPageStringResource("ImportDatabaseFailedTitle")).ShowAsync(false, null);
                 }
             }
             finally
