@@ -50,8 +50,10 @@ namespace VisuPress
                     m_nFailedUpdateOperations = -1;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                m_nFailedUpdateOperations = 1;
+                await new Talmevio.AppConstructionKit.AppControls.ErrorMessageDialog(ex.Message, GetPageStringResource("FirmwareUpdateReadFileFailedDialogTitle")).ShowAsync(false);
             }
             finally
             {
