@@ -260,9 +260,11 @@ namespace VisuPress
     {
       try
       {
-        // The new Id is the current count. With sets 0 and 1 present the new Id is 2. If a set in
-        // the middle was removed, an existing Id can be reused.
-        byte newId = (byte)DeviceSetConfigurationList.Count;
+        // The new Id is the smallest Id that no set uses yet. With sets 0 and 1 present the new Id
+        // is 2. If a set in the middle was removed, its free Id is taken again.
+        byte newId = 0;
+        while (DeviceSetConfigurationList.Any(it => it.Id == newId))
+          newId++;
         DeviceSetConfigContainer newDevSetCfg = new DeviceSetConfigContainer() { Id = newId };
 
         List<LEDColorContainer> lstLEDColorsUsable = DeviceSetConfigContainer.DeviceSetBaseLEDColors.Select(item => new LEDColorContainer(item)).ToList();
