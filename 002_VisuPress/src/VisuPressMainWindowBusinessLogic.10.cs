@@ -164,6 +164,7 @@ namespace VisuPress
                             }
                             catch (Exception ex)
                             {
+                                Logger.LogException("OpenMasterDataOverview failed!", ex);
                             }
                             finally
                             {
@@ -200,6 +201,7 @@ namespace VisuPress
                             }
                             catch (Exception ex)
                             {
+                                Logger.LogException("OpenMasterDataDetails failed!", ex);
                             }
                             finally
                             {
@@ -256,6 +258,7 @@ namespace VisuPress
                             }
                             catch (Exception ex)
                             {
+                                Logger.LogException("OpenMasterDataDetailsMeasurement failed!", ex);
                             }
                             finally
                             {
@@ -303,6 +306,7 @@ namespace VisuPress
                             }
                             catch (Exception ex)
                             {
+                                Logger.LogException("OpenMasterDataDetailsMeasurementRecordsOverview failed!", ex);
                             }
                             finally
                             {
@@ -358,6 +362,7 @@ namespace VisuPress
                             }
                             catch (Exception ex)
                             {
+                                Logger.LogException("OpenRecordDetailsMeasurement failed!", ex);
                             }
                             finally
                             {
@@ -395,6 +400,7 @@ namespace VisuPress
                             }
                             catch (Exception ex)
                             {
+                                Logger.LogException("OpenMasterDataDetailsMeasurementAtDeviceDownload failed!", ex);
                             }
                             finally
                             {
