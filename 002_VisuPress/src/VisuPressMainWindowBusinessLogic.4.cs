@@ -549,7 +549,7 @@ namespace VisuPress
             // -> send app instance unsubscribe info
             if (VisuPressApp.UseDataBaseServer == true && VisuPressApp.FunctionsWebAPIClient != null)
             {
-                await VisuPressApp.FunctionsWebAPIClient.UnsubscribeFunctionsAPI(TorbeVan.Settings.Default.VisuPressInstanceId).ConfigureAwait(false);
+                await VisuPressApp.FunctionsWebAPIClient.UnsubscribeFunctionsAPI(TorbeVan.Settings.Default.VisuPressInstanceId).ConfigureAwait(true);
             }
 
             // Shutdown process only needed in case tab contains cyclic data requests
