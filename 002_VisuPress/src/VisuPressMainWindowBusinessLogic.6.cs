@@ -174,17 +174,19 @@ namespace VisuPress
 					for (int i = 0; i < CurrentConnectionManager.Connection.Clients.ConnectionCount; i++)
 					{
 						bool rssiOkLocal = rssiValuesOk[i];
-						if (ClientsReadyToMeasure[i] && rssiOkLocal)
+						bool clientReady = ClientsReadyToMeasure.TryGetValue(i, out bool clientValue) && clientValue;
+						bool sensorReady = SensorsReadyToMeasure.TryGetValue(i, out bool sensorValue) && sensorValue;
+						if (clientReady && rssiOkLocal)
 						{
 							nConnectedClients++;
 						}
-						if (SensorsReadyToMeasure[i] && rssiOkLocal)
+						if (sensorReady && rssiOkLocal)
 						{
 							nConnectedSensors++;
 						}
 						// In record-download mode no sensor is needed, and a connected client with
 						// good RSSI is enough to enable the Okay button.
-						if (ClientsReadyToMeasure[i] && rssiOkLocal && (SensorsReadyToMeasure[i] || ShowConnectionViewForRecordDownload))
+						if (clientReady && rssiOkLocal && (sensorReady || ShowConnectionViewForRecordDownload))
 						{
 							bAtLeastOneClientIsCompleteReady = true;
 						}
