@@ -147,7 +147,7 @@ namespace VisuPress
                                 UsedSeatMat_ConnectionScreen.NotifyConnectionStageChanged(this, connectionStage, nConnectedClientsCount, nConnectedSensorsCount);
 
                                 // Use the cached connected devices if clients and sensors still match
-                                if (hasConnectedClients == true && nConnectedClientsCount == 1 && hasConnectedSensors == true)
+                                if (hasConnectedClients == true && nConnectedClientsCount == 1 && hasConnectedSensors == true && nConnectedSensorsCount == 1)
                                 {
                                     await Logger.LogInfoAsync("Reconnect with cached Devices allowed...");
 
