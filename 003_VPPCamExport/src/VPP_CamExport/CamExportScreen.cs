@@ -1374,7 +1374,10 @@ namespace VPP_CamExport
                 SetCurrentUICulture();
                 // The culture is applied before the GUI is built so that the loaded strings match.
                 IsPluginStarted = await InitializePluginGui();
-                await PluginStarted(this, IsPluginStarted);
+                if (PluginStarted != null)
+                {
+                    await PluginStarted(this, IsPluginStarted);
+                }
             }
             else
             {
@@ -2001,7 +2004,7 @@ namespace VPP_CamExport
         {
             try
             {
-                this.OptionSelectionFinished(PdfOptionsDialogResult.Cancel);
+                await this.OptionSelectionFinished(PdfOptionsDialogResult.Cancel);
             }
             catch (Exception ex)
             {
@@ -2013,7 +2016,7 @@ namespace VPP_CamExport
         {
             try
             {
-                this.OptionSelectionFinished(PdfOptionsDialogResult.Send);
+                await this.OptionSelectionFinished(PdfOptionsDialogResult.Send);
             }
             catch (Exception ex)
             {
@@ -2025,7 +2028,7 @@ namespace VPP_CamExport
         {
             try
             {
-                this.OptionSelectionFinished(PdfOptionsDialogResult.Store);
+                await this.OptionSelectionFinished(PdfOptionsDialogResult.Store);
             }
             catch (Exception ex)
             {
