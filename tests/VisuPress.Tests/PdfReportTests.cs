@@ -58,6 +58,9 @@ namespace VisuPress.Tests
             Assert.Contains("\"ImageCompressionModePDF\":1", json);
             Assert.Contains("\"PersonalInfosOptionsForReport\":null,", json);
             Assert.DoesNotContain("IsDirty", json);
+            // Cleared after saving, with the listener still attached.
+            settings.IsDirty = false;
+            Assert.False(settings.IsDirty);
 
             // Reading that member, even as null, loads OptionItem: left out under Mono.
             HumanPDFSettings loaded = Load(json.Replace("\"PersonalInfosOptionsForReport\":null,", ""));
