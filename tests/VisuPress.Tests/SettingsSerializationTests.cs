@@ -29,6 +29,9 @@ namespace VisuPress.Tests
             settings.ZoneStatisticValues_Raw_CheckBoxIsChecked = true;
             Assert.True(changed);
             Assert.True(settings.IsDirty);
+            // Saved: the flag is cleared while the options screen still listens.
+            settings.IsDirty = false;
+            Assert.False(settings.IsDirty);
 
             string json = ToJson(settings);
             Assert.Contains("\"CopPointss_Tared_CheckBoxIsChecked\":true", json);
