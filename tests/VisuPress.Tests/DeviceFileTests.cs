@@ -85,6 +85,8 @@ namespace VisuPress.Tests
             Assert.Equal("INSOLE_HV3v0_40-41_R_Kontur.json", right.ContourFile);
             Assert.Equal("INSOLE_HV3v0_40-41_R_Taxel.json", right.TaxelPositionsFile);
             Assert.Equal("INSOLE_HV3v0_40-41_R_Kontur.json", ((RenderParameter_PlantaPress_NormalShapeV30)right.Clone()).ContourFile);
+            var stump = new RenderParameter_PlantaPressCC_StumpShapeV10_Right { SensorVariantString = "43-44" };
+            Assert.Equal("INSOLE_HV3v0_43-44_Stumpf_R_Kontur.json", ((RenderParameter_PlantaPress_StumpShapeV30)stump.Clone()).ContourFile);
             Assert.Equal("INSOLE_HV3v0_45-46_L_Kontur.json", generic.GetContourFileFile());
             Assert.Equal(generic.TaxelPositionsFile, generic.GetTaxelPositionFile());
         }
