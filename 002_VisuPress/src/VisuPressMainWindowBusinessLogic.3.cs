@@ -538,6 +538,7 @@ namespace VisuPress
             }
             catch (Exception e)
             {
+                await Logging.Logger.LogExceptionAsync("TackMainWindow_OnTryOpenWithFile(...) failed!", e);
             }
             finally
             {
