@@ -129,8 +129,12 @@ namespace VisuPress
                 // as for a successful save.
                 return isSaveFinished;
             }
-            catch(Exception)
+            catch(Exception ex)
             {
+                await Logger.LogExceptionAsync("ExportDataBaseAsync() failed!", ex);
+                HideWaitScreen();
+                await new ErrorMessageDialog(GetPageStringResource("ExportDatabaseFailedText"),
+                                             GetPageStringResource("ExportDatabaseFailedTitle")).ShowAsync();
             }
             finally
             {
