@@ -120,14 +120,18 @@ namespace VisuPress
                             if (sensorsIdentitiesMatched)
                             {
                                 // The okay button is enabled only when at least one sensor also
-                                // answered. With matching identities but no live sensor, the stage
-                                // stays at SEARCHED_CLIENTS and the user cannot confirm yet.
+                                // answered. With matching identities but no live sensor, a full
+                                // reconnect is forced.
                                 if (numConnectionsSensor >= 1)
                                 {
                                     connectionStage = ConnectionStages.SEARCHED_SENSORS;
                                     // This dereferences the screen before the null check below, so
                                     // the cached path assumes a screen has already been assigned.
                                     UsedPlantaPress_ConnectionScreen.DeviceConnectionOkayButton.IsEnabled = true;
+                                }
+                                else
+                                {
+                                    completeReconnectRequired = true;
                                 }
                             }
                             else
