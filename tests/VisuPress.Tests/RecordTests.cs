@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using FtdiCommunication.MatrixSensor.IMU;
+using FtdiCommunication.MatrixSensor.Pressure;
 using MeasuringComponents.Pressure.MatrixSensor;
 using Talmevio.AppConstructionKit.AppControls;
 using VisuPress.CoreTypes;
@@ -125,6 +126,16 @@ namespace VisuPress.Tests
             reader = await NewRecord();
             Item(reader, "RemarkList").FromBytes(Encoding.ASCII.GetBytes(json));
             Assert.Contains(reader.RemarkList, r => r.Text == "Forefoot");
+        }
+
+        [Fact]
+        public async Task SeatMatThresholdsOfASensorMissingFromTheDeviceSetAreSkipped()
+        {
+            SeatMatDataRecord record = await CustomSerializer.DeserializeJson<SeatMatDataRecord>("{\"SensorDeviceCount\":1}", true);
+            record.DeviceSetInfo = await CustomSerializer.DeserializeJson<DeviceSetInfo_SeatMat>("{\"m_SensorDataArray\":[]}", true);
+            string json = await CustomSerializer.SerializeJson(new[] { new SensorThresholdParameters(4) }, true);
+
+            record.DataMemberConverterTable.Single(i => i.Name == "SensorThresholdParameters").FromBytes(TransferData.StringToByteArray(json, record.DataRecordEndianess));
         }
 
         private static ConverterTableItem Item(PlantaPressDataRecord record, string name)
