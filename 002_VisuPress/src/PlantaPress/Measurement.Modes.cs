@@ -47,7 +47,7 @@ namespace VisuPress.PlantaPress
                     // The control and visibility updates run on the UI thread at DataBind
                     // priority. This batches them with binding updates before ResetPlayerToStart
                     // runs.
-                    await Dispatcher.InvokeAsync(async () =>
+                    await await Dispatcher.InvokeAsync(async () =>
                     {
                         await ToggleAppBarButton(HistoryViewButton, ToggleStatus.Checked);
                         DeviceSetLabelText = CreateDeviceSetLabelText();
