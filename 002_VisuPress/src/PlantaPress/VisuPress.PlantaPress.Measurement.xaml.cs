@@ -453,10 +453,12 @@ namespace VisuPress.PlantaPress
                             bRes = CurrentDataRecord.RemarkList.Remove(tmpRemarkItem);
                             bRes = m_RemarkList.Remove(activeRemarkItem);
 
-                            // Both chart-marker caches are emptied so they are filled again from
+                            // The chart-marker caches are emptied so they are filled again from
                             // the resorted list.
                             m_dictAnalysisChartMarkers.Clear();
                             m_dictAnalysisPreviewChartMarkers.Clear();
+                            m_dictLiveChartMarkers.Clear();
+                            m_dictLivePreviewChartMarkers.Clear();
 
                             CleanAndResortRemarkList();
 
