@@ -189,6 +189,7 @@ namespace VisuPress.PlantaPress
             }
             catch (Exception ex)
             {
+                isSuccessful = false;
                 await Logger.LogExceptionAsync("RemoveAllFiles(...) failed!", ex);
             }
             finally
