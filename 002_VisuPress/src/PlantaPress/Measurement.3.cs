@@ -767,19 +767,14 @@ namespace VisuPress.PlantaPress
             else
             {
                 // Download is blocked when any selected file is a seat-mat file, or a plate file
-                // whose master-data id does not contain the current one. A system file resets the
-                // flag, so the outcome depends on the order of the selection. Remove stays enabled
-                // for any selection that is not empty.
+                // whose master-data id does not contain the current one. System files never
+                // block it. Remove stays enabled for any selection that is not empty.
                 bool bAnyProbandNoMatching = false;
                 foreach (var item in DevRecordListView.SelectedItems)
                 {
                     if (item is PlantaPressDeviceFile plantaPressDeviceFile)
                     {
-                        if (item is PlantaPressSystemFile systemFile)
-                        {
-                            bAnyProbandNoMatching = false;
-                        }
-                        else if (!plantaPressDeviceFile.MasterDataId.Contains(currentMasterDataId))
+                        if (!(item is PlantaPressSystemFile) && !plantaPressDeviceFile.MasterDataId.Contains(currentMasterDataId))
                         {
                             bAnyProbandNoMatching = true;
                         }
