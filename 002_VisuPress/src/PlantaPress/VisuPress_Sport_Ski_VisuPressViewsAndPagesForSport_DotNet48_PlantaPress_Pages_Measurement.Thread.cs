@@ -70,18 +70,18 @@ namespace VisuPress.PlantaPress
 				switch (UpdateMode)
 				{
 					case ChartUpdateMode.StripMode:
-					case ChartUpdateMode.ScopeMode:
 						int iStartChartIndex = StartChartIndex;
-						// In strip and scope mode the visible window starts at StartChartIndex, so
-						// the click offset is added to that start.
+						// In strip mode the visible window starts at StartChartIndex, so the click
+						// offset is added to that start.
 						framePos = (int)(iStartChartIndex + (maxChartIndex * ((ptx - xMargin)) / xOffset));
 						break;
 
 					case ChartUpdateMode.CompleteMode:
+					case ChartUpdateMode.ScopeMode:
 					case ChartUpdateMode.ExtentMode:
 					default:
-						// In complete and extent mode the chart is paged: the page number times
-						// the page size gives the first frame on screen.
+						// In complete, scope and extent mode the chart is paged: the page number
+						// times the page size gives the first frame on screen.
 						basePos = (m_ChartItemsSize * m_ChartPage);
 						framePos = (int)(basePos + (maxChartIndex * ((ptx - xMargin)) / xOffset));
 						break;
