@@ -54,9 +54,7 @@ namespace VisuPress.SeatMat
                             { m_OnEndRecordTransferData_OriginalTimeStamp = TransferData.GetTimestampFromBytes(arrTimestamp, ConnectionManager.DeviceSetup.CommunicationEndianess); }
                         }
                     }
-                    // The lookup below runs without a null check on newDownloadedRecordInfo,
-                    // unlike the two lookups above.
-                    if (m_OnEndRecordTransferData_RecordGuid == null)
+                    if (m_OnEndRecordTransferData_RecordGuid == null && newDownloadedRecordInfo != null)
                     {
                         string strGuid = null;
                         System.Guid _recordGuid;
@@ -68,20 +66,22 @@ namespace VisuPress.SeatMat
                     string strTmpPressureFile = null, strTmpIMUFile = null;
                     // Temp file names are stored per connection, with the connection index
                     // appended to the key.
-                    newDownloadedRecordInfo.TryGetValue("TmpPressureFileClient" + nSensorConnectionIndex, out strTmpPressureFile);
-                    newDownloadedRecordInfo.TryGetValue("TmpIMUFileClient" + nSensorConnectionIndex, out strTmpIMUFile);
+                    if (newDownloadedRecordInfo != null)
+                    {
+                        newDownloadedRecordInfo.TryGetValue("TmpPressureFileClient" + nSensorConnectionIndex, out strTmpPressureFile);
+                        newDownloadedRecordInfo.TryGetValue("TmpIMUFileClient" + nSensorConnectionIndex, out strTmpIMUFile);
+                    }
 
                     if (sensorData != null && sensorData.SensorProperties != null)
                     {
                         try
                         {
                             await ShowWaitScreen(GetPageStringResource("WaitScreenMsg_InitializePressureValues"), 0);
-                            // StartNew with an async lambda returns a Task of Task; awaiting it
-                            // waits only until the lambda reaches its first await, not until the
-                            // values are fully loaded.
+                            // StartNew with an async lambda returns a Task of Task; it is
+                            // unwrapped so the await lasts until the values are fully loaded.
                             if (strTmpPressureFile != null && TorbeVan.Settings.Default.SeatMat_UseTmpFilesForRecord)
-                            { await System.Threading.Tasks.Task.Factory.StartNew(async () => { await CurrentDataRecord.InitializePressureRawFramesFromTmpFile(nSensorConnectionIndex, strTmpPressureFile); }, System.Threading.Tasks.TaskCreationOptions.LongRunning); }
-                            else { await System.Threading.Tasks.Task.Factory.StartNew(async () => { await CurrentDataRecord.InitializePressureRawFramesFromCollection(nSensorConnectionIndex, newDownloadedRecordPressureData); }, System.Threading.Tasks.TaskCreationOptions.LongRunning); }
+                            { await System.Threading.Tasks.Task.Factory.StartNew(async () => { await CurrentDataRecord.InitializePressureRawFramesFromTmpFile(nSensorConnectionIndex, strTmpPressureFile); }, System.Threading.Tasks.TaskCreationOptions.LongRunning).Unwrap(); }
+                            else { await System.Threading.Tasks.Task.Factory.StartNew(async () => { await CurrentDataRecord.InitializePressureRawFramesFromCollection(nSensorConnectionIndex, newDownloadedRecordPressureData); }, System.Threading.Tasks.TaskCreationOptions.LongRunning).Unwrap(); }
                         }
                         catch (Exception) { }
                         finally { HideWaitScreen(); }
@@ -138,8 +138,8 @@ namespace VisuPress.SeatMat
                             {
                                 await ShowWaitScreen(GetPageStringResource("WaitScreenMsg_InitializeIMUValues"), 0);
                                 if (strTmpIMUFile != null && TorbeVan.Settings.Default.SeatMat_UseTmpFilesForRecord)
-                                { await System.Threading.Tasks.Task.Factory.StartNew(async () => { await CurrentDataRecord.InitializeIMURawFramesFromTmpFile(nSensorConnectionIndex, strTmpIMUFile, true); }, System.Threading.Tasks.TaskCreationOptions.LongRunning); }
-                                else { await System.Threading.Tasks.Task.Factory.StartNew(async () => { await CurrentDataRecord.InitializeIMURawFramesFromCollection(nSensorConnectionIndex, newDownloadedRecordIMUData); }, System.Threading.Tasks.TaskCreationOptions.LongRunning); }
+                                { await System.Threading.Tasks.Task.Factory.StartNew(async () => { await CurrentDataRecord.InitializeIMURawFramesFromTmpFile(nSensorConnectionIndex, strTmpIMUFile, true); }, System.Threading.Tasks.TaskCreationOptions.LongRunning).Unwrap(); }
+                                else { await System.Threading.Tasks.Task.Factory.StartNew(async () => { await CurrentDataRecord.InitializeIMURawFramesFromCollection(nSensorConnectionIndex, newDownloadedRecordIMUData); }, System.Threading.Tasks.TaskCreationOptions.LongRunning).Unwrap(); }
                             }
                             catch (Exception) { }
                             finally { HideWaitScreen(); }
