@@ -210,6 +210,12 @@ namespace VisuPress.SeatMat
                                         catch (Exception ex)
                                         {
                                             await Logger.LogExceptionAsync($"GetDeviceFileList() Create FileInfo failed unexpected!", ex);
+                                            lstRecFiles[fileIdx] = null; // -> keep files on device
+                                            lstInfoFiles[infoIdx] = null; // -> keep files on device
+                                            if (taraIdx != -1)
+                                            {
+                                                lstTaraFiles[taraIdx] = null; // -> keep files on device
+                                            }
                                         }
                                     }
 
@@ -376,11 +382,14 @@ namespace VisuPress.SeatMat
                                 }
                                 else
                                 {
-                                    // A remembered Cancel matches neither branch here, so
-                                    // doOverwrite keeps its default of true and doSkip stays
-                                    // false. A remembered Skip therefore does not skip later
-                                    // records.
-                                    if ((uint)MessageBoxResult.Yes == TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult)
+                                    // A remembered Cancel skips later existing records, Yes
+                                    // overwrites them and No saves a copy.
+                                    if ((uint)MessageBoxResult.Cancel == TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult)
+                                    {
+                                        doOverwrite = false;
+                                        doSkip = true;
+                                    }
+                                    else if ((uint)MessageBoxResult.Yes == TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult)
                                     {
                                         doOverwrite = true;
                                     }
@@ -406,7 +415,7 @@ namespace VisuPress.SeatMat
                         lock (AsyncDownloadQueueLock)
                         {
                             //Start download and save process
-                            if (DownloadingRecordsHandleStates.Last() != DownloadHandleState.Skip)
+                            if (!ThisPage.MultiFileRecordingAllowed || DownloadingRecordsHandleStates.Last() != DownloadHandleState.Skip)
                             {
                                 // The lambda reads m_CurrentDownloadFileIndex when it runs, not
                                 // when it is queued. The wait on
@@ -430,6 +439,9 @@ namespace VisuPress.SeatMat
                                             // because the loop waits on the finished event before
                                             // reading the result.
                                             bResAll = false;
+                                            // No transfer runs to set the finished event, so it
+                                            // is set here to release the wait below.
+                                            SignalEvent_DownloadAndSaveRecordFinished.Set();
                                         }
                                     }
                                 }
