@@ -129,9 +129,7 @@ namespace VisuPress.SeatMat
                     // loop over all possible visualizations per sensor type
                     for (int vizOfStreamIdx = 0; vizOfStreamIdx < visuCnt; vizOfStreamIdx++)
                     {
-                        // Depends only on the sensor index, so every pass of the inner loop uses
-                        // the same visualizer.
-                        int vizIdx = CurrentDataRecord.DeviceSetInfo.GetVisualizationPos(sensorIndex);
+                        int vizIdx = CurrentDataRecord.DeviceSetInfo.GetVisualizationPos(sensorIndex) * visuCnt + vizOfStreamIdx;
 
                         // The name list is laid out sensor-major: with 2 visualizations per
                         // stream, sensor 1, visualization 0 sits at index 2. The list must hold at
