@@ -743,8 +743,6 @@ namespace VisuPress.SeatMat
                     // load fails -> try loading with complementation
 
                     Benchmark HarmonizeRecordData = new Benchmark("HarmonizeRecordData");
-                    // bRes is set only on this path. If the first stream already has frames, bRes
-                    // stays false, and the method returns false even when play mode starts.
                     bRes = CurrentDataRecord.CalculateComplementedRecordFramesets();
                     _ = HarmonizeRecordData.Stop(true);
 
@@ -761,12 +759,12 @@ namespace VisuPress.SeatMat
                     }
                 }
 
-                // If play mode cannot be entered, the mode is reset to None and the current bRes
-                // is returned.
+                // If play mode cannot be entered, the mode is reset to None and false is
+                // returned.
                 if (await SetCurrentMode(VisualizationMode.Play) != VisualizationMode.Play)
                 {
                     _ = await SetCurrentMode(VisualizationMode.None);
-                    return bRes;
+                    return false;
                 }
 
                 // The short delays let play mode settle before the gait profile analysis and the
@@ -775,6 +773,7 @@ namespace VisuPress.SeatMat
                 _ = await AnalyseToolbarButtonPressed(AnalyseButton_GaitProfile);
                 await Task.Delay(200);
                 await ScaleChanged(false);
+                bRes = true;
             }
             catch (Exception ex)
             {
@@ -963,7 +962,7 @@ namespace VisuPress.SeatMat
                     LoadRemarkListFromCurrentDataRecord();
 
                     // The result of the gait profile chart setup is returned. An exception in the
-                    // try block leads to true at the end instead.
+                    // try block leads to false at the end instead.
                     return bRes;
                 }
                 catch (Exception ex)
@@ -975,7 +974,7 @@ namespace VisuPress.SeatMat
                     HideWaitScreen(false);
                 }
 
-                return true;
+                return false;
             }
 
             return false;
