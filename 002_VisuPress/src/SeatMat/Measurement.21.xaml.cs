@@ -52,7 +52,7 @@ namespace VisuPress.SeatMat {
                         await ShowElementWaitScreen(waitScreenCtrl, string.Format(GetPageStringResource("WaitScreenMessageDeleteRecordList"), 0));
                     }
                     else {
-                        await ShowWaitScreen(string.Format(GetPageStringResource("WaitScreenMessageDeleteRecordList    "), 0));
+                        await ShowWaitScreen(string.Format(GetPageStringResource("WaitScreenMessageDeleteRecordList"), 0));
                     }
                 }
 
@@ -198,13 +198,13 @@ namespace VisuPress.SeatMat {
                                                             // Child ist ein Kind des zu löschenden Records, aber wird nicht gelöscht.
                                                             // Also den Record und die INFO-Datei in den Parent-Ordner verschieben.
                                                             var newFolder = Path.GetDirectoryName(currRecId);
+                                                            var tmpChildRecordInfoFileNew = CreateAlternateFileNameForExistingFile(Path.Combine(newFolder, RecordInfo.GetTmpInfoFilenameForStorageFile(childRecFile)));
                                                             // The record and info file move into the parent's
                                                             // folder, and the parent link is cleared. The info
                                                             // is saved again at the new location so the move
                                                             // takes effect there.
                                                             if (await MoveRecordAndInfoFile(childRecFile, newFolder)) {
                                                                 tmpChildRecordInfo.ParentRecordFileName = "";
-                                                                var tmpChildRecordInfoFileNew = Path.Combine(newFolder, Path.GetFileNameWithoutExtension(childRecFile) + GeneralSettings.GetVisuPressRecordDataTmpInfoFileExtension());
                                                                 await RecordInfo.SaveRecordDataTmpInfoAsync<RecordInfo>(tmpChildRecordInfo, tmpChildRecordInfoFileNew);
                                                             }
                                                         }
@@ -366,7 +366,9 @@ namespace VisuPress.SeatMat {
                             }
                         }
                         else {
-                            currRecId = Path.Combine(recordOwner.DataFolderPath, currentDataRecordInfo.RecordFile);
+                            currRecId = currentDataRecordInfo.IsChildRecord
+                                ? Path.Combine(recordOwner.DataFolderPath, Path.GetFileNameWithoutExtension(currentDataRecordInfo.ParentRecordFileName), currentDataRecordInfo.RecordFile)
+                                : Path.Combine(recordOwner.DataFolderPath, currentDataRecordInfo.RecordFile);
 
                             // This is the folder that holds the children of a local parent. It is
                             // named after the parent file without its extension.
@@ -490,9 +492,9 @@ namespace VisuPress.SeatMat {
                                                 // Child wird nicht gelöscht, aber ist ein Kind des zu löschenden Records.
                                                 // Also den Record und die INFO-Datei in den Parent-Ordner verschieben.
                                                 var newFolder = Path.GetDirectoryName(currRecId);
+                                                var tmpChildRecordInfoFileNew = CreateAlternateFileNameForExistingFile(Path.Combine(newFolder, RecordInfo.GetTmpInfoFilenameForStorageFile(childRecFile)));
                                                 if (await MoveRecordAndInfoFile(childRecFile, newFolder)) {
                                                     tmpChildRecordInfo.ParentRecordFileName = "";
-                                                    var tmpChildRecordInfoFileNew = Path.Combine(newFolder, Path.GetFileNameWithoutExtension(childRecFile) + GeneralSettings.GetVisuPressRecordDataTmpInfoFileExtension());
                                                     await RecordInfo.SaveRecordDataTmpInfoAsync<RecordInfo>(tmpChildRecordInfo, tmpChildRecordInfoFileNew);
                                                 }
                                             }
