@@ -587,6 +587,8 @@ namespace VisuPress.SeatMat
         }
 
         #region Device0
+        // Tells whether the overall minimum already holds a measured value since the last reset.
+        private bool m_bDevice0OverallMinSet = false;
         /// <summary>
         /// Resets the current values, and the comparison values when comparison mode runs. Unless
         /// bResetCurrentValsOnly is set, it also resets both tared and raw overall arrays and
@@ -632,6 +634,7 @@ namespace VisuPress.SeatMat
             m_TaredOverallMaxPressure[0] = (float) 0;
             m_RawOverallMinPressure[0] = (float) 0;
             m_TaredOverallMinPressure[0] = (float)0;
+            m_bDevice0OverallMinSet = false;
 
             NotifyPropertyChanged("Device0OverallAvgPressure");
             NotifyPropertyChanged("Device0OverallAvgPressureArea");
@@ -760,9 +763,10 @@ namespace VisuPress.SeatMat
                             // ShowTara at the time of the frame, so toggling tara mid-session
                             // makes each array accumulate only the frames seen in that mode.
                             Device0OverallMaxPressure = Math.Max(Device0CurrentMaxPressure, Device0OverallMaxPressure);
-                            // Overall minimum starts at 0 after a reset, so with non-negative
-                            // pressures it stays 0 until the next reset.
-                            Device0OverallMinPressure = Math.Min(Device0CurrentMinPressure, Device0OverallMinPressure);
+                            // Overall minimum takes the first frame after a reset and only
+                            // shrinks from there until the next reset.
+                            Device0OverallMinPressure = m_bDevice0OverallMinSet ? Math.Min(Device0CurrentMinPressure, Device0OverallMinPressure) : Device0CurrentMinPressure;
+                            m_bDevice0OverallMinSet = true;
                         }
 
                         Device0FrameCounter = frameCounter;
