@@ -15,7 +15,7 @@ namespace VisuPress.Tests
     /// </summary>
     public class PdfReportTests
     {
-        // SavePDFSettings / LoadPDFSettings (PdfOptionsScreen.3.cs) are this call with true.
+        // SavePDFSettings / LoadPDFSettings (PdfOptionsScreen.Plugin.cs) are this call with true.
         private static string Save(HumanPDFSettings settings)
         {
             return CustomSerializer.SerializeJson<HumanPDFSettings>(settings, true).Result;
