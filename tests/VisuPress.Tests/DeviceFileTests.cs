@@ -6,7 +6,7 @@ namespace VisuPress.Tests
 {
     /// <summary>
     /// Device record file names as the download lists parse them (new PlantaPressDeviceFile /
-    /// SeatMatDeviceFile(name, null, clientIdx), PlantaPress/Measurement.6.cs:499,544), and the
+    /// SeatMatDeviceFile(name, null, clientIdx), PlantaPress/Measurement.IMUAndDeviceFiles.cs:499,544), and the
     /// contour and taxel file names of the render parameters.
     /// </summary>
     [Collection("Global program settings")]
