@@ -49,7 +49,7 @@ namespace VisuPress
 
                 // A file given on the command line ("open with") is opened once the main window is loaded
                 string strFileArgument = e.Args.FirstOrDefault(arg => m_arrOpenWithFileExtensions.Contains(Path.GetExtension(arg).ToLower()));
-                TorbeVan.Settings.Default.OpenedWithFileArgument = strFileArgument ?? "";
+                VisuPress.Properties.Settings.Default.OpenedWithFileArgument = strFileArgument ?? "";
 
                 // The reference instance of a comparison learns its record from the current instance
                 // before the window exists, so the window starts in comparison mode
@@ -145,8 +145,8 @@ namespace VisuPress
         /// </summary>
         public void RestartApplicationFinished()
         {
-            TorbeVan.Settings.Default.AppRestartIndication = (int)AppRestartIndication.Nothing;
-            TorbeVan.Settings.Default.Save();
+            VisuPress.Properties.Settings.Default.AppRestartIndication = (int)AppRestartIndication.Nothing;
+            VisuPress.Properties.Settings.Default.Save();
         }
 
         #endregion
@@ -158,7 +158,7 @@ namespace VisuPress
         /// </summary>
         public CultureInfo CurrentSelectedLanguage
         {
-            get { return new CultureInfo(TorbeVan.Settings.Default.CurrentLanguage); }
+            get { return new CultureInfo(VisuPress.Properties.Settings.Default.CurrentLanguage); }
         }
 
         /// <summary>

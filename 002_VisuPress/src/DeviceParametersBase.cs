@@ -195,7 +195,7 @@ namespace VisuPress
         /// </summary>
         public override string CompareForMasterCompatibility(int clientIdx, ref Dictionary<ushort, byte[]> masterProperties, ref bool compatibilitResult)
         {
-            string strResult = TorbeVan.PlantaPressMeasurementPage.CompatibilitiyCheckError_Text;
+            string strResult = Properties.PlantaPressMeasurementPage.CompatibilitiyCheckError_Text;
             compatibilitResult = false;
 
             byte[] hwVersionBytes = new byte[0];
@@ -207,7 +207,7 @@ namespace VisuPress
                 // master is reported as unknown.
                 if (!masterProperties.TryGetValue(BaseConstants.PROP_DEVICE_HWVERSION, out hwVersionBytes) || !masterProperties.TryGetValue(BaseConstants.PROP_DEVICE_FWVERSION_COMMMODULE, out fwVersionBytesComm))
                 {
-                    strResult = TorbeVan.PlantaPressMeasurementPage.MasterIsUnknown_Text;
+                    strResult = Properties.PlantaPressMeasurementPage.MasterIsUnknown_Text;
                 }
                 else
                 {
@@ -223,7 +223,7 @@ namespace VisuPress
                         if (hwVersionBytes.SequenceEqual(hwVersionBytes) && isFwVersionMasterMatching)
                         {
                             compatibilitResult = true;
-                            strResult = TorbeVan.PlantaPressMeasurementPage.MasterIsCompatible_Text;
+                            strResult = Properties.PlantaPressMeasurementPage.MasterIsCompatible_Text;
                         }
                         else
                         {
@@ -233,11 +233,11 @@ namespace VisuPress
                             if (hwVersionBytes.SequenceEqual(hwVersionBytes) && isFwVersionMasterMatching)
                             {
                                 compatibilitResult = true;
-                                strResult = TorbeVan.PlantaPressMeasurementPage.MasterIsCompatible_Text;
+                                strResult = Properties.PlantaPressMeasurementPage.MasterIsCompatible_Text;
                             }
                             else
                             {
-                                strResult = TorbeVan.PlantaPressMeasurementPage.MasterIsNotCompatible_Text;
+                                strResult = Properties.PlantaPressMeasurementPage.MasterIsNotCompatible_Text;
                             }
                         }
                     }
@@ -256,7 +256,7 @@ namespace VisuPress
         /// </summary>
         public override string CompareForClientCompatibility(int clientIdx, ref Dictionary<ushort, byte[]> clientProperties, ref bool compatibilitResult)
         {
-            string strResult = TorbeVan.PlantaPressMeasurementPage.CompatibilitiyCheckError_Text;
+            string strResult = Properties.PlantaPressMeasurementPage.CompatibilitiyCheckError_Text;
             compatibilitResult = false;
 
             byte[] hwVersionBytes = new byte[0];
@@ -267,7 +267,7 @@ namespace VisuPress
             {
                 if (!clientProperties.TryGetValue(BaseConstants.PROP_DEVICE_HWVERSION, out hwVersionBytes) || !clientProperties.TryGetValue(BaseConstants.PROP_DEVICE_FWVERSION_MICROPROC, out fwVersionBytesGun) || !clientProperties.TryGetValue(BaseConstants.PROP_DEVICE_FWVERSION_COMMMODULE, out fwVersionBytesComm))
                 {
-                    strResult = TorbeVan.PlantaPressMeasurementPage.ClientIsUnknown_Text;
+                    strResult = Properties.PlantaPressMeasurementPage.ClientIsUnknown_Text;
                 }
                 else
                 {
@@ -283,7 +283,7 @@ namespace VisuPress
                         if (hwVersionBytes.SequenceEqual(hwVersionBytes) && isFwVersionClientCommMatching && isFwVersionSensorGunMatching)
                         {
                             compatibilitResult = true;
-                            strResult = TorbeVan.PlantaPressMeasurementPage.ClientIsCompatible_Text;
+                            strResult = Properties.PlantaPressMeasurementPage.ClientIsCompatible_Text;
                         }
                         else
                         {
@@ -294,11 +294,11 @@ namespace VisuPress
                             if (hwVersionBytes.SequenceEqual(hwVersionBytes) && isFwVersionClientCommMatching && isFwVersionSensorGunMatching)
                             {
                                 compatibilitResult = true;
-                                strResult = TorbeVan.PlantaPressMeasurementPage.ClientIsCompatible_Text;
+                                strResult = Properties.PlantaPressMeasurementPage.ClientIsCompatible_Text;
                             }
                             else
                             {
-                                strResult = TorbeVan.PlantaPressMeasurementPage.ClientIsNotCompatible_Text;
+                                strResult = Properties.PlantaPressMeasurementPage.ClientIsNotCompatible_Text;
                             }
                         }
                     }
@@ -317,7 +317,7 @@ namespace VisuPress
         /// </summary>
         public override string CompareForSensorCompatibility(int clientIdx, ref Dictionary<ushort, byte[]> sensorProperties, ref bool compatibilitResult)
         {
-            string strResult = TorbeVan.PlantaPressMeasurementPage.CompatibilitiyCheckError_Text;
+            string strResult = Properties.PlantaPressMeasurementPage.CompatibilitiyCheckError_Text;
             compatibilitResult = false;
 
             byte[] sensorTypeBytes = new byte[0];
@@ -334,7 +334,7 @@ namespace VisuPress
             {
                 if (!sensorProperties.TryGetValue(BaseConstants.PROP_SENSOR_TYPE, out sensorTypeBytes) || !sensorProperties.TryGetValue(BaseConstants.PROP_SENSOR_PRODUCTVERSION, out productVersionBytes) || !sensorProperties.TryGetValue(BaseConstants.PROP_SENSOR_HWVERSION, out hwVersionBytes))
                 {
-                    strResult = TorbeVan.PlantaPressMeasurementPage.SensorIsUnknown_Text;
+                    strResult = Properties.PlantaPressMeasurementPage.SensorIsUnknown_Text;
                 }
                 else
                 {
@@ -374,11 +374,11 @@ namespace VisuPress
                                 m_SensorDataArray[clientIdx].DeviceParameters.Sensor.IconLabelText = stringifiedSensorModel;
                             }
 
-                            strResult = TorbeVan.PlantaPressMeasurementPage.SensorIsCompatible_Text;
+                            strResult = Properties.PlantaPressMeasurementPage.SensorIsCompatible_Text;
                         }
                         else
                         {
-                            strResult = TorbeVan.PlantaPressMeasurementPage.SensorIsNotCompatible_Text;
+                            strResult = Properties.PlantaPressMeasurementPage.SensorIsNotCompatible_Text;
                         }
                     }
                 }

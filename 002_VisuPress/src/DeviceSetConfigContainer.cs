@@ -68,7 +68,7 @@ namespace VisuPress
             m_DeviceSetConfig = new DeviceSetConfigCore();
 
             DeviceSetLEDColor = Color.FromRgb(DefaultDeviceSetConfigLEDColor[0], DefaultDeviceSetConfigLEDColor[1], DefaultDeviceSetConfigLEDColor[2]);
-            Label = TorbeVan.SettingsPage.DeviceSetConfigContainerNewDefaultLabel_Text;
+            Label = Properties.SettingsPage.DeviceSetConfigContainerNewDefaultLabel_Text;
 
             AllPropertiesChanged();
         }

@@ -9,7 +9,7 @@ using System.Windows;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
 using VisuPress.Logging;
-using TorbeVan;
+using VisuPress.Properties;
 
 namespace VisuPress
 {

@@ -10,7 +10,7 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using VisuPress.Logging;
 using VisuPress.Serializing;
-using TorbeVan;
+using VisuPress.Properties;
 
 namespace VisuPress
 {

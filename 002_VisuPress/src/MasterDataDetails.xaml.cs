@@ -650,7 +650,7 @@ namespace VisuPress
                 // A cancelled dialog also leaves image null, so it shows the load error as well.
                 if (image == null)
                 {
-                    new ErrorMessageDialog(String.Format(TorbeVan.VisuPressMainWindow.LoadImageFailedDialog_Text, openFileDialog.FileName), TorbeVan.VisuPressMainWindow.LoadImageFailedDialog_Title).Show();
+                    new ErrorMessageDialog(String.Format(Properties.VisuPressMainWindow.LoadImageFailedDialog_Text, openFileDialog.FileName), Properties.VisuPressMainWindow.LoadImageFailedDialog_Title).Show();
                     return;
                 }
 
@@ -850,7 +850,7 @@ namespace VisuPress
 
             try
             {
-                await ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_DeleteData);
+                await ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_DeleteData);
 
                 CmdEditUserButton.IsEnabled = true;
                 CmdDeleteUserButton.IsEnabled = true;
@@ -894,7 +894,7 @@ namespace VisuPress
         {
             try
             {
-                await ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_DiscardChanges);
+                await ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_DiscardChanges);
 
                 await CurrentMasterDataCollection.RecacheDataAsync(CurrentMasterData);
                 LoadRemarkListFromCurrentMasterData();
@@ -938,7 +938,7 @@ namespace VisuPress
                 }
 
 
-                await ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_SaveChanges);
+                await ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_SaveChanges);
 
                 bool bRes = true;
                 // A new record is saved before its image, so an Id exists for storing or deleting
@@ -1799,7 +1799,7 @@ namespace VisuPress
                 }
                 else
                 {
-                    LastUsedDevSetConfig = new DeviceSetConfigContainer() { IsDefaultConfig = true, Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text };
+                    LastUsedDevSetConfig = new DeviceSetConfigContainer() { IsDefaultConfig = true, Label = Properties.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text };
                 }
             }
             catch (Exception exc)
@@ -1830,7 +1830,7 @@ namespace VisuPress
                     }
                     else
                     {
-                        tmpListDeviceSetConfigList.Add(new DeviceSetConfigContainer() { IsDefaultConfig = true, Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text });
+                        tmpListDeviceSetConfigList.Add(new DeviceSetConfigContainer() { IsDefaultConfig = true, Label = Properties.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text });
                         if (loadedLastUsedDevSetConfig == true && LastUsedDevSetConfig.Id != 0)
                         {
                             tmpListDeviceSetConfigList.Add(new DeviceSetConfigContainer(LastUsedDevSetConfig));

@@ -109,8 +109,8 @@ namespace VisuPress
                 }
 
                 SetSearchModeButtons(CurrentSearchMode);
-                TorbeVan.Settings.Default.SearchModeDefault = (int)CurrentSearchMode;
-                TorbeVan.Settings.Default.Save();
+                Properties.Settings.Default.SearchModeDefault = (int)CurrentSearchMode;
+                Properties.Settings.Default.Save();
 
                 InitSearch();
             }
@@ -157,20 +157,20 @@ namespace VisuPress
             // Restores the last filter: a saved letter with an empty saved search text re-applies
             // the letter, a saved search text with no letter re-runs the text search, and any
             // other combination (both empty or both set) falls back to "All".
-            if (TorbeVan.Settings.Default.SearchFilterButtonDefault != "" && TorbeVan.Settings.Default.SearchBoxTextDefault == "")
+            if (Properties.Settings.Default.SearchFilterButtonDefault != "" && Properties.Settings.Default.SearchBoxTextDefault == "")
             {
-                Button setLetterButton = SetLetterButton(TorbeVan.Settings.Default.SearchFilterButtonDefault);
+                Button setLetterButton = SetLetterButton(Properties.Settings.Default.SearchFilterButtonDefault);
                 // SetLetterButton returns the All button when no child matches the saved name, so
                 // an unknown saved value ends in the full list.
                 FilterSearchResultsByAlphabet(setLetterButton.Content.ToString());
             }
-            else if (TorbeVan.Settings.Default.SearchFilterButtonDefault == "" && TorbeVan.Settings.Default.SearchBoxTextDefault != "")
+            else if (Properties.Settings.Default.SearchFilterButtonDefault == "" && Properties.Settings.Default.SearchBoxTextDefault != "")
             {
                 ResetLetterButtons();                
                 // Setting Text raises SearchBoxText_TextChanged, which may open the suggestion
                 // popup; it is closed again before the search runs so that restoring the saved
                 // filter does not show suggestions.
-                SearchBoxText.Text = TorbeVan.Settings.Default.SearchBoxTextDefault;
+                SearchBoxText.Text = Properties.Settings.Default.SearchBoxTextDefault;
                 AutoSuggestPopUp.IsOpen = false;
                 StartNewSearch();
             }
@@ -239,7 +239,7 @@ namespace VisuPress
             this.CurrentMasterDataCollection.DeselectAllData();
             // The saved search mode is cast straight back to the enum; a value matching neither
             // mode leaves both mode buttons enabled and the lists empty.
-            this.CurrentSearchMode = (SearchMode)(TorbeVan.Settings.Default.SearchModeDefault);
+            this.CurrentSearchMode = (SearchMode)(Properties.Settings.Default.SearchModeDefault);
             SetSearchModeButtons(CurrentSearchMode);
             InitSearch();
 
@@ -325,11 +325,11 @@ namespace VisuPress
             SearchBoxText.Text = ""; // reset the search string filter 
             // A letter and a saved search text exclude each other: choosing a letter clears the
             // saved text so InitSearch will restore the letter next time.
-            if (TorbeVan.Settings.Default.SearchFilterButtonDefault != m_SelectedButton.Name)
+            if (Properties.Settings.Default.SearchFilterButtonDefault != m_SelectedButton.Name)
             {
-                TorbeVan.Settings.Default.SearchBoxTextDefault = "";
-                TorbeVan.Settings.Default.SearchFilterButtonDefault = m_SelectedButton.Name;
-                TorbeVan.Settings.Default.Save();
+                Properties.Settings.Default.SearchBoxTextDefault = "";
+                Properties.Settings.Default.SearchFilterButtonDefault = m_SelectedButton.Name;
+                Properties.Settings.Default.Save();
             }
         }
         private void FilterSearchResultsByAlphabet(string filter)
@@ -657,8 +657,8 @@ namespace VisuPress
 
                         if (isSelected == true)
                         {
-                            TorbeVan.Settings.Default.SearchFilterButtonDefault = "";
-                            TorbeVan.Settings.Default.SearchBoxTextDefault = selectedSearchResultItem.MasterDataTag;
+                            Properties.Settings.Default.SearchFilterButtonDefault = "";
+                            Properties.Settings.Default.SearchBoxTextDefault = selectedSearchResultItem.MasterDataTag;
                         }
                     }
                     else
@@ -675,15 +675,15 @@ namespace VisuPress
                     m_FilteredDataItems = FilterAndGetSearchItemsBySearchStringFilter(selectedSearchResultItem.MasterDataTag);
                     if (isSelected == true)
                     {
-                        TorbeVan.Settings.Default.SearchFilterButtonDefault = "";
-                        TorbeVan.Settings.Default.SearchBoxTextDefault = selectedSearchResultItem.MasterDataTag;
+                        Properties.Settings.Default.SearchFilterButtonDefault = "";
+                        Properties.Settings.Default.SearchBoxTextDefault = selectedSearchResultItem.MasterDataTag;
                         // A confirmed tag in tag mode switches to master-data mode and re-runs
                         // InitSearch, which restores the saved tag text and so lists the people
                         // carrying that tag.
                         CurrentSearchMode = SearchMode.SearchMasterDataItems;
                         SetSearchModeButtons(CurrentSearchMode);
-                        TorbeVan.Settings.Default.SearchModeDefault = (int)CurrentSearchMode;
-                        TorbeVan.Settings.Default.Save();
+                        Properties.Settings.Default.SearchModeDefault = (int)CurrentSearchMode;
+                        Properties.Settings.Default.Save();
 
                         InitSearch();
                         AutoSuggestPopUp.IsOpen = false;
@@ -770,14 +770,14 @@ namespace VisuPress
             {
                 // Clearing the saved letter and saving the tag as search text makes InitSearch
                 // take its text-search branch and list the people carrying the tag.
-                TorbeVan.Settings.Default.SearchFilterButtonDefault = "";
-                TorbeVan.Settings.Default.SearchBoxTextDefault = searchResultItem.MasterDataTag;
+                Properties.Settings.Default.SearchFilterButtonDefault = "";
+                Properties.Settings.Default.SearchBoxTextDefault = searchResultItem.MasterDataTag;
                 CurrentSearchMode = SearchMode.SearchMasterDataItems;
                 SearchResultsLabel.Text = string.Format(GetPageStringResource("SearchResultsLabel_AllMasterDataOfTag"), searchResultItem.MasterDataTag);
                 SetSearchModeButtons(CurrentSearchMode);
-                TorbeVan.Settings.Default.SearchModeDefault = (int)CurrentSearchMode;
+                Properties.Settings.Default.SearchModeDefault = (int)CurrentSearchMode;
 
-                TorbeVan.Settings.Default.Save();
+                Properties.Settings.Default.Save();
                 this.InitSearch();
             }
         }
@@ -926,11 +926,11 @@ namespace VisuPress
             ResetLetterButtons();
             // The text search and a letter exclude each other: a new search text clears the saved
             // letter, and settings are only written when the text actually changed.
-            if (TorbeVan.Settings.Default.SearchBoxTextDefault != SearchBoxText.Text)
+            if (Properties.Settings.Default.SearchBoxTextDefault != SearchBoxText.Text)
             {
-                TorbeVan.Settings.Default.SearchFilterButtonDefault = "";
-                TorbeVan.Settings.Default.SearchBoxTextDefault = SearchBoxText.Text;
-                TorbeVan.Settings.Default.Save();
+                Properties.Settings.Default.SearchFilterButtonDefault = "";
+                Properties.Settings.Default.SearchBoxTextDefault = SearchBoxText.Text;
+                Properties.Settings.Default.Save();
             }
         }
         private void SearchBoxText_TextChanged(object sender, TextChangedEventArgs e)
@@ -1300,7 +1300,7 @@ namespace VisuPress
                 if (await DeleteSelectedData() == true)
                 {
                     // Load master data from the DataBase to this client
-                    await ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_LoadingDatabase); // sync info to user
+                    await ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_LoadingDatabase); // sync info to user
                     await this.VisuPressApp.CurrentMasterDataCollection.LoadCollectionAsync(VisuPressMainWindow.ShowLoadedDatabasePercent);
                     CurrentMasterDataCollection.DeselectAllData();
                     InitSearch();
@@ -1482,7 +1482,7 @@ namespace VisuPress
                 if (await AddTagToSelectedData() == true)
                 {
                     // Load master data from the DataBase to this client
-                    await ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_LoadingDatabase); // sync info to user
+                    await ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_LoadingDatabase); // sync info to user
                     await this.VisuPressApp.CurrentMasterDataCollection.LoadCollectionAsync(VisuPressMainWindow.ShowLoadedDatabasePercent);
                     this.CurrentMasterDataCollection.DeselectAllData();
                     InitSearch();

@@ -10,7 +10,7 @@ using System.Windows.Shapes;
 
 using Talmevio.AppConstructionKit.AppPage;
 using VisuPress.Logging;
-using TorbeVan;
+using VisuPress.Properties;
 using VisuPressPlugins;
 using Microsoft.Web.WebView2.Core;
 using System.IO;

@@ -1141,7 +1141,7 @@ namespace VisuPress
                         string dateTimeCreation = item.CreationDateTimeString;
                         string tmpStr = string.Format
                                             ("- {0} #{1}  ( {2} ):" + Environment.NewLine +
-                                             "{3}" + Environment.NewLine + Environment.NewLine, TorbeVan.PlantaPressMeasurementPage.RemarkString, count.ToString(),
+                                             "{3}" + Environment.NewLine + Environment.NewLine, Properties.PlantaPressMeasurementPage.RemarkString, count.ToString(),
                                                                                                 dateTimeCreation, item.Text);
                         res += tmpStr;
                         count--;
@@ -1154,7 +1154,7 @@ namespace VisuPress
                         {
                             string tmpStr = string.Format
                                                 ("- {0} #{1}  ( {2} ):" + Environment.NewLine +
-                                                 "{3}" + Environment.NewLine + Environment.NewLine, TorbeVan.PlantaPressMeasurementPage.AnalyseMarkerString, countAnalyse.ToString(),
+                                                 "{3}" + Environment.NewLine + Environment.NewLine, Properties.PlantaPressMeasurementPage.AnalyseMarkerString, countAnalyse.ToString(),
                                                                                                     item.CreationDateTimeString, item.Text);
                             res += tmpStr;
                             countAnalyse--;
@@ -1163,7 +1163,7 @@ namespace VisuPress
                         {
                             string tmpStr = string.Format
                                                 ("- {0} #{1}  ( {2} ):" + Environment.NewLine +
-                                                 "{3}" + Environment.NewLine + Environment.NewLine, TorbeVan.PlantaPressMeasurementPage.LiveMarkerString, countLive.ToString(),
+                                                 "{3}" + Environment.NewLine + Environment.NewLine, Properties.PlantaPressMeasurementPage.LiveMarkerString, countLive.ToString(),
                                                                                                     item.CreationDateTimeString, item.Text);
                             res += tmpStr;
                             countLive--;
@@ -1173,13 +1173,13 @@ namespace VisuPress
                             // Append reference marker items with a text
                             string refString = "";
                             if (ReferenceMarkerItem.IsLeftReferenceMarker(item))
-                                refString = TorbeVan.PlantaPressMeasurementPage.L_Text;
+                                refString = Properties.PlantaPressMeasurementPage.L_Text;
                             else if (ReferenceMarkerItem.IsRightReferenceMarker(item))
-                                refString = TorbeVan.PlantaPressMeasurementPage.R_Text;
+                                refString = Properties.PlantaPressMeasurementPage.R_Text;
 
                             string tmpStr = string.Format
                                                 ("- {0} #{1}  ( {2} ):" + Environment.NewLine +
-                                                 "{3}" + Environment.NewLine + Environment.NewLine, TorbeVan.PlantaPressMeasurementPage.ReferenceMarkerString, refString,
+                                                 "{3}" + Environment.NewLine + Environment.NewLine, Properties.PlantaPressMeasurementPage.ReferenceMarkerString, refString,
                                                                                                     item.CreationDateTimeString, item.Text);
                             res += tmpStr;
                         }
@@ -1216,7 +1216,7 @@ namespace VisuPress
                         string dateTimeCreation = item.CreationDateTimeString;
                         string tmpStr = string.Format
                                             ("- {0} #{1}  ( {2} ):" + Environment.NewLine +
-                                             "{3}" + Environment.NewLine + Environment.NewLine, TorbeVan.PlantaPressMeasurementPage.DiagnosisRemarkString, countDiagnosis.ToString(),
+                                             "{3}" + Environment.NewLine + Environment.NewLine, Properties.PlantaPressMeasurementPage.DiagnosisRemarkString, countDiagnosis.ToString(),
                                                                                                 dateTimeCreation, item.Text);
                         res += tmpStr;
                         countDiagnosis--;
@@ -1242,7 +1242,7 @@ namespace VisuPress
         public PlantaPressDataRecord()
              : base(2)
         {
-            m_Version = TorbeVan.Settings.Default.RecordVersion;
+            m_Version = Properties.Settings.Default.RecordVersion;
             m_VisuPressSensorType = VisuPressSensorType.TakktilFeet;
             AccountNumber = "";
 
@@ -1254,7 +1254,7 @@ namespace VisuPress
 
             // A new record always starts with one remark item that holds the current remarks text.
             if (RemarkList != null && RemarkList.Count == 0)
-                RemarkList.Add(new RemarkItem(TorbeVan.PlantaPressMeasurementPage.NewRemarkLabel, Remarks));
+                RemarkList.Add(new RemarkItem(Properties.PlantaPressMeasurementPage.NewRemarkLabel, Remarks));
 
             for (int i = 0; i < StreamCount; i++)
             {
@@ -1270,7 +1270,7 @@ namespace VisuPress
         public PlantaPressDataRecord(uint streamCount, Guid guid, string accountNumber, float minNmScale, float maxNmScale, DeviceSetInfo_PlantaPress deviceSetInfo, string remarks = "")
             :base(streamCount, guid, minNmScale, maxNmScale, new DeviceSetInfo_PlantaPress(deviceSetInfo), remarks)
         {
-            m_Version = TorbeVan.Settings.Default.RecordVersion;
+            m_Version = Properties.Settings.Default.RecordVersion;
             m_VisuPressSensorType = VisuPressSensorType.TakktilFeet;
             AccountNumber = accountNumber;
 
@@ -1278,7 +1278,7 @@ namespace VisuPress
                 m_RemarkList = new List<RemarkItem>();
 
             if (RemarkList != null && RemarkList.Count == 0)
-                RemarkList.Add(new RemarkItem(TorbeVan.PlantaPressMeasurementPage.NewRemarkLabel, Remarks));
+                RemarkList.Add(new RemarkItem(Properties.PlantaPressMeasurementPage.NewRemarkLabel, Remarks));
 
             for (int i = 0; i < streamCount; i++)
                 Init(i);
@@ -1329,7 +1329,7 @@ namespace VisuPress
             // The stamped version also decides the width of the scale values in the binary
             // converter table. From RECORDFORMATVERSION_USESFLOAT_SENSORVALUES on they are written
             // as 4-byte floats, and below it as 8-byte doubles.
-            m_Version = TorbeVan.Settings.Default.RecordVersion;
+            m_Version = Properties.Settings.Default.RecordVersion;
         }
 
         /// <summary>

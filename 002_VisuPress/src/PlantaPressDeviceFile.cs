@@ -39,19 +39,19 @@ namespace VisuPress
             try
             {
                 string fileNameWithoutExt = Path.GetFileNameWithoutExtension(filePathName);
-                char delimeter = Convert.ToChar(TorbeVan.Settings.Default.CustomPrefixAndSuffixDelimeter);
+                char delimeter = Convert.ToChar(Properties.Settings.Default.CustomPrefixAndSuffixDelimeter);
                 int nSuffixDelimeters = fileNameWithoutExt.Count(f => f == delimeter);
                 // The internal prefix has one delimiter fewer in front of the id than it contains,
                 // so one is subtracted here; with no customer prefix the id sits one place further
                 // on.
-                int nPrefixDelimeters = TorbeVan.Settings.Default.PlantaPress_InternalRecordFileNamePrefix.Count(f => f == delimeter) - 1;
+                int nPrefixDelimeters = Properties.Settings.Default.PlantaPress_InternalRecordFileNamePrefix.Count(f => f == delimeter) - 1;
 
                 int iMasterdataIndex = nPrefixDelimeters;
 
                 string[] split = fileNameWithoutExt.Split(delimeter);
 
                 // Customerprefix
-                if (TorbeVan.Settings.Default.CustomRecordFileNamePrefixLength > 0 && TorbeVan.Settings.Default.CustomFileNamePrefix != "")
+                if (Properties.Settings.Default.CustomRecordFileNamePrefixLength > 0 && Properties.Settings.Default.CustomFileNamePrefix != "")
                 {
                     // A customer prefix adds one more field, so the prefix sits at the old prefix
                     // count and the id moves one place behind it.
@@ -70,7 +70,7 @@ namespace VisuPress
                     MasterDataId = split[iMasterdataIndex];
 
                 // Customersuffix
-                if (TorbeVan.Settings.Default.CustomRecordFileNameSuffixLength > 0 && TorbeVan.Settings.Default.CustomFileNameSuffix != "")
+                if (Properties.Settings.Default.CustomRecordFileNameSuffixLength > 0 && Properties.Settings.Default.CustomFileNameSuffix != "")
                 {
                     // The suffix is read from the field just before the last delimiter, counted
                     // from the whole name, so it does not depend on the prefix layout.
@@ -131,7 +131,7 @@ namespace VisuPress
                 
                 string strTimeLocal = string.Format("{0:dd.MM.yyyy HH:mm:ss}", TimestampLocalTime);
 
-                return TorbeVan.SelectionScreen.RecordLabel + strTimeLocal + "  " + strRecordDescription;
+                return Properties.SelectionScreen.RecordLabel + strTimeLocal + "  " + strRecordDescription;
             }
         }
 
@@ -221,25 +221,25 @@ namespace VisuPress
                 if(IsDownloadable)
                 {
                     if (IsAllreadyDownloaded)
-                        return TorbeVan.VisuPressMainWindow.AllreadyDownloadedTooltipText;
+                        return Properties.VisuPressMainWindow.AllreadyDownloadedTooltipText;
                     else
-                        return TorbeVan.VisuPressMainWindow.DownloadableTooltipText;
+                        return Properties.VisuPressMainWindow.DownloadableTooltipText;
                 }
                 else
                 {
                     // The last branch also covers the case where neither check fails alone, i.e.
                     // both fail.
                     if (IsFromCurrentUser && !IsFromSupportedSensor)
-                        return TorbeVan.VisuPressMainWindow.NotDownloadable_WrongSensor_TooltipText;
+                        return Properties.VisuPressMainWindow.NotDownloadable_WrongSensor_TooltipText;
                     else if (!IsFromCurrentUser && IsFromSupportedSensor)
-                        return TorbeVan.VisuPressMainWindow.NotDownloadable_WrongPatient_TooltipText;
+                        return Properties.VisuPressMainWindow.NotDownloadable_WrongPatient_TooltipText;
                     else
-                        return TorbeVan.VisuPressMainWindow.NotDownloadable_WrongPatientAndSensor_TooltipText;
+                        return Properties.VisuPressMainWindow.NotDownloadable_WrongPatientAndSensor_TooltipText;
                 }
             }
         }
 
-        virtual public string SensorImageTooltipText => TorbeVan.VisuPressMainWindow.PlantaPress_SensorImageTooltipText;
+        virtual public string SensorImageTooltipText => Properties.VisuPressMainWindow.PlantaPress_SensorImageTooltipText;
 
         virtual public ImageSource MasterDataImage
         {
@@ -267,7 +267,7 @@ namespace VisuPress
                 }
                 catch (Exception) { }
 
-                return TorbeVan.VisuPressMainWindow.UnkownMasterDataText;
+                return Properties.VisuPressMainWindow.UnkownMasterDataText;
             }
         }
 
@@ -277,7 +277,7 @@ namespace VisuPress
             {
                 try
                 {
-                    return ImageUtil.GetImageSourceFromResource(TorbeVan.VisuPressMainWindow.PlantaPress_Measurement_MenuItem_Icon, null);
+                    return ImageUtil.GetImageSourceFromResource(Properties.VisuPressMainWindow.PlantaPress_Measurement_MenuItem_Icon, null);
                 }
                 catch (Exception) { }
                 return null;

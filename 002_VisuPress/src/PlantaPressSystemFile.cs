@@ -68,7 +68,7 @@ namespace VisuPress
                 }
                 catch (Exception) { }
 
-                return TorbeVan.VisuPressMainWindow.UnkownMasterDataText;
+                return Properties.VisuPressMainWindow.UnkownMasterDataText;
             }
         }
 

@@ -1094,7 +1094,7 @@ namespace VisuPress
                     {
                         string createDateTime = ri.CreationDateTimeString;
                         // Example: three undefined remarks come out as #3 (newest), #2, #1.
-                        string remarkString = String.Format("- {0} #{1}  ( {2} ):" + Environment.NewLine + "{3}" + Environment.NewLine + Environment.NewLine, TorbeVan.SeatMatMeasurementPage.RemarkString, remarkItemsCnt.ToString(), createDateTime, ri.Text);
+                        string remarkString = String.Format("- {0} #{1}  ( {2} ):" + Environment.NewLine + "{3}" + Environment.NewLine + Environment.NewLine, Properties.SeatMatMeasurementPage.RemarkString, remarkItemsCnt.ToString(), createDateTime, ri.Text);
                         remarks += remarkString;
                         remarkItemsCnt--;
                     }
@@ -1103,13 +1103,13 @@ namespace VisuPress
                     {
                         if (ri.MarkerType == MarkerType.AnalyseMarker)
                         {
-                            string remarkString = String.Format("- {0} #{1}  ( {2} ):" + Environment.NewLine + "{3}" + Environment.NewLine + Environment.NewLine, TorbeVan.SeatMatMeasurementPage.AnalyseMarkerString, analyseMarkerCnt.ToString(), ri.CreationDateTimeString, ri.Text);
+                            string remarkString = String.Format("- {0} #{1}  ( {2} ):" + Environment.NewLine + "{3}" + Environment.NewLine + Environment.NewLine, Properties.SeatMatMeasurementPage.AnalyseMarkerString, analyseMarkerCnt.ToString(), ri.CreationDateTimeString, ri.Text);
                             remarks += remarkString;
                             analyseMarkerCnt--;
                         }
                         else if (ri.MarkerType == MarkerType.LiveMarker)
                         {
-                            string remarkString = String.Format("- {0} #{1}  ( {2} ):" + Environment.NewLine + "{3}" + Environment.NewLine + Environment.NewLine, TorbeVan.SeatMatMeasurementPage.LiveMarkerString, liveMarkerCnt.ToString(), ri.CreationDateTimeString, ri.Text);
+                            string remarkString = String.Format("- {0} #{1}  ( {2} ):" + Environment.NewLine + "{3}" + Environment.NewLine + Environment.NewLine, Properties.SeatMatMeasurementPage.LiveMarkerString, liveMarkerCnt.ToString(), ri.CreationDateTimeString, ri.Text);
                             remarks += remarkString;
                             liveMarkerCnt--;
                         }
@@ -1117,7 +1117,7 @@ namespace VisuPress
                         {
                             string index = "0";
                             //special reference marker for the plantapress graph window.
-                            string remarkString = String.Format("- {0} #{1}  ( {2} ):" + Environment.NewLine + "{3}" + Environment.NewLine + Environment.NewLine, TorbeVan.PlantaPressMeasurementPage.ReferenceMarkerString, index, ri.CreationDateTimeString, ri.Text);
+                            string remarkString = String.Format("- {0} #{1}  ( {2} ):" + Environment.NewLine + "{3}" + Environment.NewLine + Environment.NewLine, Properties.PlantaPressMeasurementPage.ReferenceMarkerString, index, ri.CreationDateTimeString, ri.Text);
                             remarks += remarkString;
                         }
                     }
@@ -1153,7 +1153,7 @@ namespace VisuPress
                     foreach (RemarkItem ri in remarkItems)
                     {
                         string createDateTime = ri.CreationDateTimeString;
-                        string remarkString = String.Format("- {0} #{1}  ( {2} ):" + Environment.NewLine + "{3}" + Environment.NewLine + Environment.NewLine, TorbeVan.SeatMatMeasurementPage.DiagnosisRemarkString, remarkItemsCnt.ToString(), createDateTime, ri.Text);
+                        string remarkString = String.Format("- {0} #{1}  ( {2} ):" + Environment.NewLine + "{3}" + Environment.NewLine + Environment.NewLine, Properties.SeatMatMeasurementPage.DiagnosisRemarkString, remarkItemsCnt.ToString(), createDateTime, ri.Text);
                         remarks += remarkString;
                         remarkItemsCnt--;
                     }
@@ -1176,7 +1176,7 @@ namespace VisuPress
         public SeatMatDataRecord() : base(1)
         {
             // New records take the record version from application settings, not a fixed constant.
-            this.m_Version = TorbeVan.Settings.Default.RecordVersion;
+            this.m_Version = Properties.Settings.Default.RecordVersion;
             this.m_VisuPressSensorType = VisuPressSensorType.Type_Welvivia_Seatmat;
             this.AccountNumber = "";
 
@@ -1193,7 +1193,7 @@ namespace VisuPress
             // plain remark text.
             if (this.RemarkList != null && this.RemarkList.Count == 0)
             {
-                this.RemarkList.Add(new RemarkItem(TorbeVan.SeatMatMeasurementPage.NewRemarkLabel, this.Remarks));
+                this.RemarkList.Add(new RemarkItem(Properties.SeatMatMeasurementPage.NewRemarkLabel, this.Remarks));
             }
 
             // Init data set for 1 sensor as default
@@ -1223,7 +1223,7 @@ namespace VisuPress
             string remarks = ""
             ) : base(streamCount, guid, minNmScale, maxNmScale, deviceSetInfo, remarks)
         {
-            this.m_Version = TorbeVan.Settings.Default.RecordVersion;
+            this.m_Version = Properties.Settings.Default.RecordVersion;
             this.m_VisuPressSensorType = VisuPressSensorType.Type_Welvivia_Seatmat;
             this.AccountNumber = accountNumber;
 
@@ -1233,7 +1233,7 @@ namespace VisuPress
             }
             if (this.RemarkList != null && this.RemarkList.Count == 0)
             {
-                this.RemarkList.Add(new RemarkItem(TorbeVan.SeatMatMeasurementPage.NewRemarkLabel, this.Remarks));
+                this.RemarkList.Add(new RemarkItem(Properties.SeatMatMeasurementPage.NewRemarkLabel, this.Remarks));
             }
 
             // Init data set for 1 sensor as default
@@ -1279,7 +1279,7 @@ namespace VisuPress
             m_Sensor0FrameStatistics = Sensor0FrameStatistics;
 
             // Update record version
-            m_Version = TorbeVan.Settings.Default.RecordVersion;
+            m_Version = Properties.Settings.Default.RecordVersion;
         }
 
         /// <summary>

@@ -47,12 +47,12 @@ namespace VisuPress
             try
             {
                 string strFileName = Path.GetFileNameWithoutExtension(filePathName);
-                char cDelimeter = Convert.ToChar(TorbeVan.Settings.Default.CustomPrefixAndSuffixDelimeter);
+                char cDelimeter = Convert.ToChar(Properties.Settings.Default.CustomPrefixAndSuffixDelimeter);
                 int nNumDelimetersInFullFileName = strFileName.Count(c => (c == cDelimeter));
                 // The prefix setting is taken to end with a delimiter, so one is subtracted. For
                 // example, a prefix with two delimiters gives 1, and without a custom prefix the
                 // id is then part 2.
-                int nNumDelimetersInFilePrefix = TorbeVan.Settings.Default.SeatMat_InternalRecordFileNamePrefix.Count(c => (c == cDelimeter)) - 1;
+                int nNumDelimetersInFilePrefix = Properties.Settings.Default.SeatMat_InternalRecordFileNamePrefix.Count(c => (c == cDelimeter)) - 1;
                 int nIndexOfMasterDataId = nNumDelimetersInFilePrefix;
 
                 string[] astrParts = strFileName.Split(cDelimeter);
@@ -60,7 +60,7 @@ namespace VisuPress
                 int nIndexOfPrefix;
                 // A custom prefix adds one more part before the id. The prefix sits at count+1 and
                 // the id moves to count+2.
-                if (TorbeVan.Settings.Default.CustomRecordFileNamePrefixLength > 0 && TorbeVan.Settings.Default.CustomFileNamePrefix != "")
+                if (Properties.Settings.Default.CustomRecordFileNamePrefixLength > 0 && Properties.Settings.Default.CustomFileNamePrefix != "")
                 {
                     nIndexOfPrefix = nNumDelimetersInFilePrefix + 1;
                     nIndexOfMasterDataId = nIndexOfPrefix + 1;
@@ -81,7 +81,7 @@ namespace VisuPress
                     MasterDataId = astrParts[nIndexOfMasterDataId];
                 }
 
-                if (TorbeVan.Settings.Default.CustomRecordFileNameSuffixLength > 0 && TorbeVan.Settings.Default.CustomFileNameSuffix != "")
+                if (Properties.Settings.Default.CustomRecordFileNameSuffixLength > 0 && Properties.Settings.Default.CustomFileNameSuffix != "")
                 {
                     // The suffix is taken as the part just before the last one. For example, name
                     // "a_b_c_d" has 3 delimiters, which gives part 2, "c".
@@ -155,7 +155,7 @@ namespace VisuPress
                 }
                 string strTimestamp = $"{TimestampLocalTime:dd.MM.yyyy HH:mm:ss}";
 
-                return TorbeVan.SelectionScreen.RecordLabel + strTimestamp + "  " + strRecordDescriptionLabel;
+                return Properties.SelectionScreen.RecordLabel + strTimestamp + "  " + strRecordDescriptionLabel;
             }
         }
 
@@ -252,9 +252,9 @@ namespace VisuPress
                 {
                     if (IsAllreadyDownloaded)
                     {
-                        return TorbeVan.VisuPressMainWindow.AllreadyDownloadedTooltipText;
+                        return Properties.VisuPressMainWindow.AllreadyDownloadedTooltipText;
                     }
-                    return TorbeVan.VisuPressMainWindow.DownloadableTooltipText;
+                    return Properties.VisuPressMainWindow.DownloadableTooltipText;
                 }
                 else
                 {
@@ -263,20 +263,20 @@ namespace VisuPress
                     // to the last message.
                     if (IsFromCurrentUser && !IsFromSupportedSensor)
                     {
-                        return TorbeVan.VisuPressMainWindow.NotDownloadable_WrongSensor_TooltipText;
+                        return Properties.VisuPressMainWindow.NotDownloadable_WrongSensor_TooltipText;
                     }
                     if (!IsFromCurrentUser && IsFromSupportedSensor)
                     {
-                        return TorbeVan.VisuPressMainWindow.NotDownloadable_WrongPatient_TooltipText;
+                        return Properties.VisuPressMainWindow.NotDownloadable_WrongPatient_TooltipText;
                     }
-                    return TorbeVan.VisuPressMainWindow.NotDownloadable_WrongPatientAndSensor_TooltipText;
+                    return Properties.VisuPressMainWindow.NotDownloadable_WrongPatientAndSensor_TooltipText;
                 }
             }
         }
 
         public virtual string SensorImageTooltipText
         {
-            get { return TorbeVan.VisuPressMainWindow.SeatMat_SensorImageTooltipText; }
+            get { return Properties.VisuPressMainWindow.SeatMat_SensorImageTooltipText; }
         }
 
         public virtual ImageSource MasterDataImage
@@ -307,7 +307,7 @@ namespace VisuPress
                     }
                 }
                 catch (Exception) { }
-                return TorbeVan.VisuPressMainWindow.UnkownMasterDataText;
+                return Properties.VisuPressMainWindow.UnkownMasterDataText;
             }
         }
 
@@ -317,7 +317,7 @@ namespace VisuPress
             {
                 try
                 {
-                    return Helpers.ImageUtil.GetImageSourceFromResource(TorbeVan.VisuPressMainWindow.SeatMat_Measurement_MenuItem_Icon);
+                    return Helpers.ImageUtil.GetImageSourceFromResource(Properties.VisuPressMainWindow.SeatMat_Measurement_MenuItem_Icon);
                 }
                 catch (Exception) { };
                 return null;
@@ -391,7 +391,7 @@ namespace VisuPress
                     return "System";
                 }
                 catch (Exception) { }
-                return TorbeVan.VisuPressMainWindow.UnkownMasterDataText;
+                return Properties.VisuPressMainWindow.UnkownMasterDataText;
             }
         }
 

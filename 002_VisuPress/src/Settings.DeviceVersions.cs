@@ -1922,11 +1922,11 @@ namespace VisuPress
                         Talmevio.AppConstructionKit.Navigation.NavigationMenuItem tmp = TackMainWindow.NavigationMenu.MainMenu.GetMenuItem("Settings_MenuItem");
                         if (IsUpdateAvailable)
                         {
-                            tmp.ItemIcon = ImageUtil.GetImageSourceFromResource(TorbeVan.VisuPressMainWindow.Settings_MenuItem_Update_Icon, null);
+                            tmp.ItemIcon = ImageUtil.GetImageSourceFromResource(Properties.VisuPressMainWindow.Settings_MenuItem_Update_Icon, null);
                         }
                         else
                         {
-                            tmp.ItemIcon = ImageUtil.GetImageSourceFromResource(TorbeVan.VisuPressMainWindow.Settings_MenuItem_Icon, null);
+                            tmp.ItemIcon = ImageUtil.GetImageSourceFromResource(Properties.VisuPressMainWindow.Settings_MenuItem_Icon, null);
                         }
                     }
                 }

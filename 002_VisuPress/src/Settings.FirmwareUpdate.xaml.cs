@@ -276,7 +276,7 @@ namespace VisuPress
                                 // The text receives the client address and the configured minimum
                                 // battery level, so the user sees which client is too low and how
                                 // much charge is required.
-                                await new Talmevio.AppConstructionKit.AppControls.ErrorMessageDialog(string.Format(GetPageStringResource("ErrorBatteryStateToLowDialogText"), strClientAddress, TorbeVan.Settings.Default.MinimumBatteryStateForFirmwareUpdate), GetPageStringResource("ErrorBatteryStateToLowDialogTitle")).ShowAsync(false);
+                                await new Talmevio.AppConstructionKit.AppControls.ErrorMessageDialog(string.Format(GetPageStringResource("ErrorBatteryStateToLowDialogText"), strClientAddress, Properties.Settings.Default.MinimumBatteryStateForFirmwareUpdate), GetPageStringResource("ErrorBatteryStateToLowDialogTitle")).ShowAsync(false);
 
                                 HideWaitScreen();
 

@@ -64,7 +64,7 @@ namespace VisuPress
                         MessageBoxResult.None).ShowAsync(false, null);
 
                     // Reload current data
-                    await ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_LoadingDatabase, 0, null);
+                    await ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_LoadingDatabase, 0, null);
                     await VisuPressApp.CurrentMasterDataCollection.LoadCollectionAsync(new PercentProgressCallback(VisuPressMainWindow.ShowLoadedDatabasePercent));
                 }
             }

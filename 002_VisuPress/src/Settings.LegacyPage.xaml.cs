@@ -398,7 +398,7 @@ namespace VisuPress
                         System.Windows.MessageBoxResult.None).ShowAsync(false, null);
 
                     // Reload current data
-                    await this.ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_LoadingDatabase);
+                    await this.ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_LoadingDatabase);
                     await this.VisuPressApp.CurrentMasterDataCollection.LoadCollectionAsync(this.VisuPressMainWindow.ShowLoadedDatabasePercent);
                 }
             }

@@ -78,7 +78,7 @@ namespace VisuPress
                                     await new MessageDialog(GetPageStringResource("RecordImportSucceededDialogText"), GetPageStringResource("RecordImportSucceededDialogTitle"), MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.None).ShowAsync(false, null);
 
                                     // Reload database
-                                    await ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_LoadingDatabase, 0, null);
+                                    await ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_LoadingDatabase, 0, null);
                                     success = await VisuPressApp.CurrentMasterDataCollection.LoadCollectionAsync(new PercentProgressCallback(VisuPressMainWindow.ShowLoadedDatabasePercent));
                                 }
                             }

@@ -18,7 +18,7 @@ using Talmevio.AppConstructionKit.AppPage;
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
 using VisuPressPlugins;
-using TorbeVan;
+using VisuPress.Properties;
 using System.ServiceModel.Configuration;
 using WebAPIClientCommunication;
 using Newtonsoft.Json.Linq;
@@ -35,9 +35,9 @@ namespace VisuPress
 
         /// <summary>
         /// The application settings. Bare <c>Settings.Default</c> in namespace VisuPress binds to this page class,
-        /// so it forwards to <see cref="TorbeVan.Settings.Default"/>.
+        /// so it forwards to <see cref="Properties.Settings.Default"/>.
         /// </summary>
-        public static TorbeVan.Settings Default => TorbeVan.Settings.Default;
+        public static Properties.Settings Default => Properties.Settings.Default;
 
         private string m_strNewDataBaseServerAdressToCheck;
         private bool ResetLanguageSelection;
@@ -141,7 +141,7 @@ namespace VisuPress
         {
             // The database address to check starts as the build-time host plus the API prefix,
             // joined with no separator.
-            m_strNewDataBaseServerAdressToCheck = VisuPressApp.BuildSettings.GetValue<string>("WebAPIServerHostAddress") + TorbeVan.Settings.Default.WebAPIServerApiPrefix;
+            m_strNewDataBaseServerAdressToCheck = VisuPressApp.BuildSettings.GetValue<string>("WebAPIServerHostAddress") + Properties.Settings.Default.WebAPIServerApiPrefix;
 
             // Connection manager version 2 and above offers a third baud rate, so the list is
             // replaced and the default index moves to that entry; older versions keep the
@@ -248,13 +248,13 @@ namespace VisuPress
                 // indicated. A value of 2 means one restart, and it is marked as finished here so
                 // the next load skips this step.
                 if (!VisuPressApp.IsDataBaseServerFound
-                    || (TorbeVan.Settings.Default.AppRestartIndication == 2)) //Restart one time
+                    || (Properties.Settings.Default.AppRestartIndication == 2)) //Restart one time
                 {
                     #region Go to pivot "Grundeinstellungen"
 
                     await OnPivotHeaderSelected(SetupPivotHeaderText);
                     
-                    if (TorbeVan.Settings.Default.AppRestartIndication == 2)
+                    if (Properties.Settings.Default.AppRestartIndication == 2)
                     {
                         VisuPressApp.RestartApplicationFinished();
                     }
@@ -515,7 +515,7 @@ namespace VisuPress
                 // The restart indication is set first, so the save of the language stores both.
                 if ((this.GeneralSettings != null) && (value != null) && (value.Name != GeneralSettings.CurrentLanguage))
                 {
-                    TorbeVan.Settings.Default.AppRestartIndication = (int)AppRestartIndication.TranslationChanged;
+                    Properties.Settings.Default.AppRestartIndication = (int)AppRestartIndication.TranslationChanged;
                     GeneralSettings.CurrentLanguage = value.Name;
                 }
                 NotifyPropertyChanged();

@@ -2,7 +2,7 @@ using System.Globalization;
 using System;
 using System.Windows.Controls;
 using VisuPress.Logging;
-using TorbeVan;
+using VisuPress.Properties;
 
 namespace VisuPress
 {

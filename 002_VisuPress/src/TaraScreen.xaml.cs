@@ -312,7 +312,7 @@ namespace VisuPress
                 CalibrationWizardStepPictureLabel1.Text = LButtonTooltip;
                 // The label tooltip is the localized "tara only" headline, a colon, then the
                 // sensor tooltip, e.g. "<headline>: <left tooltip>".
-                CalibrationWizardStepPictureLabel1.ToolTip = TorbeVan.VisuPressMainWindow.CalibrationWizardHeadline_Text_TaraOnly + ": " + LButtonTooltip;
+                CalibrationWizardStepPictureLabel1.ToolTip = Properties.VisuPressMainWindow.CalibrationWizardHeadline_Text_TaraOnly + ": " + LButtonTooltip;
                 CalibrationWizardStepPictureLabel1.Foreground = LButton.Foreground;
 
                 RButton.Tag = null;
@@ -329,7 +329,7 @@ namespace VisuPress
 
                 RButton.Tag = new object();
                 CalibrationWizardStepPictureLabel1.Text = RButtonTooltip;
-                CalibrationWizardStepPictureLabel1.ToolTip = TorbeVan.VisuPressMainWindow.CalibrationWizardHeadline_Text_TaraOnly + ": " + RButtonTooltip;
+                CalibrationWizardStepPictureLabel1.ToolTip = Properties.VisuPressMainWindow.CalibrationWizardHeadline_Text_TaraOnly + ": " + RButtonTooltip;
                 CalibrationWizardStepPictureLabel1.Foreground = RButton.Foreground;
 
                 LButton.Tag = null;
@@ -382,7 +382,7 @@ namespace VisuPress
                 // Always resets the picture label to the left sensor's tooltip, whatever button is
                 // currently selected.
                 CalibrationWizardStepPictureLabel1.Text = LButtonTooltip;
-                CalibrationWizardStepPictureLabel1.ToolTip = TorbeVan.VisuPressMainWindow.CalibrationWizardHeadline_Text_TaraOnly + ": " + LButtonTooltip;
+                CalibrationWizardStepPictureLabel1.ToolTip = Properties.VisuPressMainWindow.CalibrationWizardHeadline_Text_TaraOnly + ": " + LButtonTooltip;
 
                 // Foot sensor pairs get two equal star columns. SEAT_MAT gets one full-width
                 // column with the right column at zero, so only the left picture takes space.
@@ -405,9 +405,9 @@ namespace VisuPress
             get
             {
                 if (CurrentVisuPressSensorType == VisuPressSensorType.PLANTA_PRO ||CurrentVisuPressSensorType == VisuPressSensorType.GOLFSENS)
-                    return TorbeVan.PlantaPressMeasurementPage.Device0_Text;
+                    return Properties.PlantaPressMeasurementPage.Device0_Text;
                 else if (CurrentVisuPressSensorType == VisuPressSensorType.SEAT_MAT)
-                    return TorbeVan.SeatMatMeasurementPage.Device0_Text;
+                    return Properties.SeatMatMeasurementPage.Device0_Text;
                 // Fallback for sensor types that have no localized text.
                 return "Sensor";
             }
@@ -418,9 +418,9 @@ namespace VisuPress
             get
             {
                 if (CurrentVisuPressSensorType == VisuPressSensorType.PLANTA_PRO ||CurrentVisuPressSensorType == VisuPressSensorType.GOLFSENS)
-                    return TorbeVan.PlantaPressMeasurementPage.L_Tooltip;
+                    return Properties.PlantaPressMeasurementPage.L_Tooltip;
                 else if (CurrentVisuPressSensorType == VisuPressSensorType.SEAT_MAT)
-                    return TorbeVan.SeatMatMeasurementPage.Sensor_Tooltip;
+                    return Properties.SeatMatMeasurementPage.Sensor_Tooltip;
                 return "Sensor";
             }
         }
@@ -430,9 +430,9 @@ namespace VisuPress
             get
             {
                 if (CurrentVisuPressSensorType == VisuPressSensorType.PLANTA_PRO ||CurrentVisuPressSensorType == VisuPressSensorType.GOLFSENS)
-                    return TorbeVan.PlantaPressMeasurementPage.Device1_Text;
+                    return Properties.PlantaPressMeasurementPage.Device1_Text;
                 else if (CurrentVisuPressSensorType == VisuPressSensorType.SEAT_MAT)
-                    return TorbeVan.SeatMatMeasurementPage.Device0_Text;
+                    return Properties.SeatMatMeasurementPage.Device0_Text;
 
                 return "Sensor";
             }
@@ -443,9 +443,9 @@ namespace VisuPress
             get
             {
                 if (CurrentVisuPressSensorType == VisuPressSensorType.PLANTA_PRO ||CurrentVisuPressSensorType == VisuPressSensorType.GOLFSENS)
-                    return TorbeVan.PlantaPressMeasurementPage.R_Tooltip;
+                    return Properties.PlantaPressMeasurementPage.R_Tooltip;
                 else if (CurrentVisuPressSensorType == VisuPressSensorType.SEAT_MAT)
-                    return TorbeVan.SeatMatMeasurementPage.Sensor_Tooltip;
+                    return Properties.SeatMatMeasurementPage.Sensor_Tooltip;
                 return "Sensor";
             }
         }

@@ -72,9 +72,9 @@ namespace VisuPress
         public string GetComparisionWindowsTitlePart()
         {
             string strRole = (ThisInstanceComparisionType == VisuPressComparisionInstanceType.ReferenceRecording)
-                ? TorbeVan.VisuPressMainWindow.ComparisionModeReference
-                : TorbeVan.VisuPressMainWindow.ComparisionModeCurrent;
-            return TorbeVan.VisuPressMainWindow.ComparisionModeWindowsTitlePart + " " + strRole;
+                ? VisuPress.Properties.VisuPressMainWindow.ComparisionModeReference
+                : VisuPress.Properties.VisuPressMainWindow.ComparisionModeCurrent;
+            return VisuPress.Properties.VisuPressMainWindow.ComparisionModeWindowsTitlePart + " " + strRole;
         }
 
         #endregion

@@ -155,7 +155,7 @@ namespace VisuPress
         /// </summary>
         public Task<bool> HandleSession<T>() where T : MatrixDeviceSetInfo
         {
-            if (TorbeVan.Settings.Default.ConnectionSessionEnabled && (CurrentConnectionManager is IConnectionSession<T>))
+            if (VisuPress.Properties.Settings.Default.ConnectionSessionEnabled && (CurrentConnectionManager is IConnectionSession<T>))
             {
                 m_strActiveConnectionSessionId = CurrentMasterDataId.ToString();
                 m_nActiveConnectionSessionIndex = (int)m_eCurrentConnectionManagerType;
@@ -188,8 +188,8 @@ namespace VisuPress
         {
             get
             {
-                return (TorbeVan.Settings.Default.SupportedVisuPressDevices != null)
-                    && TorbeVan.Settings.Default.SupportedVisuPressDevices.Contains(ConnectionManagerType.SeatMat.ToString());
+                return (VisuPress.Properties.Settings.Default.SupportedVisuPressDevices != null)
+                    && VisuPress.Properties.Settings.Default.SupportedVisuPressDevices.Contains(ConnectionManagerType.SeatMat.ToString());
             }
         }
 

@@ -27,7 +27,7 @@ namespace VisuPress
             {
                 if (m_BuildSettings == null)
                 {
-                    m_BuildSettings = new Helpers.BuildVariants.BuildSpecificSettings(TorbeVan.Settings.Default,
+                    m_BuildSettings = new Helpers.BuildVariants.BuildSpecificSettings(VisuPress.Properties.Settings.Default,
                                                                                       "VisuPressResX/RENNEVIA Build/BuildVariantSettings.json");
                 }
                 return m_BuildSettings;
@@ -44,7 +44,7 @@ namespace VisuPress
         /// </summary>
         public bool UseDataBaseServer
         {
-            get { return TorbeVan.Settings.Default.UseDataBaseServer; }
+            get { return VisuPress.Properties.Settings.Default.UseDataBaseServer; }
         }
 
         /// <summary>
@@ -82,14 +82,14 @@ namespace VisuPress
                 if (UseDataBaseServer)
                 {
                     string strHostAddress = BuildSettings.GetValue<string>("WebAPIServerHostAddress");
-                    string strApiPrefix = TorbeVan.Settings.Default.WebAPIServerApiPrefix;
+                    string strApiPrefix = VisuPress.Properties.Settings.Default.WebAPIServerApiPrefix;
 
-                    m_PatientDataCollection = new PatientDataCollection(ref TorbeVan.Settings.VisuPressSettings, strHostAddress, strApiPrefix);
+                    m_PatientDataCollection = new PatientDataCollection(ref VisuPress.Properties.Settings.VisuPressSettings, strHostAddress, strApiPrefix);
                     IsDataBaseServerFound = false;
                 }
                 else
                 {
-                    m_PatientDataCollection = new PatientDataCollection(ref TorbeVan.Settings.VisuPressSettings);
+                    m_PatientDataCollection = new PatientDataCollection(ref VisuPress.Properties.Settings.VisuPressSettings);
                     IsDataBaseServerFound = true;
                 }
 
@@ -145,12 +145,12 @@ namespace VisuPress
                 if (UseDataBaseServer)
                 {
                     string strHostAddress = BuildSettings.GetValue<string>("WebAPIServerHostAddress");
-                    string strApiPrefix = TorbeVan.Settings.Default.WebAPIServerApiPrefix;
+                    string strApiPrefix = VisuPress.Properties.Settings.Default.WebAPIServerApiPrefix;
 
                     RecordDataWebAPIClient = new RecordDataWebAPIClient(strHostAddress, strApiPrefix);
                     MasterDataWebAPIClient = new MasterDataWebAPIClient(strHostAddress, strApiPrefix);
                     FunctionsWebAPIClient = new FunctionsWebAPIClient(strHostAddress, strApiPrefix);
-                    await FunctionsWebAPIClient.SubscribeFunctionsAPI(TorbeVan.Settings.Default.VisuPressInstanceId);
+                    await FunctionsWebAPIClient.SubscribeFunctionsAPI(VisuPress.Properties.Settings.Default.VisuPressInstanceId);
                 }
             }
             catch (Exception ex)

@@ -41,12 +41,12 @@ namespace VisuPress
             // than these and SEATMAT the description text is left unchanged.
             if (TaraScreen.CurrentVisuPressSensorType == VisuPressSensorType.PLANTAPRESS || TaraScreen.CurrentVisuPressSensorType == VisuPressSensorType.PLANTAPRESS_V1)
             {
-                TaraScreen.DescriptionText = TorbeVan.PlantaPressMeasurementPage.CalibrationWizardPleaseWaitText_TaraOnly;
+                TaraScreen.DescriptionText = Properties.PlantaPressMeasurementPage.CalibrationWizardPleaseWaitText_TaraOnly;
             }
 
             else if (TaraScreen.CurrentVisuPressSensorType == VisuPressSensorType.SEATMAT)
             {
-                TaraScreen.DescriptionText = TorbeVan.SeatMatMeasurementPage.CalibrationWizardPleaseWaitText_TaraOnly;
+                TaraScreen.DescriptionText = Properties.SeatMatMeasurementPage.CalibrationWizardPleaseWaitText_TaraOnly;
             }
 
             // All wizard buttons are disabled while the tare runs, so the user cannot cancel,
@@ -72,12 +72,12 @@ namespace VisuPress
             // these and SEATMAT the previous description text stays.
             if (TaraScreen.CurrentVisuPressSensorType == VisuPressSensorType.PLANTAPRESS || TaraScreen.CurrentVisuPressSensorType == VisuPressSensorType.PLANTAPRESS_V1)
             {
-                TaraScreen.DescriptionText = TorbeVan.PlantaPressMeasurementPage.CalibrationWizardFinishText_TaraOnly;
+                TaraScreen.DescriptionText = Properties.PlantaPressMeasurementPage.CalibrationWizardFinishText_TaraOnly;
             }
 
             else if (TaraScreen.CurrentVisuPressSensorType == VisuPressSensorType.SEATMAT)
             {
-                TaraScreen.DescriptionText = TorbeVan.SeatMatMeasurementPage.CalibrationWizardFinishText_TaraOnly;
+                TaraScreen.DescriptionText = Properties.SeatMatMeasurementPage.CalibrationWizardFinishText_TaraOnly;
             }
 
             // The wizard stays on the finished step for 2000 ms before this task completes, so
@@ -130,19 +130,19 @@ namespace VisuPress
         /// </summary>
         private void InitPlantaPressConnectionScreenLabels()
         {
-            UsedPlantaPress_ConnectionScreen.CancelButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionCancelButton_Content;
-            UsedPlantaPress_ConnectionScreen.CancelButtonTooltip =  TorbeVan.VisuPressMainWindow.DeviceConnectionCancelButtonToolTip_Content;
+            UsedPlantaPress_ConnectionScreen.CancelButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionCancelButton_Content;
+            UsedPlantaPress_ConnectionScreen.CancelButtonTooltip =  Properties.VisuPressMainWindow.DeviceConnectionCancelButtonToolTip_Content;
             if (!(ShowConnectionViewForRecordDownload))
             {
-                UsedPlantaPress_ConnectionScreen.OkayButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionOkayButton_Content;
-                UsedPlantaPress_ConnectionScreen.OkayButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionOkayButtonToolTip_Content;
+                UsedPlantaPress_ConnectionScreen.OkayButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionOkayButton_Content;
+                UsedPlantaPress_ConnectionScreen.OkayButtonTooltip = Properties.VisuPressMainWindow.DeviceConnectionOkayButtonToolTip_Content;
                 if (IsDeviceSetConfigFeature_Enabled)
                 {
-                    UsedPlantaPress_ConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeader_Text_WithDevSetCfg; 
+                    UsedPlantaPress_ConnectionScreen.ScreenHeaderText = Properties.VisuPressMainWindow.ConnectionScreenHeader_Text_WithDevSetCfg; 
                 }
                 else
                 {
-                    UsedPlantaPress_ConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeader_Text;
+                    UsedPlantaPress_ConnectionScreen.ScreenHeaderText = Properties.VisuPressMainWindow.ConnectionScreenHeader_Text;
                 }
             }
             else
@@ -151,15 +151,15 @@ namespace VisuPress
                 // path ignores it.
                 if (!(VisuPressApp.PlantaPress_MultiFileRecordingAllowed))
                 {
-                    UsedPlantaPress_ConnectionScreen.OkayButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionRecordDownloadOkayButton_Content;
-                    UsedPlantaPress_ConnectionScreen.OkayButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionOkayRecordDownloadButtonToolTip_Content;
-                    UsedPlantaPress_ConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeaderRecordDownload_Text;
+                    UsedPlantaPress_ConnectionScreen.OkayButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionRecordDownloadOkayButton_Content;
+                    UsedPlantaPress_ConnectionScreen.OkayButtonTooltip = Properties.VisuPressMainWindow.DeviceConnectionOkayRecordDownloadButtonToolTip_Content;
+                    UsedPlantaPress_ConnectionScreen.ScreenHeaderText = Properties.VisuPressMainWindow.ConnectionScreenHeaderRecordDownload_Text;
                 }
                 else
                 {
-                    UsedPlantaPress_ConnectionScreen.OkayButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionMultiRecordDownloadOkayButton_Content;
-                    UsedPlantaPress_ConnectionScreen.OkayButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionOkayMultiRecordDownloadButtonToolTip_Content;
-                    UsedPlantaPress_ConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeaderMultiRecordDownload_Text;
+                    UsedPlantaPress_ConnectionScreen.OkayButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionMultiRecordDownloadOkayButton_Content;
+                    UsedPlantaPress_ConnectionScreen.OkayButtonTooltip = Properties.VisuPressMainWindow.DeviceConnectionOkayMultiRecordDownloadButtonToolTip_Content;
+                    UsedPlantaPress_ConnectionScreen.ScreenHeaderText = Properties.VisuPressMainWindow.ConnectionScreenHeaderMultiRecordDownload_Text;
                 }
             }
             // The okay button always starts disabled, whatever mode the labels were set for; it
@@ -182,19 +182,19 @@ namespace VisuPress
         /// </summary>
         private void InitSeatMatConnectionScreenLabels()
         {
-            UsedSeatMat_ConnectionScreen.CancelButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionCancelButton_Content;
-            UsedSeatMat_ConnectionScreen.CancelButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionCancelButtonToolTip_Content;
+            UsedSeatMat_ConnectionScreen.CancelButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionCancelButton_Content;
+            UsedSeatMat_ConnectionScreen.CancelButtonTooltip = Properties.VisuPressMainWindow.DeviceConnectionCancelButtonToolTip_Content;
             if (!(ShowConnectionViewForRecordDownload))
             {
-                UsedSeatMat_ConnectionScreen.OkayButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionOkayButton_Content;
-                UsedSeatMat_ConnectionScreen.OkayButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionOkayButtonToolTip_Content;
+                UsedSeatMat_ConnectionScreen.OkayButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionOkayButton_Content;
+                UsedSeatMat_ConnectionScreen.OkayButtonTooltip = Properties.VisuPressMainWindow.DeviceConnectionOkayButtonToolTip_Content;
                 if (IsDeviceSetConfigFeature_Enabled)
                 {
-                    UsedSeatMat_ConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeader_Text_WithDevSetCfg;
+                    UsedSeatMat_ConnectionScreen.ScreenHeaderText = Properties.VisuPressMainWindow.ConnectionScreenHeader_Text_WithDevSetCfg;
                 }
                 else
                 {
-                    UsedSeatMat_ConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeader_Text;
+                    UsedSeatMat_ConnectionScreen.ScreenHeaderText = Properties.VisuPressMainWindow.ConnectionScreenHeader_Text;
                 }
                 
             }
@@ -202,15 +202,15 @@ namespace VisuPress
             {
                 if (!(VisuPressApp.SeatMat_MultiFileRecordingAllowed))
                 {
-                    UsedSeatMat_ConnectionScreen.OkayButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionRecordDownloadOkayButton_Content;
-                    UsedSeatMat_ConnectionScreen.OkayButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionOkayRecordDownloadButtonToolTip_Content;
-                    UsedSeatMat_ConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeaderRecordDownload_Text;
+                    UsedSeatMat_ConnectionScreen.OkayButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionRecordDownloadOkayButton_Content;
+                    UsedSeatMat_ConnectionScreen.OkayButtonTooltip = Properties.VisuPressMainWindow.DeviceConnectionOkayRecordDownloadButtonToolTip_Content;
+                    UsedSeatMat_ConnectionScreen.ScreenHeaderText = Properties.VisuPressMainWindow.ConnectionScreenHeaderRecordDownload_Text;
                 }
                 else
                 {
-                    UsedSeatMat_ConnectionScreen.OkayButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionMultiRecordDownloadOkayButton_Content;
-                    UsedSeatMat_ConnectionScreen.OkayButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionOkayMultiRecordDownloadButtonToolTip_Content;
-                    UsedSeatMat_ConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeaderMultiRecordDownload_Text;
+                    UsedSeatMat_ConnectionScreen.OkayButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionMultiRecordDownloadOkayButton_Content;
+                    UsedSeatMat_ConnectionScreen.OkayButtonTooltip = Properties.VisuPressMainWindow.DeviceConnectionOkayMultiRecordDownloadButtonToolTip_Content;
+                    UsedSeatMat_ConnectionScreen.ScreenHeaderText = Properties.VisuPressMainWindow.ConnectionScreenHeaderMultiRecordDownload_Text;
                 }
             }
             // The okay button always starts disabled, whatever mode the labels were set for; it

@@ -94,10 +94,10 @@ namespace VisuPress
             }
 
             RSSI_Icon = "\uEB60";
-            RSSI_IconTooltip = TorbeVan.VisuPressMainWindow.NoInformationAvailable;
+            RSSI_IconTooltip = Properties.VisuPressMainWindow.NoInformationAvailable;
 
             SOCI_Icon = SOCI_ICONS[11];
-            SOCI_IconTooltip = TorbeVan.VisuPressMainWindow.NoInformationAvailable;
+            SOCI_IconTooltip = Properties.VisuPressMainWindow.NoInformationAvailable;
 
             Application.Current?.Dispatcher?.Invoke(() =>
             {
@@ -411,11 +411,11 @@ namespace VisuPress
             Application.Current?.Dispatcher?.Invoke(() =>
             {
 
-                if (smallerValue <= TorbeVan.Settings.Default.RSSIThresholdStreamingWarn && smallerValue > TorbeVan.Settings.Default.RSSIThresholdStreamingAlarm)
+                if (smallerValue <= Properties.Settings.Default.RSSIThresholdStreamingWarn && smallerValue > Properties.Settings.Default.RSSIThresholdStreamingAlarm)
                 {
                     RSSI_Color = WarnColor;
                 }
-                else if (smallerValue <= TorbeVan.Settings.Default.RSSIThresholdStreamingAlarm)
+                else if (smallerValue <= Properties.Settings.Default.RSSIThresholdStreamingAlarm)
                 {
                     RSSI_Color = AlarmColor;
                 }
@@ -435,8 +435,8 @@ namespace VisuPress
             var strNewSymbolRSSI_IconTooltip = strNewGeneralRSSI_InfoText + System.Environment.NewLine;
             for (int idx = 0; idx < CurrentConnectionManager.Connection.Clients.ConnectionCount; idx++)
             {
-                var strNBoxInfo = TorbeVan.VisuPressMainWindow.SensorDeviceDescription + " " + (idx + 1);
-                var strNBoxRSSI_InfoText = TorbeVan.VisuPressMainWindow.NoInformationAvailable + " ( ?dBm)";
+                var strNBoxInfo = Properties.VisuPressMainWindow.SensorDeviceDescription + " " + (idx + 1);
+                var strNBoxRSSI_InfoText = Properties.VisuPressMainWindow.NoInformationAvailable + " ( ?dBm)";
 
                 if (CurrentConnectionManager.Connection.IsCompatibleClientConnected(idx))
                 {
@@ -475,27 +475,27 @@ namespace VisuPress
             if (value > -60 && value < 0)
             {
                 strInfoSymbol = "\uEC3F";
-                strInfoText = TorbeVan.VisuPressMainWindow.PerfectSignal;
+                strInfoText = Properties.VisuPressMainWindow.PerfectSignal;
             }
             else if (value > -70 && value <= -60)
             {
                 strInfoSymbol = "\uEC3E";
-                strInfoText = TorbeVan.VisuPressMainWindow.GoodSignal;
+                strInfoText = Properties.VisuPressMainWindow.GoodSignal;
             }
             else if (value > -80 && value <= -70)
             {
                 strInfoSymbol = "\uEC3D";
-                strInfoText = TorbeVan.VisuPressMainWindow.NotGoodSignal;
+                strInfoText = Properties.VisuPressMainWindow.NotGoodSignal;
             }
             else if (value <= -80)
             {
                 strInfoSymbol = "\uEC3C";
-                strInfoText = TorbeVan.VisuPressMainWindow.BadSignal;
+                strInfoText = Properties.VisuPressMainWindow.BadSignal;
             }
             else
             {
                 strInfoSymbol = "\uEB60";
-                strInfoText = TorbeVan.VisuPressMainWindow.NoInformationAvailable;
+                strInfoText = Properties.VisuPressMainWindow.NoInformationAvailable;
             }
 
             // füge RSSI-Informationen hinzu
@@ -634,7 +634,7 @@ namespace VisuPress
             for (int idx = 0; idx < MaxConnectionCount; idx++)
             {
                 m_arrSOCI_ToolTipIconClients[idx] = SOCI_ICONS[11];
-                m_arrSOCI_ToolTipLabelClients[idx] = TorbeVan.VisuPressMainWindow.SensorDeviceDescription + " " + (idx + 1);
+                m_arrSOCI_ToolTipLabelClients[idx] = Properties.VisuPressMainWindow.SensorDeviceDescription + " " + (idx + 1);
                 m_arrSOCI_ToolTipIconColorClients[idx] = System.Windows.Media.Colors.Black;
                 // 0 is the RSSI "unknown" marker. It maps to "no information".
                 SetRSSI(idx, 0);
@@ -808,11 +808,11 @@ namespace VisuPress
                     // value, compared with the same warn and alarm thresholds as the overall
                     // colour. Clients that are not compatible or not connected keep the colour
                     // they had before.
-                    if (sociValue <= TorbeVan.Settings.Default.SOCIThresholdStreamingWarn && sociValue > TorbeVan.Settings.Default.SOCIThresholdStreamingAlarm)
+                    if (sociValue <= Properties.Settings.Default.SOCIThresholdStreamingWarn && sociValue > Properties.Settings.Default.SOCIThresholdStreamingAlarm)
                     {
                         SOCI_ToolTipIconColorClients[idx] = WarnColor;
                     }
-                    else if (sociValue <= TorbeVan.Settings.Default.SOCIThresholdStreamingAlarm)
+                    else if (sociValue <= Properties.Settings.Default.SOCIThresholdStreamingAlarm)
                     {
                         SOCI_ToolTipIconColorClients[idx] = AlarmColor;
                     }
@@ -828,11 +828,11 @@ namespace VisuPress
             // Farbe am GUI setzen
             Application.Current?.Dispatcher?.Invoke(() =>
             {
-                if (smallerValue <= TorbeVan.Settings.Default.SOCIThresholdStreamingWarn && smallerValue > TorbeVan.Settings.Default.SOCIThresholdStreamingAlarm)
+                if (smallerValue <= Properties.Settings.Default.SOCIThresholdStreamingWarn && smallerValue > Properties.Settings.Default.SOCIThresholdStreamingAlarm)
                 {
                     SOCI_Color = WarnColor;
                 }
-                else if (smallerValue <= TorbeVan.Settings.Default.SOCIThresholdStreamingAlarm)
+                else if (smallerValue <= Properties.Settings.Default.SOCIThresholdStreamingAlarm)
                 {
                     SOCI_Color = AlarmColor;
                 }
@@ -854,8 +854,8 @@ namespace VisuPress
                 // connected never inherits the icon computed for the previous client.
                 strNewSymbol = SOCI_ICONS[11];
 
-                var strNBoxInfo = TorbeVan.VisuPressMainWindow.SensorDeviceDescription + " " + (idx + 1);
-                var strNBoxSOC_InfoText = TorbeVan.VisuPressMainWindow.StateOfCharge + ":  ?%";
+                var strNBoxInfo = Properties.VisuPressMainWindow.SensorDeviceDescription + " " + (idx + 1);
+                var strNBoxSOC_InfoText = Properties.VisuPressMainWindow.StateOfCharge + ":  ?%";
 
 
                 if (CurrentConnectionManager.Connection.IsCompatibleClientConnected(idx))
@@ -927,7 +927,7 @@ namespace VisuPress
         {
             get
             {
-                if (TorbeVan.Settings.Default.UseHorizontalBatteryIcons)
+                if (Properties.Settings.Default.UseHorizontalBatteryIcons)
                 {
                     return SOCI_ICONS_HORIZONTAL;
                 }
@@ -1000,11 +1000,11 @@ namespace VisuPress
             // the text consistent with the unknown icon.
             if (value <= 100 && value >= 0)
             {
-                strInfoText = TorbeVan.VisuPressMainWindow.StateOfCharge + ": " + value + "%";
+                strInfoText = Properties.VisuPressMainWindow.StateOfCharge + ": " + value + "%";
             }
             else
             {
-                strInfoText = TorbeVan.VisuPressMainWindow.StateOfCharge + ":  ?%";
+                strInfoText = Properties.VisuPressMainWindow.StateOfCharge + ":  ?%";
             }
         }
 
@@ -1070,7 +1070,7 @@ namespace VisuPress
             {
                 if (eInterruptionType == CommunicationInterruptionType.MasterConnectionError)
                 {
-                    strNewTooltip += TorbeVan.VisuPressMainWindow.ViewModeFlag_LiveDisturbed_Master;
+                    strNewTooltip += Properties.VisuPressMainWindow.ViewModeFlag_LiveDisturbed_Master;
                 }
             }
             else
@@ -1103,26 +1103,26 @@ namespace VisuPress
                     // update disturbed state for the nSensorIndex connection
                     if (CurrentConnectionManager.Connection.IsConnectionDisturbed(nSensorConnectionIndex))
                     {
-                        var strNBoxInfo = TorbeVan.VisuPressMainWindow.SensorDeviceDescription + " " + (nSensorConnectionIndex + 1);
+                        var strNBoxInfo = Properties.VisuPressMainWindow.SensorDeviceDescription + " " + (nSensorConnectionIndex + 1);
                         strNewTooltip = strNBoxInfo + " ";
                         switch (eInterruptionType)
                         {
                             case CommunicationInterruptionType.NoData:
-                                strNewTooltip += TorbeVan.VisuPressMainWindow.ViewModeFlag_LiveDisturbed_Sensor;
+                                strNewTooltip += Properties.VisuPressMainWindow.ViewModeFlag_LiveDisturbed_Sensor;
                                 break;
                             case CommunicationInterruptionType.InvalidData:
-                                strNewTooltip += TorbeVan.VisuPressMainWindow.ViewModeFlag_LiveDisturbed_SensorInvalid;
+                                strNewTooltip += Properties.VisuPressMainWindow.ViewModeFlag_LiveDisturbed_SensorInvalid;
                                 break;
                             case CommunicationInterruptionType.ClientConnectionError:
-                                strNewTooltip += TorbeVan.VisuPressMainWindow.ViewModeFlag_LiveDisturbed_Client;
+                                strNewTooltip += Properties.VisuPressMainWindow.ViewModeFlag_LiveDisturbed_Client;
                                 break;
                             case CommunicationInterruptionType.Timeout:
-                                strNewTooltip += TorbeVan.VisuPressMainWindow.ViewModeFlag_LiveDisturbed_Timeout;
+                                strNewTooltip += Properties.VisuPressMainWindow.ViewModeFlag_LiveDisturbed_Timeout;
                                 break;
                             // For any other interruption type, the whole text is replaced, so the
                             // device prefix is dropped.
                             default:
-                                strNewTooltip = TorbeVan.VisuPressMainWindow.ViewModeFlag_LiveDisturbedToolTip_Content;
+                                strNewTooltip = Properties.VisuPressMainWindow.ViewModeFlag_LiveDisturbedToolTip_Content;
                                 break;
                         }
                     }

@@ -30,7 +30,7 @@ using Color = System.Windows.Media.Color;
 using MessageDialog = Talmevio.AppConstructionKit.AppControls.MessageDialog;
 using Action = System.Action;
 using System.Security.Cryptography;
-using TorbeVan;
+using VisuPress.Properties;
 using System.Windows.Threading;
 using System.Security;
 using System.Windows.Forms;
@@ -472,8 +472,8 @@ namespace VisuPress
                                 if ((filepath != null) && (filepath != ""))
                                 {
                                     // show dialog for asking import the database or not
-                                    if (await new MessageDialog(String.Format(TorbeVan.SettingsPage.QueryImportDialogText, filepath),
-                                                              TorbeVan.SettingsPage.QueryImportDialogTitle,
+                                    if (await new MessageDialog(String.Format(Properties.SettingsPage.QueryImportDialogText, filepath),
+                                                              Properties.SettingsPage.QueryImportDialogTitle,
                                                               MessageBoxButton.OK)
                                                               {
                                                                   DialogButtons = MessageBoxButton.YesNo,
@@ -485,7 +485,7 @@ namespace VisuPress
                                         await CurrentAppDispatcher.InvokeAsync(() =>
                                         {
                                             TackMainWindow.WaitScreenGrid.Visibility = Visibility.Visible;
-                                            TackMainWindow.ShowWaitScreen(String.Format(TorbeVan.SettingsPage.WaitScreenMessageImportDatabase, 0), 0);
+                                            TackMainWindow.ShowWaitScreen(String.Format(Properties.SettingsPage.WaitScreenMessageImportDatabase, 0), 0);
                                         });
 
                                         // The short delay lets the UI thread draw the wait screen
@@ -521,7 +521,7 @@ namespace VisuPress
                                         {
                                             // A failed import leaves the navigation as it was and
                                             // only reports the failure.
-                                            await new ErrorMessageDialog(TorbeVan.SettingsPage.ImportDatabaseFailedText, TorbeVan.SettingsPage.ImportDatabaseFailedTitle).ShowAsync();
+                                            await new ErrorMessageDialog(Properties.SettingsPage.ImportDatabaseFailedText, Properties.SettingsPage.ImportDatabaseFailedTitle).ShowAsync();
                                         }
                                     }
                                 }
@@ -601,7 +601,7 @@ namespace VisuPress
                         // build time, the flag changes and no icon does.
                         if (menuItem != null)
                         {
-                            menuItem.ItemIcon = ImageUtil.GetImageSourceFromResource(TorbeVan.VisuPressMainWindow.News_MenuItem_Update_Icon);
+                            menuItem.ItemIcon = ImageUtil.GetImageSourceFromResource(Properties.VisuPressMainWindow.News_MenuItem_Update_Icon);
                         }
                     }
                 }
@@ -612,7 +612,7 @@ namespace VisuPress
                         Talmevio.AppConstructionKit.Navigation.NavigationMenuItem menuItem = NavigationMenu.MainMenu.GetMenuItem("NewsPage_MenuItem");
                         if (menuItem != null)
                         {
-                            menuItem.ItemIcon = ImageUtil.GetImageSourceFromResource(TorbeVan.VisuPressMainWindow.News_MenuItem_Icon);
+                            menuItem.ItemIcon = ImageUtil.GetImageSourceFromResource(Properties.VisuPressMainWindow.News_MenuItem_Icon);
                         }
                     }
                 }
@@ -707,7 +707,7 @@ namespace VisuPress
 
             // The quickstart item is always added and only hidden afterwards, so it can still be
             // found by its name.
-            if (TorbeVan.Settings.Default.QuickStartMenueItemVisible == false)
+            if (Properties.Settings.Default.QuickStartMenueItemVisible == false)
             {
                 HideMainMenuItem("Quickstart_MenuItem");
             }

@@ -44,45 +44,45 @@ namespace VisuPress
         private void InitSubMenu()
         {
             //----- MasterDataOverview-----
-            var masterDataDetailsMenuItemImage = ImageUtil.GetImageSourceFromResource(TorbeVan.VisuPressMainWindow.AddMasterData_MenuItem_Icon);
-            var addMasterDataMenuItemImage = ImageUtil.GetImageSourceFromResource(TorbeVan.VisuPressMainWindow.MasterDataDetails_MenuItem_Icon);
+            var masterDataDetailsMenuItemImage = ImageUtil.GetImageSourceFromResource(Properties.VisuPressMainWindow.AddMasterData_MenuItem_Icon);
+            var addMasterDataMenuItemImage = ImageUtil.GetImageSourceFromResource(Properties.VisuPressMainWindow.MasterDataDetails_MenuItem_Icon);
 
             NavigationMenu.SubMenu.AddMenuItem(new NavigationMenuItem(
                 name: @"AddMasterData_MenuItem",
-                label: TorbeVan.VisuPressMainWindow.AddMasterDataMenuItemLabel_Text,
-                toolTip: TorbeVan.VisuPressMainWindow.AddMasterDataMenuItemToolTip_Content,
+                label: Properties.VisuPressMainWindow.AddMasterDataMenuItemLabel_Text,
+                toolTip: Properties.VisuPressMainWindow.AddMasterDataMenuItemToolTip_Content,
                 icon: masterDataDetailsMenuItemImage,
                 linkPage: new MasterDataDetails()));
 
             NavigationMenu.SubMenu.AddMenuItem(new NavigationMenuItem(
                 name: @"MasterDataDetails_MenuItem",
-                label: TorbeVan.VisuPressMainWindow.MasterDataDetailsMenuItemLabel_Text,
-                toolTip: TorbeVan.VisuPressMainWindow.MasterDataDetailsMenuItemToolTip_Content,
+                label: Properties.VisuPressMainWindow.MasterDataDetailsMenuItemLabel_Text,
+                toolTip: Properties.VisuPressMainWindow.MasterDataDetailsMenuItemToolTip_Content,
                 icon: addMasterDataMenuItemImage,
                 linkPage: new MasterDataDetails()));
 
             // Subtab: PlantaPress_Measurement
-            var plantaPress_MeasurementImage = ImageUtil.GetImageSourceFromResource(TorbeVan.VisuPressMainWindow.PlantaPress_Measurement_MenuItem_Icon);
+            var plantaPress_MeasurementImage = ImageUtil.GetImageSourceFromResource(Properties.VisuPressMainWindow.PlantaPress_Measurement_MenuItem_Icon);
             // The measurement pages are added only when enabled in the settings, so the helpers
             // may meet names that do not exist.
-            if (TorbeVan.Settings.Default.PlantaPressMeasuring_Enabled)
+            if (Properties.Settings.Default.PlantaPressMeasuring_Enabled)
             {
                 NavigationMenu.SubMenu.AddMenuItem(new NavigationMenuItem(
                     name: @"PlantaPress_Measurement_MenuItem",
-                    label: TorbeVan.VisuPressMainWindow.PlantaPress_MeasurementMenuItemLabel_Text,
-                    toolTip: TorbeVan.VisuPressMainWindow.PlantaPress_MeasurementMenuItemToolTip_Content,
+                    label: Properties.VisuPressMainWindow.PlantaPress_MeasurementMenuItemLabel_Text,
+                    toolTip: Properties.VisuPressMainWindow.PlantaPress_MeasurementMenuItemToolTip_Content,
                     icon: plantaPress_MeasurementImage,
                     linkPage: new PlantaPress.Measurement()));
             }
 
-            var seatMat_MeasurementImage = ImageUtil.GetImageSourceFromResource(TorbeVan.VisuPressMainWindow.SeatMat_Measurement_MenuItem_Icon);
+            var seatMat_MeasurementImage = ImageUtil.GetImageSourceFromResource(Properties.VisuPressMainWindow.SeatMat_Measurement_MenuItem_Icon);
             // Subtab: SeatMat_Measurement
             if (VisuPressApp.SeatMatMeasuring_Enabled)
             {
                 NavigationMenu.SubMenu.AddMenuItem(new NavigationMenuItem(
                     name: @"SeatMat_Measurement_MenuItem",
-                    label: TorbeVan.VisuPressMainWindow.SeatMat_MeasurementMenuItemLabel_Text,
-                    toolTip: TorbeVan.VisuPressMainWindow.SeatMat_MeasurementMenuItemToolTip_Content,
+                    label: Properties.VisuPressMainWindow.SeatMat_MeasurementMenuItemLabel_Text,
+                    toolTip: Properties.VisuPressMainWindow.SeatMat_MeasurementMenuItemToolTip_Content,
                     icon: seatMat_MeasurementImage,
                     linkPage: new SeatMat.Measurement()));
             }
@@ -398,7 +398,7 @@ namespace VisuPress
         public async System.Threading.Tasks.Task ShowLoadedDatabasePercent(int percentLoaded)
         {
             await TackMainWindow.ChangeWaitScreenMessage(
-                    string.Format(TorbeVan.VisuPressMainWindow.WaitScreenMsg_LoadedDatabasePercent, percentLoaded));
+                    string.Format(Properties.VisuPressMainWindow.WaitScreenMsg_LoadedDatabasePercent, percentLoaded));
             // The one-millisecond delay yields to the dispatcher so the new percentage is rendered
             // before loading continues.
             await Task.Delay(1); //give the dispatcher the change to update the wait screen message
@@ -407,7 +407,7 @@ namespace VisuPress
         private async System.Threading.Tasks.Task ShowImportDatabasePercent(int percentLoaded)
         {
             await TackMainWindow.ChangeWaitScreenMessage(
-                string.Format(TorbeVan.VisuPressMainWindow.WaitScreenMessageImportDatabase, percentLoaded));
+                string.Format(Properties.VisuPressMainWindow.WaitScreenMessageImportDatabase, percentLoaded));
             await Task.Delay(1); //give the dispatcher the change to update the wait screen message
         }
 
@@ -450,7 +450,7 @@ namespace VisuPress
                 var startItemName = "MasterDataOverview_MenuItem";
 
                 // display waiting screen and show message
-                TackMainWindow.ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_LoadingDatabase);
+                TackMainWindow.ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_LoadingDatabase);
 
                 // Load master data
                 var bDataBaseServerFound = await InitializeMasterDataCollectionWithWaitScreen().ConfigureAwait(true);
@@ -460,8 +460,8 @@ namespace VisuPress
                 {
                     //display error that couldn't find database server
                     var db_notFoundMessageDlg = new MessageDialogEx(
-                        TorbeVan.SettingsPage.DataBaseServerNotFoundDialogText,
-                        TorbeVan.SettingsPage.DataBaseServerNotFoundDialogTitle,
+                        Properties.SettingsPage.DataBaseServerNotFoundDialogText,
+                        Properties.SettingsPage.DataBaseServerNotFoundDialogTitle,
                         MessageBoxButton.OK,
                         MessageBoxImage.Exclamation,
                         MessageBoxResult.None);
@@ -491,15 +491,15 @@ namespace VisuPress
 
                 // A file passed on the command line is opened only when the database server was
                 // found. The setting is then cleared so the next start does not open it again.
-                if (TorbeVan.Settings.Default.OpenedWithFileArgument is string fileToOpen && string.IsNullOrEmpty(fileToOpen) == false && VisuPressApp.IsDataBaseServerFound == true)
+                if (Properties.Settings.Default.OpenedWithFileArgument is string fileToOpen && string.IsNullOrEmpty(fileToOpen) == false && VisuPressApp.IsDataBaseServerFound == true)
                 {
                     await this.TackMainWindow_OnTryOpenWithFile(fileToOpen);
 
-                    TorbeVan.Settings.Default.OpenedWithFileArgument = "";
+                    Properties.Settings.Default.OpenedWithFileArgument = "";
                 }
-                else if (TorbeVan.Settings.Default.AppRestartIndication == 2)
+                else if (Properties.Settings.Default.AppRestartIndication == 2)
                 {
-                    NavigationMenu.MainMenu.Activate(TorbeVan.Settings.Default.OpenPageAfterRestartApplication);
+                    NavigationMenu.MainMenu.Activate(Properties.Settings.Default.OpenPageAfterRestartApplication);
                 }
                 else
                 {
@@ -549,7 +549,7 @@ namespace VisuPress
             // -> send app instance unsubscribe info
             if (VisuPressApp.UseDataBaseServer == true && VisuPressApp.FunctionsWebAPIClient != null)
             {
-                await VisuPressApp.FunctionsWebAPIClient.UnsubscribeFunctionsAPI(TorbeVan.Settings.Default.VisuPressInstanceId).ConfigureAwait(true);
+                await VisuPressApp.FunctionsWebAPIClient.UnsubscribeFunctionsAPI(Properties.Settings.Default.VisuPressInstanceId).ConfigureAwait(true);
             }
 
             // Shutdown process only needed in case tab contains cyclic data requests
@@ -677,8 +677,8 @@ namespace VisuPress
                 {
                     Logger.LogError("OpenPDFHelpDocument() failed! Could not open file!");
                     var pdfOpenErrorDialog = new ErrorMessageDialog(
-                        TorbeVan.VisuPressMainWindow.PDFOpenFailedDialogText,
-                        TorbeVan.VisuPressMainWindow.PDFOpenFailedDialogTitle);
+                        Properties.VisuPressMainWindow.PDFOpenFailedDialogText,
+                        Properties.VisuPressMainWindow.PDFOpenFailedDialogTitle);
                     pdfOpenErrorDialog.Show();
 
                     bRes = true; //because the important help functionality is given by the download-page just dispay message box. Otherwise the user could never download online manual and open it although app itself provides prepared download site
@@ -747,7 +747,7 @@ namespace VisuPress
             try
             {
                 //show wait screen
-                TackMainWindow.ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_LoadingDatabase);
+                TackMainWindow.ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_LoadingDatabase);
                 bRes = await VisuPressApp.InitMasterDataCollection(this.ShowLoadedDatabasePercent).ConfigureAwait(true);
                 // Check the DatabaseService in case there is no Service found or any error occured and no mentioned result
                 if ((bRes == true) && (VisuPressApp.IsDataBaseServerFound == false))
@@ -878,7 +878,7 @@ namespace VisuPress
 
             try
             {
-                arrResults = await CurrentConnectionManager.Measure.SetIMUDataRequest(TorbeVan.Settings.Default.UsedSupportedIMUVersion,
+                arrResults = await CurrentConnectionManager.Measure.SetIMUDataRequest(Properties.Settings.Default.UsedSupportedIMUVersion,
                                                                                 imuDataRequest);
             }
             catch (Exception exc)
@@ -908,7 +908,7 @@ namespace VisuPress
             {
                 // The scan frequency in Hz comes from the application settings, not from the
                 // device.
-                arrResults = await CurrentConnectionManager.Measure.SetScanRate(TorbeVan.Settings.Default.DefinedScanFrequencyInHz);
+                arrResults = await CurrentConnectionManager.Measure.SetScanRate(Properties.Settings.Default.DefinedScanFrequencyInHz);
 
                 if (ArrayHelper.IfAny(arrResults, false))
                 {
@@ -922,8 +922,8 @@ namespace VisuPress
                         }
 
                         var setScanCycleFailedDialog = new MessageDialog(
-                        string.Format(TorbeVan.VisuPressMainWindow.SetScanCycleFailedDialogText, $"{clientIdx + 1}"),
-                        TorbeVan.VisuPressMainWindow.SetScanCycleFailedDialogTitle,
+                        string.Format(Properties.VisuPressMainWindow.SetScanCycleFailedDialogText, $"{clientIdx + 1}"),
+                        Properties.VisuPressMainWindow.SetScanCycleFailedDialogTitle,
                         MessageBoxButton.OK,
                         MessageBoxImage.Exclamation,
                         MessageBoxResult.None);

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using System.Threading.Tasks;
 using System.Linq;
 using System.Diagnostics;
-using TorbeVan;
+using VisuPress.Properties;
 using Helpers;
 using MasterDataComponents;
 using Talmevio.AppConstructionKit.AppControls;
@@ -214,36 +214,36 @@ namespace VisuPress
                     await CurrentVisuPressPage.Dispatcher.InvokeAsync(() =>
                     {
                         //Cancel-Button
-                        this.UsedPlantaPress_ConnectionScreen.CancelButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionCancelButton_Content;
-                        this.UsedPlantaPress_ConnectionScreen.CancelButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionCancelButtonToolTip_Content;
+                        this.UsedPlantaPress_ConnectionScreen.CancelButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionCancelButton_Content;
+                        this.UsedPlantaPress_ConnectionScreen.CancelButtonTooltip = Properties.VisuPressMainWindow.DeviceConnectionCancelButtonToolTip_Content;
 
                         if (!this.ShowConnectionViewForRecordDownload)
                         {
                             //Device configuration button=> text replacement configuration
-                            this.UsedPlantaPress_ConnectionScreen.OkayButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionOkayButton_Content;
-                            this.UsedPlantaPress_ConnectionScreen.OkayButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionOkayButtonToolTip_Content;
+                            this.UsedPlantaPress_ConnectionScreen.OkayButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionOkayButton_Content;
+                            this.UsedPlantaPress_ConnectionScreen.OkayButtonTooltip = Properties.VisuPressMainWindow.DeviceConnectionOkayButtonToolTip_Content;
 
                             if (IsDeviceSetConfigFeature_Enabled)
-                                this.UsedPlantaPress_ConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeader_Text_WithDevSetCfg;
+                                this.UsedPlantaPress_ConnectionScreen.ScreenHeaderText = Properties.VisuPressMainWindow.ConnectionScreenHeader_Text_WithDevSetCfg;
                             else
-                                this.UsedPlantaPress_ConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeader_Text;
+                                this.UsedPlantaPress_ConnectionScreen.ScreenHeaderText = Properties.VisuPressMainWindow.ConnectionScreenHeader_Text;
                         }
                         else
                         {
                             if (!VisuPressApp.PlantaPress_MultiFileRecordingAllowed)
                             {
                                 //Channel download button
-                                this.UsedPlantaPress_ConnectionScreen.OkayButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionRecordDownloadOkayButton_Content;
-                                this.UsedPlantaPress_ConnectionScreen.OkayButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionOkayRecordDownloadButtonToolTip_Content;
-                                this.UsedPlantaPress_ConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeaderRecordDownload_Text;
+                                this.UsedPlantaPress_ConnectionScreen.OkayButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionRecordDownloadOkayButton_Content;
+                                this.UsedPlantaPress_ConnectionScreen.OkayButtonTooltip = Properties.VisuPressMainWindow.DeviceConnectionOkayRecordDownloadButtonToolTip_Content;
+                                this.UsedPlantaPress_ConnectionScreen.ScreenHeaderText = Properties.VisuPressMainWindow.ConnectionScreenHeaderRecordDownload_Text;
                             }
 
                             else
                             {
                                 //Channel download button
-                                this.UsedPlantaPress_ConnectionScreen.OkayButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionMultiRecordDownloadOkayButton_Content;
-                                this.UsedPlantaPress_ConnectionScreen.OkayButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionOkayMultiRecordDownloadButtonToolTip_Content;
-                                this.UsedPlantaPress_ConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeaderMultiRecordDownload_Text;
+                                this.UsedPlantaPress_ConnectionScreen.OkayButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionMultiRecordDownloadOkayButton_Content;
+                                this.UsedPlantaPress_ConnectionScreen.OkayButtonTooltip = Properties.VisuPressMainWindow.DeviceConnectionOkayMultiRecordDownloadButtonToolTip_Content;
+                                this.UsedPlantaPress_ConnectionScreen.ScreenHeaderText = Properties.VisuPressMainWindow.ConnectionScreenHeaderMultiRecordDownload_Text;
                             }
 
                             
@@ -370,7 +370,7 @@ namespace VisuPress
                     {
                         // After a cancel, the button becomes a close button and the loop ends. The
                         // method still returns true below.
-                        this.UsedPlantaPress_ConnectionScreen.CancelButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionCloseButton_Content;
+                        this.UsedPlantaPress_ConnectionScreen.CancelButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionCloseButton_Content;
 
                         break;   //Wifi-op canceled => Close Connection-Screen
                     }
@@ -391,7 +391,7 @@ namespace VisuPress
                                 if (MasterBlockCounter >= MasterBlockLimit)
                                 {
                                     //Show error-screen to user, because master was too long blocked during handshake/identification-process
-                                    await new ErrorMessageDialog(TorbeVan.VisuPressMainWindow.USBBlockedErrorDialogText, TorbeVan.VisuPressMainWindow.USBBlockedErrorDialogTitle).ShowAsync();
+                                    await new ErrorMessageDialog(Properties.VisuPressMainWindow.USBBlockedErrorDialogText, Properties.VisuPressMainWindow.USBBlockedErrorDialogTitle).ShowAsync();
                                     
                                     MasterBlockCounter = 0;
                                 }
@@ -404,7 +404,7 @@ namespace VisuPress
                                 if (MasterResetCounter >= MasterResetLimit)
                                 {
                                     //Show error-screen to user, because master was too long blocked or resetted during handshake/identification-process
-                                    await new ErrorMessageDialog(TorbeVan.VisuPressMainWindow.USBResetErrorDialogText, TorbeVan.VisuPressMainWindow.USBResetErrorDialogTitle).ShowAsync();
+                                    await new ErrorMessageDialog(Properties.VisuPressMainWindow.USBResetErrorDialogText, Properties.VisuPressMainWindow.USBResetErrorDialogTitle).ShowAsync();
 
                                     MasterResetCounter = 0;
                                 }
@@ -432,7 +432,7 @@ namespace VisuPress
 
 
                 //Finish connection handshake
-                this.UsedPlantaPress_ConnectionScreen.CancelButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionCloseButton_Content;
+                this.UsedPlantaPress_ConnectionScreen.CancelButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionCloseButton_Content;
 
                 // This is reached both on success and on a user cancel during the loop.
                 return true;

@@ -106,7 +106,7 @@ namespace VisuPress
                 // open.
                 if (this.TackMainWindow.GetVisibleTopMostScreens().Count > 0 && functionCall.RequestType != VisuPressFunctionType.Error)
                 {
-                    await new Ctrls.ErrorMessageDialog(TorbeVan.VisuPressMainWindow.ErrorRejectFunctionCallDialogText, TorbeVan.VisuPressMainWindow.ErrorRejectFunctionCallDialogTitle).ShowAsync();
+                    await new Ctrls.ErrorMessageDialog(Properties.VisuPressMainWindow.ErrorRejectFunctionCallDialogText, Properties.VisuPressMainWindow.ErrorRejectFunctionCallDialogTitle).ShowAsync();
                 }
                 else
                 {
@@ -129,7 +129,7 @@ namespace VisuPress
                                 // Subscribes again under the configured instance id. Further
                                 // function calls reach this handler only through this
                                 // subscription.
-                                await VisuPressApp.FunctionsWebAPIClient.SubscribeFunctionsAPI(TorbeVan.Settings.Default.VisuPressInstanceId);
+                                await VisuPressApp.FunctionsWebAPIClient.SubscribeFunctionsAPI(Properties.Settings.Default.VisuPressInstanceId);
                             }
                             break;
                         case VisuPressFunctionType.OpenMasterDataOverview:
@@ -148,7 +148,7 @@ namespace VisuPress
                                         // ShowLoadedDatabasePercent moves it forward while the
                                         // master data loads. The finally block hides it whether
                                         // the load succeeds or throws.
-                                        TackMainWindow.ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_LoadingDatabase, 0);
+                                        TackMainWindow.ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_LoadingDatabase, 0);
                                         await VisuPressApp.CurrentMasterDataCollection.LoadCollectionAsync(ShowLoadedDatabasePercent);
                                     }
                                     // The menu item is activated before the page is navigated, so
@@ -193,11 +193,11 @@ namespace VisuPress
                                             TackMainWindow.PageFrame.Navigate(masterDataMenuItem.LinkPage);
                                         }
                                         else
-                                            await new Ctrls.ErrorMessageDialog(TorbeVan.VisuPressMainWindow.ErrorMasterDataNotFoundDialogText, TorbeVan.VisuPressMainWindow.ErrorMasterDataNotFoundDialogTitle).ShowAsync();
+                                            await new Ctrls.ErrorMessageDialog(Properties.VisuPressMainWindow.ErrorMasterDataNotFoundDialogText, Properties.VisuPressMainWindow.ErrorMasterDataNotFoundDialogTitle).ShowAsync();
                                     }
                                 }
                                 else
-                                    await new Ctrls.ErrorMessageDialog(TorbeVan.VisuPressMainWindow.ErrorMasterDataNotFoundDialogText, TorbeVan.VisuPressMainWindow.ErrorMasterDataNotFoundDialogTitle).ShowAsync();
+                                    await new Ctrls.ErrorMessageDialog(Properties.VisuPressMainWindow.ErrorMasterDataNotFoundDialogText, Properties.VisuPressMainWindow.ErrorMasterDataNotFoundDialogTitle).ShowAsync();
                             }
                             catch (Exception ex)
                             {
@@ -250,11 +250,11 @@ namespace VisuPress
                                             TackMainWindow.PageFrame.Navigate(measurementMenuItem.LinkPage);
                                         }
                                         else
-                                            await new Ctrls.ErrorMessageDialog(TorbeVan.VisuPressMainWindow.ErrorMasterDataNotFoundDialogText, TorbeVan.VisuPressMainWindow.ErrorMasterDataNotFoundDialogTitle).ShowAsync();
+                                            await new Ctrls.ErrorMessageDialog(Properties.VisuPressMainWindow.ErrorMasterDataNotFoundDialogText, Properties.VisuPressMainWindow.ErrorMasterDataNotFoundDialogTitle).ShowAsync();
                                     }
                                 }
                                 else
-                                    await new Ctrls.ErrorMessageDialog(TorbeVan.VisuPressMainWindow.ErrorMasterDataNotFoundDialogText, TorbeVan.VisuPressMainWindow.ErrorMasterDataNotFoundDialogTitle).ShowAsync();
+                                    await new Ctrls.ErrorMessageDialog(Properties.VisuPressMainWindow.ErrorMasterDataNotFoundDialogText, Properties.VisuPressMainWindow.ErrorMasterDataNotFoundDialogTitle).ShowAsync();
                             }
                             catch (Exception ex)
                             {
@@ -298,11 +298,11 @@ namespace VisuPress
                                             TackMainWindow.PageFrame.Navigate(measurementMenuItem.LinkPage);
                                         }
                                         else
-                                            await new Ctrls.ErrorMessageDialog(TorbeVan.VisuPressMainWindow.ErrorMasterDataNotFoundDialogText, TorbeVan.VisuPressMainWindow.ErrorMasterDataNotFoundDialogTitle).ShowAsync();
+                                            await new Ctrls.ErrorMessageDialog(Properties.VisuPressMainWindow.ErrorMasterDataNotFoundDialogText, Properties.VisuPressMainWindow.ErrorMasterDataNotFoundDialogTitle).ShowAsync();
                                     }
                                 }
                                 else
-                                    await new Ctrls.ErrorMessageDialog(TorbeVan.VisuPressMainWindow.ErrorMasterDataNotFoundDialogText, TorbeVan.VisuPressMainWindow.ErrorMasterDataNotFoundDialogTitle).ShowAsync();
+                                    await new Ctrls.ErrorMessageDialog(Properties.VisuPressMainWindow.ErrorMasterDataNotFoundDialogText, Properties.VisuPressMainWindow.ErrorMasterDataNotFoundDialogTitle).ShowAsync();
                             }
                             catch (Exception ex)
                             {
@@ -351,14 +351,14 @@ namespace VisuPress
                                                 TackMainWindow.PageFrame.Navigate(measurementMenuItem.LinkPage);
                                             }
                                             else
-                                                await new Ctrls.ErrorMessageDialog(TorbeVan.VisuPressMainWindow.ErrorMasterDataNotFoundDialogText, TorbeVan.VisuPressMainWindow.ErrorMasterDataNotFoundDialogTitle).ShowAsync();
+                                                await new Ctrls.ErrorMessageDialog(Properties.VisuPressMainWindow.ErrorMasterDataNotFoundDialogText, Properties.VisuPressMainWindow.ErrorMasterDataNotFoundDialogTitle).ShowAsync();
                                         }
                                     }
                                     else
-                                        await new Ctrls.ErrorMessageDialog(TorbeVan.VisuPressMainWindow.ErrorRecordDataNotFoundDialogText, TorbeVan.VisuPressMainWindow.ErrorRecordDataNotFoundDialogTitle).ShowAsync();
+                                        await new Ctrls.ErrorMessageDialog(Properties.VisuPressMainWindow.ErrorRecordDataNotFoundDialogText, Properties.VisuPressMainWindow.ErrorRecordDataNotFoundDialogTitle).ShowAsync();
                                 }
                                 else
-                                    await new Ctrls.ErrorMessageDialog(TorbeVan.VisuPressMainWindow.ErrorMasterDataNotFoundDialogText, TorbeVan.VisuPressMainWindow.ErrorMasterDataNotFoundDialogTitle).ShowAsync();
+                                    await new Ctrls.ErrorMessageDialog(Properties.VisuPressMainWindow.ErrorMasterDataNotFoundDialogText, Properties.VisuPressMainWindow.ErrorMasterDataNotFoundDialogTitle).ShowAsync();
                             }
                             catch (Exception ex)
                             {
@@ -392,11 +392,11 @@ namespace VisuPress
                                             TackMainWindow.PageFrame.Navigate(measurementMenuItem.LinkPage);
                                         }
                                         else
-                                            await new Ctrls.ErrorMessageDialog(TorbeVan.VisuPressMainWindow.ErrorMasterDataNotFoundDialogText, TorbeVan.VisuPressMainWindow.ErrorMasterDataNotFoundDialogTitle).ShowAsync();
+                                            await new Ctrls.ErrorMessageDialog(Properties.VisuPressMainWindow.ErrorMasterDataNotFoundDialogText, Properties.VisuPressMainWindow.ErrorMasterDataNotFoundDialogTitle).ShowAsync();
                                     }
                                 }
                                 else
-                                    await new Ctrls.ErrorMessageDialog(TorbeVan.VisuPressMainWindow.ErrorMasterDataNotFoundDialogText, TorbeVan.VisuPressMainWindow.ErrorMasterDataNotFoundDialogTitle).ShowAsync();
+                                    await new Ctrls.ErrorMessageDialog(Properties.VisuPressMainWindow.ErrorMasterDataNotFoundDialogText, Properties.VisuPressMainWindow.ErrorMasterDataNotFoundDialogTitle).ShowAsync();
                             }
                             catch (Exception ex)
                             {

@@ -217,22 +217,22 @@ namespace VisuPress
                         // Reset connection screen button texts if been changed, because it's a new connection process
                         await CurrentVisuPressPage.Dispatcher.InvokeAsync(() =>
                         {
-                            UsedSeatMat_ConnectionScreen.CancelButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionCancelButton_Content;
-                            UsedSeatMat_ConnectionScreen.CancelButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionCancelButtonToolTip_Content;
+                            UsedSeatMat_ConnectionScreen.CancelButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionCancelButton_Content;
+                            UsedSeatMat_ConnectionScreen.CancelButtonTooltip = Properties.VisuPressMainWindow.DeviceConnectionCancelButtonToolTip_Content;
 
                             if (ShowConnectionViewForRecordDownload == false)
                             {
-                                UsedSeatMat_ConnectionScreen.OkayButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionOkayButton_Content;
-                                UsedSeatMat_ConnectionScreen.OkayButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionOkayButtonToolTip_Content;
+                                UsedSeatMat_ConnectionScreen.OkayButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionOkayButton_Content;
+                                UsedSeatMat_ConnectionScreen.OkayButtonTooltip = Properties.VisuPressMainWindow.DeviceConnectionOkayButtonToolTip_Content;
 
                                 // Set header text
                                 if (IsDeviceSetConfigFeature_Enabled == true)
                                 {
-                                    UsedSeatMat_ConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeader_Text_WithDevSetCfg;
+                                    UsedSeatMat_ConnectionScreen.ScreenHeaderText = Properties.VisuPressMainWindow.ConnectionScreenHeader_Text_WithDevSetCfg;
                                 }
                                 else
                                 {
-                                    UsedSeatMat_ConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeader_Text;
+                                    UsedSeatMat_ConnectionScreen.ScreenHeaderText = Properties.VisuPressMainWindow.ConnectionScreenHeader_Text;
                                 }
                             }
                             else
@@ -240,19 +240,19 @@ namespace VisuPress
                                 // Use other button labels if record download has only one relevant file each day or only one measure file per day
                                 if (VisuPressApp.SeatMat_MultiFileRecordingAllowed == false)
                                 {
-                                    UsedSeatMat_ConnectionScreen.OkayButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionRecordDownloadOkayButton_Content;
-                                    UsedSeatMat_ConnectionScreen.OkayButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionOkayRecordDownloadButtonToolTip_Content;
+                                    UsedSeatMat_ConnectionScreen.OkayButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionRecordDownloadOkayButton_Content;
+                                    UsedSeatMat_ConnectionScreen.OkayButtonTooltip = Properties.VisuPressMainWindow.DeviceConnectionOkayRecordDownloadButtonToolTip_Content;
 
                                     // Set header text
-                                    UsedSeatMat_ConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeaderRecordDownload_Text;
+                                    UsedSeatMat_ConnectionScreen.ScreenHeaderText = Properties.VisuPressMainWindow.ConnectionScreenHeaderRecordDownload_Text;
                                 }
                                 else
                                 {
-                                    UsedSeatMat_ConnectionScreen.OkayButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionMultiRecordDownloadOkayButton_Content;
-                                    UsedSeatMat_ConnectionScreen.OkayButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionOkayMultiRecordDownloadButtonToolTip_Content;
+                                    UsedSeatMat_ConnectionScreen.OkayButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionMultiRecordDownloadOkayButton_Content;
+                                    UsedSeatMat_ConnectionScreen.OkayButtonTooltip = Properties.VisuPressMainWindow.DeviceConnectionOkayMultiRecordDownloadButtonToolTip_Content;
 
                                     // Set header text
-                                    UsedSeatMat_ConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeaderMultiRecordDownload_Text;
+                                    UsedSeatMat_ConnectionScreen.ScreenHeaderText = Properties.VisuPressMainWindow.ConnectionScreenHeaderMultiRecordDownload_Text;
                                 }
                             }
 
@@ -374,7 +374,7 @@ namespace VisuPress
                                 // If operation has been canceled then automatically set the cancel button to close or only if an error occurs
                                 if (SeatMat_CancellationHandshakeOperations.IsCancellationRequested == true)
                                 {
-                                    UsedSeatMat_ConnectionScreen.CancelButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionCloseButton_Content;
+                                    UsedSeatMat_ConnectionScreen.CancelButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionCloseButton_Content;
                                 }
                                 else if (ArrayConnectionManager[SeatMat_ConnectionManagerIdx].Connection.Master.IsCurrentUSBMasterSet == false)
                                 {
@@ -394,8 +394,8 @@ namespace VisuPress
                                             // needs the same number of further failures.
                                             if (MasterBlockCounter >= MasterBlockLimit)
                                             {
-                                                await new ErrorMessageDialog(TorbeVan.VisuPressMainWindow.USBBlockedErrorDialogText,
-                                                                         TorbeVan.VisuPressMainWindow.USBBlockedErrorDialogTitle).ShowAsync();
+                                                await new ErrorMessageDialog(Properties.VisuPressMainWindow.USBBlockedErrorDialogText,
+                                                                         Properties.VisuPressMainWindow.USBBlockedErrorDialogTitle).ShowAsync();
 
                                                 // Reset counters
                                                 MasterBlockCounter = 0;
@@ -410,8 +410,8 @@ namespace VisuPress
                                             // counter and limit.
                                             if (MasterResetCounter >= MasterResetLimit)
                                             {
-                                                await new ErrorMessageDialog(TorbeVan.VisuPressMainWindow.USBResetErrorDialogText,
-                                                                         TorbeVan.VisuPressMainWindow.USBResetErrorDialogTitle).ShowAsync();
+                                                await new ErrorMessageDialog(Properties.VisuPressMainWindow.USBResetErrorDialogText,
+                                                                         Properties.VisuPressMainWindow.USBResetErrorDialogTitle).ShowAsync();
 
                                                 // Reset counters
                                                 MasterResetCounter = 0;
@@ -440,7 +440,7 @@ namespace VisuPress
                             else
                             {
                                 // If operation has been finished in time and without errors set the cancel button to close
-                                UsedSeatMat_ConnectionScreen.CancelButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionCloseButton_Content;
+                                UsedSeatMat_ConnectionScreen.CancelButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionCloseButton_Content;
                             }
                         }
 

@@ -18,7 +18,7 @@ using Talmevio.AppConstructionKit.AppControls;
 using VisuPress.CoreTypes;
 using VisuPress.Logging;
 using VisuPress.SeatMat;
-using TorbeVan;
+using VisuPress.Properties;
 
 namespace VisuPress
 {
@@ -137,7 +137,7 @@ namespace VisuPress
                             {
                                 // The comparison is strict, so a client whose RSSI exactly equals
                                 // RSSIThresholdStreamingAlarm is rejected.
-                                if (CurrentConnectionManager.Connection.Clients.GetRSSI(clientIdx) > TorbeVan.Settings.Default.RSSIThresholdStreamingAlarm)
+                                if (CurrentConnectionManager.Connection.Clients.GetRSSI(clientIdx) > Properties.Settings.Default.RSSIThresholdStreamingAlarm)
                                 {
                                     if (checkClient)
                                     {
@@ -319,7 +319,7 @@ namespace VisuPress
             {
                 try
                 {
-                    TackMainWindow.ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_ConnectingDevices);
+                    TackMainWindow.ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_ConnectingDevices);
 
                     // The scan rate is sent before the IMU data request. A failure in either is
                     // logged and the callback below still runs.
@@ -352,7 +352,7 @@ namespace VisuPress
         /// </summary>
         private object SeatMat_InitConnectedUSBDevicesSelection()
         {
-            TackMainWindow.ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_SearchConnectedDevices, 0);
+            TackMainWindow.ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_SearchConnectedDevices, 0);
             if (UsedSeatMat_ConnectionScreen != null)
             {
                 UsedSeatMat_ConnectionScreen.DeviceConnectionOkayButton.IsEnabled = false;
@@ -385,7 +385,7 @@ namespace VisuPress
                         Application.Current?.Dispatcher?.Invoke(new Action(() =>
                         {
                             UsedSeatMat_ConnectionScreen.ConnectionScreenCtrl.DescriptionColor = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Red);
-                            UsedSeatMat_ConnectionScreen.ConnectionScreenCtrl.Description = TorbeVan.VisuPressMainWindow.ConnectionScreenMsg_NoMasterSelected;
+                            UsedSeatMat_ConnectionScreen.ConnectionScreenCtrl.Description = Properties.VisuPressMainWindow.ConnectionScreenMsg_NoMasterSelected;
                         }));
                     }
                 }
@@ -465,17 +465,17 @@ namespace VisuPress
 
         public void SeatMat_InitFileDownloadSelectionScreen()
         {
-            SeatMat_FileDownloadSelectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.FileDownloadSelectionScreenHeaderText;
-            SeatMat_FileDownloadSelectionScreen.SelectionDescriptionText = TorbeVan.VisuPressMainWindow.FileDownloadSelectionDescription_Format;
+            SeatMat_FileDownloadSelectionScreen.ScreenHeaderText = Properties.VisuPressMainWindow.FileDownloadSelectionScreenHeaderText;
+            SeatMat_FileDownloadSelectionScreen.SelectionDescriptionText = Properties.VisuPressMainWindow.FileDownloadSelectionDescription_Format;
 
-            SeatMat_FileDownloadSelectionScreen.CancelButtonLabel = TorbeVan.VisuPressMainWindow.FileDownloadSelectionCancelButton_Content;
-            SeatMat_FileDownloadSelectionScreen.CancelButtonTooltip = TorbeVan.VisuPressMainWindow.FileDownloadSelectionCancelButtonToolTip_Content;
+            SeatMat_FileDownloadSelectionScreen.CancelButtonLabel = Properties.VisuPressMainWindow.FileDownloadSelectionCancelButton_Content;
+            SeatMat_FileDownloadSelectionScreen.CancelButtonTooltip = Properties.VisuPressMainWindow.FileDownloadSelectionCancelButtonToolTip_Content;
 
-            SeatMat_FileDownloadSelectionScreen.RemoveButtonLabel = TorbeVan.VisuPressMainWindow.FileDownloadSelectionRemoveButton_Content;
-            SeatMat_FileDownloadSelectionScreen.RemoveButtonTooltip = TorbeVan.VisuPressMainWindow.FileDownloadSelectionRemoveButtonToolTip_Content;
+            SeatMat_FileDownloadSelectionScreen.RemoveButtonLabel = Properties.VisuPressMainWindow.FileDownloadSelectionRemoveButton_Content;
+            SeatMat_FileDownloadSelectionScreen.RemoveButtonTooltip = Properties.VisuPressMainWindow.FileDownloadSelectionRemoveButtonToolTip_Content;
 
-            SeatMat_FileDownloadSelectionScreen.DownloadButtonLabel = TorbeVan.VisuPressMainWindow.FileDownloadSelectionDownloadButton_Content;
-            SeatMat_FileDownloadSelectionScreen.DownloadButtonTooltip = TorbeVan.VisuPressMainWindow.FileDownloadSelectionDownloadButtonToolTip_Content;
+            SeatMat_FileDownloadSelectionScreen.DownloadButtonLabel = Properties.VisuPressMainWindow.FileDownloadSelectionDownloadButton_Content;
+            SeatMat_FileDownloadSelectionScreen.DownloadButtonTooltip = Properties.VisuPressMainWindow.FileDownloadSelectionDownloadButtonToolTip_Content;
 
             // Each handler is removed before it is added, so calling this method more than once
             // still leaves exactly one subscription per button.
@@ -504,7 +504,7 @@ namespace VisuPress
             List<DeviceFileInfo> selectionListItems = (List<DeviceFileInfo>)await OnInitSelection();
             if (selectionListItems == null)
             {
-                var messageDlg = new ErrorMessageDialog(TorbeVan.VisuPressMainWindow.ErrorReadFilesDialogText, TorbeVan.VisuPressMainWindow.ErrorReadFilesDialogTitle);
+                var messageDlg = new ErrorMessageDialog(Properties.VisuPressMainWindow.ErrorReadFilesDialogText, Properties.VisuPressMainWindow.ErrorReadFilesDialogTitle);
                 await messageDlg.ShowAsync();
                 return false;
             }
@@ -589,7 +589,7 @@ namespace VisuPress
             CsvOptionsScreen.UseZones = false;
             // IMU columns are offered only when the configured IMU version is exactly the string
             // "1.0".
-            CsvOptionsScreen.UseIMU = TorbeVan.Settings.Default.UsedSupportedIMUVersion == "1.0";
+            CsvOptionsScreen.UseIMU = Properties.Settings.Default.UsedSupportedIMUVersion == "1.0";
             CurrentVisuPressPage.Dispatcher.InvokeAsync(() =>
             {
                 if (CsvOptionsScreen != null)

@@ -36,7 +36,7 @@ namespace VisuPress
 					// or wider type ConnectionCount has.
 					while ((long)index < (long)CurrentConnectionManager.Connection.Clients.ConnectionCount)
 					{
-						rssiValuesOk.Add(CurrentConnectionManager.Connection.Clients.GetRSSI(index) > TorbeVan.Settings.Default.RSSIThresholdStreamingAlarm);
+						rssiValuesOk.Add(CurrentConnectionManager.Connection.Clients.GetRSSI(index) > Properties.Settings.Default.RSSIThresholdStreamingAlarm);
 						index++;
 					}
 				}
@@ -316,7 +316,7 @@ namespace VisuPress
 				VisuPressApp.PlantaPress_DeviceSetConfigFeature_Enabled = false;
 			}
 			// Saving happens on every path, so a disabled result is also stored.
-			TorbeVan.Settings.Default.Save();
+			Properties.Settings.Default.Save();
 			NotifyPropertyChanged(nameof(IsDeviceSetConfigFeature_Enabled));
 			return activateDeviceSetConfigFeature;
 		}
@@ -388,7 +388,7 @@ namespace VisuPress
 			{
 				if (DeviceSelectionScreen != null)
 				{
-					DeviceSelectionScreen.ScreenHeaderText = string.Format(TorbeVan.VisuPressMainWindow.DeviceSelectionScreenHeader_Text, DeviceSelectionScreen.SelectionItemList.Count);
+					DeviceSelectionScreen.ScreenHeaderText = string.Format(Properties.VisuPressMainWindow.DeviceSelectionScreenHeader_Text, DeviceSelectionScreen.SelectionItemList.Count);
 					TackMainWindow.Dispatcher.InvokeAsync(async delegate
 					{
 						await TackMainWindow.SetTopMostScreenVisibility(DeviceSelectionScreenElementName, Visibility.Visible);
@@ -449,7 +449,7 @@ namespace VisuPress
 					}
 					// With this setting on, fast save stays enabled even when OnInitSelection
 					// reported that it cannot be done.
-					if (TorbeVan.Settings.Default.PlantaPress_IgnoreDisturbedCommunication)
+					if (Properties.Settings.Default.PlantaPress_IgnoreDisturbedCommunication)
 					{
 						RecordHandlingScreen.FastSaveButton.IsEnabled = true;
 					}
@@ -581,8 +581,8 @@ namespace VisuPress
 			{
 				if (TaraScreen != null)
 				{
-					TaraScreen.ContinueButtonLabel = TorbeVan.VisuPressMainWindow.SetTaraPressureContinueButton_Content_Finish;
-					TaraScreen.ContinueButtonTooltip = TorbeVan.VisuPressMainWindow.SetTaraPressureContinueButtonToolTip_Content_Finish;
+					TaraScreen.ContinueButtonLabel = Properties.VisuPressMainWindow.SetTaraPressureContinueButton_Content_Finish;
+					TaraScreen.ContinueButtonTooltip = Properties.VisuPressMainWindow.SetTaraPressureContinueButtonToolTip_Content_Finish;
 					if (m_bArrSensorsDefined.Length == 1)
 					{
 						TaraScreen.CurrentVisuPressSensorType = VisuPress.CoreTypes.VisuPressSensorType.Bartacco;
@@ -728,11 +728,11 @@ namespace VisuPress
 			TaraScreen.ContinueButton.IsEnabled = true;
 			if (TaraScreen.CurrentVisuPressSensorType == VisuPress.CoreTypes.VisuPressSensorType.PlanataC || TaraScreen.CurrentVisuPressSensorType == VisuPress.CoreTypes.VisuPressSensorType.PlanataP)
 			{
-				TaraScreen.DescriptionText = string.Format(TorbeVan.PlantaPressMeasurementPage.CalibrationWizardPreparationText_TaraOnly, SetTaraPressureContinueButton_Text);
+				TaraScreen.DescriptionText = string.Format(Properties.PlantaPressMeasurementPage.CalibrationWizardPreparationText_TaraOnly, SetTaraPressureContinueButton_Text);
 			}
 			else if (TaraScreen.CurrentVisuPressSensorType == VisuPress.CoreTypes.VisuPressSensorType.Bartacco)
 			{
-				TaraScreen.DescriptionText = string.Format(TorbeVan.SeatMatMeasurementPage.CalibrationWizardPreparationText_TaraOnly, SetTaraPressureContinueButton_Text);
+				TaraScreen.DescriptionText = string.Format(Properties.SeatMatMeasurementPage.CalibrationWizardPreparationText_TaraOnly, SetTaraPressureContinueButton_Text);
 			}
 		}
 
@@ -742,11 +742,11 @@ namespace VisuPress
 			TaraScreen.WizardImageSource = ImageUtil.GetImageSourceFromResource("calib_step_0.png");
 			if (TaraScreen.CurrentVisuPressSensorType == VisuPress.CoreTypes.VisuPressSensorType.PlanataC || TaraScreen.CurrentVisuPressSensorType == VisuPress.CoreTypes.VisuPressSensorType.PlanataP)
 			{
-				TaraScreen.DescriptionText = TorbeVan.PlantaPressMeasurementPage.CalibrationWizardResetText_TaraOnly;
+				TaraScreen.DescriptionText = Properties.PlantaPressMeasurementPage.CalibrationWizardResetText_TaraOnly;
 			}
 			else if (TaraScreen.CurrentVisuPressSensorType == VisuPress.CoreTypes.VisuPressSensorType.Bartacco)
 			{
-				TaraScreen.DescriptionText = TorbeVan.SeatMatMeasurementPage.CalibrationWizardResetText_TaraOnly;
+				TaraScreen.DescriptionText = Properties.SeatMatMeasurementPage.CalibrationWizardResetText_TaraOnly;
 			}
 			// The reset message stays visible for 2 seconds before the buttons come back and the
 			// preparation text returns.
@@ -756,11 +756,11 @@ namespace VisuPress
 			TaraScreen.ContinueButton.IsEnabled = true;
 			if (TaraScreen.CurrentVisuPressSensorType == VisuPress.CoreTypes.VisuPressSensorType.PlanataC || TaraScreen.CurrentVisuPressSensorType == VisuPress.CoreTypes.VisuPressSensorType.PlanataP)
 			{
-				TaraScreen.DescriptionText = string.Format(TorbeVan.PlantaPressMeasurementPage.CalibrationWizardPreparationText_TaraOnly, SetTaraPressureContinueButton_Text);
+				TaraScreen.DescriptionText = string.Format(Properties.PlantaPressMeasurementPage.CalibrationWizardPreparationText_TaraOnly, SetTaraPressureContinueButton_Text);
 			}
 			else if (TaraScreen.CurrentVisuPressSensorType == VisuPress.CoreTypes.VisuPressSensorType.Bartacco)
 			{
-				TaraScreen.DescriptionText = string.Format(TorbeVan.SeatMatMeasurementPage.CalibrationWizardPreparationText_TaraOnly, SetTaraPressureContinueButton_Text);
+				TaraScreen.DescriptionText = string.Format(Properties.SeatMatMeasurementPage.CalibrationWizardPreparationText_TaraOnly, SetTaraPressureContinueButton_Text);
 			}
 		}
 	}

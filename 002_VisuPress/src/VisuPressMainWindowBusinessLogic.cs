@@ -110,7 +110,7 @@ namespace VisuPress
         /// <summary>
         /// To display the RSSI Overview tooltip
         /// </summary>
-        private string[] m_arrSOCI_ToolTipLabelClients = new string[] { TorbeVan.VisuPressMainWindow.PleaseConnect_Text, TorbeVan.VisuPressMainWindow.PleaseConnect_Text, TorbeVan.VisuPressMainWindow.PleaseConnect_Text, TorbeVan.VisuPressMainWindow.PleaseConnect_Text, TorbeVan.VisuPressMainWindow.PleaseConnect_Text, TorbeVan.VisuPressMainWindow.PleaseConnect_Text, TorbeVan.VisuPressMainWindow.PleaseConnect_Text };
+        private string[] m_arrSOCI_ToolTipLabelClients = new string[] { Properties.VisuPressMainWindow.PleaseConnect_Text, Properties.VisuPressMainWindow.PleaseConnect_Text, Properties.VisuPressMainWindow.PleaseConnect_Text, Properties.VisuPressMainWindow.PleaseConnect_Text, Properties.VisuPressMainWindow.PleaseConnect_Text, Properties.VisuPressMainWindow.PleaseConnect_Text, Properties.VisuPressMainWindow.PleaseConnect_Text };
 
         /// <summary>
         /// To display a different icon for the RSSI overview
@@ -159,11 +159,11 @@ namespace VisuPress
         public void PlantaPress_InitConnectionScreen()
         {
             // Texte
-            PlantaPress_ConnectionScreen.CancelButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionCancelButton_Content;
-            PlantaPress_ConnectionScreen.CancelButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionCancelButtonToolTip_Content;
-            PlantaPress_ConnectionScreen.OkayButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionRecordDownloadOkayButton_Content;
-            PlantaPress_ConnectionScreen.OkayButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionOkayRecordDownloadButtonToolTip_Content;
-            PlantaPress_ConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeaderRecordDownload_Text;
+            PlantaPress_ConnectionScreen.CancelButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionCancelButton_Content;
+            PlantaPress_ConnectionScreen.CancelButtonTooltip = Properties.VisuPressMainWindow.DeviceConnectionCancelButtonToolTip_Content;
+            PlantaPress_ConnectionScreen.OkayButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionRecordDownloadOkayButton_Content;
+            PlantaPress_ConnectionScreen.OkayButtonTooltip = Properties.VisuPressMainWindow.DeviceConnectionOkayRecordDownloadButtonToolTip_Content;
+            PlantaPress_ConnectionScreen.ScreenHeaderText = Properties.VisuPressMainWindow.ConnectionScreenHeaderRecordDownload_Text;
 
             // EventHandler
             PlantaPress_ConnectionScreen.OnOkayClick -= PlantaPress_DeviceConnectionOkay_Click;
@@ -311,7 +311,7 @@ namespace VisuPress
                         {
                             // The signal must be strictly above the configured streaming alarm
                             // threshold. A value equal to the threshold fails.
-                            if (CurrentConnectionManager.Connection.Clients.GetRSSI(clientIdx) > TorbeVan.Settings.Default.RSSIThresholdStreamingAlarm)
+                            if (CurrentConnectionManager.Connection.Clients.GetRSSI(clientIdx) > Properties.Settings.Default.RSSIThresholdStreamingAlarm)
                             {
                                 if (checkClient)
                                 {
@@ -503,7 +503,7 @@ namespace VisuPress
             {
                 try
                 {
-                    TackMainWindow.ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_ConnectingDevices);
+                    TackMainWindow.ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_ConnectingDevices);
                     // Scan rate first, then the IMU data request. Failures are only logged, and
                     // the method still reports true.
                     await SetScanRate();
@@ -537,7 +537,7 @@ namespace VisuPress
         {
             // Disables Okay while devices are enumerated. Its re-enabling is done outside this
             // method.
-            TackMainWindow.ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_SearchConnectedDevices);
+            TackMainWindow.ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_SearchConnectedDevices);
             if (UsedPlantaPress_ConnectionScreen != null)
                 UsedPlantaPress_ConnectionScreen.DeviceConnectionOkayButton.IsEnabled = false;
 
@@ -570,7 +570,7 @@ namespace VisuPress
                         Application.Current?.Dispatcher?.Invoke(() =>
                         {
                             UsedPlantaPress_ConnectionScreen.ConnectionScreenCtrl.DescriptionColor = new SolidColorBrush(Colors.Red);
-                            UsedPlantaPress_ConnectionScreen.ConnectionScreenCtrl.Description = TorbeVan.VisuPressMainWindow.ConnectionScreenMsg_NoMasterSelected;
+                            UsedPlantaPress_ConnectionScreen.ConnectionScreenCtrl.Description = Properties.VisuPressMainWindow.ConnectionScreenMsg_NoMasterSelected;
                         });
                 }
 
@@ -674,14 +674,14 @@ namespace VisuPress
         /// </summary>
         public void PlantaPress_InitFileDownloadSelectionScreen()
         {
-            PlantaPress_FileDownloadSelectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.FileDownloadSelectionScreenHeaderText;
-            PlantaPress_FileDownloadSelectionScreen.SelectionDescriptionText = TorbeVan.VisuPressMainWindow.FileDownloadSelectionDescription_Format;
-            PlantaPress_FileDownloadSelectionScreen.CancelButtonLabel = TorbeVan.VisuPressMainWindow.FileDownloadSelectionCancelButton_Content;
-            PlantaPress_FileDownloadSelectionScreen.CancelButtonTooltip = TorbeVan.VisuPressMainWindow.FileDownloadSelectionCancelButtonToolTip_Content;
-            PlantaPress_FileDownloadSelectionScreen.RemoveButtonLabel = TorbeVan.VisuPressMainWindow.FileDownloadSelectionRemoveButton_Content;
-            PlantaPress_FileDownloadSelectionScreen.RemoveButtonTooltip = TorbeVan.VisuPressMainWindow.FileDownloadSelectionRemoveButtonToolTip_Content;
-            PlantaPress_FileDownloadSelectionScreen.DownloadButtonLabel = TorbeVan.VisuPressMainWindow.FileDownloadSelectionDownloadButton_Content;
-            PlantaPress_FileDownloadSelectionScreen.DownloadButtonTooltip = TorbeVan.VisuPressMainWindow.FileDownloadSelectionDownloadButtonToolTip_Content;
+            PlantaPress_FileDownloadSelectionScreen.ScreenHeaderText = Properties.VisuPressMainWindow.FileDownloadSelectionScreenHeaderText;
+            PlantaPress_FileDownloadSelectionScreen.SelectionDescriptionText = Properties.VisuPressMainWindow.FileDownloadSelectionDescription_Format;
+            PlantaPress_FileDownloadSelectionScreen.CancelButtonLabel = Properties.VisuPressMainWindow.FileDownloadSelectionCancelButton_Content;
+            PlantaPress_FileDownloadSelectionScreen.CancelButtonTooltip = Properties.VisuPressMainWindow.FileDownloadSelectionCancelButtonToolTip_Content;
+            PlantaPress_FileDownloadSelectionScreen.RemoveButtonLabel = Properties.VisuPressMainWindow.FileDownloadSelectionRemoveButton_Content;
+            PlantaPress_FileDownloadSelectionScreen.RemoveButtonTooltip = Properties.VisuPressMainWindow.FileDownloadSelectionRemoveButtonToolTip_Content;
+            PlantaPress_FileDownloadSelectionScreen.DownloadButtonLabel = Properties.VisuPressMainWindow.FileDownloadSelectionDownloadButton_Content;
+            PlantaPress_FileDownloadSelectionScreen.DownloadButtonTooltip = Properties.VisuPressMainWindow.FileDownloadSelectionDownloadButtonToolTip_Content;
             // Same remove-then-add pattern, so re-initialising never doubles the handlers.
             PlantaPress_FileDownloadSelectionScreen.OnCancelClick -= PlantaPress_SelectionCancel_ClickAsync;
             PlantaPress_FileDownloadSelectionScreen.OnCancelClick += PlantaPress_SelectionCancel_ClickAsync;
@@ -708,7 +708,7 @@ namespace VisuPress
             List<DeviceFileInfo> selectionListItems = (List<DeviceFileInfo>)objSelectionList;
             if (selectionListItems == null)
             {
-                await ((MessageDialog)new ErrorMessageDialog(TorbeVan.VisuPressMainWindow.ErrorReadFilesDialogText, TorbeVan.VisuPressMainWindow.ErrorReadFilesDialogTitle)).ShowAsync();
+                await ((MessageDialog)new ErrorMessageDialog(Properties.VisuPressMainWindow.ErrorReadFilesDialogText, Properties.VisuPressMainWindow.ErrorReadFilesDialogTitle)).ShowAsync();
                 return false;
             }
 
@@ -793,11 +793,11 @@ namespace VisuPress
         public void SeatMat_InitConnectionScreen()
         {
             // Texte
-            SeatMat_ConnectionScreen.CancelButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionCancelButton_Content;
-            SeatMat_ConnectionScreen.CancelButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionCancelButtonToolTip_Content;
-            SeatMat_ConnectionScreen.OkayButtonLabel = TorbeVan.VisuPressMainWindow.DeviceConnectionRecordDownloadOkayButton_Content;
-            SeatMat_ConnectionScreen.OkayButtonTooltip = TorbeVan.VisuPressMainWindow.DeviceConnectionOkayRecordDownloadButtonToolTip_Content;
-            SeatMat_ConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeaderRecordDownload_Text;
+            SeatMat_ConnectionScreen.CancelButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionCancelButton_Content;
+            SeatMat_ConnectionScreen.CancelButtonTooltip = Properties.VisuPressMainWindow.DeviceConnectionCancelButtonToolTip_Content;
+            SeatMat_ConnectionScreen.OkayButtonLabel = Properties.VisuPressMainWindow.DeviceConnectionRecordDownloadOkayButton_Content;
+            SeatMat_ConnectionScreen.OkayButtonTooltip = Properties.VisuPressMainWindow.DeviceConnectionOkayRecordDownloadButtonToolTip_Content;
+            SeatMat_ConnectionScreen.ScreenHeaderText = Properties.VisuPressMainWindow.ConnectionScreenHeaderRecordDownload_Text;
 
             // EventHandler
             SeatMat_ConnectionScreen.OnOkayClick -= SeatMat_DeviceConnectionOkay_Click;

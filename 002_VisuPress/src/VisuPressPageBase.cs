@@ -113,8 +113,8 @@ namespace VisuPress
 					// This is happening early with clicking the AddCustomerBitmap
 					// for a real new masterdata here a the active data id should be empty
 					sTitlePart = GetPageStringResource("CreateNewMasterDataPageTitle");
-					HumanPatientData newO = new HumanPatientData(ref TorbeVan.Settings.VisuPressSettings);
-					newO.InitializeMasterData(ref TorbeVan.Settings.VisuPressSettings);
+					HumanPatientData newO = new HumanPatientData(ref Properties.Settings.VisuPressSettings);
+					newO.InitializeMasterData(ref Properties.Settings.VisuPressSettings);
 					CurrentMasterData = newO;
 				}
 				else
@@ -1593,14 +1593,14 @@ namespace VisuPress
 					var dbCleanUpState = await VisuPressApp.MasterDataWebAPIClient.Http_GetDatabaseCleanUpSettingAsync();
 					// A cleanup runs only if the server reports a state above -1 other than 1 and
 					// the local setting forces it. A state of -1 skips it.
-					if (dbCleanUpState > -1 && dbCleanUpState != 1 && TorbeVan.Settings.Default.ForceCleanUpDatabase)
+					if (dbCleanUpState > -1 && dbCleanUpState != 1 && Properties.Settings.Default.ForceCleanUpDatabase)
 					{
 						// When the caller keeps the screen open, an already visible wait screen
 						// only gets a new message instead of a second screen.
 						if (bShowWaitscreen && bHideWaitscreen)
-							await ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_CleaningDatabase);
+							await ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_CleaningDatabase);
 						else if (bShowWaitscreen && !bHideWaitscreen)
-							await ChangeWaitScreenMessage(TorbeVan.VisuPressMainWindow.WaitScreenMsg_CleaningDatabase);
+							await ChangeWaitScreenMessage(Properties.VisuPressMainWindow.WaitScreenMsg_CleaningDatabase);
 
 						bResCleanUp = await VisuPressApp.MasterDataWebAPIClient.Http_CleanUpDatabaseAsync();
 					}
@@ -2083,7 +2083,7 @@ namespace VisuPress
 			{
 				VisuPressApp.PlantaPress_DeviceSetConfigFeature_Enabled = false;
 			}
-			TorbeVan.Settings.Default.Save();
+			Properties.Settings.Default.Save();
 
 			NotifyPropertyChanged(nameof(IsDeviceSetConfigFeature_Enabled));
 			return activateDeviceSetConfigFeature;
@@ -2119,7 +2119,7 @@ namespace VisuPress
 				{
 					if (strId == "0")
 					{
-						lstDeviceSetConfigs.Insert(0, new DeviceSetConfigContainer(clientSetConfig) { IsDefaultConfig = true, Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text });
+						lstDeviceSetConfigs.Insert(0, new DeviceSetConfigContainer(clientSetConfig) { IsDefaultConfig = true, Label = Properties.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text });
 					}
 					else
 					{

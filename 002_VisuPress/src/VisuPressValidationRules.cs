@@ -23,7 +23,7 @@ namespace VisuPress
       // filled.
       if (((string)value).Trim(' ') == "")
       {
-        result = new System.Windows.Controls.ValidationResult(false, TorbeVan.MasterDataDetailsPage.EmptyTextValidationErrorMessage);
+        result = new System.Windows.Controls.ValidationResult(false, Properties.MasterDataDetailsPage.EmptyTextValidationErrorMessage);
       }
 
       return result;
@@ -53,7 +53,7 @@ namespace VisuPress
 
       if (inputText == "")
       {
-        result = new System.Windows.Controls.ValidationResult(false, TorbeVan.MasterDataDetailsPage.EmptyTextValidationErrorMessage);
+        result = new System.Windows.Controls.ValidationResult(false, Properties.MasterDataDetailsPage.EmptyTextValidationErrorMessage);
       }
       else
       {
@@ -78,13 +78,13 @@ namespace VisuPress
             // a customer's own unchanged account number passes.
             if (!existingSameKeys.First().Id.Equals(customers.ActiveDataId))
             {
-              result = new System.Windows.Controls.ValidationResult(false, TorbeVan.MasterDataDetailsPage.IdNotUniqueValidationErrorMessage);
+              result = new System.Windows.Controls.ValidationResult(false, Properties.MasterDataDetailsPage.IdNotUniqueValidationErrorMessage);
             }
           }
           else
           {
             // Two or more matches always fail, even when one of them is the active record.
-            result = new System.Windows.Controls.ValidationResult(false, TorbeVan.MasterDataDetailsPage.IdNotUniqueValidationErrorMessage);
+            result = new System.Windows.Controls.ValidationResult(false, Properties.MasterDataDetailsPage.IdNotUniqueValidationErrorMessage);
           }
         }
       }

@@ -238,13 +238,13 @@ namespace MeasuringComponents
         /// <summary>File name (with extension) of a record that started at the local time.</summary>
         public static string CreateRecordFilename(DateTime recordStartLocal)
         {
-            return "Record " + recordStartLocal.ToString("yyyy-MM-dd HH-mm-ss") + MasterDataComponents.VisuPressStorageNames.GetRecordDataFileExtension(TorbeVan.Settings.VisuPressSettings);
+            return "Record " + recordStartLocal.ToString("yyyy-MM-dd HH-mm-ss") + MasterDataComponents.VisuPressStorageNames.GetRecordDataFileExtension(VisuPress.Properties.Settings.VisuPressSettings);
         }
 
         /// <summary>File name of the info file of a record file.</summary>
         public static string GetTmpInfoFilenameForStorageFile(string recordFilePath)
         {
-            return Path.GetFileNameWithoutExtension(recordFilePath) + MasterDataComponents.VisuPressStorageNames.GetRecordDataTmpInfoFileExtension(TorbeVan.Settings.VisuPressSettings);
+            return Path.GetFileNameWithoutExtension(recordFilePath) + MasterDataComponents.VisuPressStorageNames.GetRecordDataTmpInfoFileExtension(VisuPress.Properties.Settings.VisuPressSettings);
         }
 
         /// <summary>Reads an info file; null when it is missing or broken.</summary>

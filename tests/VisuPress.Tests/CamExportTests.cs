@@ -1,7 +1,5 @@
-extern alias CamExport;
-
 using System.Runtime.Serialization;
-using CamExport::VPP_CamExport;
+using VPP_CamExport;
 using FtdiCommunication.MatrixSensor.Pressure;
 using VisuPress.CoreTypes;
 using VisuPress.Serializing;

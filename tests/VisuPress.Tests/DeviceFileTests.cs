@@ -32,7 +32,7 @@ namespace VisuPress.Tests
         [Fact]
         public void CustomerPrefixShiftsTheFieldsOfBothDeviceFiles()
         {
-            TorbeVan.Settings settings = TorbeVan.Settings.Default;
+            Properties.Settings settings = Properties.Settings.Default;
             object prefixLength = settings["CustomRecordFileNamePrefixLength"];
             object prefix = settings["CustomFileNamePrefix"];
             try

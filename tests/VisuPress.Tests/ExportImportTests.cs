@@ -1,6 +1,3 @@
-extern alias CamExport;
-extern alias PdfReport;
-
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -27,25 +24,25 @@ namespace VisuPress.Tests
     {
         private const string TEST_MODE = "VisuPressExportTests";
         private readonly string m_strFolder = Path.Combine(Path.GetTempPath(), "VisuPressExportTests_" + Guid.NewGuid().ToString("N"));
-        private readonly object m_PreviousMode = TorbeVan.Settings.Default["VisuPressMode"];
+        private readonly object m_PreviousMode = Properties.Settings.Default["VisuPressMode"];
         private readonly HumanPatientDataCollection m_Collection;
 
         public ExportImportTests()
         {
-            TorbeVan.Settings.Default.VisuPressModeSpecificSettings[TEST_MODE] = new Dictionary<string, string>
+            Properties.Settings.Default.VisuPressModeSpecificSettings[TEST_MODE] = new Dictionary<string, string>
             {
                 { "VisuPressDocumentFolder", m_strFolder },
                 { "DatabaseFolder", "Database" }
             };
-            TorbeVan.Settings.Default["VisuPressMode"] = TEST_MODE;
+            Properties.Settings.Default["VisuPressMode"] = TEST_MODE;
             Directory.CreateDirectory(m_strFolder);
-            m_Collection = new PatientDataCollection(ref TorbeVan.Settings.VisuPressSettings).CurrentCollection;
+            m_Collection = new PatientDataCollection(ref Properties.Settings.VisuPressSettings).CurrentCollection;
         }
 
         public void Dispose()
         {
-            TorbeVan.Settings.Default["VisuPressMode"] = m_PreviousMode;
-            TorbeVan.Settings.Default.VisuPressModeSpecificSettings.Remove(TEST_MODE);
+            Properties.Settings.Default["VisuPressMode"] = m_PreviousMode;
+            Properties.Settings.Default.VisuPressModeSpecificSettings.Remove(TEST_MODE);
             Directory.Delete(m_strFolder, true);
         }
 
@@ -55,7 +52,7 @@ namespace VisuPress.Tests
         /// </summary>
         private async Task<HumanPatientData> AddPatientWithRecordsAsync()
         {
-            var patient = new HumanPatientData(ref TorbeVan.Settings.VisuPressSettings) { GivenName = "Anna", FamilyName = "Berg" };
+            var patient = new HumanPatientData(ref Properties.Settings.VisuPressSettings) { GivenName = "Anna", FamilyName = "Berg" };
             patient.AccountNumber = m_Collection.GenerateAccountNumber("AN", "-");
             Assert.True(await patient.SaveMasterDataAsync());
             Assert.True(await m_Collection.RecacheDataAsync(patient));
@@ -155,10 +152,10 @@ namespace VisuPress.Tests
         {
             ResourceManager[] managers =
             {
-                TorbeVan.CSVOptionsScreen.ResourceManager, TorbeVan.FileExportDialog.ResourceManager, TorbeVan.MasterDataDetailsPage.ResourceManager,
-                TorbeVan.MasterDataOverviewPage.ResourceManager, TorbeVan.PlantaPressMeasurementPage.ResourceManager, TorbeVan.Resources.ResourceManager,
-                TorbeVan.SeatMatMeasurementPage.ResourceManager, TorbeVan.SelectionScreen.ResourceManager, TorbeVan.SettingsPage.ResourceManager,
-                TorbeVan.VisuPressMainWindow.ResourceManager, PdfReport::TorbeVan.PDFOptionsScreen.ResourceManager, CamExport::TorbeVan.CamExportScreen.ResourceManager
+                Properties.CSVOptionsScreen.ResourceManager, Properties.FileExportDialog.ResourceManager, Properties.MasterDataDetailsPage.ResourceManager,
+                Properties.MasterDataOverviewPage.ResourceManager, Properties.PlantaPressMeasurementPage.ResourceManager, Properties.Resources.ResourceManager,
+                Properties.SeatMatMeasurementPage.ResourceManager, Properties.SelectionScreen.ResourceManager, Properties.SettingsPage.ResourceManager,
+                Properties.VisuPressMainWindow.ResourceManager, VPP_PdfReport.Properties.PDFOptionsScreen.ResourceManager, VPP_CamExport.Properties.CamExportScreen.ResourceManager
             };
 
             List<string> lstFilters = new List<string>();

@@ -19,12 +19,12 @@ namespace VisuPress.Tests
     {
         private const string TEST_MODE = "VisuPressTests";
         private readonly string m_strDocumentFolder = Path.Combine(Path.GetTempPath(), "VisuPressMasterDataTests_" + Guid.NewGuid().ToString("N"));
-        private readonly object m_PreviousMode = TorbeVan.Settings.Default["VisuPressMode"];
+        private readonly object m_PreviousMode = Properties.Settings.Default["VisuPressMode"];
         private readonly HumanPatientDataCollection m_Collection;
 
         public MasterDataTests()
         {
-            TorbeVan.Settings.Default.VisuPressModeSpecificSettings[TEST_MODE] = new Dictionary<string, string>
+            Properties.Settings.Default.VisuPressModeSpecificSettings[TEST_MODE] = new Dictionary<string, string>
             {
                 { "VisuPressDocumentFolder", m_strDocumentFolder },
                 { "DatabaseFolder", "VisuPress - Common Database" },
@@ -35,15 +35,15 @@ namespace VisuPress.Tests
                 { "RecordDataTmpInfoFileExtension", ".vprec~" },
                 { "ArchivDataFileExtension", ".vpzip" }
             };
-            TorbeVan.Settings.Default["VisuPressMode"] = TEST_MODE;
+            Properties.Settings.Default["VisuPressMode"] = TEST_MODE;
             // As VisuPressApp.InitMasterDataCollection creates it without database server.
-            m_Collection = new PatientDataCollection(ref TorbeVan.Settings.VisuPressSettings).CurrentCollection;
+            m_Collection = new PatientDataCollection(ref Properties.Settings.VisuPressSettings).CurrentCollection;
         }
 
         public void Dispose()
         {
-            TorbeVan.Settings.Default["VisuPressMode"] = m_PreviousMode;
-            TorbeVan.Settings.Default.VisuPressModeSpecificSettings.Remove(TEST_MODE);
+            Properties.Settings.Default["VisuPressMode"] = m_PreviousMode;
+            Properties.Settings.Default.VisuPressModeSpecificSettings.Remove(TEST_MODE);
             if (Directory.Exists(m_strDocumentFolder))
                 Directory.Delete(m_strDocumentFolder, true);
         }
@@ -51,7 +51,7 @@ namespace VisuPress.Tests
         /// <summary>A new patient saved as MasterDataDetails saves one (SaveChangesButton_ClickAsync).</summary>
         private async Task<HumanPatientData> AddPatientAsync(string givenName, string familyName, string tag)
         {
-            var patient = new HumanPatientData(ref TorbeVan.Settings.VisuPressSettings);
+            var patient = new HumanPatientData(ref Properties.Settings.VisuPressSettings);
             patient.AccountNumber = m_Collection.GenerateAccountNumber("AN", "-");
             patient.GivenName = givenName;
             patient.FamilyName = familyName;

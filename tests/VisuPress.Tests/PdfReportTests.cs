@@ -1,9 +1,7 @@
-extern alias PdfReport;
-
 using System;
 using System.Collections.Generic;
 using Helpers;
-using PdfReport::VPP_PdfReport;
+using VPP_PdfReport;
 using Talmevio.AppConstructionKit.AppControls;
 using VisuPress.Serializing;
 using Xunit;

@@ -48,8 +48,8 @@ namespace VisuPress.Tests
         public void EveryLanguageOfferedIsACultureAndTheDefaultIsAmongThem()
         {
             // The page builds a CultureInfo of each supported language (InitLanguageSelection) in its constructor.
-            string[] arrLanguages = ((string)TorbeVan.Settings.Default.Properties["ListOfSupportedLanguages"].DefaultValue).Split(',');
-            string strDefaultLanguage = (string)TorbeVan.Settings.Default.Properties["CurrentLanguage"].DefaultValue;
+            string[] arrLanguages = ((string)Properties.Settings.Default.Properties["ListOfSupportedLanguages"].DefaultValue).Split(',');
+            string strDefaultLanguage = (string)Properties.Settings.Default.Properties["CurrentLanguage"].DefaultValue;
 
             Assert.Contains(strDefaultLanguage, arrLanguages.Select(language => new CultureInfo(language).Name));
         }
@@ -60,7 +60,7 @@ namespace VisuPress.Tests
         /// </summary>
         private static void ChangeSetupTab()
         {
-            TorbeVan.Settings settings = TorbeVan.Settings.Default;
+            Properties.Settings settings = Properties.Settings.Default;
             settings.LogLevel = 4;
             settings.ConnectionBaudRate = 115200;
             settings.ConnectionParity = 2;
@@ -78,7 +78,7 @@ namespace VisuPress.Tests
 
         private static void ReadSetupTab()
         {
-            TorbeVan.Settings settings = TorbeVan.Settings.Default;
+            Properties.Settings settings = Properties.Settings.Default;
             AppDomain.CurrentDomain.SetData("Read", string.Join(";", (LogLevel)settings.LogLevel, settings.ConnectionBaudRate, (Parity)settings.ConnectionParity,
                 (StopBits)settings.ConnectionStopBits, settings.ConnectionDataBits, (Handshake)settings.ConnectionHandshakeMode, settings.ConnectionSerialReadTimeoutInMS,
                 settings.ConnectionSerialWriteTimeoutInMS, settings.ReadAccessTimeoutInMs, settings.WriteAccessTimeoutInMs, new CultureInfo(settings.CurrentLanguage).Name,

@@ -1,4 +1,4 @@
-namespace TorbeVan {
+namespace VPP_PdfReport.Properties {
     
     
     /// <summary>

@@ -16,7 +16,7 @@ using Newtonsoft.Json;
 using Talmevio.AppConstructionKit.AppControls;
 using VisuPress.Serializing;
 using Helpers;
-using TorbeVan;
+using VPP_PdfReport.Properties;
 using Application = System.Windows.Application;
 
 namespace VPP_PdfReport

@@ -140,7 +140,7 @@ namespace VPP_PdfReport
                 ReportWebView.InvokeScript("eval", new string[] { "setVisualizationCount('" + VisualizationCount + "')" });
 
                 // Sends the configured left-to-right offset as text; the script parses it.
-                ReportWebView.InvokeScript("eval", new string[] { "setVisualizationOffset('" + TorbeVan.Settings.Default.LeftToRightOffset + "')" });
+                ReportWebView.InvokeScript("eval", new string[] { "setVisualizationOffset('" + Properties.Settings.Default.LeftToRightOffset + "')" });
 
                 // The compression mode is sent as its unsigned numeric value, e.g. the enum member
                 // with value 2 becomes "2". The same text is reused for every image call below.

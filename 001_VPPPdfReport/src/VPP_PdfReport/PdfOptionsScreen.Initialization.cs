@@ -14,7 +14,7 @@ using Talmevio.AppConstructionKit.AppControls;
 using VisuPress.Logging;
 using VisuPressPlugins;
 using VPP_CamExport;
-using TorbeVan;
+using VPP_PdfReport.Properties;
 using Color = System.Windows.Media.Color;
 
 namespace VPP_PdfReport
@@ -290,7 +290,7 @@ namespace VPP_PdfReport
         /// <summary>
         /// current language 
         /// </summary>
-        public System.Globalization.CultureInfo m_CurrentSelectedLanguage = new System.Globalization.CultureInfo(TorbeVan.Settings.Default.CurrentLanguage);
+        public System.Globalization.CultureInfo m_CurrentSelectedLanguage = new System.Globalization.CultureInfo(Properties.Settings.Default.CurrentLanguage);
 
         #endregion PDF_Helpers
 
@@ -336,7 +336,7 @@ namespace VPP_PdfReport
             currentDomain.AssemblyResolve -= LoadFromMainAppFolderResolveEventHandler;
             currentDomain.AssemblyResolve += LoadFromMainAppFolderResolveEventHandler;
 
-            m_BuildSettings = new BuildSpecificSettings(TorbeVan.Settings.Default, "VisuPressResX/RENNEVIA Build/BuildVariantSettings.json");
+            m_BuildSettings = new BuildSpecificSettings(Properties.Settings.Default, "VisuPressResX/RENNEVIA Build/BuildVariantSettings.json");
             // The UI culture is set before InitializeComponent so the XAML resources load in the
             // selected language.
             SetCurrentUICulture();
@@ -381,7 +381,7 @@ namespace VPP_PdfReport
 
                 // The store button is shown only when a database server is used and the setting
                 // allows it; both must be true.
-                if (TorbeVan.Settings.Default.UseDataBaseServer && TorbeVan.Settings.Default.StoreReportButtonVisible)
+                if (Properties.Settings.Default.UseDataBaseServer && Properties.Settings.Default.StoreReportButtonVisible)
                 {
                     StoreReportButton.Visibility = Visibility.Visible;
                     StoreReportButton.Focus();
@@ -656,7 +656,7 @@ namespace VPP_PdfReport
             // Settings are saved for every dialog result, including Cancel, before any report work
             // starts.
             await SavePDFSettings();
-            TorbeVan.Settings.Default.Save();
+            Properties.Settings.Default.Save();
 
             PluginFinishedResult pluginFinishResult = new PluginFinishedResult(false, "");
             try
@@ -735,7 +735,7 @@ namespace VPP_PdfReport
             bool val = true;
             PDFSettings.HealthInsuranceCheckBoxIsChecked = val;
             PDFSettings.PersonalDataRemarksIsChecked = val;
-            PersonalDataAllCheckBox.Content = TorbeVan.PDFOptionsScreen.NoneCheckBox_Content;
+            PersonalDataAllCheckBox.Content = Properties.PDFOptionsScreen.NoneCheckBox_Content;
         }
 
         private void PersonalDataAllCheckBox_Unchecked(object sender, RoutedEventArgs e)
@@ -747,7 +747,7 @@ namespace VPP_PdfReport
                 bool val = false;
                 PDFSettings.HealthInsuranceCheckBoxIsChecked = val;
                 PDFSettings.PersonalDataRemarksIsChecked = val;
-                PersonalDataAllCheckBox.Content = TorbeVan.PDFOptionsScreen.AllCheckBox_Content;
+                PersonalDataAllCheckBox.Content = Properties.PDFOptionsScreen.AllCheckBox_Content;
             }
             else if (PersonalDataAllCheckBox.IsChecked == true)
             {
@@ -755,7 +755,7 @@ namespace VPP_PdfReport
                 // takes the first branch's else path instead of clearing everything.
                 m_bReCheckPersonalDataSubCheckbox = true;
                 PersonalDataAllCheckBox.IsChecked = false;
-                PersonalDataAllCheckBox.Content = TorbeVan.PDFOptionsScreen.AllCheckBox_Content;
+                PersonalDataAllCheckBox.Content = Properties.PDFOptionsScreen.AllCheckBox_Content;
                 m_bReCheckPersonalDataSubCheckbox = false;
             }
         }
@@ -783,7 +783,7 @@ namespace VPP_PdfReport
             }
             PDFSettings.AnalyseRemarksIsChecked = val;
             PDFSettings.DiagnosisRemarkIsChecked = val;
-            AnalyseDataAllCheckBox.Content = TorbeVan.PDFOptionsScreen.NoneCheckBox_Content;
+            AnalyseDataAllCheckBox.Content = Properties.PDFOptionsScreen.NoneCheckBox_Content;
         }
         #endregion AnalyseData
         #endregion ToggleButtons

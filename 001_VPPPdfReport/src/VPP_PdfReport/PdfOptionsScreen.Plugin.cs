@@ -57,16 +57,16 @@ namespace VPP_PdfReport
 		{
 			get
 			{
-				return TorbeVan.Settings.Default.PdfSettings;
+				return Properties.Settings.Default.PdfSettings;
 			}
 			set
 			{
 				// Saving only on a real change avoids needless writes of the settings file.
-				if (value != TorbeVan.Settings.Default.PdfSettings)
+				if (value != Properties.Settings.Default.PdfSettings)
 				{
-					TorbeVan.Settings.Default.PdfSettings = value;
+					Properties.Settings.Default.PdfSettings = value;
 					NotifyPropertyChanged("JsonPdfSettings");
-					TorbeVan.Settings.Default.Save();
+					Properties.Settings.Default.Save();
 				}
 			}
 		}
@@ -117,15 +117,15 @@ namespace VPP_PdfReport
 		{
 			get
 			{
-				return TorbeVan.Settings.Default.CompanyLogoAFileBase64;
+				return Properties.Settings.Default.CompanyLogoAFileBase64;
 			}
 			set
 			{
-				if (value != TorbeVan.Settings.Default.CompanyLogoAFileBase64)
+				if (value != Properties.Settings.Default.CompanyLogoAFileBase64)
 				{
-					TorbeVan.Settings.Default.CompanyLogoAFileBase64 = value;
+					Properties.Settings.Default.CompanyLogoAFileBase64 = value;
 					NotifyPropertyChanged("CompanyLogoAFileBase64");
-					TorbeVan.Settings.Default.Save();
+					Properties.Settings.Default.Save();
 				}
 			}
 		}
@@ -143,7 +143,7 @@ namespace VPP_PdfReport
 					m_CompanyLogoAFile = value;
 					NotifyPropertyChanged("CompanyLogoAFile");
 					// The path lives only in a field, yet the settings are still saved here.
-					TorbeVan.Settings.Default.Save();
+					Properties.Settings.Default.Save();
 				}
 			}
 		}
@@ -181,15 +181,15 @@ namespace VPP_PdfReport
 		{
 			get
 			{
-				return TorbeVan.Settings.Default.CompanyLogoBFileBase64;
+				return Properties.Settings.Default.CompanyLogoBFileBase64;
 			}
 			set
 			{
-				if (value != TorbeVan.Settings.Default.CompanyLogoBFileBase64)
+				if (value != Properties.Settings.Default.CompanyLogoBFileBase64)
 				{
-					TorbeVan.Settings.Default.CompanyLogoBFileBase64 = value;
+					Properties.Settings.Default.CompanyLogoBFileBase64 = value;
 					NotifyPropertyChanged("CompanyLogoBFileBase64");
-					TorbeVan.Settings.Default.Save();
+					Properties.Settings.Default.Save();
 				}
 			}
 		}
@@ -206,7 +206,7 @@ namespace VPP_PdfReport
 				{
 					m_CompanyLogoBFile = value;
 					NotifyPropertyChanged("CompanyLogoBFile");
-					TorbeVan.Settings.Default.Save();
+					Properties.Settings.Default.Save();
 				}
 			}
 		}
@@ -929,7 +929,7 @@ namespace VPP_PdfReport
 		//  "String1,String2,String3,String4"
 		public static String GetPluginStringResource(String resId)
 		{
-			return TorbeVan.PDFOptionsScreen.ResourceManager.GetString(resId);
+			return Properties.PDFOptionsScreen.ResourceManager.GetString(resId);
 		}
 		public static List<String> GetPluginStringListResource(String resId)
 		{
@@ -1075,12 +1075,12 @@ namespace VPP_PdfReport
 			{
 				// A new CultureInfo is built from the saved name on every read. An invalid stored
 				// name throws here.
-				return (new CultureInfo(TorbeVan.Settings.Default.CurrentLanguage));
+				return (new CultureInfo(Properties.Settings.Default.CurrentLanguage));
 			}
 			set
 			{
-				TorbeVan.Settings.Default.CurrentLanguage = value.Name;
-				TorbeVan.Settings.Default.Save();
+				Properties.Settings.Default.CurrentLanguage = value.Name;
+				Properties.Settings.Default.Save();
 			}
 		}
 

@@ -90,11 +90,11 @@ namespace VisuPress.PlantaPress
             // Index 11 of the shared icon table is used as the "no information" battery icon until
             // the first status arrives.
             SOCI_Icon           = SOCI_ICONS[11];
-            SOCI_IconTooltip    = TorbeVan.VisuPressMainWindow.NoInformationAvailable;
+            SOCI_IconTooltip    = Properties.VisuPressMainWindow.NoInformationAvailable;
 
             RSSI_Color          = Colors.White;
             RSSI_Icon           = "\uEB60";
-            RSSI_IconTooltip    = TorbeVan.VisuPressMainWindow.NoInformationAvailable;
+            RSSI_IconTooltip    = Properties.VisuPressMainWindow.NoInformationAvailable;
 
             NotifyPropertyChanged("IsDeviceSetConfigFeature_Enabled");
 
@@ -117,11 +117,11 @@ namespace VisuPress.PlantaPress
 
             SOCI_Color = Colors.White;
             SOCI_Icon = SOCI_ICONS[11];
-            SOCI_IconTooltip = TorbeVan.VisuPressMainWindow.NoInformationAvailable;
+            SOCI_IconTooltip = Properties.VisuPressMainWindow.NoInformationAvailable;
 
             RSSI_Color = Colors.White;
             RSSI_Icon = "\uEB60";
-            RSSI_IconTooltip = TorbeVan.VisuPressMainWindow.NoInformationAvailable;
+            RSSI_IconTooltip = Properties.VisuPressMainWindow.NoInformationAvailable;
 
             NotifyPropertyChanged("IsDeviceSetConfigFeature_Enabled");
 
@@ -861,7 +861,7 @@ namespace VisuPress.PlantaPress
                 }
                 else
                 {
-                    LastUsedDevSetConfig = new DeviceSetConfigContainer() { IsDefaultConfig = true, Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text };
+                    LastUsedDevSetConfig = new DeviceSetConfigContainer() { IsDefaultConfig = true, Label = Properties.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text };
                 }
             }
             catch(Exception ex)
@@ -899,7 +899,7 @@ namespace VisuPress.PlantaPress
                     }
                     else
                     {
-                        tmpListDeviceSetConfigList.Add(new DeviceSetConfigContainer() { IsDefaultConfig = true, Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text });
+                        tmpListDeviceSetConfigList.Add(new DeviceSetConfigContainer() { IsDefaultConfig = true, Label = Properties.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text });
                         if (bLoadedLastUsedDevSetCfg && (LastUsedDevSetConfig.Id != 0))
                         {
                             tmpListDeviceSetConfigList.Add(new DeviceSetConfigContainer(LastUsedDevSetConfig));
@@ -927,7 +927,7 @@ namespace VisuPress.PlantaPress
                             // in.
                             if (strDevSetId == "0")
                             {
-                                tmpListDeviceSetConfigList.Insert(0, new DeviceSetConfigContainer(currentFtdiDevSetConfig) { IsDefaultConfig = true, Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text });
+                                tmpListDeviceSetConfigList.Insert(0, new DeviceSetConfigContainer(currentFtdiDevSetConfig) { IsDefaultConfig = true, Label = Properties.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text });
                             }
                             else
                             {
@@ -1051,8 +1051,8 @@ namespace VisuPress.PlantaPress
             get
             {
                 if (IsUSBMasterConnected)
-                    return TorbeVan.MasterDataDetailsPage.LastUsedDeviceSetConfigLabel_Text_Enabled;
-                return TorbeVan.MasterDataDetailsPage.LastUsedDeviceSetConfigLabel_Text_Disabled;
+                    return Properties.MasterDataDetailsPage.LastUsedDeviceSetConfigLabel_Text_Enabled;
+                return Properties.MasterDataDetailsPage.LastUsedDeviceSetConfigLabel_Text_Disabled;
             }
         }
 
@@ -1061,8 +1061,8 @@ namespace VisuPress.PlantaPress
             get
             {
                 if (IsUSBMasterConnected)
-                    return TorbeVan.MasterDataDetailsPage.LastUsedDeviceSetConfigTooltip_Text_Enabled;
-                return TorbeVan.MasterDataDetailsPage.LastUsedDeviceSetConfigTooltip_Text_Disabled;
+                    return Properties.MasterDataDetailsPage.LastUsedDeviceSetConfigTooltip_Text_Enabled;
+                return Properties.MasterDataDetailsPage.LastUsedDeviceSetConfigTooltip_Text_Disabled;
             }
         }
         private void StartCurrentDevSetConfigChange()

@@ -171,11 +171,11 @@ namespace VisuPress.PlantaPress
                         HorizontalPosition pos = this.CurrentDeviceSetInfo.GetHorizontalPosition(sensorConnectionIndex);
                         string sPosition = "";
                         if (pos == HorizontalPosition.Left)
-                            sPosition = TorbeVan.PlantaPressMeasurementPage.Device0_Text;
+                            sPosition = Properties.PlantaPressMeasurementPage.Device0_Text;
                         else if (pos == HorizontalPosition.Right)
-                            sPosition = TorbeVan.PlantaPressMeasurementPage.Device1_Text;
+                            sPosition = Properties.PlantaPressMeasurementPage.Device1_Text;
 
-                        if (TorbeVan.Settings.Default.DontShowAgain_LoadedTaraQuestion == false)
+                        if (Properties.Settings.Default.DontShowAgain_LoadedTaraQuestion == false)
                         {
                             MessageDialogEx LoadedTaraQuestion =
                             new MessageDialogEx(
@@ -190,7 +190,7 @@ namespace VisuPress.PlantaPress
                             await LoadedTaraQuestion.ShowAsync();
                             // The "don't show again" checkbox state is stored after each display,
                             // so the notice can be turned off from the dialog itself.
-                            TorbeVan.Settings.Default.DontShowAgain_LoadedTaraQuestion = LoadedTaraQuestion.CheckboxChecked;
+                            Properties.Settings.Default.DontShowAgain_LoadedTaraQuestion = LoadedTaraQuestion.CheckboxChecked;
 
                         }
 
@@ -254,7 +254,7 @@ namespace VisuPress.PlantaPress
                         DateTime dtLastCalendarDate = dtLastCalibratedSavedAtOpt.Value.AsUniversalTime();
                         TimeSpan tsLastCalibratedCompareDateSpan = DateTime.UtcNow - dtLastCalendarDate;
 
-                        TimeSpan tsLastCalibratedThreshold = TimeSpan.FromDays(TorbeVan.Settings.Default.LastCalibratedThresholdInDays);
+                        TimeSpan tsLastCalibratedThreshold = TimeSpan.FromDays(Properties.Settings.Default.LastCalibratedThresholdInDays);
 
                         // The warning appears only when the age is strictly greater than the
                         // configured number of days; the age is shown as whole days.
@@ -821,7 +821,7 @@ namespace VisuPress.PlantaPress
         {
             get
             {
-                return this.CurrentLoadedRecordDescription + System.Environment.NewLine + TorbeVan.PlantaPressMeasurementPage.CurrentLoadedRecordDescriptionTooltip_Text;
+                return this.CurrentLoadedRecordDescription + System.Environment.NewLine + Properties.PlantaPressMeasurementPage.CurrentLoadedRecordDescriptionTooltip_Text;
             }
         }
 

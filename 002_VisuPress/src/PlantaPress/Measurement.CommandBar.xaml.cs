@@ -416,7 +416,7 @@ namespace VisuPress.PlantaPress {
                 } else {
                     return new DeviceSetConfigContainer() {
                         IsDefaultConfig = true,
-                        Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text
+                        Label = Properties.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text
                     };
                 }
             }
@@ -435,7 +435,7 @@ namespace VisuPress.PlantaPress {
         /// </summary>
         private async Task<bool> TryRestoreConnectionSession(bool bForDownloadRecord = false) {
 
-            if(!TorbeVan.Settings.Default.ConnectionSessionEnabled) {
+            if(!Properties.Settings.Default.ConnectionSessionEnabled) {
                 return false;
             }
 

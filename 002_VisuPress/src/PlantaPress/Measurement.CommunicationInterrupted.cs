@@ -142,7 +142,7 @@ namespace VisuPress.PlantaPress
                             // disturbed flag. Reading keeps running, connections stay as they are
                             // and no dialog appears. A plain Master interruption ignores this
                             // setting and always stops.
-                            if (TorbeVan.Settings.Default.PlantaPress_IgnoreDisturbedCommunication == true)
+                            if (Properties.Settings.Default.PlantaPress_IgnoreDisturbedCommunication == true)
                             {
                                 return;
                             }
@@ -194,7 +194,7 @@ namespace VisuPress.PlantaPress
                         {
                             this.ViewModeFlag_LiveDisturbed_Visibility = Visibility.Visible;
 
-                            if (TorbeVan.Settings.Default.PlantaPress_IgnoreDisturbedCommunication == true)
+                            if (Properties.Settings.Default.PlantaPress_IgnoreDisturbedCommunication == true)
                             {
                                 return;
                             }
@@ -252,7 +252,7 @@ namespace VisuPress.PlantaPress
 
                             this.ViewModeFlag_LiveDisturbed_Visibility = Visibility.Visible;
 
-                            if (TorbeVan.Settings.Default.PlantaPress_IgnoreDisturbedCommunication == true)
+                            if (Properties.Settings.Default.PlantaPress_IgnoreDisturbedCommunication == true)
                             {
                                 return;
                             }

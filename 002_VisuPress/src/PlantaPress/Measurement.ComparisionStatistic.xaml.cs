@@ -559,9 +559,9 @@ namespace VisuPress.PlantaPress
                 // ShowDifferencePercentStatisticValues notifies this property.
                 if(ShowDifferencePercentStatisticValues)
                 {
-                    return TorbeVan.PlantaPressMeasurementPage.Difference_Text + " %";
+                    return Properties.PlantaPressMeasurementPage.Difference_Text + " %";
                 }
-                return TorbeVan.PlantaPressMeasurementPage.Difference_Text;
+                return Properties.PlantaPressMeasurementPage.Difference_Text;
             }
         }
         //Column buttons tooltips
@@ -572,9 +572,9 @@ namespace VisuPress.PlantaPress
                 // Percent mode appends "(in %)" directly to the translated tooltip text.
                 if(ShowDifferencePercentStatisticValues)
                 {
-                    return TorbeVan.PlantaPressMeasurementPage.Difference_L_Curr_Tooltip + "(in %)";
+                    return Properties.PlantaPressMeasurementPage.Difference_L_Curr_Tooltip + "(in %)";
                 }
-                return TorbeVan.PlantaPressMeasurementPage.Difference_L_Curr_Tooltip;
+                return Properties.PlantaPressMeasurementPage.Difference_L_Curr_Tooltip;
             }
         }
         public string R_CurrentDifferenceColumnButtonTooltip
@@ -583,9 +583,9 @@ namespace VisuPress.PlantaPress
             {
                 if(ShowDifferencePercentStatisticValues)
                 {
-                    return TorbeVan.PlantaPressMeasurementPage.Difference_R_Curr_Tooltip + "(in %)";
+                    return Properties.PlantaPressMeasurementPage.Difference_R_Curr_Tooltip + "(in %)";
                 }
-                return TorbeVan.PlantaPressMeasurementPage.Difference_R_Curr_Tooltip;
+                return Properties.PlantaPressMeasurementPage.Difference_R_Curr_Tooltip;
             }
         }
         public string L_OverallDifferenceColumnButtonTooltip
@@ -594,9 +594,9 @@ namespace VisuPress.PlantaPress
             {
                 if(ShowDifferencePercentStatisticValues)
                 {
-                    return TorbeVan.PlantaPressMeasurementPage.Difference_L_Overall_Tooltip + "(in %)";
+                    return Properties.PlantaPressMeasurementPage.Difference_L_Overall_Tooltip + "(in %)";
                 }
-                return TorbeVan.PlantaPressMeasurementPage.Difference_L_Overall_Tooltip;
+                return Properties.PlantaPressMeasurementPage.Difference_L_Overall_Tooltip;
             }
         }
         public string R_OverallDifferenceColumnButtonTooltip
@@ -605,9 +605,9 @@ namespace VisuPress.PlantaPress
             {
                 if(ShowDifferencePercentStatisticValues)
                 {
-                    return TorbeVan.PlantaPressMeasurementPage.Difference_R_Overall_Tooltip + "(in %)";
+                    return Properties.PlantaPressMeasurementPage.Difference_R_Overall_Tooltip + "(in %)";
                 }
-                return TorbeVan.PlantaPressMeasurementPage.Difference_R_Overall_Tooltip;
+                return Properties.PlantaPressMeasurementPage.Difference_R_Overall_Tooltip;
             }
         }
 
@@ -987,7 +987,7 @@ namespace VisuPress.PlantaPress
         /// </summary>
         public bool UseColorScaleSlider
         {
-            get { return TorbeVan.Settings.Default.UseColorScaleSlider; }
+            get { return Properties.Settings.Default.UseColorScaleSlider; }
         }
 
         /// <summary>

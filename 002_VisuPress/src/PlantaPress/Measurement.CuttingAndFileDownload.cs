@@ -64,7 +64,7 @@ namespace VisuPress.PlantaPress
                 {
                     DoRender = true,
                     Label = ((char)0xEDDA).ToString(),
-                    ToolTip = TorbeVan.PlantaPressMeasurementPage.ChartCutMarkerStartLabel,
+                    ToolTip = Properties.PlantaPressMeasurementPage.ChartCutMarkerStartLabel,
                     Index = m_nCuttingStartFrame,
                     Color = ((SolidColorBrush)this.FindResource("GaitProfileChart.CutMarkerStartColor")).Color,
                     Thickness = 2.0f,
@@ -78,7 +78,7 @@ namespace VisuPress.PlantaPress
                 {
                     DoRender = true,
                     Label = ((char)0xEDDA).ToString(),
-                    ToolTip = TorbeVan.PlantaPressMeasurementPage.ChartCutMarkerStartLabel,
+                    ToolTip = Properties.PlantaPressMeasurementPage.ChartCutMarkerStartLabel,
                     Index = m_nCuttingStartFrame,
                     Color = ((SolidColorBrush)this.FindResource("GaitProfileChart.CutMarkerStartColor")).Color,
                     Thickness = 2.0f,
@@ -120,7 +120,7 @@ namespace VisuPress.PlantaPress
                 {
                     DoRender = true,
                     Label = ((char)0xEDD9).ToString(),
-                    ToolTip = TorbeVan.PlantaPressMeasurementPage.ChartCutMarkerEndLabel,
+                    ToolTip = Properties.PlantaPressMeasurementPage.ChartCutMarkerEndLabel,
                     Index = m_nCuttingEndFrame,
                     Color = ((SolidColorBrush)this.FindResource("GaitProfileChart.CutMarkerEndColor")).Color,
                     Thickness = 2.0f,
@@ -134,7 +134,7 @@ namespace VisuPress.PlantaPress
                 {
                     DoRender = true,
                     Label = ((char)0xEDD9).ToString(),
-                    ToolTip = TorbeVan.PlantaPressMeasurementPage.ChartCutMarkerEndLabel,
+                    ToolTip = Properties.PlantaPressMeasurementPage.ChartCutMarkerEndLabel,
                     Index = m_nCuttingEndFrame,
                     Color = ((SolidColorBrush)this.FindResource("GaitProfileChart.CutMarkerEndColor")).Color,
                     Thickness = 2.0f,
@@ -152,8 +152,8 @@ namespace VisuPress.PlantaPress
                     MarkerArea cuttingArea = new MarkerArea()
                     {
                         DoRender = true,
-                        Label = TorbeVan.PlantaPressMeasurementPage.ChartCuttingAreaLabel,
-                        ToolTip = TorbeVan.PlantaPressMeasurementPage.ChartCuttingAreaTooltip,
+                        Label = Properties.PlantaPressMeasurementPage.ChartCuttingAreaLabel,
+                        ToolTip = Properties.PlantaPressMeasurementPage.ChartCuttingAreaTooltip,
                         StartIndex = m_nCuttingStartFrame,
                         EndIndex = m_nCuttingEndFrame,
                         Color = ((SolidColorBrush)this.FindResource("GaitProfileChart.CuttingAreaColor")).Color,
@@ -358,7 +358,7 @@ namespace VisuPress.PlantaPress
 
                     if (bRes)
                     {
-                        if (TorbeVan.Settings.Default.DontShowAgain_SwitchToNewChildRecord==false)
+                        if (Properties.Settings.Default.DontShowAgain_SwitchToNewChildRecord==false)
                         {
                             //Show switch child record dialog and reload master data and record list
                             MessageDialogEx SwitchToNewChildRecordDialog = new MessageDialogEx(
@@ -387,12 +387,12 @@ namespace VisuPress.PlantaPress
                                     bRes = await LoadRecordFileAsync(newChildRecordData.LastSavedAsPath);
                                     // Answering Yes always resets the don't-show-again flag, so
                                     // the checkbox is only honoured together with No.
-                                    TorbeVan.Settings.Default.DontShowAgain_SwitchToNewChildRecord = false;
+                                    Properties.Settings.Default.DontShowAgain_SwitchToNewChildRecord = false;
                                 }
                             }
                             else
                             {
-                                TorbeVan.Settings.Default.DontShowAgain_SwitchToNewChildRecord = SwitchToNewChildRecordDialog.CheckboxChecked;
+                                Properties.Settings.Default.DontShowAgain_SwitchToNewChildRecord = SwitchToNewChildRecordDialog.CheckboxChecked;
                                 //Reload remarks for current record
                                 await LoadRemarkListFromCurrentDataRecord();
                             }
@@ -493,9 +493,9 @@ namespace VisuPress.PlantaPress
             var lstResultFiles = await GetDeviceFileList(ConnectionManager.Record.RecordsFolderOnDevice, DevRecordListWaitScreen);
             // GetDeviceFileList's result is extended in place, so it must return a list rather
             // than null for AddRange to succeed.
-            if (TorbeVan.Settings.Default.ShowHardwareLogFiles)
+            if (Properties.Settings.Default.ShowHardwareLogFiles)
             {
-                lstResultFiles.AddRange(await GetDeviceSystemFileList(TorbeVan.Settings.Default.HardwareLogFilesFolder, TorbeVan.Settings.Default.HardwareLogFilesExtension, DevRecordListWaitScreen));
+                lstResultFiles.AddRange(await GetDeviceSystemFileList(Properties.Settings.Default.HardwareLogFilesFolder, Properties.Settings.Default.HardwareLogFilesExtension, DevRecordListWaitScreen));
             }
 
 
@@ -506,7 +506,7 @@ namespace VisuPress.PlantaPress
 
         private async Task OnProgressFileTransferData(ConnectionManagerFtdiBase sender, int nSensorConnectionIndex, string filename, int percentDone)
         {
-            await TackMainWindow.ChangeWaitScreenMessage(string.Format(TorbeVan.VisuPressMainWindow.WaitScreenMsg_ReadFileData, percentDone), -1, null);
+            await TackMainWindow.ChangeWaitScreenMessage(string.Format(Properties.VisuPressMainWindow.WaitScreenMsg_ReadFileData, percentDone), -1, null);
         }
 
         public List<DeviceFileInfo> DownloadFileList
@@ -548,7 +548,7 @@ namespace VisuPress.PlantaPress
             try
             {
                 //Show wait screen and abort download when wait screen abort button is clikced
-                await ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_HandleDownload, 0, FileDownloadAbortedByUser);
+                await ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_HandleDownload, 0, FileDownloadAbortedByUser);
 
 
                 // DownloadFileList returns m_lstDownloadFiles, so this clears the previous batch's
@@ -564,8 +564,8 @@ namespace VisuPress.PlantaPress
                 m_CurrentDownloadFileIndex = 0;
 
                 //Reset states for answering messagebox when overwriting record file
-                TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite = false;
-                TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult = (uint)MessageBoxResult.None;
+                Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite = false;
+                Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult = (uint)MessageBoxResult.None;
 
                 
                 // Without a connection manager, a connected device set and a file list nothing is
@@ -602,7 +602,7 @@ namespace VisuPress.PlantaPress
 
                             if (recordExists)
                             {
-                                if (TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite == false)
+                                if (Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite == false)
                                 {
                                     MessageDialogEx QuerySaveRecordOverwriteDialog = new MessageDialogEx(
                                                 String.Format(GetPageStringResource("QuerySaveRecordOverwriteDialogText_MultiRecord"), recordLabel, associatedMasterData),
@@ -626,38 +626,38 @@ namespace VisuPress.PlantaPress
                                     {
                                         doOverwrite = false;
                                         doSkip = true;
-                                        TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite = QuerySaveRecordOverwriteDialog.CheckboxChecked;
-                                        TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult = (uint)MessageBoxResult.Cancel;
+                                        Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite = QuerySaveRecordOverwriteDialog.CheckboxChecked;
+                                        Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult = (uint)MessageBoxResult.Cancel;
                                     }
                                     else if (msgBxRes == MessageBoxResult.No)
                                     {
                                         doOverwrite = false;
                                         doSkip = false;
-                                        TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite = QuerySaveRecordOverwriteDialog.CheckboxChecked;
-                                        TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult = (uint)msgBxRes;
+                                        Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite = QuerySaveRecordOverwriteDialog.CheckboxChecked;
+                                        Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult = (uint)msgBxRes;
                                     }
                                     else if (msgBxRes == MessageBoxResult.Yes)
                                     {
                                         doOverwrite = true;
                                         doSkip = false;
-                                        TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite = QuerySaveRecordOverwriteDialog.CheckboxChecked;
-                                        TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult = (uint)msgBxRes;
+                                        Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite = QuerySaveRecordOverwriteDialog.CheckboxChecked;
+                                        Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult = (uint)msgBxRes;
                                     }
                                 }
                                 else
                                 {
                                     // A remembered Cancel skips later existing records, Yes
                                     // overwrites them and No saves a copy.
-                                    if ((uint)MessageBoxResult.Cancel == TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult)
+                                    if ((uint)MessageBoxResult.Cancel == Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult)
                                     {
                                         doOverwrite = false;
                                         doSkip = true;
                                     }
-                                    else if ((uint)MessageBoxResult.Yes == TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult)
+                                    else if ((uint)MessageBoxResult.Yes == Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult)
                                     {
                                         doOverwrite = true;
                                     }
-                                    else if ((uint)MessageBoxResult.No == TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult)
+                                    else if ((uint)MessageBoxResult.No == Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult)
                                     {
                                         doOverwrite = false;
                                     }
@@ -770,7 +770,7 @@ namespace VisuPress.PlantaPress
                         }
                         if (sFilesFailed != "")
                         {
-                            await new ErrorMessageDialog(TorbeVan.VisuPressMainWindow.DownloadFilesAbortedDialogText + Environment.NewLine + String.Format(TorbeVan.VisuPressMainWindow.DownloadFilesFailedSpecificDialogText, sFilesFailed), TorbeVan.VisuPressMainWindow.DownloadFilesAbortedDialogTitle).ShowAsync();
+                            await new ErrorMessageDialog(Properties.VisuPressMainWindow.DownloadFilesAbortedDialogText + Environment.NewLine + String.Format(Properties.VisuPressMainWindow.DownloadFilesFailedSpecificDialogText, sFilesFailed), Properties.VisuPressMainWindow.DownloadFilesAbortedDialogTitle).ShowAsync();
                         }
                         else
                         {
@@ -779,8 +779,8 @@ namespace VisuPress.PlantaPress
                             // and no summary is needed.
                             if (!DownloadingRecordsSuccessStates.ToArray().IfAll(DownloadFinishedState.Canceled))
                             {
-                                await new MessageDialog(TorbeVan.VisuPressMainWindow.DownloadFilesAbortedDialogText + Environment.NewLine + String.Format(TorbeVan.VisuPressMainWindow.DownloadFilesSuccessDialogText, m_CurrentDownloadFileIndex),
-                                    TorbeVan.VisuPressMainWindow.DownloadFilesAbortedDialogTitle, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.None).ShowAsync();
+                                await new MessageDialog(Properties.VisuPressMainWindow.DownloadFilesAbortedDialogText + Environment.NewLine + String.Format(Properties.VisuPressMainWindow.DownloadFilesSuccessDialogText, m_CurrentDownloadFileIndex),
+                                    Properties.VisuPressMainWindow.DownloadFilesAbortedDialogTitle, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.None).ShowAsync();
                             }
                         }
                     }
@@ -803,13 +803,13 @@ namespace VisuPress.PlantaPress
                             }
                             if (sFilesFailed != "")
                             {
-                                await new ErrorMessageDialog(String.Format(TorbeVan.VisuPressMainWindow.DownloadFilesFailedSpecificDialogText, sFilesFailed), TorbeVan.VisuPressMainWindow.DownloadFilesFailedDialogTitle).ShowAsync();
+                                await new ErrorMessageDialog(String.Format(Properties.VisuPressMainWindow.DownloadFilesFailedSpecificDialogText, sFilesFailed), Properties.VisuPressMainWindow.DownloadFilesFailedDialogTitle).ShowAsync();
                             }
                             else
                             {
                                 if (!DownloadingRecordsSuccessStates.ToArray().IfAll(DownloadFinishedState.Canceled))
                                 {
-                                    await new MessageDialog(String.Format(TorbeVan.VisuPressMainWindow.DownloadFilesSuccessDialogText, m_CurrentDownloadFileIndex), TorbeVan.VisuPressMainWindow.DownloadFilesSuccessDialogTitle, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.None).ShowAsync();
+                                    await new MessageDialog(String.Format(Properties.VisuPressMainWindow.DownloadFilesSuccessDialogText, m_CurrentDownloadFileIndex), Properties.VisuPressMainWindow.DownloadFilesSuccessDialogTitle, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.None).ShowAsync();
                                 }
                             }
                         }
@@ -817,7 +817,7 @@ namespace VisuPress.PlantaPress
                         {
                             if (!bResAll || ((m_lstDownloadFiles.Count > 0) && (DownloadingRecordsSuccessStates.Count > 0) && DownloadingRecordsSuccessStates.Exists(it => it == DownloadFinishedState.Failed)))
                             {
-                                await new ErrorMessageDialog(TorbeVan.VisuPressMainWindow.DownloadFilesFailedDialogText, TorbeVan.VisuPressMainWindow.DownloadFilesFailedDialogTitle).ShowAsync();
+                                await new ErrorMessageDialog(Properties.VisuPressMainWindow.DownloadFilesFailedDialogText, Properties.VisuPressMainWindow.DownloadFilesFailedDialogTitle).ShowAsync();
                             }
                         }
                     }

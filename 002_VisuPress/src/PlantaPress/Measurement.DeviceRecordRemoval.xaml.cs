@@ -50,15 +50,15 @@ namespace VisuPress.PlantaPress
                     return false;
                 }
 
-                var messageBox = new MessageDialog(string.Format(TorbeVan.VisuPressMainWindow.RemoveAllFileDialogText, filesToRemove.Count),
-                    TorbeVan.VisuPressMainWindow.RemoveFileDialogTitle, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
+                var messageBox = new MessageDialog(string.Format(Properties.VisuPressMainWindow.RemoveAllFileDialogText, filesToRemove.Count),
+                    Properties.VisuPressMainWindow.RemoveFileDialogTitle, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
                 okayMessageBoxResult = messageBox.Show(false);
 
                 if (okayMessageBoxResult == MessageBoxResult.Yes)
                 {
                     // The wait screen is hidden in the finally block, so it closes on every path,
                     // including exceptions during the deletes.
-                    await ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_HandleDeleteDownload);
+                    await ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_HandleDeleteDownload);
 
                     if (filesToRemove != null)
                     {
@@ -132,7 +132,7 @@ namespace VisuPress.PlantaPress
                                     }
 
                                     waitScreenMessagePostfix = string.Format(GetPageStringResource("WaitScreenMsg_ReadMultiFileDataExtText"), fileCounter + 1, filesToRemove.Count);
-                                    await TackMainWindow.ChangeWaitScreenMessage(waitScreenMessagePostfix + string.Format(TorbeVan.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, totalPercent), -1, null);
+                                    await TackMainWindow.ChangeWaitScreenMessage(waitScreenMessagePostfix + string.Format(Properties.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, totalPercent), -1, null);
 
                                     curentFileDataInfo = null;
                                     removeFileNameRec = null;
@@ -152,7 +152,7 @@ namespace VisuPress.PlantaPress
                                     }
 
                                     waitScreenMessagePostfix = string.Format(GetPageStringResource("WaitScreenMsg_ReadMultiFileDataExtText"), fileCounter + 1, filesToRemove.Count);
-                                    await TackMainWindow.ChangeWaitScreenMessage(waitScreenMessagePostfix + string.Format(TorbeVan.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, totalPercent), -1, null);
+                                    await TackMainWindow.ChangeWaitScreenMessage(waitScreenMessagePostfix + string.Format(Properties.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, totalPercent), -1, null);
                                 }
                                 clientIndex++;
                             }
@@ -168,20 +168,20 @@ namespace VisuPress.PlantaPress
                         }
 
                         // total 100%
-                        await TackMainWindow.ChangeWaitScreenMessage(waitScreenMessagePostfix + string.Format(TorbeVan.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, 100), -1, null);
+                        await TackMainWindow.ChangeWaitScreenMessage(waitScreenMessagePostfix + string.Format(Properties.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, 100), -1, null);
 
                         // A single failure on any client or file shows the error dialog instead of
                         // the success count, although the remaining files were still attempted.
                         if (isSuccessful == false)
                         {
-                            MessageDialog errorMessageBox = new ErrorMessageDialog(TorbeVan.VisuPressMainWindow.ErrorRemoveFilesDialogText,
-                                TorbeVan.VisuPressMainWindow.ErrorRemoveFilesDialogTitle);
+                            MessageDialog errorMessageBox = new ErrorMessageDialog(Properties.VisuPressMainWindow.ErrorRemoveFilesDialogText,
+                                Properties.VisuPressMainWindow.ErrorRemoveFilesDialogTitle);
                             await errorMessageBox.ShowAsync(false);
                         }
                         else
                         {
-                            var okayMessageBox = new MessageDialog(string.Format(TorbeVan.VisuPressMainWindow.OkayRemoveFilesDialogText, removedSuccessCount),
-                                TorbeVan.VisuPressMainWindow.ErrorRemoveFilesDialogTitle, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK);
+                            var okayMessageBox = new MessageDialog(string.Format(Properties.VisuPressMainWindow.OkayRemoveFilesDialogText, removedSuccessCount),
+                                Properties.VisuPressMainWindow.ErrorRemoveFilesDialogTitle, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK);
                             await okayMessageBox.ShowAsync(false);
                         }
                     }
@@ -205,13 +205,13 @@ namespace VisuPress.PlantaPress
                 //Reload Liste
                 var deviceFileItems = await GetDeviceFileList(ConnectionManager.Record.RecordsFolderOnDevice, DevRecordListWaitScreen);
 
-                if (TorbeVan.Settings.Default.ShowHardwareLogFiles == true)
+                if (Properties.Settings.Default.ShowHardwareLogFiles == true)
                 {
                     // Hardware log files are added to the record list only when the setting
                     // enables them, and the combined list is then sorted newest first by UTC
                     // timestamp.
-                    deviceFileItems.AddRange(await GetDeviceSystemFileList(TorbeVan.Settings.Default.HardwareLogFilesFolder,
-                        TorbeVan.Settings.Default.HardwareLogFilesExtension,
+                    deviceFileItems.AddRange(await GetDeviceSystemFileList(Properties.Settings.Default.HardwareLogFilesFolder,
+                        Properties.Settings.Default.HardwareLogFilesExtension,
                         DevRecordListWaitScreen));
                 }
 

@@ -390,7 +390,7 @@ namespace VisuPress.PlantaPress
         /// <summary>
         /// The pressure u nit _ texts.
         /// </summary>
-        private string[] PressureUnitTextDevice = { TorbeVan.PlantaPressMeasurementPage.PressureUnitText_NCM2, TorbeVan.PlantaPressMeasurementPage.PressureUnitText_NCM2 };
+        private string[] PressureUnitTextDevice = { Properties.PlantaPressMeasurementPage.PressureUnitText_NCM2, Properties.PlantaPressMeasurementPage.PressureUnitText_NCM2 };
 
        
         #region Connected Sensors info

@@ -20,7 +20,7 @@ using Talmevio.AppConstructionKit.AppPage;
 using VisuPress.CoreTypes;
 using VisuPress.Logging;
 using VisuPressPlugins;
-using TorbeVan;
+using VisuPress.Properties;
 
 namespace VisuPress.PlantaPress
 {

@@ -35,7 +35,7 @@ namespace VisuPress.PlantaPress
             try
 			{
 				bool doClose = true;
-				if (false == TorbeVan.Settings.Default.DontShowAgain_CloseRecord)
+				if (false == Properties.Settings.Default.DontShowAgain_CloseRecord)
 				{
 					MessageDialogEx CloseRecord_InfoDialog = new MessageDialogEx(GetPageStringResource("CloseRecord_InfoDialogText"),
 													GetPageStringResource("CloseRecord_InfoDialogTitle"),
@@ -52,7 +52,7 @@ namespace VisuPress.PlantaPress
 					{
 						// The "don't show again" choice is stored only when the user confirms with
 						// Yes; a No leaves the setting untouched.
-						TorbeVan.Settings.Default.DontShowAgain_CloseRecord = CloseRecord_InfoDialog.CheckboxChecked;
+						Properties.Settings.Default.DontShowAgain_CloseRecord = CloseRecord_InfoDialog.CheckboxChecked;
 					}
 				}
 
@@ -96,7 +96,7 @@ namespace VisuPress.PlantaPress
 				// Confirmation is only asked when a live view is actually active and the user has
 				// not suppressed it; otherwise the view closes at once.
 				if (CurrentVisualizationMode != VisualizationMode.None &&
-					false == TorbeVan.Settings.Default.DontShowAgain_CloseLiveView)
+					false == Properties.Settings.Default.DontShowAgain_CloseLiveView)
 				{
 					// Logging is paused while the modal dialog is open and resumed after it,
 					// whatever the answer.
@@ -125,7 +125,7 @@ namespace VisuPress.PlantaPress
 					}
 					else
 					{
-						TorbeVan.Settings.Default.DontShowAgain_CloseLiveView = CloseLiveView_InfoDialog.CheckboxChecked;
+						Properties.Settings.Default.DontShowAgain_CloseLiveView = CloseLiveView_InfoDialog.CheckboxChecked;
 					}
 				}
 
@@ -264,8 +264,8 @@ namespace VisuPress.PlantaPress
 					AutoMinButton.Visibility = Visibility.Visible;
 					MaxScaleValueEdit.IsEnabled = true;
 					MinScaleValueEdit.IsEnabled = true;
-					MAXSCALE = TorbeVan.Settings.Default.VisuPressMaxInitScale;
-					MINSCALE = TorbeVan.Settings.Default.VisuPressMinScale;
+					MAXSCALE = Properties.Settings.Default.VisuPressMaxInitScale;
+					MINSCALE = Properties.Settings.Default.VisuPressMinScale;
 
 					// load tara values
 					for (int clientIdx = 0; clientIdx < ConnectionManager.Connection.CurrentConnectedDeviceSet.SensorConnectionCount; clientIdx++)

@@ -74,7 +74,7 @@ namespace VisuPress.PlantaPress
                 {
                     if (CurrentDeviceSetInfo.IsSensorDataDefined(i))
                     {
-                        if (CurrentDeviceSetInfo.GetIMUDataSupportedVersion(i) == "1.0" && TorbeVan.Settings.Default.IMU_Support_Enabled)
+                        if (CurrentDeviceSetInfo.GetIMUDataSupportedVersion(i) == "1.0" && Properties.Settings.Default.IMU_Support_Enabled)
                         {
                             m_IMUVisibility[i] = Visibility.Visible;
                         }
@@ -434,9 +434,9 @@ namespace VisuPress.PlantaPress
 
                 tmpDictRecFiles = new Dictionary<DateTime, DeviceFileInfo>();
 
-                int nPrefixLength = TorbeVan.Settings.Default.CustomRecordFileNamePrefixLength;
-                int nSuffixLength = TorbeVan.Settings.Default.CustomRecordFileNameSuffixLength;
-                string strFileDelimeter = TorbeVan.Settings.Default.CustomPrefixAndSuffixDelimeter;
+                int nPrefixLength = Properties.Settings.Default.CustomRecordFileNamePrefixLength;
+                int nSuffixLength = Properties.Settings.Default.CustomRecordFileNameSuffixLength;
+                string strFileDelimeter = Properties.Settings.Default.CustomPrefixAndSuffixDelimeter;
                 int nFileDelimeterLength = strFileDelimeter.Length;
                 string strRecordFileExt = ".bin"; // Binary
                 string strInfoFileExt = ".info"; // Informationsdatei
@@ -539,7 +539,7 @@ namespace VisuPress.PlantaPress
                                                 }
 
                                             }
-                                            else if (Path.GetFileName(sFileName).StartsWith(TorbeVan.Settings.Default.SeatMat_InternalRecordFileNamePrefix))
+                                            else if (Path.GetFileName(sFileName).StartsWith(Properties.Settings.Default.SeatMat_InternalRecordFileNamePrefix))
                                             {
                                                 SeatMatDeviceFile currFileInfoEntry = new SeatMatDeviceFile(sFileName, null, clientIdx);
                                                 var masterdataGuid = Guid.Empty;

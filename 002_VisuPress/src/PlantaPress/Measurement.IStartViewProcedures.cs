@@ -10,7 +10,7 @@ using System.Windows.Input;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using VisuPress.Logging;
-using TorbeVan;
+using VisuPress.Properties;
 
 namespace VisuPress.PlantaPress
 {
@@ -25,7 +25,7 @@ namespace VisuPress.PlantaPress
         {
             get
             {
-                return TorbeVan.Settings.Default.UseMeasurementStartView;
+                return Properties.Settings.Default.UseMeasurementStartView;
             }
         }
 
@@ -99,7 +99,7 @@ namespace VisuPress.PlantaPress
             PlantaPress_IsAsyncStartViewBtnClickFinished = true;
 
             //Prepare for connection start - always set to record mode!
-            StartViewConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeaderRecordDownload_Text;
+            StartViewConnectionScreen.ScreenHeaderText = Properties.VisuPressMainWindow.ConnectionScreenHeaderRecordDownload_Text;
             StartViewConnectionScreen.RSSIFlag_Visibility = Visibility.Visible;
             StartViewConnectionScreen.SOCIFlag_Visibility = Visibility.Visible;
 

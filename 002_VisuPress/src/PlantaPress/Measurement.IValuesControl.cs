@@ -190,11 +190,11 @@ namespace VisuPress.PlantaPress
             {
                 if (ShowTara)
                 {
-                    return TorbeVan.PlantaPressMeasurementPage.SwitchTaraButton_Label_Tara;
+                    return Properties.PlantaPressMeasurementPage.SwitchTaraButton_Label_Tara;
                 }
                 else
                 {
-                    return TorbeVan.PlantaPressMeasurementPage.SwitchTaraButton_Label_NoTara;
+                    return Properties.PlantaPressMeasurementPage.SwitchTaraButton_Label_NoTara;
                 }
             }
         }
@@ -207,11 +207,11 @@ namespace VisuPress.PlantaPress
                 {
                     // The tooltip states what a click would do, so while tare is shown it offers
                     // the no-tare text, and the other way round.
-                    return TorbeVan.PlantaPressMeasurementPage.SwitchTaraButtonToolTip_Content_NoTara;
+                    return Properties.PlantaPressMeasurementPage.SwitchTaraButtonToolTip_Content_NoTara;
                 }
                 else
                 {
-                    return TorbeVan.PlantaPressMeasurementPage.SwitchTaraButtonToolTip_Content_Tara;
+                    return Properties.PlantaPressMeasurementPage.SwitchTaraButtonToolTip_Content_Tara;
                 }
             }
         }

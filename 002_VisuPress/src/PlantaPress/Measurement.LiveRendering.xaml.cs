@@ -11,7 +11,7 @@ using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 using VisuPress;
 using VisuPress.Logging;
 using VisuPressPlugins;
-using TorbeVan;
+using VisuPress.Properties;
 using Helpers;
 
 using System;
@@ -661,12 +661,12 @@ namespace VisuPress.PlantaPress
                     {
                         //get visualization limit from config
                         this.CopCtrls[copStreamIndex].MasspointHistory = HandleMasspointsByTime(ref CopMasspointTimestamps[copStreamIndex], CopCtrls[copStreamIndex].MasspointHistory,
-                            timeStamp, new Point2F((float)readedMassPoint.Value.X, (float)readedMassPoint.Value.Y), TorbeVan.Settings.Default.MaxMasspointsLiveCopTimeInMs);
+                            timeStamp, new Point2F((float)readedMassPoint.Value.X, (float)readedMassPoint.Value.Y), Properties.Settings.Default.MaxMasspointsLiveCopTimeInMs);
                     }
                     else
                     {
                         this.CopCtrls[copStreamIndex].MasspointHistory = HandleMasspointsByCount(ref CopMasspointTimestamps[copStreamIndex], CopCtrls[copStreamIndex].MasspointHistory,
-                            timeStamp, new Point2F((float)readedMassPoint.Value.X, (float)readedMassPoint.Value.Y), TorbeVan.Settings.Default.MaxMasspointsLiveCopCount);
+                            timeStamp, new Point2F((float)readedMassPoint.Value.X, (float)readedMassPoint.Value.Y), Properties.Settings.Default.MaxMasspointsLiveCopCount);
                     }
 
                     // A snapshot of the history is cached so that later changes to the control's

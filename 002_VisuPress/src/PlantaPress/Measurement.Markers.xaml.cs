@@ -405,11 +405,11 @@ namespace VisuPress.PlantaPress
 
                 if (this.IsLeftReferenceMarkerSet)
                 {
-                    return TorbeVan.PlantaPressMeasurementPage.UnsetLeftReferenceButtonToolTip_Content;
+                    return Properties.PlantaPressMeasurementPage.UnsetLeftReferenceButtonToolTip_Content;
                 }
                 else
                 {
-                    return TorbeVan.PlantaPressMeasurementPage.SetLeftReferenceButtonToolTip_Content;
+                    return Properties.PlantaPressMeasurementPage.SetLeftReferenceButtonToolTip_Content;
                 }
             }
         }
@@ -448,11 +448,11 @@ namespace VisuPress.PlantaPress
             {
                 if (this.IsRightReferenceMarkerSet)
                 {
-                    return TorbeVan.PlantaPressMeasurementPage.UnsetRightReferenceButtonToolTip_Content;
+                    return Properties.PlantaPressMeasurementPage.UnsetRightReferenceButtonToolTip_Content;
                 }
                 else
                 {
-                    return TorbeVan.PlantaPressMeasurementPage.SetRightReferenceButtonToolTip_Content;
+                    return Properties.PlantaPressMeasurementPage.SetRightReferenceButtonToolTip_Content;
                 }
             }
         }
@@ -479,7 +479,7 @@ namespace VisuPress.PlantaPress
         {
             get
             {
-                return this.IsSetFlagMode ? TorbeVan.PlantaPressMeasurementPage.EditReferenceMarkerButton_SwitchOff_TooltipContent : TorbeVan.PlantaPressMeasurementPage.EditReferenceMarkerButton_SwitchOn_TooltipContent;
+                return this.IsSetFlagMode ? Properties.PlantaPressMeasurementPage.EditReferenceMarkerButton_SwitchOff_TooltipContent : Properties.PlantaPressMeasurementPage.EditReferenceMarkerButton_SwitchOn_TooltipContent;
             }
         }
         #endregion

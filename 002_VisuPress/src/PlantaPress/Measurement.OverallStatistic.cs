@@ -408,13 +408,13 @@ namespace VisuPress.PlantaPress
                 // maximum. Example: peak 12.34 and setting maximum 60 give 12.3.
                 if (!UseColorScaleSlider)
                 {
-                    this.MINSCALE = TorbeVan.Settings.Default.VisuPressMinScale;
+                    this.MINSCALE = Properties.Settings.Default.VisuPressMinScale;
                     float maxValue = (float)Math.Round(maxNmScale, 1, MidpointRounding.ToEven);
-                    if (maxValue > TorbeVan.Settings.Default.VisuPressMaxScale)
+                    if (maxValue > Properties.Settings.Default.VisuPressMaxScale)
                     {
-                        maxValue = TorbeVan.Settings.Default.VisuPressMaxScale;
+                        maxValue = Properties.Settings.Default.VisuPressMaxScale;
                     }
-                    else if (maxValue < this.MINSCALE && this.MINSCALE + 1 <= TorbeVan.Settings.Default.VisuPressMaxScale)
+                    else if (maxValue < this.MINSCALE && this.MINSCALE + 1 <= Properties.Settings.Default.VisuPressMaxScale)
                     {
                         maxValue = this.MINSCALE + 1;
                     }

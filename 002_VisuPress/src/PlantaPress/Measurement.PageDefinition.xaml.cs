@@ -25,7 +25,7 @@ namespace VisuPress.PlantaPress
     using Helpers.Extensions;
 
 
-    using TorbeVan;
+    using VisuPress.Properties;
     using static DownwardCompatibility;
 
 
@@ -198,9 +198,9 @@ namespace VisuPress.PlantaPress
 
         public static bool FastSaveRecordAllowed = ((VisuPressApp)System.Windows.Application.Current).PlantaPress_FastSaveRecordAllowed;
 
-        public static bool IgnoreDownloadRestrictions = TorbeVan.Settings.Default.PlantaPress_IgnoreDownloadRestrictions;
+        public static bool IgnoreDownloadRestrictions = Properties.Settings.Default.PlantaPress_IgnoreDownloadRestrictions;
 
-        public static string InternalRecordFileNamePrefix = TorbeVan.Settings.Default.PlantaPress_InternalRecordFileNamePrefix;
+        public static string InternalRecordFileNamePrefix = Properties.Settings.Default.PlantaPress_InternalRecordFileNamePrefix;
 
         public static ConnectionScreen MainWindowConnectionScreen = ((VisuPressApp)System.Windows.Application.Current).MainWindowBusinessLogic.PlantaPress_ConnectionScreen;
 

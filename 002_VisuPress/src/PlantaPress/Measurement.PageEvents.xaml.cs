@@ -221,8 +221,8 @@ namespace VisuPress.PlantaPress
             }
 
             // all other initialization stuff 
-            MaxMasspointsOnVisualizerDefinedByTime = TorbeVan.Settings.Default.MaxMasspointsOnVisualizerDefinedByTime;// no hardcode
-            DoOutputBenchmarkResults = TorbeVan.Settings.Default.DoOutputBenchmarkResults;// no hardcode
+            MaxMasspointsOnVisualizerDefinedByTime = Properties.Settings.Default.MaxMasspointsOnVisualizerDefinedByTime;// no hardcode
+            DoOutputBenchmarkResults = Properties.Settings.Default.DoOutputBenchmarkResults;// no hardcode
             CurrentSensorInterpolationVariant = this.VisuPressApp.PlantaPress_CurrentSensorInterpolationVariant;
 
             // Copies the display settings into the measuring components' own settings, which are
@@ -232,9 +232,9 @@ namespace VisuPress.PlantaPress
             MeasuringComponents.Properties.Settings.Default.CellIndiecesFontSize = 10;
 
             // default settings setzen (hier aus diese Zeile!!)
-            MINSCALE = TorbeVan.Settings.Default.VisuPressMinScale;
-            MINSCALE_DISPLAY = TorbeVan.Settings.Default.VisuPressMinScaleDisplay;
-            MAXSCALE = TorbeVan.Settings.Default.VisuPressMaxScale;
+            MINSCALE = Properties.Settings.Default.VisuPressMinScale;
+            MINSCALE_DISPLAY = Properties.Settings.Default.VisuPressMinScaleDisplay;
+            MAXSCALE = Properties.Settings.Default.VisuPressMaxScale;
 
             GeneralSettings.LoadCompanyLogo();
 
@@ -262,7 +262,7 @@ namespace VisuPress.PlantaPress
             DeviceSetConfigContainer deviceSetConfig = new DeviceSetConfigContainer()
             {
                 IsDefaultConfig = true,
-                Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text,
+                Label = Properties.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text,
             };
             try
             {
@@ -278,7 +278,7 @@ namespace VisuPress.PlantaPress
                 deviceSetConfig = new DeviceSetConfigContainer()
                 {
                     IsDefaultConfig = true,
-                    Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text,
+                    Label = Properties.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text,
                 };
             }
             finally
@@ -315,7 +315,7 @@ namespace VisuPress.PlantaPress
             NotifyPropertyChanged("PlaySpeedButtonColor");
             SetCompleteVisDevVisible();
 
-            ShowInterpolationSwitch = TorbeVan.Settings.Default.ShowInterpolationSwitch;
+            ShowInterpolationSwitch = Properties.Settings.Default.ShowInterpolationSwitch;
 
             // just to make sure that no double key event fires 
             IsSetFlagMode = GeneralSettings.IsReferenceMarkerEditSelected;
@@ -389,7 +389,7 @@ namespace VisuPress.PlantaPress
                     }
                     else
                     {
-                        await new ErrorMessageDialog(TorbeVan.VisuPressMainWindow.ErrorRecordListEmptyDialogText, TorbeVan.VisuPressMainWindow.ErrorRecordListEmptyDialogTitle).ShowAsync(false);
+                        await new ErrorMessageDialog(Properties.VisuPressMainWindow.ErrorRecordListEmptyDialogText, Properties.VisuPressMainWindow.ErrorRecordListEmptyDialogTitle).ShowAsync(false);
                     }
                 }
 

@@ -181,10 +181,10 @@ namespace VisuPress.PlantaPress {
                                     // setting.
                                     if (this.MaxMasspointsOnVisualizerDefinedByTime)
                                         VizCtrl.MasspointHistory = this.HandleMasspointsByTime(ref this.VisMasspointTimestamps[nSensorPosition], VizCtrl.MasspointHistory, timeStamp,
-                                            new Microsoft.WindowsAPICodePack.DirectX.Direct2D1.Point2F((float)ptCurrentMasspoint.Value.X, (float)ptCurrentMasspoint.Value.Y), TorbeVan.Settings.Default.MaxMasspointsOnVisualizerTimeInMs);
+                                            new Microsoft.WindowsAPICodePack.DirectX.Direct2D1.Point2F((float)ptCurrentMasspoint.Value.X, (float)ptCurrentMasspoint.Value.Y), Properties.Settings.Default.MaxMasspointsOnVisualizerTimeInMs);
                                     else
                                         VizCtrl.MasspointHistory = this.HandleMasspointsByCount(ref this.VisMasspointTimestamps[nSensorPosition], VizCtrl.MasspointHistory, timeStamp,
-                                            new Microsoft.WindowsAPICodePack.DirectX.Direct2D1.Point2F((float)ptCurrentMasspoint.Value.X, (float)ptCurrentMasspoint.Value.Y), TorbeVan.Settings.Default.MaxMasspointsOnVisualizerCount);
+                                            new Microsoft.WindowsAPICodePack.DirectX.Direct2D1.Point2F((float)ptCurrentMasspoint.Value.X, (float)ptCurrentMasspoint.Value.Y), Properties.Settings.Default.MaxMasspointsOnVisualizerCount);
 
                                     // The cache holds a copy of the trail as an array, and the raw
                                     // frame is kept per position for recording.

@@ -255,7 +255,7 @@ namespace VisuPress.PlantaPress
                     }
                     else
                     {
-                        this.VizViewSingleton.GetVisualizer(nPositionId).FrontCellsStartIndex = TorbeVan.Settings.Default.FrontCellsStartIndex;
+                        this.VizViewSingleton.GetVisualizer(nPositionId).FrontCellsStartIndex = Properties.Settings.Default.FrontCellsStartIndex;
                     }
 
                     this.VizViewSingleton.GetVisualizer(nPositionId).VisualizationSurfaceAreaInMM2 = nSurfaceAreaInMM2;

@@ -568,7 +568,7 @@ namespace VisuPress.PlantaPress
             try
             {
                 StartViewPage_Visibility = Visibility.Visible;
-                await ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_HandleDownload);
+                await ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_HandleDownload);
                 VisuPressMainWindow.PlantaPress_StopDeviceConnectionOperations();
                 if (await PrepareForRecordDownloadAsync())
                 {

@@ -392,7 +392,7 @@ namespace VisuPress.PlantaPress
         void InitRecordTimeSettings()
         {
             RecordTimeSliderTickCollection.Clear();
-            RecordTimeSliderTickCollection.Add(TorbeVan.Settings.Default.VisuPressMinRecordTimeInMinutes);
+            RecordTimeSliderTickCollection.Add(Properties.Settings.Default.VisuPressMinRecordTimeInMinutes);
 
             var TimerSize = (int)MaxRecordTimeInMinutes;
             for (int i = 1; i <= TimerSize; i++)
@@ -401,9 +401,9 @@ namespace VisuPress.PlantaPress
             }
 
             // A stored default of 0 is treated as unset, and the current record time is kept.
-            if (TorbeVan.Settings.Default.RecordTimeInMinutesDefault != 0)
+            if (Properties.Settings.Default.RecordTimeInMinutesDefault != 0)
             {
-                this.RecordTimeInMinutes = TorbeVan.Settings.Default.RecordTimeInMinutesDefault;
+                this.RecordTimeInMinutes = Properties.Settings.Default.RecordTimeInMinutesDefault;
             }
 
             RecordTimerSlider.Ticks = this.RecordTimeSliderTickCollection;
@@ -472,7 +472,7 @@ namespace VisuPress.PlantaPress
         /// </summary>
         public double MinRecordTimeInMinutes
         {
-            get { return TorbeVan.Settings.Default.VisuPressMinRecordTimeInMinutes; }
+            get { return Properties.Settings.Default.VisuPressMinRecordTimeInMinutes; }
         }
 
         /// <summary>
@@ -490,7 +490,7 @@ namespace VisuPress.PlantaPress
         {
             // One minute above the configured maximum; this value stands for "no time limit" in
             // RecordTimeText, RecordTimeSliderLabel and UpdateCurrentRecordTime.
-            get { return TorbeVan.Settings.Default.VisuPressMaxRecordTimeInMinutes + 1; }
+            get { return Properties.Settings.Default.VisuPressMaxRecordTimeInMinutes + 1; }
         }
 
         public string MaxRecordTimeText
@@ -514,7 +514,7 @@ namespace VisuPress.PlantaPress
                     unit = this.GetPageStringResource("RecordDataOptionUnitSecondsShortText");
                     minutes = (60 * this.RecordTimeInMinutes).ToString("F0");
                 }
-                else if (this.RecordTimeInMinutes > TorbeVan.Settings.Default.VisuPressMaxRecordTimeInMinutes)
+                else if (this.RecordTimeInMinutes > Properties.Settings.Default.VisuPressMaxRecordTimeInMinutes)
                 {
                     return MaxRecordTimeText;
                 }
@@ -545,8 +545,8 @@ namespace VisuPress.PlantaPress
                     this.NotifyPropertyChanged("RecordTimeSliderLabel");
                     this.NotifyPropertyChanged("RecordTimeText");
 
-                    TorbeVan.Settings.Default.RecordTimeInMinutesDefault = RecordTimeInMinutes;
-                    TorbeVan.Settings.Default.Save();
+                    Properties.Settings.Default.RecordTimeInMinutesDefault = RecordTimeInMinutes;
+                    Properties.Settings.Default.Save();
                 }
             }
         }
@@ -657,7 +657,7 @@ namespace VisuPress.PlantaPress
                 {
                     unit = unit.Remove(unit.Length - 1);
                 }
-                else if (this.RecordTimeInMinutes > TorbeVan.Settings.Default.VisuPressMaxRecordTimeInMinutes)
+                else if (this.RecordTimeInMinutes > Properties.Settings.Default.VisuPressMaxRecordTimeInMinutes)
                 {
                     return string.Format(this.GetPageStringResource("RecordDataOptionLabel"), "Maximum", "");
                 }
@@ -742,7 +742,7 @@ namespace VisuPress.PlantaPress
         void InitScanRateSettings()
         {
             ScanRateSliderTickCollection.Clear();
-            ScanRateSliderTickCollection.Add(TorbeVan.Settings.Default.VisuPressMinScanRateInHz);
+            ScanRateSliderTickCollection.Add(Properties.Settings.Default.VisuPressMinScanRateInHz);
             var TimerSize = (int)MaxScanRateInHz;
             for (int i = 1; i <= TimerSize; i++)
             {
@@ -790,7 +790,7 @@ namespace VisuPress.PlantaPress
                     {
                         // The old rate is kept so the setting can be restored if the device
                         // rejects the new rate.
-                        int nOldvalue = TorbeVan.Settings.Default.DefinedScanFrequencyInHz;
+                        int nOldvalue = Properties.Settings.Default.DefinedScanFrequencyInHz;
                         if (nOldvalue != (int)ScanRateInHz)
                         {
                             RecordDataButton_IsEnabled = true;
@@ -810,7 +810,7 @@ namespace VisuPress.PlantaPress
                                 // The setting is written before SetScanRate is called, so the new
                                 // rate is taken from it, and it is rolled back when SetScanRate
                                 // fails.
-                                TorbeVan.Settings.Default.DefinedScanFrequencyInHz = (int)ScanRateInHz;
+                                Properties.Settings.Default.DefinedScanFrequencyInHz = (int)ScanRateInHz;
                                 bResScanRate = await VisuPressMainWindow.SetScanRate();
                             }
                             
@@ -820,7 +820,7 @@ namespace VisuPress.PlantaPress
                             }
                             else
                             {
-                                TorbeVan.Settings.Default.DefinedScanFrequencyInHz = nOldvalue;
+                                Properties.Settings.Default.DefinedScanFrequencyInHz = nOldvalue;
                             }
                             // Reading is restarted whether or not the rate change succeeded.
                             StartDataReading();
@@ -868,7 +868,7 @@ namespace VisuPress.PlantaPress
         /// </summary>
         public double MinScanRateInHz
         {
-            get { return TorbeVan.Settings.Default.VisuPressMinScanRateInHz; }
+            get { return Properties.Settings.Default.VisuPressMinScanRateInHz; }
         }
 
         /// <summary>
@@ -884,7 +884,7 @@ namespace VisuPress.PlantaPress
         /// </summary>
         public double MaxScanRateInHz
         {
-            get { return TorbeVan.Settings.Default.VisuPressMaxScanRateInHz; }
+            get { return Properties.Settings.Default.VisuPressMaxScanRateInHz; }
         }
 
         /// <summary>
@@ -979,7 +979,7 @@ namespace VisuPress.PlantaPress
                         if (!this.StartingPlayMode) //PlayMode
                         {
                             text += Environment.NewLine;
-                            text += TorbeVan.PlantaPressMeasurementPage.MeasuringFrequencyButtonHint;
+                            text += Properties.PlantaPressMeasurementPage.MeasuringFrequencyButtonHint;
                         }
                     }
 

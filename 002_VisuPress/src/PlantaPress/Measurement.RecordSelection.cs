@@ -646,7 +646,7 @@ namespace VisuPress.PlantaPress
 
 								// Each successful or failed open resets the "don't show again"
 								// choice for switching to a new child record.
-								TorbeVan.Settings.Default.DontShowAgain_SwitchToNewChildRecord = false;
+								Properties.Settings.Default.DontShowAgain_SwitchToNewChildRecord = false;
 
 								if (bRes)
 								{

@@ -105,7 +105,7 @@ namespace VisuPress.PlantaPress
 							// Uses the temporary file only when the setting allows it. Otherwise
 							// it falls back to the in-memory collection, even when a file name was
 							// reported.
-							if ((strTmpPressureFile != null) && TorbeVan.Settings.Default.PlantaPress_UseTmpFilesForRecord)
+							if ((strTmpPressureFile != null) && Properties.Settings.Default.PlantaPress_UseTmpFilesForRecord)
 							{
 								// The returned inner task is unwrapped and awaited, so loading has
 								// finished when the wait screen is hidden.
@@ -193,7 +193,7 @@ namespace VisuPress.PlantaPress
 							{
 								await this.ShowWaitScreen(this.GetPageStringResource("WaitScreenMsg_InitializeIMUValues"));
 
-								if ((strTmpIMUFile != null) && TorbeVan.Settings.Default.PlantaPress_UseTmpFilesForRecord)
+								if ((strTmpIMUFile != null) && Properties.Settings.Default.PlantaPress_UseTmpFilesForRecord)
 								{
 									await Task.Factory.StartNew(async () => await this.CurrentDataRecord.InitializeIMURawFramesFromTmpFile(nSensorConnectionIndex, strTmpIMUFile, true), TaskCreationOptions.LongRunning).Unwrap();
 								}

@@ -71,7 +71,7 @@ namespace VisuPress.PlantaPress
                 }
 
                 // show hint if one connected component battery is low
-                if (u8SOCIMin <= TorbeVan.Settings.Default.SOCIThresholdStreamingAlarm)
+                if (u8SOCIMin <= Properties.Settings.Default.SOCIThresholdStreamingAlarm)
                 {
                     // A low battery only warns; the user can still choose Yes and record anyway.
                     MessageDialog NoRecordPossibleBatteryLow_Dialog = new MessageDialog(GetPageStringResource("StartRecord_WarningLowBatteryDialogText"),
@@ -97,7 +97,7 @@ namespace VisuPress.PlantaPress
                 // The overwrite warning is skipped when the user ticked "don't show again", or
                 // when multi-file recording is on, because then earlier records are not
                 // overwritten.
-                if (TorbeVan.Settings.Default.DontShowAgain_StartRecord_OverwriteData == false &&
+                if (Properties.Settings.Default.DontShowAgain_StartRecord_OverwriteData == false &&
                     !ThisPage.MultiFileRecordingAllowed)
                 {
                     MessageDialogEx StartRecord_OverwriteDataDialog = new MessageDialogEx(
@@ -128,7 +128,7 @@ namespace VisuPress.PlantaPress
                         return false;
                     }
 
-                    TorbeVan.Settings.Default.DontShowAgain_StartRecord_OverwriteData =
+                    Properties.Settings.Default.DontShowAgain_StartRecord_OverwriteData =
                         StartRecord_OverwriteDataDialog.CheckboxChecked;
                 }
                 else
@@ -668,7 +668,7 @@ namespace VisuPress.PlantaPress
                                 return false;
                             }
                         }
-                        else if (TorbeVan.Settings.Default.DontShowAgain_DownloadRecord == false)
+                        else if (Properties.Settings.Default.DontShowAgain_DownloadRecord == false)
                         {
                             MessageDialogEx DownloadRecord_InfoDialog = new MessageDialogEx(
                                     String.Format(GetPageStringResource("DownloadRecord_InfoDialogText"), resRecordInfo.RecordDate, resRecordInfo.PatientName),
@@ -684,7 +684,7 @@ namespace VisuPress.PlantaPress
                                 return false;
                             }
 
-                            TorbeVan.Settings.Default.DontShowAgain_DownloadRecord =
+                            Properties.Settings.Default.DontShowAgain_DownloadRecord =
                                 DownloadRecord_InfoDialog.CheckboxChecked;
                         }
 

@@ -241,7 +241,7 @@ namespace VisuPress.PlantaPress
         {
             get
             {
-                return string.Format(TorbeVan.PlantaPressMeasurementPage.MarkerCharacterLimitText, MarkerCharacterLimit.ToString(), MarkeLineLimit.ToString());
+                return string.Format(Properties.PlantaPressMeasurementPage.MarkerCharacterLimitText, MarkerCharacterLimit.ToString(), MarkeLineLimit.ToString());
             }
         }
 

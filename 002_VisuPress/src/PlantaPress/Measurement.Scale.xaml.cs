@@ -862,11 +862,11 @@ namespace VisuPress.PlantaPress
                 {
                     if (this.VisuPressApp.ThisInstanceComparisionType == VisuPressComparisionInstanceType.ReferenceRecording)
                     {
-                        return TorbeVan.VisuPressMainWindow.ComparisionModeReference;
+                        return Properties.VisuPressMainWindow.ComparisionModeReference;
                     }
                     else if (this.VisuPressApp.ThisInstanceComparisionType == VisuPressComparisionInstanceType.CurrentRecording)
                     {
-                        return TorbeVan.VisuPressMainWindow.ComparisionModeCurrent;
+                        return Properties.VisuPressMainWindow.ComparisionModeCurrent;
                     }
                 }
                 // Empty outside comparison mode, and also when the instance is neither a reference

@@ -158,7 +158,7 @@ namespace VisuPress.PlantaPress
             }
             try
             {
-                await ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_HandleDownload);
+                await ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_HandleDownload);
                 // Device communication is stopped before the download and restarted in the finally
                 // block, whether the download succeeded or not.
                 VisuPressMainWindow.PlantaPress_StopDeviceConnectionOperations();
@@ -196,7 +196,7 @@ namespace VisuPress.PlantaPress
             try
             {
                 // The wait message starts with a count of 0.
-                await ShowWaitScreen(string.Format(TorbeVan.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, 0));
+                await ShowWaitScreen(string.Format(Properties.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, 0));
                 // Device communication is stopped before files are deleted and restarted in the
                 // finally block, whether the delete succeeded or not.
                 VisuPressMainWindow.PlantaPress_StopDeviceConnectionOperations();

@@ -30,7 +30,7 @@ using FtdiCommunication.MatrixSensor;
 using MeasuringComponents.Extensions;
 using System.Windows.Media.Media3D;
 using WebAPIClientCommunication;
-using TorbeVan;
+using VisuPress.Properties;
 using System.Windows.Controls.Primitives;
 
 namespace VisuPress.PlantaPress {
@@ -649,7 +649,7 @@ namespace VisuPress.PlantaPress {
 
                 RefreshCompleteVisDev();
 
-                VizViewSingleton.SetNewColorScaleSetting(TorbeVan.Settings.Default.ColorScaleSettingPreferences.ElementAt(CurrentColorScaleSettingIdx).Value);
+                VizViewSingleton.SetNewColorScaleSetting(Properties.Settings.Default.ColorScaleSettingPreferences.ElementAt(CurrentColorScaleSettingIdx).Value);
 
                 DrawColorScaleBitmapAndSetBuffer(ColorRampWidth, ColorRampHeight);
 

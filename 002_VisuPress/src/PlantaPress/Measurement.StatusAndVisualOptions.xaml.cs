@@ -49,8 +49,8 @@ using System.Collections.Concurrent;
 using System.Security.Policy;
 using System.Windows.Media.Media3D;
 using System.ServiceModel.Channels;
-using VisuPressMainWindowResX = TorbeVan.VisuPressMainWindow;
-using PlantaPressMeasurementPageResX = TorbeVan.PlantaPressMeasurementPage;
+using VisuPressMainWindowResX = VisuPress.Properties.VisuPressMainWindow;
+using PlantaPressMeasurementPageResX = VisuPress.Properties.PlantaPressMeasurementPage;
 
 #endregion
 
@@ -94,11 +94,11 @@ namespace VisuPress.PlantaPress
                         // The warn band is (alarm, warn]. The alarm test must stay in the else
                         // branch, because any value at or below the alarm threshold is also at or
                         // below the warn threshold.
-                        if ((rssi <= TorbeVan.Settings.Default.RSSIThresholdStreamingWarn) && (rssi > TorbeVan.Settings.Default.RSSIThresholdStreamingAlarm))
+                        if ((rssi <= Properties.Settings.Default.RSSIThresholdStreamingWarn) && (rssi > Properties.Settings.Default.RSSIThresholdStreamingAlarm))
                         {
                             RSSI_Color = WarnColor;
                         }
-                        else if (rssi <= TorbeVan.Settings.Default.RSSIThresholdStreamingAlarm)
+                        else if (rssi <= Properties.Settings.Default.RSSIThresholdStreamingAlarm)
                         {
                             RSSI_Color = AlarmColor;
 
@@ -567,7 +567,7 @@ namespace VisuPress.PlantaPress
 
                 // newVal must be a valid position in ColorScaleSettingPreferences. ElementAt
                 // throws otherwise.
-                VizViewSingleton.SetNewColorScaleSetting(TorbeVan.Settings.Default.ColorScaleSettingPreferences.ElementAt(newVal).Value);
+                VizViewSingleton.SetNewColorScaleSetting(Properties.Settings.Default.ColorScaleSettingPreferences.ElementAt(newVal).Value);
 
                 await ScaleChanged(false);
 

@@ -410,7 +410,7 @@ namespace VisuPress.PlantaPress
                     sensorCalibrationDataExists = CurrentDeviceSetInfo.GetSensorDataByIndex(sensorIdx).SensorCalibrationParametersValidated;
                 }
 
-                string pressureUnitText = TorbeVan.PlantaPressMeasurementPage.PressureUnitText_NCM2;
+                string pressureUnitText = Properties.PlantaPressMeasurementPage.PressureUnitText_NCM2;
 
                 // Calibrated sensors report N/cm², and defined but uncalibrated ones report raw
                 // units. An undefined sensor without calibration data also keeps N/cm².
@@ -418,7 +418,7 @@ namespace VisuPress.PlantaPress
                 {
                     if (CurrentDeviceSetInfo.IsSensorDataDefined(sensorIdx) == true)
                     {
-                        pressureUnitText = TorbeVan.PlantaPressMeasurementPage.PressureUnitText_RAW;
+                        pressureUnitText = Properties.PlantaPressMeasurementPage.PressureUnitText_RAW;
                     }
                 }
 
@@ -706,13 +706,13 @@ namespace VisuPress.PlantaPress
 
             }
             this.MeasureFreq_Text = "? Hz";
-            this.MeasureFreq_Tooltip = TorbeVan.VisuPressMainWindow.NoInformationAvailable;
+            this.MeasureFreq_Tooltip = Properties.VisuPressMainWindow.NoInformationAvailable;
 
             // A fixed glyph code shown while no signal information is available.
             this.RSSI_Icon = "\uEB60";
-            this.RSSI_IconTooltip = TorbeVan.VisuPressMainWindow.NoInformationAvailable;
+            this.RSSI_IconTooltip = Properties.VisuPressMainWindow.NoInformationAvailable;
             this.SOCI_Icon = SOCI_ICONS[(int)Indizes.MaxSOCI];
-            this.SOCI_IconTooltip = TorbeVan.VisuPressMainWindow.NoInformationAvailable;
+            this.SOCI_IconTooltip = Properties.VisuPressMainWindow.NoInformationAvailable;
             // The values are assigned again on the UI dispatcher at DataBind priority so that
             // their notifications are raised on the UI thread. RSSI_Icon only notifies when the
             // value changes, so assigning it to itself raises nothing.
@@ -913,7 +913,7 @@ namespace VisuPress.PlantaPress
             for (int i = 0; i < ConnectionManager.Connection.Clients.ConnectionCount; i++)
             {
                 m_arrSOCI_ToolTipIconClients[i] = SOCI_ICONS[(int)Indizes.MaxSOCI];
-                m_arrSOCI_ToolTipLabelClients[i] = TorbeVan.VisuPressMainWindow.SensorDeviceDescription + " " + (i + 1).ToString();
+                m_arrSOCI_ToolTipLabelClients[i] = Properties.VisuPressMainWindow.SensorDeviceDescription + " " + (i + 1).ToString();
                 m_arrSOCI_ToolTipIconColorClients[i] = Colors.White;
                 // Initial values: RSSI 0 and state of charge 0xff, the same as
                 // ResetClientConnectionInfo uses.
@@ -1060,11 +1060,11 @@ namespace VisuPress.PlantaPress
                     // the alarm threshold gets WarnColor, at or below the alarm threshold gets
                     // AlarmColor, anything higher keeps NormalColorToolTip. Only connected
                     // compatible clients are recoloured; others keep their last colour.
-                    if (tempSOCI <= TorbeVan.Settings.Default.SOCIThresholdStreamingWarn && tempSOCI > TorbeVan.Settings.Default.SOCIThresholdStreamingAlarm)
+                    if (tempSOCI <= Properties.Settings.Default.SOCIThresholdStreamingWarn && tempSOCI > Properties.Settings.Default.SOCIThresholdStreamingAlarm)
                     {
                         SOCI_ToolTipIconColorClients[clientIdx] = WarnColor;
                     }
-                    else if (tempSOCI <= TorbeVan.Settings.Default.SOCIThresholdStreamingAlarm)
+                    else if (tempSOCI <= Properties.Settings.Default.SOCIThresholdStreamingAlarm)
                     {
                         SOCI_ToolTipIconColorClients[clientIdx] = AlarmColor;
                     }
@@ -1082,11 +1082,11 @@ namespace VisuPress.PlantaPress
             Application.Current?.Dispatcher?.Invoke(new Action(
             () =>
             {
-                if (smallerValue <= TorbeVan.Settings.Default.SOCIThresholdStreamingWarn && smallerValue > TorbeVan.Settings.Default.SOCIThresholdStreamingAlarm)
+                if (smallerValue <= Properties.Settings.Default.SOCIThresholdStreamingWarn && smallerValue > Properties.Settings.Default.SOCIThresholdStreamingAlarm)
                 {
                     SOCI_Color = WarnColor;
                 }
-                else if (smallerValue <= TorbeVan.Settings.Default.SOCIThresholdStreamingAlarm)
+                else if (smallerValue <= Properties.Settings.Default.SOCIThresholdStreamingAlarm)
                 {
                     SOCI_Color = AlarmColor;
                 }
@@ -1108,8 +1108,8 @@ namespace VisuPress.PlantaPress
                 // charge text. ProcessSOCIInfo replaces them only for connected compatible
                 // clients.
                 IconVisuDeviceTooltipClients = SOCI_ICONS[(int)Indizes.MaxSOCI];
-                string SOCI_ToolTipLabelClientNew = TorbeVan.VisuPressMainWindow.SensorDeviceDescription + " " + (clientIdx + 1).ToString();
-                string SOCI_ToolTipLabelTooltipClientNew = TorbeVan.PlantaPressMeasurementPage.StateOfCharge + ":  ?%";
+                string SOCI_ToolTipLabelClientNew = Properties.VisuPressMainWindow.SensorDeviceDescription + " " + (clientIdx + 1).ToString();
+                string SOCI_ToolTipLabelTooltipClientNew = Properties.PlantaPressMeasurementPage.StateOfCharge + ":  ?%";
                 if (ConnectionManager.Connection.IsCompatibleClientConnected(clientIdx) == true)
                 {
                     ProcessSOCIInfo(GetSOCI(clientIdx), ref SOCI_ToolTipLabelTooltipClientNew, ref IconVisuDeviceTooltipClients);

@@ -182,7 +182,7 @@ namespace VisuPress.PlantaPress
                 var newDevSetConfig = new DeviceSetConfigContainer()
                 {
                     IsDefaultConfig = true,
-                    Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text
+                    Label = Properties.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text
                 };
 
                 // A stored configuration that is missing or fails to load falls back to the
@@ -200,7 +200,7 @@ namespace VisuPress.PlantaPress
                     newDevSetConfig = new DeviceSetConfigContainer()
                     {
                         IsDefaultConfig = true,
-                        Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text
+                        Label = Properties.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text
                     };
                 }
                 finally

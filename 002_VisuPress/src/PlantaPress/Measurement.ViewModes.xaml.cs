@@ -333,8 +333,8 @@ namespace VisuPress.PlantaPress {
                     
                     // Both tooltips are reset to their inactive text here. Only the branch that
                     // starts successfully switches its own button back to the "active" text.
-                    this.LiveViewButtonToolTipText = TorbeVan.PlantaPressMeasurementPage.LiveViewButtonToolTip_Content;
-                    this.HistoryViewButtonToolTipText = TorbeVan.PlantaPressMeasurementPage.HistoryViewButtonToolTip_Content;
+                    this.LiveViewButtonToolTipText = Properties.PlantaPressMeasurementPage.LiveViewButtonToolTip_Content;
+                    this.HistoryViewButtonToolTipText = Properties.PlantaPressMeasurementPage.HistoryViewButtonToolTip_Content;
 
                     switch (newMode) {
                         case VisualizationMode.Live:
@@ -347,7 +347,7 @@ namespace VisuPress.PlantaPress {
                             bSuccess = await this.StartLiveMode();
                             this.UnsubscribeTooltipsToImageEvents();
                             if (bSuccess) {
-                                this.LiveViewButtonToolTipText = TorbeVan.PlantaPressMeasurementPage.LiveViewButtonToolTip_ContentIfActive;
+                                this.LiveViewButtonToolTipText = Properties.PlantaPressMeasurementPage.LiveViewButtonToolTip_ContentIfActive;
                                 this.NotifyPropertyChanged("RecordButtonOptionTooltip_Text");
                                 this.VisualizationPage_Visibility = Visibility.Visible;
                                 this.LiveControlVisibility = Visibility.Visible;
@@ -378,7 +378,7 @@ namespace VisuPress.PlantaPress {
                             await this.ReInitVisualisation();
                             bSuccess = await this.StartPlayMode();
                             if (bSuccess) {
-                                this.HistoryViewButtonToolTipText = TorbeVan.PlantaPressMeasurementPage.HistoryViewButtonToolTip_ContentIfActive;
+                                this.HistoryViewButtonToolTipText = Properties.PlantaPressMeasurementPage.HistoryViewButtonToolTip_ContentIfActive;
                                 this.NotifyPropertyChanged("RecordButtonOptionTooltip_Text");
                                 this.SubscribeTooltipsToImageEvents();
                                 this.VisualizationPage_Visibility = Visibility.Visible;

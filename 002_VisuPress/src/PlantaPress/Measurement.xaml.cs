@@ -8,7 +8,7 @@ using System.Windows.Media;
 using System.Windows.Input.StylusPointer;
 using Talmevio.AppConstructionKit.AppControls;
 using System.Windows.Media.Animation;
-using TorbeVan;
+using VisuPress.Properties;
 using Talmevio.AppConstructionKit.AppPage;
 using System.Windows.Threading;
 using System.Collections.ObjectModel;
@@ -58,9 +58,9 @@ namespace VisuPress.PlantaPress
         /// The colour scale limits are read once from the settings; the backup copies further down
         /// start from the same values.
         /// </summary>
-        private float m_MAXSCALE = TorbeVan.Settings.Default.VisuPressMaxScale;
-        private float m_MINSCALE = TorbeVan.Settings.Default.VisuPressMinScale;
-        private float m_MINSCALE_DISPLAY = TorbeVan.Settings.Default.VisuPressMinScaleDisplay;
+        private float m_MAXSCALE = Properties.Settings.Default.VisuPressMaxScale;
+        private float m_MINSCALE = Properties.Settings.Default.VisuPressMinScale;
+        private float m_MINSCALE_DISPLAY = Properties.Settings.Default.VisuPressMinScaleDisplay;
 
         /// <summary>
         /// if no interpolation algorithm is selected, this variant is used
@@ -147,8 +147,8 @@ namespace VisuPress.PlantaPress
 
         #endregion
 
-        private string m_strLiveViewButtonToolTipText = TorbeVan.PlantaPressMeasurementPage.LiveViewButtonToolTip_Content;
-        private string m_strHistoryViewButtonToolTipText = TorbeVan.PlantaPressMeasurementPage.HistoryViewButtonToolTip_Content;
+        private string m_strLiveViewButtonToolTipText = Properties.PlantaPressMeasurementPage.LiveViewButtonToolTip_Content;
+        private string m_strHistoryViewButtonToolTipText = Properties.PlantaPressMeasurementPage.HistoryViewButtonToolTip_Content;
 
         private List<DownloadFinishedState> DownloadingRecordsSuccessStates = new List<DownloadFinishedState>();
 
@@ -209,7 +209,7 @@ namespace VisuPress.PlantaPress
 
         private Visibility m_ViewModeFlag_Live_Visibility = Visibility.Collapsed;
         private Visibility m_ViewModeFlag_LiveDisturbed_Visibility = Visibility.Collapsed;
-        private string m_ViewModeFlag_LiveDisturbed_TooltipText = TorbeVan.PlantaPressMeasurementPage.ViewModeFlag_LiveDisturbedToolTip_Content;
+        private string m_ViewModeFlag_LiveDisturbed_TooltipText = Properties.PlantaPressMeasurementPage.ViewModeFlag_LiveDisturbedToolTip_Content;
         private Visibility m_ViewModeFlag_Play_Visibility = Visibility.Collapsed;
         private Visibility m_ViewModeFlag_Record_Visibility = Visibility.Collapsed;
 
@@ -227,11 +227,11 @@ namespace VisuPress.PlantaPress
         private string m_PatientLabelText = "";
         private string m_DeviceSetLabelText = "";
 
-        private string m_PressureUnitText = TorbeVan.PlantaPressMeasurementPage.PressureUnitText_NCM2;
+        private string m_PressureUnitText = Properties.PlantaPressMeasurementPage.PressureUnitText_NCM2;
 
-        private string m_PressureUnitTextLeft = TorbeVan.PlantaPressMeasurementPage.PressureUnitText_NCM2;
+        private string m_PressureUnitTextLeft = Properties.PlantaPressMeasurementPage.PressureUnitText_NCM2;
 
-        private string m_PressureUnitTextRight = TorbeVan.PlantaPressMeasurementPage.PressureUnitText_NCM2;
+        private string m_PressureUnitTextRight = Properties.PlantaPressMeasurementPage.PressureUnitText_NCM2;
 
         protected System.Windows.Media.Color WarnColor = Colors.DarkOrange;
         protected System.Windows.Media.Color AlarmColor = Colors.Red;
@@ -245,16 +245,16 @@ namespace VisuPress.PlantaPress
         private System.Windows.Media.SolidColorBrush m_SOCI_ColorBrush = new SolidColorBrush(Colors.White);
 
         private string m_RSSI_Icon = "\uEB60";
-        private string m_RSSI_IconTooltip = TorbeVan.PlantaPressMeasurementPage.NoInformationAvailable;
+        private string m_RSSI_IconTooltip = Properties.PlantaPressMeasurementPage.NoInformationAvailable;
         private string m_SOCI_Icon = SOCI_ICONS[11];
-        private string m_SOCI_IconTooltip = TorbeVan.PlantaPressMeasurementPage.NoInformationAvailable;
+        private string m_SOCI_IconTooltip = Properties.PlantaPressMeasurementPage.NoInformationAvailable;
 
         protected System.Windows.Media.Color FreqWarnColor = Colors.DarkOrange;
         private Visibility m_MeasureFreq_Visibility = Visibility.Collapsed;
         private System.Windows.Media.Color m_MeasureFreq_Color = Colors.Black;
         private System.Windows.Media.SolidColorBrush m_MeasureFreq_ColorBrush = new SolidColorBrush(Colors.White);
         private string m_MeasureFreq_Text = "? Hz";
-        private string m_MeasureFreq_Tooltip = TorbeVan.PlantaPressMeasurementPage.NoInformationAvailable;
+        private string m_MeasureFreq_Tooltip = Properties.PlantaPressMeasurementPage.NoInformationAvailable;
 
 
         #endregion
@@ -296,7 +296,7 @@ namespace VisuPress.PlantaPress
 
         #region ColorHint/TrendLine Settings Hint Flag
 
-        private bool m_bShowInterpolationSwitch = TorbeVan.Settings.Default.ShowInterpolationSwitch;
+        private bool m_bShowInterpolationSwitch = Properties.Settings.Default.ShowInterpolationSwitch;
 
         #endregion
         
@@ -488,7 +488,7 @@ namespace VisuPress.PlantaPress
         /// <summary>
         /// This is one minute above the configured maximum record time.
         /// </summary>
-        private double m_RecordTimeInMinutes = TorbeVan.Settings.Default.VisuPressMaxRecordTimeInMinutes + 1;
+        private double m_RecordTimeInMinutes = Properties.Settings.Default.VisuPressMaxRecordTimeInMinutes + 1;
 
         #endregion 
 
@@ -506,7 +506,7 @@ namespace VisuPress.PlantaPress
         /// <summary>
         /// The scan rate starts at the frequency defined in the settings, in Hz.
         /// </summary>
-        private double m_ScanRateInHz = TorbeVan.Settings.Default.DefinedScanFrequencyInHz;
+        private double m_ScanRateInHz = Properties.Settings.Default.DefinedScanFrequencyInHz;
 
         #endregion
 
@@ -533,7 +533,7 @@ namespace VisuPress.PlantaPress
         /// <summary>
         /// Until a device set connects, a config marked as the default is used.
         /// </summary>
-        private DeviceSetConfigContainer m_CurrentConnectedDeviceSetConfig = new DeviceSetConfigContainer() { IsDefaultConfig = true , Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text};
+        private DeviceSetConfigContainer m_CurrentConnectedDeviceSetConfig = new DeviceSetConfigContainer() { IsDefaultConfig = true , Label = Properties.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text};
         public int TaraPressureForSensor = -1;
                         
 
@@ -570,8 +570,8 @@ namespace VisuPress.PlantaPress
         /// Starts equal to the settings so that a restore without any prior change leaves the scale
         /// unchanged.
         /// </summary>
-        private float MAXSCALE_BACKUP = TorbeVan.Settings.Default.VisuPressMaxScale;
-        private float MINSCALE_BACKUP = TorbeVan.Settings.Default.VisuPressMinScale;
+        private float MAXSCALE_BACKUP = Properties.Settings.Default.VisuPressMaxScale;
+        private float MINSCALE_BACKUP = Properties.Settings.Default.VisuPressMinScale;
 
         #endregion
 
@@ -692,7 +692,7 @@ namespace VisuPress.PlantaPress
         {
             this.Init_Direct2DCtrls_IdleRefreshTimer();
 
-            this.MaxMasspointsOnVisualizerDefinedByTime = TorbeVan.Settings.Default.MaxMasspointsOnVisualizerDefinedByTime;
+            this.MaxMasspointsOnVisualizerDefinedByTime = Properties.Settings.Default.MaxMasspointsOnVisualizerDefinedByTime;
 
 
             #region ColorHint/TrendLine Settings
@@ -701,21 +701,21 @@ namespace VisuPress.PlantaPress
 
             #region Settings Sensor Data Interpolation Method
 
-            this.DoOutputBenchmarkResults = TorbeVan.Settings.Default.DoOutputBenchmarkResults;
+            this.DoOutputBenchmarkResults = Properties.Settings.Default.DoOutputBenchmarkResults;
 
             #endregion
 
             #region Settings Rendering
 
             // Init Class Values wtims the content of the settings file
-            if(TorbeVan.Settings.Default.MaxRenderRateFPS != 0)
-                this.MaxRenderRateInMs = 1000 / TorbeVan.Settings.Default.MaxRenderRateFPS;
+            if(Properties.Settings.Default.MaxRenderRateFPS != 0)
+                this.MaxRenderRateInMs = 1000 / Properties.Settings.Default.MaxRenderRateFPS;
             else
                 this.MaxRenderRateInMs = 1000 / 40; // Force 25 milliseconds as MaxRenderRate (40 Frames per Second)
             // The same conversion is used for the slowest render rate. For example, 2 FPS gives
             // 500 ms, and 3 FPS gives 333 ms. A setting of 0 falls back to 500 ms.
-            if (TorbeVan.Settings.Default.MinRenderRateFPS != 0)
-                this.MinRenderRateInMs = 1000 / TorbeVan.Settings.Default.MinRenderRateFPS;
+            if (Properties.Settings.Default.MinRenderRateFPS != 0)
+                this.MinRenderRateInMs = 1000 / Properties.Settings.Default.MinRenderRateFPS;
             else
                 this.MinRenderRateInMs = 1000 / 2; // Force 500 milliseconds as MinRenderRate (2 Frames per Second)
 
@@ -819,7 +819,7 @@ namespace VisuPress.PlantaPress
 
             #region PressureUnit ConnectionManager Unit 
 
-            this.PressureUnitTextDevice = ConnectionManager.Connection.Clients.ResetArrayForAllConnections<string>(TorbeVan.PlantaPressMeasurementPage.PressureUnitText_NCM2);
+            this.PressureUnitTextDevice = ConnectionManager.Connection.Clients.ResetArrayForAllConnections<string>(Properties.PlantaPressMeasurementPage.PressureUnitText_NCM2);
             #endregion
 
             SOCIInitRssiAndSociDisplay();

@@ -693,7 +693,7 @@ namespace VisuPress.PlantaPress
                             continue;
                         }
 
-                        int validTimeWindowInSec = TorbeVan.Settings.Default.MaxTimeOffsetForLiveMarkerInSeconds;
+                        int validTimeWindowInSec = Properties.Settings.Default.MaxTimeOffsetForLiveMarkerInSeconds;
 
                         LiveMarkerListContainer markerContainer = await CustomSerializer.LoadFromFile<LiveMarkerListContainer>(strLMFilepath, false, false, true);
 

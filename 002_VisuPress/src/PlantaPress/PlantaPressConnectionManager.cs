@@ -16,7 +16,7 @@ namespace VisuPress.PlantaPress
         /// conctructor
         public PlantaPressConnectionManager(uint nConnectionCount) : base(nConnectionCount)
         {
-            InternalRecordFileNamePrefix = TorbeVan.Settings.Default.PlantaPress_InternalRecordFileNamePrefix;
+            InternalRecordFileNamePrefix = Properties.Settings.Default.PlantaPress_InternalRecordFileNamePrefix;
         }
 
         /// singleton

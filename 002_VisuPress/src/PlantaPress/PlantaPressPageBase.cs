@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Media;
 
-using TorbeVan;
+using VisuPress.Properties;
 using VisuPress.CoreTypes;
 using Helpers;
 using MasterDataComponents;

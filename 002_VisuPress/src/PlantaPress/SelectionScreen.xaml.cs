@@ -42,7 +42,7 @@ namespace VisuPress.PlantaPress
             DependencyProperty.Register(nameof(ScreenHeaderText),
                                         typeof(String),
                                         typeof(SelectionScreen),
-                                        new UIPropertyMetadata(TorbeVan.SelectionScreen.Default_LoadScreen_HeaderText));
+                                        new UIPropertyMetadata(Properties.SelectionScreen.Default_LoadScreen_HeaderText));
         public String ScreenHeaderText
         {
             get { return (String)GetValue(ScreenHeaderTextProperty); }
@@ -54,7 +54,7 @@ namespace VisuPress.PlantaPress
             DependencyProperty.Register(nameof(SelectionDescriptionText),
                                         typeof(String),
                                         typeof(SelectionScreen),
-                                        new UIPropertyMetadata(TorbeVan.SelectionScreen.Default_LoadScreen_SelectionDescriptionText));
+                                        new UIPropertyMetadata(Properties.SelectionScreen.Default_LoadScreen_SelectionDescriptionText));
         public String SelectionDescriptionText
         {
             get { return (String)GetValue(SelectionDescriptionTextProperty); }
@@ -132,7 +132,7 @@ namespace VisuPress.PlantaPress
             DependencyProperty.Register(nameof(OrSelectExistingFileText),
                                         typeof(String),
                                         typeof(SelectionScreen),
-                                        new UIPropertyMetadata(TorbeVan.SelectionScreen.Default_OrSelectExistingFileText));
+                                        new UIPropertyMetadata(Properties.SelectionScreen.Default_OrSelectExistingFileText));
         public String OrSelectExistingFileText
         {
             get { return (String)GetValue(OrSelectExistingFileTextProperty); }
@@ -160,25 +160,25 @@ namespace VisuPress.PlantaPress
                 if (value == SelectionScreenType.LoadScreen)
                 {
                     SaveFileNameVisibility = Visibility.Collapsed;
-                    if (ScreenHeaderText == TorbeVan.SelectionScreen.Default_SaveScreen_HeaderText)
+                    if (ScreenHeaderText == Properties.SelectionScreen.Default_SaveScreen_HeaderText)
                     {
-                        ScreenHeaderText = TorbeVan.SelectionScreen.Default_LoadScreen_HeaderText;
+                        ScreenHeaderText = Properties.SelectionScreen.Default_LoadScreen_HeaderText;
                     }
-                    if (SelectionDescriptionText == TorbeVan.SelectionScreen.Default_SaveScreen_SelectionDescriptionText)
+                    if (SelectionDescriptionText == Properties.SelectionScreen.Default_SaveScreen_SelectionDescriptionText)
                     {
-                        SelectionDescriptionText = TorbeVan.SelectionScreen.Default_LoadScreen_SelectionDescriptionText;
+                        SelectionDescriptionText = Properties.SelectionScreen.Default_LoadScreen_SelectionDescriptionText;
                     }
                 }
                 else
                 {
                     SaveFileNameVisibility = Visibility.Visible;
-                    if (ScreenHeaderText == TorbeVan.SelectionScreen.Default_LoadScreen_HeaderText)
+                    if (ScreenHeaderText == Properties.SelectionScreen.Default_LoadScreen_HeaderText)
                     {
-                        ScreenHeaderText = TorbeVan.SelectionScreen.Default_SaveScreen_HeaderText;
+                        ScreenHeaderText = Properties.SelectionScreen.Default_SaveScreen_HeaderText;
                     }
-                    if (SelectionDescriptionText == TorbeVan.SelectionScreen.Default_LoadScreen_SelectionDescriptionText)
+                    if (SelectionDescriptionText == Properties.SelectionScreen.Default_LoadScreen_SelectionDescriptionText)
                     {
-                        SelectionDescriptionText = TorbeVan.SelectionScreen.Default_SaveScreen_SelectionDescriptionText;
+                        SelectionDescriptionText = Properties.SelectionScreen.Default_SaveScreen_SelectionDescriptionText;
                     }
                 }
                 NotifyPropertyChanged(nameof(DialogType));
@@ -202,7 +202,7 @@ namespace VisuPress.PlantaPress
             DependencyProperty.Register(nameof(SaveAsOkayButtonLabel),
                                         typeof(String),
                                         typeof(SelectionScreen),
-                                        new UIPropertyMetadata(TorbeVan.SelectionScreen.Default_SaveAsOkayButton_ContentText));
+                                        new UIPropertyMetadata(Properties.SelectionScreen.Default_SaveAsOkayButton_ContentText));
         public String SaveAsOkayButtonLabel
         {
             get { return (String)GetValue(SaveAsOkayButtonLabelProperty); }
@@ -217,7 +217,7 @@ namespace VisuPress.PlantaPress
             DependencyProperty.Register(nameof(SaveAsOkayButtonTooltip),
                                         typeof(String),
                                         typeof(SelectionScreen),
-                                        new UIPropertyMetadata(TorbeVan.SelectionScreen.Default_SaveAsOkayButton_TooltipText));
+                                        new UIPropertyMetadata(Properties.SelectionScreen.Default_SaveAsOkayButton_TooltipText));
         public String SaveAsOkayButtonTooltip
         {
             get { return (String)GetValue(SaveAsOkayButtonTooltipProperty); }
@@ -336,7 +336,7 @@ namespace VisuPress.PlantaPress
             DependencyProperty.Register(nameof(CancelButtonLabel),
                                         typeof(String),
                                         typeof(SelectionScreen),
-                                        new UIPropertyMetadata(TorbeVan.SelectionScreen.Default_CancelButton_ContentText));
+                                        new UIPropertyMetadata(Properties.SelectionScreen.Default_CancelButton_ContentText));
         public String CancelButtonLabel
         {
             get { return (String)GetValue(CancelButtonLabelProperty); }
@@ -346,7 +346,7 @@ namespace VisuPress.PlantaPress
             DependencyProperty.Register(nameof(CancelButtonTooltip),
                                         typeof(String),
                                         typeof(SelectionScreen),
-                                        new UIPropertyMetadata(TorbeVan.SelectionScreen.Default_CancelButton_TooltipText));
+                                        new UIPropertyMetadata(Properties.SelectionScreen.Default_CancelButton_TooltipText));
         public String CancelButtonTooltip
         {
             get { return (String)GetValue(CancelButtonTooltipProperty); }
@@ -368,7 +368,7 @@ namespace VisuPress.PlantaPress
             DependencyProperty.Register(nameof(RemoveButtonLabel),
                                         typeof(String),
                                         typeof(SelectionScreen),
-                                        new UIPropertyMetadata(TorbeVan.SelectionScreen.Default_RemoveButton_ContentText));
+                                        new UIPropertyMetadata(Properties.SelectionScreen.Default_RemoveButton_ContentText));
         public String RemoveButtonLabel
         {
             get { return (String)GetValue(RemoveButtonLabelProperty); }
@@ -378,7 +378,7 @@ namespace VisuPress.PlantaPress
             DependencyProperty.Register(nameof(RemoveButtonTooltip),
                                         typeof(String),
                                         typeof(SelectionScreen),
-                                        new UIPropertyMetadata(TorbeVan.SelectionScreen.Default_RemoveButton_TooltipText));
+                                        new UIPropertyMetadata(Properties.SelectionScreen.Default_RemoveButton_TooltipText));
         public String RemoveButtonTooltip
         {
             get { return (String)GetValue(RemoveButtonTooltipProperty); }
@@ -408,7 +408,7 @@ namespace VisuPress.PlantaPress
             DependencyProperty.Register(nameof(DownloadButtonLabel),
                                         typeof(String),
                                         typeof(SelectionScreen),
-                                        new UIPropertyMetadata(TorbeVan.SelectionScreen.Default_DownloadButton_ContentText));
+                                        new UIPropertyMetadata(Properties.SelectionScreen.Default_DownloadButton_ContentText));
         public String DownloadButtonLabel
         {
             get { return (String)GetValue(DownloadButtonLabelProperty); }
@@ -418,7 +418,7 @@ namespace VisuPress.PlantaPress
             DependencyProperty.Register(nameof(DownloadButtonTooltip),
                                         typeof(String),
                                         typeof(SelectionScreen),
-                                        new UIPropertyMetadata(TorbeVan.SelectionScreen.Default_DownloadButton_TooltipText));
+                                        new UIPropertyMetadata(Properties.SelectionScreen.Default_DownloadButton_TooltipText));
         public String DownloadButtonTooltip
         {
             get { return (String)GetValue(DownloadButtonTooltipProperty); }

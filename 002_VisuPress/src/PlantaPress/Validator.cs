@@ -11,7 +11,7 @@ using CultureInfo = System.Globalization.CultureInfo;
 
 namespace VisuPress.PlantaPress
 {
-    using TorbeVan;
+    using VisuPress.Properties;
 
     /// <summary>
     /// Validates the minimum-scale input. Text is parsed in the current culture, with an optional

@@ -1,4 +1,4 @@
-namespace TorbeVan {
+namespace VisuPress.Properties {
     /// <summary>
     ///   Eine stark typisierte Ressourcenklasse zum Suchen von lokalisierten Zeichenfolgen usw.
     /// </summary>

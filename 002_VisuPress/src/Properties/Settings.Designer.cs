@@ -1,4 +1,4 @@
-namespace TorbeVan {
+namespace VisuPress.Properties {
     
     
     /// <summary>

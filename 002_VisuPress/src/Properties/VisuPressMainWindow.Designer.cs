@@ -1,4 +1,4 @@
-namespace TorbeVan {
+namespace VisuPress.Properties {
     /// <summary>
     /// This class is generated from a .resx file by StronglyTypedResourceBuilder, and hand edits
     /// are lost when it is regenerated. Add, rename or remove texts in the .resx instead. Every
@@ -26,7 +26,7 @@ namespace TorbeVan {
                 if ((resourceMan == null)) {
                     // The base name here must exactly equal the manifest name of the embedded
                     // .resources file in this assembly. It is looked up by this string, not by the
-                    // TorbeVan namespace of the class. If the resource is moved or renamed without
+                    // namespace of the class. If the resource is moved or renamed without
                     // updating this string, the first GetString call throws
                     // MissingManifestResourceException.
                     global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("VisuPress.VisuPressResX.OSV_Build.VisuPressMainWindow", typeof(VisuPressMainWindow).Assembly);

@@ -29,7 +29,7 @@ namespace VisuPress.SeatMat
     {
         #region IConfigValidation members
 
-        private string m_Tooltip = TorbeVan.SeatMatMeasurementPage.MinScaleValueToolTipContent;
+        private string m_Tooltip = Properties.SeatMatMeasurementPage.MinScaleValueToolTipContent;
         public string ToolTip
         {
             get
@@ -48,7 +48,7 @@ namespace VisuPress.SeatMat
         /// Default range runs from 0 to the configured maximum scale; it can be replaced per
         /// instance.
         /// </summary>
-        public ComparisonValues ComparisonValues { get; set; } = new ComparisonValues { MaxValue = (float)TorbeVan.Settings.Default.VisuPressMaxScale, MinValue = 0.0f };
+        public ComparisonValues ComparisonValues { get; set; } = new ComparisonValues { MaxValue = (float)Properties.Settings.Default.VisuPressMaxScale, MinValue = 0.0f };
 
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
@@ -61,7 +61,7 @@ namespace VisuPress.SeatMat
                 // throws and gets the generic invalid-input message.
                 if (str == "")
                 {
-                    ToolTip = TorbeVan.SeatMatMeasurementPage.InvalidEmptyInputTooltipText;
+                    ToolTip = Properties.SeatMatMeasurementPage.InvalidEmptyInputTooltipText;
                     return new ValidationResult(false, ToolTip);
                 }
 
@@ -81,17 +81,17 @@ namespace VisuPress.SeatMat
                 // Both bounds are inclusive. NaN compares false with both bounds and would pass.
                 if (temp < ComparisonValues.MinValue || temp > ComparisonValues.MaxValue)
                 {
-                    ToolTip = string.Format(TorbeVan.SeatMatMeasurementPage.InvalidInputTooltipFormatText, ComparisonValues.MinValue, ComparisonValues.MaxValue);
+                    ToolTip = string.Format(Properties.SeatMatMeasurementPage.InvalidInputTooltipFormatText, ComparisonValues.MinValue, ComparisonValues.MaxValue);
                     return new ValidationResult(false, ToolTip);
                 }
             }
             catch (Exception)
             {
-                ToolTip = TorbeVan.SeatMatMeasurementPage.InvalidInputTooltipText;
+                ToolTip = Properties.SeatMatMeasurementPage.InvalidInputTooltipText;
                 return new ValidationResult(false, ToolTip);
             }
 
-            ToolTip = TorbeVan.SeatMatMeasurementPage.MinScaleValueToolTipContent;
+            ToolTip = Properties.SeatMatMeasurementPage.MinScaleValueToolTipContent;
             return new ValidationResult(true, ToolTip);
         }
     }
@@ -103,7 +103,7 @@ namespace VisuPress.SeatMat
     {
         #region IConfigValidation members
 
-        private string m_Tooltip = TorbeVan.SeatMatMeasurementPage.MaxScaleValueToolTipContent;
+        private string m_Tooltip = Properties.SeatMatMeasurementPage.MaxScaleValueToolTipContent;
         public string ToolTip
         {
             get
@@ -118,7 +118,7 @@ namespace VisuPress.SeatMat
 
         #endregion IConfigValidation members
 
-        public ComparisonValues ComparisonValues { get; set; } = new ComparisonValues { MaxValue = (float)TorbeVan.Settings.Default.VisuPressMaxScale, MinValue = 0.0f };
+        public ComparisonValues ComparisonValues { get; set; } = new ComparisonValues { MaxValue = (float)Properties.Settings.Default.VisuPressMaxScale, MinValue = 0.0f };
 
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
@@ -129,7 +129,7 @@ namespace VisuPress.SeatMat
 
                 if (str == "")
                 {
-                    ToolTip = TorbeVan.SeatMatMeasurementPage.InvalidEmptyInputTooltipText;
+                    ToolTip = Properties.SeatMatMeasurementPage.InvalidEmptyInputTooltipText;
                     return new ValidationResult(false, ToolTip);
                 }
 
@@ -148,17 +148,17 @@ namespace VisuPress.SeatMat
                 // minimum value.
                 if (temp < ComparisonValues.MinValue || temp > ComparisonValues.MaxValue)
                 {
-                    ToolTip = string.Format(TorbeVan.SeatMatMeasurementPage.InvalidInputTooltipFormatText, ComparisonValues.MinValue, ComparisonValues.MaxValue);
+                    ToolTip = string.Format(Properties.SeatMatMeasurementPage.InvalidInputTooltipFormatText, ComparisonValues.MinValue, ComparisonValues.MaxValue);
                     return new ValidationResult(false, ToolTip);
                 }
             }
             catch (Exception)
             {
-                ToolTip = TorbeVan.SeatMatMeasurementPage.InvalidInputTooltipText;
+                ToolTip = Properties.SeatMatMeasurementPage.InvalidInputTooltipText;
                 return new ValidationResult(false, ToolTip);
             }
 
-            ToolTip = TorbeVan.SeatMatMeasurementPage.MaxScaleValueToolTipContent;
+            ToolTip = Properties.SeatMatMeasurementPage.MaxScaleValueToolTipContent;
             return new ValidationResult(true, ToolTip);
         }
     }

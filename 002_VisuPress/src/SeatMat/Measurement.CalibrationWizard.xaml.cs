@@ -158,7 +158,7 @@ namespace VisuPress.SeatMat
                         if (!ArrayHelper.IfAll(taraInfo.Value.Value, (float)0))
                         {
                             // Show info message
-                            if (!TorbeVan.Settings.Default.DontShowAgain_LoadedTaraQuestion)
+                            if (!Properties.Settings.Default.DontShowAgain_LoadedTaraQuestion)
                             {
                                 MessageDialogEx LoadedTaraQuestion = new MessageDialogEx(GetPageStringResource("LoadedTaraQuestionText"),
                                     GetPageStringResource("LoadedTaraQuestionTitle"),
@@ -169,7 +169,7 @@ namespace VisuPress.SeatMat
                                     false);
 
                                 await LoadedTaraQuestion.ShowAsync();
-                                TorbeVan.Settings.Default.DontShowAgain_LoadedTaraQuestion = LoadedTaraQuestion.CheckboxChecked;
+                                Properties.Settings.Default.DontShowAgain_LoadedTaraQuestion = LoadedTaraQuestion.CheckboxChecked;
                             }
 
                             // Reserve the match of tara
@@ -231,7 +231,7 @@ namespace VisuPress.SeatMat
                         // not shift the overdue check.
                         DateTime theLastCalibrationDate = tmpLastCalibrationDate.Value.AsUniversalTime();
                         TimeSpan durationSinceLastCalibration = DateTime.UtcNow - theLastCalibrationDate;
-                        TimeSpan configuredDate = TimeSpan.FromDays(TorbeVan.Settings.Default.LastCalibratedThresholdInDays);
+                        TimeSpan configuredDate = TimeSpan.FromDays(Properties.Settings.Default.LastCalibratedThresholdInDays);
 
                         if (durationSinceLastCalibration > configuredDate)
                         {
@@ -858,7 +858,7 @@ namespace VisuPress.SeatMat
         {
             get
             {
-                return CurrentLoadedRecordDescription + Environment.NewLine + TorbeVan.SeatMatMeasurementPage.CurrentLoadedRecordDescriptionTooltip_Text;
+                return CurrentLoadedRecordDescription + Environment.NewLine + Properties.SeatMatMeasurementPage.CurrentLoadedRecordDescriptionTooltip_Text;
             }
         }
 

@@ -31,7 +31,7 @@ namespace VisuPress.SeatMat
                 {
                     return true;
                 }
-                return TorbeVan.Settings.Default.UseMeasurementStartView;
+                return Properties.Settings.Default.UseMeasurementStartView;
             }
         }
 
@@ -501,7 +501,7 @@ namespace VisuPress.SeatMat
                 }
                 else
                 {
-                    return new DeviceSetConfigContainer { IsDefaultConfig = true, Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text };
+                    return new DeviceSetConfigContainer { IsDefaultConfig = true, Label = Properties.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text };
                 }
             }
             set
@@ -517,7 +517,7 @@ namespace VisuPress.SeatMat
         /// </summary>
         private async Task<bool> TryRestoreConnectionSession(bool bForDownloadRecord = false)
         {
-            if (TorbeVan.Settings.Default.ConnectionSessionEnabled == false)
+            if (Properties.Settings.Default.ConnectionSessionEnabled == false)
             {
                 return false;
             }

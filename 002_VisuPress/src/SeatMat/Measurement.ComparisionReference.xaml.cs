@@ -704,11 +704,11 @@ namespace VisuPress.SeatMat
             {
                 if (this.ShowDifferencePercentStatisticValues)
                 {
-                    return TorbeVan.SeatMatMeasurementPage.Difference_Text + " %";
+                    return Properties.SeatMatMeasurementPage.Difference_Text + " %";
                 }
                 else
                 {
-                    return TorbeVan.SeatMatMeasurementPage.Difference_Text;
+                    return Properties.SeatMatMeasurementPage.Difference_Text;
                 }
             }
         }
@@ -719,11 +719,11 @@ namespace VisuPress.SeatMat
             {
                 if (this.ShowDifferencePercentStatisticValues)
                 {
-                    return TorbeVan.SeatMatMeasurementPage.Difference_Curr_Tooltip + "(in %)";
+                    return Properties.SeatMatMeasurementPage.Difference_Curr_Tooltip + "(in %)";
                 }
                 else
                 {
-                    return TorbeVan.SeatMatMeasurementPage.Difference_Curr_Tooltip;
+                    return Properties.SeatMatMeasurementPage.Difference_Curr_Tooltip;
                 }
             }
         }
@@ -734,11 +734,11 @@ namespace VisuPress.SeatMat
             {
                 if (this.ShowDifferencePercentStatisticValues)
                 {
-                    return TorbeVan.SeatMatMeasurementPage.Difference_Overall_Tooltip + "(in %)";
+                    return Properties.SeatMatMeasurementPage.Difference_Overall_Tooltip + "(in %)";
                 }
                 else
                 {
-                    return TorbeVan.SeatMatMeasurementPage.Difference_Overall_Tooltip;
+                    return Properties.SeatMatMeasurementPage.Difference_Overall_Tooltip;
                 }
             }
         }

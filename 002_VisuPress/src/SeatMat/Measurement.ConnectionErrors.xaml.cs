@@ -23,7 +23,7 @@ namespace VisuPress.SeatMat
             {
                 ViewModeFlag_LiveDisturbed_Visibility = Visibility.Visible;
                 // Measure beenden
-                if (!TorbeVan.Settings.Default.SeatMat_IgnoreDisturbedCommunication)
+                if (!Properties.Settings.Default.SeatMat_IgnoreDisturbedCommunication)
                 {
                     // Reading is stopped before the dialog opens, so no frames keep arriving while
                     // the question is pending.
@@ -78,7 +78,7 @@ namespace VisuPress.SeatMat
             {
                 ViewModeFlag_LiveDisturbed_Visibility = Visibility.Visible;
                 // Measure beenden
-                if (!TorbeVan.Settings.Default.SeatMat_IgnoreDisturbedCommunication)
+                if (!Properties.Settings.Default.SeatMat_IgnoreDisturbedCommunication)
                 {
                     await ConnectionManager.Measure.StopDataReading();
 
@@ -121,7 +121,7 @@ namespace VisuPress.SeatMat
             {
                 ViewModeFlag_LiveDisturbed_Visibility = Visibility.Visible;
                 // Measure beenden
-                if (!TorbeVan.Settings.Default.SeatMat_IgnoreDisturbedCommunication)
+                if (!Properties.Settings.Default.SeatMat_IgnoreDisturbedCommunication)
                 {
                     await ConnectionManager.Measure.StopDataReading();
 
@@ -168,7 +168,7 @@ namespace VisuPress.SeatMat
                 ResetClientConnectionInfo(nSensorConnectionIndex);
                 ViewModeFlag_LiveDisturbed_Visibility = Visibility.Visible;
                 // Measure beenden
-                if (!TorbeVan.Settings.Default.SeatMat_IgnoreDisturbedCommunication)
+                if (!Properties.Settings.Default.SeatMat_IgnoreDisturbedCommunication)
                 {
                     try
                     {

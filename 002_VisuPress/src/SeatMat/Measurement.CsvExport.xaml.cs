@@ -84,7 +84,7 @@ namespace VisuPress.SeatMat
                     if (!StartingPlayMode)
                     {
                         result += Environment.NewLine;
-                        result += TorbeVan.SeatMatMeasurementPage.MeasuringFrequencyButtonHint;
+                        result += Properties.SeatMatMeasurementPage.MeasuringFrequencyButtonHint;
                     }
                 }
 

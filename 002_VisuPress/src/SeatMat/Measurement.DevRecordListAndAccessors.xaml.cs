@@ -19,7 +19,7 @@ using VisuPress.Logging;
 
 using VisuPress.SeatMat;
 using Talmevio.AppConstructionKit.AppPage;
-using TorbeVan;
+using VisuPress.Properties;
 
 namespace VisuPress.SeatMat
 {
@@ -175,7 +175,7 @@ namespace VisuPress.SeatMat
         }
         public bool UseColorScaleSlider
         {
-            get { return TorbeVan.Settings.Default.UseColorScaleSlider; }
+            get { return Properties.Settings.Default.UseColorScaleSlider; }
         }
 
         /************************************************************************************************

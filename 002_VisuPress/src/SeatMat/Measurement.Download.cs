@@ -43,9 +43,9 @@ namespace VisuPress.SeatMat
 
                 tmpDictRecFiles = new Dictionary<DateTime, DeviceFileInfo>();
 
-                int nPrefixLength = TorbeVan.Settings.Default.CustomRecordFileNamePrefixLength;
-                int nSuffixLength = TorbeVan.Settings.Default.CustomRecordFileNameSuffixLength;
-                string strFileDelimeter = TorbeVan.Settings.Default.CustomPrefixAndSuffixDelimeter;
+                int nPrefixLength = Properties.Settings.Default.CustomRecordFileNamePrefixLength;
+                int nSuffixLength = Properties.Settings.Default.CustomRecordFileNameSuffixLength;
+                string strFileDelimeter = Properties.Settings.Default.CustomPrefixAndSuffixDelimeter;
                 int nFileDelimeterLength = strFileDelimeter.Length;
                 string strRecordFileExt = ".bin"; // Binary
                 string strInfoFileExt = ".info"; // Informationsdatei
@@ -148,7 +148,7 @@ namespace VisuPress.SeatMat
                                                 }
 
                                             }
-                                            else if (Path.GetFileName(sFileName).StartsWith(TorbeVan.Settings.Default.PlantaPress_InternalRecordFileNamePrefix))
+                                            else if (Path.GetFileName(sFileName).StartsWith(Properties.Settings.Default.PlantaPress_InternalRecordFileNamePrefix))
                                             {
                                                 PlantaPressDeviceFile currFileInfoEntry = new PlantaPressDeviceFile(sFileName, null, clientIdx);
                                                 var masterdataGuid = Guid.Empty;
@@ -284,7 +284,7 @@ namespace VisuPress.SeatMat
             try
             {
                 //Show wait screen and abort download when wait screen abort button is clikced
-                await ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_HandleDownload, 0, FileDownloadAbortedByUser);
+                await ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_HandleDownload, 0, FileDownloadAbortedByUser);
 
 
                 // DownloadFileList returns m_lstDownloadFiles, so this clears the previous batch's
@@ -300,8 +300,8 @@ namespace VisuPress.SeatMat
                 m_CurrentDownloadFileIndex = 0;
 
                 //Reset states for answering messagebox when overwriting record file
-                TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite = false;
-                TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult = (uint)MessageBoxResult.None;
+                Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite = false;
+                Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult = (uint)MessageBoxResult.None;
 
                 
                 // Without a connection manager, a connected device set and a file list nothing is
@@ -338,7 +338,7 @@ namespace VisuPress.SeatMat
 
                             if (recordExists)
                             {
-                                if (TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite == false)
+                                if (Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite == false)
                                 {
                                     MessageDialogEx QuerySaveRecordOverwriteDialog = new MessageDialogEx(
                                                 String.Format(GetPageStringResource("QuerySaveRecordOverwriteDialogText_MultiRecord"), recordLabel, associatedMasterData),
@@ -362,38 +362,38 @@ namespace VisuPress.SeatMat
                                     {
                                         doOverwrite = false;
                                         doSkip = true;
-                                        TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite = QuerySaveRecordOverwriteDialog.CheckboxChecked;
-                                        TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult = (uint)MessageBoxResult.Cancel;
+                                        Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite = QuerySaveRecordOverwriteDialog.CheckboxChecked;
+                                        Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult = (uint)MessageBoxResult.Cancel;
                                     }
                                     else if (msgBxRes == MessageBoxResult.No)
                                     {
                                         doOverwrite = false;
                                         doSkip = false;
-                                        TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite = QuerySaveRecordOverwriteDialog.CheckboxChecked;
-                                        TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult = (uint)msgBxRes;
+                                        Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite = QuerySaveRecordOverwriteDialog.CheckboxChecked;
+                                        Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult = (uint)msgBxRes;
                                     }
                                     else if (msgBxRes == MessageBoxResult.Yes)
                                     {
                                         doOverwrite = true;
                                         doSkip = false;
-                                        TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite = QuerySaveRecordOverwriteDialog.CheckboxChecked;
-                                        TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult = (uint)msgBxRes;
+                                        Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite = QuerySaveRecordOverwriteDialog.CheckboxChecked;
+                                        Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult = (uint)msgBxRes;
                                     }
                                 }
                                 else
                                 {
                                     // A remembered Cancel skips later existing records, Yes
                                     // overwrites them and No saves a copy.
-                                    if ((uint)MessageBoxResult.Cancel == TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult)
+                                    if ((uint)MessageBoxResult.Cancel == Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult)
                                     {
                                         doOverwrite = false;
                                         doSkip = true;
                                     }
-                                    else if ((uint)MessageBoxResult.Yes == TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult)
+                                    else if ((uint)MessageBoxResult.Yes == Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult)
                                     {
                                         doOverwrite = true;
                                     }
-                                    else if ((uint)MessageBoxResult.No == TorbeVan.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult)
+                                    else if ((uint)MessageBoxResult.No == Properties.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult)
                                     {
                                         doOverwrite = false;
                                     }
@@ -506,7 +506,7 @@ namespace VisuPress.SeatMat
                         }
                         if (sFilesFailed != "")
                         {
-                            await new ErrorMessageDialog(TorbeVan.VisuPressMainWindow.DownloadFilesAbortedDialogText + Environment.NewLine + String.Format(TorbeVan.VisuPressMainWindow.DownloadFilesFailedSpecificDialogText, sFilesFailed), TorbeVan.VisuPressMainWindow.DownloadFilesAbortedDialogTitle).ShowAsync();
+                            await new ErrorMessageDialog(Properties.VisuPressMainWindow.DownloadFilesAbortedDialogText + Environment.NewLine + String.Format(Properties.VisuPressMainWindow.DownloadFilesFailedSpecificDialogText, sFilesFailed), Properties.VisuPressMainWindow.DownloadFilesAbortedDialogTitle).ShowAsync();
                         }
                         else
                         {
@@ -515,8 +515,8 @@ namespace VisuPress.SeatMat
                             // and no summary is needed.
                             if (!DownloadingRecordsSuccessStates.ToArray().IfAll(DownloadFinishedState.Canceled))
                             {
-                                await new MessageDialog(TorbeVan.VisuPressMainWindow.DownloadFilesAbortedDialogText + Environment.NewLine + String.Format(TorbeVan.VisuPressMainWindow.DownloadFilesSuccessDialogText, m_CurrentDownloadFileIndex),
-                                    TorbeVan.VisuPressMainWindow.DownloadFilesAbortedDialogTitle, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.None).ShowAsync();
+                                await new MessageDialog(Properties.VisuPressMainWindow.DownloadFilesAbortedDialogText + Environment.NewLine + String.Format(Properties.VisuPressMainWindow.DownloadFilesSuccessDialogText, m_CurrentDownloadFileIndex),
+                                    Properties.VisuPressMainWindow.DownloadFilesAbortedDialogTitle, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.None).ShowAsync();
                             }
                         }
                     }
@@ -539,13 +539,13 @@ namespace VisuPress.SeatMat
                             }
                             if (sFilesFailed != "")
                             {
-                                await new ErrorMessageDialog(String.Format(TorbeVan.VisuPressMainWindow.DownloadFilesFailedSpecificDialogText, sFilesFailed), TorbeVan.VisuPressMainWindow.DownloadFilesFailedDialogTitle).ShowAsync();
+                                await new ErrorMessageDialog(String.Format(Properties.VisuPressMainWindow.DownloadFilesFailedSpecificDialogText, sFilesFailed), Properties.VisuPressMainWindow.DownloadFilesFailedDialogTitle).ShowAsync();
                             }
                             else
                             {
                                 if (!DownloadingRecordsSuccessStates.ToArray().IfAll(DownloadFinishedState.Canceled))
                                 {
-                                    await new MessageDialog(String.Format(TorbeVan.VisuPressMainWindow.DownloadFilesSuccessDialogText, m_CurrentDownloadFileIndex), TorbeVan.VisuPressMainWindow.DownloadFilesSuccessDialogTitle, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.None).ShowAsync();
+                                    await new MessageDialog(String.Format(Properties.VisuPressMainWindow.DownloadFilesSuccessDialogText, m_CurrentDownloadFileIndex), Properties.VisuPressMainWindow.DownloadFilesSuccessDialogTitle, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.None).ShowAsync();
                                 }
                             }
                         }
@@ -553,7 +553,7 @@ namespace VisuPress.SeatMat
                         {
                             if (!bResAll || ((m_lstDownloadFiles.Count > 0) && (DownloadingRecordsSuccessStates.Count > 0) && DownloadingRecordsSuccessStates.Exists(it => it == DownloadFinishedState.Failed)))
                             {
-                                await new ErrorMessageDialog(TorbeVan.VisuPressMainWindow.DownloadFilesFailedDialogText, TorbeVan.VisuPressMainWindow.DownloadFilesFailedDialogTitle).ShowAsync();
+                                await new ErrorMessageDialog(Properties.VisuPressMainWindow.DownloadFilesFailedDialogText, Properties.VisuPressMainWindow.DownloadFilesFailedDialogTitle).ShowAsync();
                             }
                         }
                     }

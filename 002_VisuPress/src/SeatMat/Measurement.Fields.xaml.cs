@@ -104,9 +104,9 @@ namespace VisuPress.SeatMat
 
         #region Const
 
-        private float m_MAXSCALE = TorbeVan.Settings.Default.VisuPressMaxScale;
-        private float m_MINSCALE = TorbeVan.Settings.Default.VisuPressMinScale;
-        private float m_MINSCALE_DISPLAY = TorbeVan.Settings.Default.VisuPressMinScaleDisplay;
+        private float m_MAXSCALE = Properties.Settings.Default.VisuPressMaxScale;
+        private float m_MINSCALE = Properties.Settings.Default.VisuPressMinScale;
+        private float m_MINSCALE_DISPLAY = Properties.Settings.Default.VisuPressMinScaleDisplay;
         #endregion
 
         #region Sensor Variants
@@ -210,9 +210,9 @@ namespace VisuPress.SeatMat
 
         #region HeatMap Button Tooltip Text
 
-        private string m_strLiveViewButtonToolTipText = TorbeVan.SeatMatMeasurementPage.LiveViewButtonToolTip_Content;
+        private string m_strLiveViewButtonToolTipText = Properties.SeatMatMeasurementPage.LiveViewButtonToolTip_Content;
 
-        private string m_strHistoryViewButtonToolTipText = TorbeVan.SeatMatMeasurementPage.HistoryViewButtonToolTip_Content;
+        private string m_strHistoryViewButtonToolTipText = Properties.SeatMatMeasurementPage.HistoryViewButtonToolTip_Content;
         #endregion
         #endregion
 
@@ -294,7 +294,7 @@ namespace VisuPress.SeatMat
 
         private Visibility m_ViewModeFlag_LiveDisturbed_Visibility = Visibility.Collapsed;
 
-        private string m_ViewModeFlag_LiveDisturbed_TooltipText = TorbeVan.SeatMatMeasurementPage.ViewModeFlag_LiveDisturbedToolTip_Content;
+        private string m_ViewModeFlag_LiveDisturbed_TooltipText = Properties.SeatMatMeasurementPage.ViewModeFlag_LiveDisturbedToolTip_Content;
 
         private Visibility m_ViewModeFlag_Play_Visibility = Visibility.Collapsed;
 
@@ -333,7 +333,7 @@ namespace VisuPress.SeatMat
 
         private string m_DeviceSetLabelText = "";
 
-        private string m_PressureUnitText = TorbeVan.SeatMatMeasurementPage.PressureUnitText_NCM2;
+        private string m_PressureUnitText = Properties.SeatMatMeasurementPage.PressureUnitText_NCM2;
         #endregion Labels
 
         #region SignalQuality
@@ -358,7 +358,7 @@ namespace VisuPress.SeatMat
         #region RSSI_Indicator
         private string m_RSSI_Icon = "\uEB60";
 
-        private string m_RSSI_IconTooltip = TorbeVan.SeatMatMeasurementPage.NoInformationAvailable;
+        private string m_RSSI_IconTooltip = Properties.SeatMatMeasurementPage.NoInformationAvailable;
         #endregion RSSI_Indicator
 
         #region SOCI_Indicator
@@ -369,7 +369,7 @@ namespace VisuPress.SeatMat
         /// </summary>
         private string m_SOCI_Icon = SOCI_ICONS[11];
 
-        private string m_SOCI_IconTooltip = TorbeVan.SeatMatMeasurementPage.NoInformationAvailable;
+        private string m_SOCI_IconTooltip = Properties.SeatMatMeasurementPage.NoInformationAvailable;
         #endregion
 
         #region FrequencyMeasurement
@@ -383,7 +383,7 @@ namespace VisuPress.SeatMat
 
         private string m_MeasureFreq_Text = "? Hz";
 
-        private string m_MeasureFreq_Tooltip = TorbeVan.SeatMatMeasurementPage.NoInformationAvailable;
+        private string m_MeasureFreq_Tooltip = Properties.SeatMatMeasurementPage.NoInformationAvailable;
         #endregion LoadTimeMeasurement
         #endregion StatusBar
 
@@ -400,7 +400,7 @@ namespace VisuPress.SeatMat
 
         private object AsyncLockMasspointHandling = new object();
 
-        private bool m_bShowInterpolationSwitch = TorbeVan.Settings.Default.ShowInterpolationSwitch;
+        private bool m_bShowInterpolationSwitch = Properties.Settings.Default.ShowInterpolationSwitch;
 
         private int m_nSupport = 10;
 
@@ -527,7 +527,7 @@ namespace VisuPress.SeatMat
         /// One minute is added on top of the configured maximum, so the record time sliders run a
         /// little past the longest allowed recording.
         /// </summary>
-        double m_RecordTimeInMinutes = TorbeVan.Settings.Default.VisuPressMaxRecordTimeInMinutes + 1; //DEFAULT_RECORD_TIME_IN_MINUTES WITH ONE PLUS MINUTES BONUS
+        double m_RecordTimeInMinutes = Properties.Settings.Default.VisuPressMaxRecordTimeInMinutes + 1; //DEFAULT_RECORD_TIME_IN_MINUTES WITH ONE PLUS MINUTES BONUS
 
         #endregion RecordLengthUsedInRecordTimeSliders   
 
@@ -544,7 +544,7 @@ namespace VisuPress.SeatMat
 
         public DoubleCollection ScanRateSliderTickCollection = new DoubleCollection();
 
-        double m_ScanRateInHz = TorbeVan.Settings.Default.DefinedScanFrequencyInHz;
+        double m_ScanRateInHz = Properties.Settings.Default.DefinedScanFrequencyInHz;
 
         #endregion ScanRateUsedInScanRateSlider   
 
@@ -570,7 +570,7 @@ namespace VisuPress.SeatMat
         #region InterpretationSwitch
         private DeviceSetConfigContainer m_CurrentConnectedDeviceSetConfig = new DeviceSetConfigContainer() {
             IsDefaultConfig = true,
-            Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text,
+            Label = Properties.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text,
         };
         #endregion InterpretationSwitch
 
@@ -618,9 +618,9 @@ namespace VisuPress.SeatMat
         /// The scale backups start equal to the configured scale limits so a restore before any
         /// file load resets to the defaults.
         /// </summary>
-        float MAXSCALE_BACKUP = TorbeVan.Settings.Default.VisuPressMaxScale;
+        float MAXSCALE_BACKUP = Properties.Settings.Default.VisuPressMaxScale;
 
-        float MINSCALE_BACKUP = TorbeVan.Settings.Default.VisuPressMinScale;
+        float MINSCALE_BACKUP = Properties.Settings.Default.VisuPressMinScale;
 
         #endregion FileLoading
 
@@ -830,20 +830,20 @@ namespace VisuPress.SeatMat
         {
             Init_Direct2DCtrls_IdleRefreshTimer();
 
-            MaxMasspointsOnVisualizerDefinedByTime = TorbeVan.Settings.Default.MaxMasspointsOnVisualizerDefinedByTime;
+            MaxMasspointsOnVisualizerDefinedByTime = Properties.Settings.Default.MaxMasspointsOnVisualizerDefinedByTime;
             CurrentSensorInterpolationVariant = VisuPressApp.SeatMat_CurrentSensorInterpolationVariant;
-            DoOutputBenchmarkResults = TorbeVan.Settings.Default.DoOutputBenchmarkResults;
+            DoOutputBenchmarkResults = Properties.Settings.Default.DoOutputBenchmarkResults;
 
             // A zero MaxRenderRateFPS setting would divide by zero, so it falls back to 25 ms;
             // otherwise the interval is whole milliseconds by integer division, e.g. 30 FPS gives
             // 1000 / 30 = 33 ms.
-            MaxRenderRateInMs = TorbeVan.Settings.Default.MaxRenderRateFPS != 0
-                ? 1000 / TorbeVan.Settings.Default.MaxRenderRateFPS
+            MaxRenderRateInMs = Properties.Settings.Default.MaxRenderRateFPS != 0
+                ? 1000 / Properties.Settings.Default.MaxRenderRateFPS
                 : 25;
             // Same guard for the slowest render interval: zero falls back to 500 ms, matching the
             // field default, and 4 FPS gives 1000 / 4 = 250 ms.
-            MinRenderRateInMs = TorbeVan.Settings.Default.MinRenderRateFPS != 0
-                ? 1000 / TorbeVan.Settings.Default.MinRenderRateFPS
+            MinRenderRateInMs = Properties.Settings.Default.MinRenderRateFPS != 0
+                ? 1000 / Properties.Settings.Default.MinRenderRateFPS
                 : 500;
 
             #region Statistic arrays
@@ -911,7 +911,7 @@ namespace VisuPress.SeatMat
             RecordTimestampHexStringForLiveMarker = null;
             StreamRecordEnded = ConnectionManager.Connection.Clients.ResetArrayForAllConnections<bool>(false);
             StreamRecordFinishResult = ConnectionManager.Connection.Clients.ResetArrayForAllConnections<bool>(false);
-            PressureUnitTextDevice = ConnectionManager.Connection.Clients.ResetArrayForAllConnections<string>(TorbeVan.SeatMatMeasurementPage.PressureUnitText_NCM2);
+            PressureUnitTextDevice = ConnectionManager.Connection.Clients.ResetArrayForAllConnections<string>(Properties.SeatMatMeasurementPage.PressureUnitText_NCM2);
             #endregion Rendering and record stream state
 
             SOCIInitRssiAndSociDisplay();

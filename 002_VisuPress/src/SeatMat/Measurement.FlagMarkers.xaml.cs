@@ -591,7 +591,7 @@ namespace VisuPress.SeatMat
 
             // Once the record holds MaxReferenceMarkerCount reference markers, no more can be
             // pinned; the user is told and nothing is added.
-            if (CurrentDataRecord.RemarkList.FindAll(it => it.IsMarker == true && it.MarkerType == MarkerType.ReferenceMarker).Count >= global::TorbeVan.Settings.Default.MaxReferenceMarkerCount)
+            if (CurrentDataRecord.RemarkList.FindAll(it => it.IsMarker == true && it.MarkerType == MarkerType.ReferenceMarker).Count >= global::VisuPress.Properties.Settings.Default.MaxReferenceMarkerCount)
             {
                 await new MessageDialog(GetPageStringResource("MaxRefMarkerCountReachedDialogText"), GetPageStringResource("MaxRefMarkerCountReachedDialogTitle"), MessageBoxButton.OK, MessageBoxImage.None, System.Windows.MessageBoxResult.None).ShowAsync(false);
                 return;
@@ -632,7 +632,7 @@ namespace VisuPress.SeatMat
 
                 // The search stops at MaxReferenceMarkerCount, so the loop always ends; that index
                 // may still be taken.
-                if (nextFreeIndex >= global::TorbeVan.Settings.Default.MaxReferenceMarkerCount)
+                if (nextFreeIndex >= global::VisuPress.Properties.Settings.Default.MaxReferenceMarkerCount)
                 {
                     indexFound = true;
                 }

@@ -19,8 +19,8 @@ using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
 using VisuPress.Logging;
 using VisuPressPlugins;
-using Settings = TorbeVan.Settings;
-using TorbeVan;
+using Settings = VisuPress.Properties.Settings;
+using VisuPress.Properties;
 
 namespace VisuPress.SeatMat
 {
@@ -168,9 +168,9 @@ namespace VisuPress.SeatMat
                 return null;
 
             var lstResultFiles = await GetDeviceFileList(ConnectionManager.Record.RecordsFolderOnDevice, DevRecordListWaitScreen);
-            if (TorbeVan.Settings.Default.ShowHardwareLogFiles)
+            if (Properties.Settings.Default.ShowHardwareLogFiles)
             {
-                lstResultFiles.AddRange(await GetDeviceSystemFileList(TorbeVan.Settings.Default.HardwareLogFilesFolder, TorbeVan.Settings.Default.HardwareLogFilesExtension, DevRecordListWaitScreen));
+                lstResultFiles.AddRange(await GetDeviceSystemFileList(Properties.Settings.Default.HardwareLogFilesFolder, Properties.Settings.Default.HardwareLogFilesExtension, DevRecordListWaitScreen));
             }
 
             return lstResultFiles.OrderByDescending(x => x.TimestampUTC).ToList();

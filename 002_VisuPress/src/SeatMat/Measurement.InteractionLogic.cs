@@ -219,7 +219,7 @@ namespace VisuPress.SeatMat
 			// previous session.
 			SeatMat_IsAsyncStartViewBtnClickFinished = true;
 
-			StartViewConnectionScreen.ScreenHeaderText = TorbeVan.VisuPressMainWindow.ConnectionScreenHeaderRecordDownload_Text;
+			StartViewConnectionScreen.ScreenHeaderText = Properties.VisuPressMainWindow.ConnectionScreenHeaderRecordDownload_Text;
 			StartViewConnectionScreen.RSSIFlag_Visibility = Visibility.Visible;
 			StartViewConnectionScreen.SOCIFlag_Visibility = Visibility.Visible;
 

@@ -208,7 +208,7 @@ namespace VisuPress.SeatMat
                             string strLMFilepath = GetLiveMarkerFilepath(strDeviceSerialNumber, CurrentDataRecord.OriginalTimeStamp);
                             if (File.Exists(strLMFilepath))
                             {
-                                int validTimeWindowInSec = TorbeVan.Settings.Default.MaxTimeOffsetForLiveMarkerInSeconds;
+                                int validTimeWindowInSec = Properties.Settings.Default.MaxTimeOffsetForLiveMarkerInSeconds;
                                 LiveMarkerListContainer lmLoaded = (await CustomSerializer.LoadFromFile<LiveMarkerListContainer>(strLMFilepath, false, false, true)) as LiveMarkerListContainer;
                                 if (lmLoaded != null && lmLoaded.LiveMarkerList.Count > 0)
                                 {
@@ -540,9 +540,9 @@ namespace VisuPress.SeatMat
                 // The tooltip describes the action a click would take, so it shows the switch-off
                 // text while flag mode is on.
                 if (this.IsSetFlagMode)
-                    return TorbeVan.SeatMatMeasurementPage.EditReferenceMarkerButton_SwitchOff_TooltipContent;
+                    return Properties.SeatMatMeasurementPage.EditReferenceMarkerButton_SwitchOff_TooltipContent;
                 else
-                    return TorbeVan.SeatMatMeasurementPage.EditReferenceMarkerButton_SwitchOn_TooltipContent;
+                    return Properties.SeatMatMeasurementPage.EditReferenceMarkerButton_SwitchOn_TooltipContent;
             }
         }
 

@@ -161,8 +161,8 @@ namespace VisuPress.SeatMat
 
                     // Both tooltips are reset to their inactive texts first; only a successful
                     // Live or Play start below sets the active text again.
-                    LiveViewButtonToolTipText = TorbeVan.SeatMatMeasurementPage.LiveViewButtonToolTip_Content;
-                    HistoryViewButtonToolTipText = TorbeVan.SeatMatMeasurementPage.HistoryViewButtonToolTip_Content;
+                    LiveViewButtonToolTipText = Properties.SeatMatMeasurementPage.LiveViewButtonToolTip_Content;
+                    HistoryViewButtonToolTipText = Properties.SeatMatMeasurementPage.HistoryViewButtonToolTip_Content;
 
                     switch (newMode)
                     {
@@ -179,7 +179,7 @@ namespace VisuPress.SeatMat
 
                             if (bSuccess)
                             {
-                                LiveViewButtonToolTipText = TorbeVan.SeatMatMeasurementPage.LiveViewButtonToolTip_ContentIfActive;
+                                LiveViewButtonToolTipText = Properties.SeatMatMeasurementPage.LiveViewButtonToolTip_ContentIfActive;
                                 NotifyPropertyChanged(nameof(RecordButtonOptionTooltip_Text));
                                 VisualizationPage_Visibility = Visibility.Visible;
                                 LiveControlVisibility = Visibility.Visible;
@@ -220,7 +220,7 @@ namespace VisuPress.SeatMat
                             bSuccess = await StartPlayMode();
                             if (bSuccess)
                             {
-                                HistoryViewButtonToolTipText = TorbeVan.SeatMatMeasurementPage.HistoryViewButtonToolTip_ContentIfActive;
+                                HistoryViewButtonToolTipText = Properties.SeatMatMeasurementPage.HistoryViewButtonToolTip_ContentIfActive;
                                 NotifyPropertyChanged(nameof(RecordButtonOptionTooltip_Text));
                                 SubscribeTooltipsToImageEvents();
                                 VisualizationPage_Visibility = Visibility.Visible;
@@ -636,7 +636,7 @@ namespace VisuPress.SeatMat
                     }
                 }
 
-                if (nCurrentMinimalBatteryPower <= TorbeVan.Settings.Default.SOCIThresholdStreamingAlarm)
+                if (nCurrentMinimalBatteryPower <= Properties.Settings.Default.SOCIThresholdStreamingAlarm)
                 {
                     if (await new MessageDialog(GetPageStringResource("StartRecord_WarningLowBatteryDialogText"),
                              GetPageStringResource("StartRecord_WarningLowBatteryDialogTitle"),
@@ -651,7 +651,7 @@ namespace VisuPress.SeatMat
                 // Stays true when no USB master is set, so the time sync is still attempted
                 // without stopping a stream first.
                 bool bLiveStreamStopped = true;
-                if (!TorbeVan.Settings.Default.DontShowAgain_StartRecord_OverwriteData
+                if (!Properties.Settings.Default.DontShowAgain_StartRecord_OverwriteData
                     && !ThisPage.MultiFileRecordingAllowed)
                 {
                     MessageDialogEx StartRecord_OverwriteDataDialog = new MessageDialogEx(
@@ -675,7 +675,7 @@ namespace VisuPress.SeatMat
 
                     // Stored only after the user confirms with Yes; a cancelled dialog leaves the
                     // setting unchanged.
-                    TorbeVan.Settings.Default.DontShowAgain_StartRecord_OverwriteData = StartRecord_OverwriteDataDialog.CheckboxChecked;
+                    Properties.Settings.Default.DontShowAgain_StartRecord_OverwriteData = StartRecord_OverwriteDataDialog.CheckboxChecked;
                 }
                 else if (ConnectionManager.Connection.Master.IsCurrentUSBMasterSet)
                 {

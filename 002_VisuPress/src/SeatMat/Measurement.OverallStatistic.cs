@@ -334,13 +334,13 @@ namespace VisuPress.SeatMat
                 // that still fits under the maximum setting.
                 if (!UseColorScaleSlider)
                 {
-                    MINSCALE = TorbeVan.Settings.Default.VisuPressMinScale;
+                    MINSCALE = Properties.Settings.Default.VisuPressMinScale;
                     float currMaxColorScaleLimiter = (float)Math.Round(SensorMaxAvgPressure, 1, MidpointRounding.ToEven);
-                    if (currMaxColorScaleLimiter > TorbeVan.Settings.Default.VisuPressMaxScale)
-                        currMaxColorScaleLimiter = TorbeVan.Settings.Default.VisuPressMaxScale;
+                    if (currMaxColorScaleLimiter > Properties.Settings.Default.VisuPressMaxScale)
+                        currMaxColorScaleLimiter = Properties.Settings.Default.VisuPressMaxScale;
                     else if (currMaxColorScaleLimiter < MINSCALE)
                     {
-                        if (MINSCALE + 1.0f <= TorbeVan.Settings.Default.VisuPressMaxScale)
+                        if (MINSCALE + 1.0f <= Properties.Settings.Default.VisuPressMaxScale)
                             currMaxColorScaleLimiter = MINSCALE + 1.0f;
                     }
 

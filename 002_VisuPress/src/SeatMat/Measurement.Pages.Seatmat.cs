@@ -233,17 +233,17 @@ namespace VisuPress.SeatMat
             }
 
             // Load settings
-            MaxMasspointsOnVisualizerDefinedByTime = TorbeVan.Settings.Default.MaxMasspointsOnVisualizerDefinedByTime;
-            DoOutputBenchmarkResults = TorbeVan.Settings.Default.DoOutputBenchmarkResults;
+            MaxMasspointsOnVisualizerDefinedByTime = Properties.Settings.Default.MaxMasspointsOnVisualizerDefinedByTime;
+            DoOutputBenchmarkResults = Properties.Settings.Default.DoOutputBenchmarkResults;
             CurrentSensorInterpolationVariant = VisuPressApp.SeatMat_CurrentSensorInterpolationVariant;
             // The page values are copied into the MeasuringComponents settings so that library
             // uses the same benchmark and interpolation configuration.
             MeasuringComponents.Properties.Settings.Default.DoOutputBenchmarkResults = DoOutputBenchmarkResults;
             MeasuringComponents.Properties.Settings.Default.CurrentSensorInterpolationVariant = ((int)CurrentSensorInterpolationVariant);
             MeasuringComponents.Properties.Settings.Default.CellIndiecesFontSize = 10.0;
-            MINSCALE = TorbeVan.Settings.Default.VisuPressMinScale;
-            MINSCALE_DISPLAY = TorbeVan.Settings.Default.VisuPressMinScaleDisplay;
-            MAXSCALE = TorbeVan.Settings.Default.VisuPressMaxScale;
+            MINSCALE = Properties.Settings.Default.VisuPressMinScale;
+            MINSCALE_DISPLAY = Properties.Settings.Default.VisuPressMinScaleDisplay;
+            MAXSCALE = Properties.Settings.Default.VisuPressMaxScale;
 
             // Initial setup
             GeneralSettings.LoadCompanyLogo();
@@ -271,7 +271,7 @@ namespace VisuPress.SeatMat
             DeviceSetConfigContainer tmpConfig;
             // Set (sensor) device set with last saved configuration
             // If last connected device set configuration is available
-            tmpConfig = new DeviceSetConfigContainer() { IsDefaultConfig = true, Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text };
+            tmpConfig = new DeviceSetConfigContainer() { IsDefaultConfig = true, Label = Properties.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text };
             try
             {
                 if ((CurrentMasterData.LastUsedDeviceSetConfiguration != null) && (CurrentMasterData.LastUsedDeviceSetConfiguration.Length > 0))
@@ -279,7 +279,7 @@ namespace VisuPress.SeatMat
                     tmpConfig = new DeviceSetConfigContainer(CurrentMasterData.LastUsedDeviceSetConfiguration);
                 }
             }
-            catch (Exception) { tmpConfig = new DeviceSetConfigContainer() { IsDefaultConfig = true, Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text }; }
+            catch (Exception) { tmpConfig = new DeviceSetConfigContainer() { IsDefaultConfig = true, Label = Properties.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text }; }
             finally
             {
                 // A copy of tmpConfig is assigned, whether it is the parsed config or the default.
@@ -313,7 +313,7 @@ namespace VisuPress.SeatMat
             // Set visibility of visualization devices
             SetCompleteVisDevVisible();
 
-            ShowInterpolationSwitch = TorbeVan.Settings.Default.ShowInterpolationSwitch;
+            ShowInterpolationSwitch = Properties.Settings.Default.ShowInterpolationSwitch;
 
             // Notify record load request, when required
             if ((CurrentMasterData != null) && (CurrentMasterData.RecordFileToOpen != null))
@@ -408,8 +408,8 @@ namespace VisuPress.SeatMat
                         else
                         {
                             await new ErrorMessageDialog(
-                                        TorbeVan.VisuPressMainWindow.ErrorRecordListEmptyDialogText,
-                                        TorbeVan.VisuPressMainWindow.ErrorRecordListEmptyDialogTitle).ShowAsync();
+                                        Properties.VisuPressMainWindow.ErrorRecordListEmptyDialogText,
+                                        Properties.VisuPressMainWindow.ErrorRecordListEmptyDialogTitle).ShowAsync();
                         }
                     }
                 }

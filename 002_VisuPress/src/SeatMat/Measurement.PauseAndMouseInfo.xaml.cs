@@ -975,7 +975,7 @@ namespace VisuPress.SeatMat
         {
             get
             {
-                return string.Format(TorbeVan.SeatMatMeasurementPage.MarkerCharacterLimitText, MarkerCharacterLimit.ToString(), MarkeLineLimit.ToString());
+                return string.Format(Properties.SeatMatMeasurementPage.MarkerCharacterLimitText, MarkerCharacterLimit.ToString(), MarkeLineLimit.ToString());
             }
         }
 

@@ -193,7 +193,7 @@ namespace VisuPress.SeatMat
                     }
                     else
                     {
-                        VizViewSingleton.GetVisualizer(visualiztionSensorIndex).FrontCellsStartIndex = TorbeVan.Settings.Default.FrontCellsStartIndex;
+                        VizViewSingleton.GetVisualizer(visualiztionSensorIndex).FrontCellsStartIndex = Properties.Settings.Default.FrontCellsStartIndex;
                     }
                     VizViewSingleton.GetVisualizer(visualiztionSensorIndex).VisualizationSurfaceAreaInMM2 = sensorSurfaceAreaInMM2;
 

@@ -152,7 +152,7 @@ namespace VisuPress.SeatMat
                                 return false;
                             }
                         }
-                        else if (!TorbeVan.Settings.Default.DontShowAgain_DownloadRecord)
+                        else if (!Properties.Settings.Default.DontShowAgain_DownloadRecord)
                         {
                             MessageDialogEx DownloadRecord_InfoDialog = new MessageDialogEx(string.Format(GetPageStringResource("DownloadRecord_InfoDialogText"), resultRecordInfo.RecordDate, resultRecordInfo.PatientName),
                                                                                                     GetPageStringResource("DownloadRecord_InfoDialogTitle"),
@@ -162,7 +162,7 @@ namespace VisuPress.SeatMat
                             {
                                 return false;
                             }
-                            TorbeVan.Settings.Default.DontShowAgain_DownloadRecord = DownloadRecord_InfoDialog.CheckboxChecked;
+                            Properties.Settings.Default.DontShowAgain_DownloadRecord = DownloadRecord_InfoDialog.CheckboxChecked;
                         }
 
                         CurrentDataRecord = new SeatMatDataRecord((uint)ConnectionManager.Connection.CurrentConnectedDeviceSet.SensorConnectionCount,
@@ -466,7 +466,7 @@ namespace VisuPress.SeatMat
             try
             {
                 bool doClose = true;
-                if (!TorbeVan.Settings.Default.DontShowAgain_CloseRecord)
+                if (!Properties.Settings.Default.DontShowAgain_CloseRecord)
                 {
                     MessageDialogEx CloseRecord_InfoDialog = new MessageDialogEx(GetPageStringResource("CloseRecord_InfoDialogText"),
                                                                                  GetPageStringResource("CloseRecord_InfoDialogTitle"),
@@ -478,7 +478,7 @@ namespace VisuPress.SeatMat
                     }
                     else
                     {
-                        TorbeVan.Settings.Default.DontShowAgain_CloseRecord = CloseRecord_InfoDialog.CheckboxChecked;
+                        Properties.Settings.Default.DontShowAgain_CloseRecord = CloseRecord_InfoDialog.CheckboxChecked;
                     }
                 }
                 if (doClose)
@@ -517,7 +517,7 @@ namespace VisuPress.SeatMat
             try
             {
                 bool doClose = true;
-                if ((CurrentVisualizationMode != VisualizationMode.None) && !TorbeVan.Settings.Default.DontShowAgain_CloseLiveView)
+                if ((CurrentVisualizationMode != VisualizationMode.None) && !Properties.Settings.Default.DontShowAgain_CloseLiveView)
                 {
                     // Logging is paused while the modal dialog is open and resumed afterwards,
                     // whatever the answer.
@@ -539,7 +539,7 @@ namespace VisuPress.SeatMat
                     }
                     else
                     {
-                        TorbeVan.Settings.Default.DontShowAgain_CloseLiveView = CloseLiveView_InfoDialog.CheckboxChecked;
+                        Properties.Settings.Default.DontShowAgain_CloseLiveView = CloseLiveView_InfoDialog.CheckboxChecked;
                     }
                 }
 
@@ -646,8 +646,8 @@ namespace VisuPress.SeatMat
                     AutoMinButton.Visibility = System.Windows.Visibility.Visible;
                     MaxScaleValueEdit.IsEnabled = true;
                     MinScaleValueEdit.IsEnabled = true;
-                    MAXSCALE = TorbeVan.Settings.Default.VisuPressMaxInitScale;
-                    MINSCALE = TorbeVan.Settings.Default.VisuPressMinScale;
+                    MAXSCALE = Properties.Settings.Default.VisuPressMaxInitScale;
+                    MINSCALE = Properties.Settings.Default.VisuPressMinScale;
                     // Tara and calibration checks run per sensor connection before time sync and
                     // data reading start.
                     for (uint clientIdx = 0; clientIdx < ConnectionManager.Connection.CurrentConnectedDeviceSet.SensorConnectionCount; clientIdx++)

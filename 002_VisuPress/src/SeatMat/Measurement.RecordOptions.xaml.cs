@@ -530,7 +530,7 @@ namespace VisuPress.SeatMat
         private void InitRecordTimeSettings()
         {
             RecordTimeSliderTickCollection.Clear();
-            RecordTimeSliderTickCollection.Add(TorbeVan.Settings.Default.VisuPressMinRecordTimeInMinutes);
+            RecordTimeSliderTickCollection.Add(Properties.Settings.Default.VisuPressMinRecordTimeInMinutes);
             // Ticks run from 1 up to and including the "no limit" value, so the slider can select
             // it. The configured minimum is added first so that values under one minute also have
             // a tick.
@@ -540,9 +540,9 @@ namespace VisuPress.SeatMat
             }
 
             // A stored default of 0.0 counts as "not set", and the current value is kept.
-            if (TorbeVan.Settings.Default.RecordTimeInMinutesDefault != 0.0)
+            if (Properties.Settings.Default.RecordTimeInMinutesDefault != 0.0)
             {
-                RecordTimeInMinutes = TorbeVan.Settings.Default.RecordTimeInMinutesDefault;
+                RecordTimeInMinutes = Properties.Settings.Default.RecordTimeInMinutesDefault;
             }
 
             RecordTimerSlider.Ticks = RecordTimeSliderTickCollection;
@@ -599,7 +599,7 @@ namespace VisuPress.SeatMat
             }
         }
 
-        public double MinRecordTimeInMinutes => TorbeVan.Settings.Default.VisuPressMinRecordTimeInMinutes;
+        public double MinRecordTimeInMinutes => Properties.Settings.Default.VisuPressMinRecordTimeInMinutes;
 
         public string MinRecordTimeText => "Min";
 
@@ -608,7 +608,7 @@ namespace VisuPress.SeatMat
         /// a configured maximum of 10 gives 11: the slider runs up to 11 and choosing 11 means no
         /// automatic stop.
         /// </summary>
-        public double MaxRecordTimeInMinutes => TorbeVan.Settings.Default.VisuPressMaxRecordTimeInMinutes + 1;
+        public double MaxRecordTimeInMinutes => Properties.Settings.Default.VisuPressMaxRecordTimeInMinutes + 1;
 
         public string MaxRecordTimeText => "Max";
 
@@ -625,7 +625,7 @@ namespace VisuPress.SeatMat
                     recordTimeUnit = GetPageStringResource("RecordDataOptionUnitSecondsShortText");
                     recordTimeText = (60 * RecordTimeInMinutes).ToString("F0");
                 }
-                else if (RecordTimeInMinutes > TorbeVan.Settings.Default.VisuPressMaxRecordTimeInMinutes)
+                else if (RecordTimeInMinutes > Properties.Settings.Default.VisuPressMaxRecordTimeInMinutes)
                 {
                     return "Max";
                 }
@@ -650,8 +650,8 @@ namespace VisuPress.SeatMat
                     NotifyPropertyChanged(nameof(RecordTimeText));
                     // The chosen length is stored as the default and is picked up again by
                     // InitRecordTimeSettings.
-                    TorbeVan.Settings.Default.RecordTimeInMinutesDefault = RecordTimeInMinutes;
-                    TorbeVan.Settings.Default.Save();
+                    Properties.Settings.Default.RecordTimeInMinutesDefault = RecordTimeInMinutes;
+                    Properties.Settings.Default.Save();
                 }
             }
         }
@@ -744,7 +744,7 @@ namespace VisuPress.SeatMat
                 {
                     recordTimeUnit = recordTimeUnit.Remove(recordTimeUnit.Length - 1);
                 }
-                else if (RecordTimeInMinutes > TorbeVan.Settings.Default.VisuPressMaxRecordTimeInMinutes)
+                else if (RecordTimeInMinutes > Properties.Settings.Default.VisuPressMaxRecordTimeInMinutes)
                 {
                     return string.Format(GetPageStringResource("RecordDataOptionLabel"), "Maximum", "");
                 }
@@ -805,7 +805,7 @@ namespace VisuPress.SeatMat
         private void InitScanRateSettings()
         {
             ScanRateSliderTickCollection.Clear();
-            ScanRateSliderTickCollection.Add(TorbeVan.Settings.Default.VisuPressMinScanRateInHz);
+            ScanRateSliderTickCollection.Add(Properties.Settings.Default.VisuPressMinScanRateInHz);
             // Ticks run from 1 Hz up to the configured maximum. The configured minimum is added
             // first so that it has a tick as well.
             for (int i = 1; i <= (int)MaxScanRateInHz; i++)
@@ -838,7 +838,7 @@ namespace VisuPress.SeatMat
                     {
                         // The scan rate is applied only when it differs from the stored one.
                         // Otherwise closing the flyout just re-enables the record buttons.
-                        int nOldvalue = TorbeVan.Settings.Default.DefinedScanFrequencyInHz;
+                        int nOldvalue = Properties.Settings.Default.DefinedScanFrequencyInHz;
                         if (nOldvalue != (int)ScanRateInHz)
                         {
                             RecordDataButton_IsEnabled = true;
@@ -859,7 +859,7 @@ namespace VisuPress.SeatMat
                                 // The new rate is written to the settings before SetScanRate,
                                 // which reads the rate from them. If SetScanRate fails, the old
                                 // value is put back below.
-                                TorbeVan.Settings.Default.DefinedScanFrequencyInHz = (int)ScanRateInHz;
+                                Properties.Settings.Default.DefinedScanFrequencyInHz = (int)ScanRateInHz;
 
                                 bResScanRate = await VisuPressMainWindow.SetScanRate();
                             }
@@ -870,7 +870,7 @@ namespace VisuPress.SeatMat
                             }
                             else
                             {
-                                TorbeVan.Settings.Default.DefinedScanFrequencyInHz = nOldvalue;
+                                Properties.Settings.Default.DefinedScanFrequencyInHz = nOldvalue;
                             }
 
                             // Reading is restarted whether or not the rate change succeeded, so
@@ -924,11 +924,11 @@ namespace VisuPress.SeatMat
 
         public string MinScanRateText => "Min";
 
-        public double MinScanRateInHz => TorbeVan.Settings.Default.VisuPressMinScanRateInHz;
+        public double MinScanRateInHz => Properties.Settings.Default.VisuPressMinScanRateInHz;
 
         public string MaxScanRateText => "Max";
 
-        public double MaxScanRateInHz => TorbeVan.Settings.Default.VisuPressMaxScanRateInHz;
+        public double MaxScanRateInHz => Properties.Settings.Default.VisuPressMaxScanRateInHz;
 
         public string ScanRateText
         {

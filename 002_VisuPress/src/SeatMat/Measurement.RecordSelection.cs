@@ -17,7 +17,7 @@ using Talmevio.AppConstructionKit.AppControls;
 using VisuPress.CoreTypes;
 using VisuPress.Logging;
 using VisuPressPlugins;
-using TorbeVan;
+using VisuPress.Properties;
 
 namespace VisuPress.SeatMat
 {
@@ -491,7 +491,7 @@ namespace VisuPress.SeatMat
 
                             // This "don't show again" setting is cleared on every Open action,
                             // whether or not the load succeeds.
-                            TorbeVan.Settings.Default.DontShowAgain_SwitchToNewChildRecord = false;
+                            Properties.Settings.Default.DontShowAgain_SwitchToNewChildRecord = false;
 
                             if (bRes)
                             {

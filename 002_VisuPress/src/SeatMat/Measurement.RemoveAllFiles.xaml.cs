@@ -7,7 +7,7 @@ using System.Windows;
 using Talmevio.AppConstructionKit.AppControls;
 using VisuPress.CoreTypes;
 using VisuPress.Logging;
-using TorbeVan;
+using VisuPress.Properties;
 
 namespace VisuPress.SeatMat
 {
@@ -37,8 +37,8 @@ namespace VisuPress.SeatMat
                     && (filesToRemove != null))
                 {
                     MessageDialog confirmDialog = new MessageDialog(
-                        string.Format(TorbeVan.VisuPressMainWindow.RemoveAllFileDialogText, filesToRemove.Count),
-                        TorbeVan.VisuPressMainWindow.RemoveFileDialogTitle,
+                        string.Format(Properties.VisuPressMainWindow.RemoveAllFileDialogText, filesToRemove.Count),
+                        Properties.VisuPressMainWindow.RemoveFileDialogTitle,
                         MessageBoxButton.YesNo,
                         MessageBoxImage.Question,
                         MessageBoxResult.No);
@@ -47,7 +47,7 @@ namespace VisuPress.SeatMat
 
                     if (showMSgBoxResult == MessageBoxResult.Yes)
                     {
-                        await ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_HandleDeleteDownload);
+                        await ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_HandleDeleteDownload);
                         if (filesToRemove != null)
                         {
                             // The budget is one step per file and connection, so 3 files on 2
@@ -81,7 +81,7 @@ namespace VisuPress.SeatMat
                                         }
 
                                         waitScreenMsg = string.Format(GetPageStringResource("WaitScreenMsg_ReadMultiFileDataExtText"), i + 1, filesToRemove.Count);
-                                        await TackMainWindow.ChangeWaitScreenMessage(waitScreenMsg + string.Format(TorbeVan.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, percentageDone));
+                                        await TackMainWindow.ChangeWaitScreenMessage(waitScreenMsg + string.Format(Properties.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, percentageDone));
                                         continue;
                                     }
                                     var clientAddress = ConnectionManager.Connection.Clients.ClientAddressFromIndex(conectionIndex);
@@ -136,7 +136,7 @@ namespace VisuPress.SeatMat
                                     }
 
                                     waitScreenMsg = string.Format(GetPageStringResource("WaitScreenMsg_ReadMultiFileDataExtText"), i + 1, filesToRemove.Count);
-                                    await TackMainWindow.ChangeWaitScreenMessage(waitScreenMsg + string.Format(TorbeVan.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, percentageDone));
+                                    await TackMainWindow.ChangeWaitScreenMessage(waitScreenMsg + string.Format(Properties.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, percentageDone));
                                 }
 
                                 // Zähle Anzahl der gelöschten Dateien
@@ -150,23 +150,23 @@ namespace VisuPress.SeatMat
                             // The final message reuses the text of the last file and forces 100
                             // percent, so the screen always ends full even when connections were
                             // skipped.
-                            await TackMainWindow.ChangeWaitScreenMessage(waitScreenMsg + string.Format(TorbeVan.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, 100));
+                            await TackMainWindow.ChangeWaitScreenMessage(waitScreenMsg + string.Format(Properties.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, 100));
 
                             // Any single failed .bin delete switches the result to the error
                             // dialog, and the success count is then not shown.
                             if (wholeTaskSuccess == false)
                             {
                                 MessageDialog errorDialog = new ErrorMessageDialog
-                                           (TorbeVan.VisuPressMainWindow.ErrorRemoveFilesDialogText,
-                                           TorbeVan.VisuPressMainWindow.ErrorRemoveFilesDialogTitle);
+                                           (Properties.VisuPressMainWindow.ErrorRemoveFilesDialogText,
+                                           Properties.VisuPressMainWindow.ErrorRemoveFilesDialogTitle);
                                 await errorDialog.ShowAsync();
                             }
                             else
                             {
                                 
                                 MessageDialog errorDialog = new MessageDialog
-                                          (string.Format(TorbeVan.VisuPressMainWindow.OkayRemoveFilesDialogText, fileSuccesfulDelCount),
-                                          TorbeVan.VisuPressMainWindow.ErrorRemoveFilesDialogTitle,
+                                          (string.Format(Properties.VisuPressMainWindow.OkayRemoveFilesDialogText, fileSuccesfulDelCount),
+                                          Properties.VisuPressMainWindow.ErrorRemoveFilesDialogTitle,
                                           MessageBoxButton.OK,
                                           MessageBoxImage.Asterisk,
                                           MessageBoxResult.OK);
@@ -199,9 +199,9 @@ namespace VisuPress.SeatMat
                 if (doReloadListAfterRemoved && showMSgBoxResult == MessageBoxResult.Yes)
                 {
                     List<DeviceFileInfo> reloadedFileList = await GetDeviceFileList(ConnectionManager.Record.RecordsFolderOnDevice, DevRecordListWaitScreen);
-                    if (TorbeVan.Settings.Default.ShowHardwareLogFiles)
+                    if (Properties.Settings.Default.ShowHardwareLogFiles)
                     {
-                        reloadedFileList.AddRange(await GetDeviceSystemFileList(TorbeVan.Settings.Default.HardwareLogFilesFolder, TorbeVan.Settings.Default.HardwareLogFilesExtension, DevRecordListWaitScreen)   );
+                        reloadedFileList.AddRange(await GetDeviceSystemFileList(Properties.Settings.Default.HardwareLogFilesFolder, Properties.Settings.Default.HardwareLogFilesExtension, DevRecordListWaitScreen)   );
                     }
                     // Record and hardware log files are merged into one list and sorted newest
                     // first by the device timestamp.

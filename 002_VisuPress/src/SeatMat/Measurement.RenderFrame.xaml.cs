@@ -5,7 +5,7 @@ using Direct2D.Controls.PressureVisualization;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 using MeasuringComponents;
 using VisuPressPlugins;
-using TorbeVan;
+using VisuPress.Properties;
 using Point = System.Windows.Point;
 using Colors = System.Windows.Media.Colors;
 

@@ -383,12 +383,12 @@ namespace VisuPress.SeatMat
                 {
                     if(this.VisuPressApp.ThisInstanceComparisionType == VisuPressComparisionInstanceType.ReferenceRecording)
                     {
-                        return TorbeVan.VisuPressMainWindow.ComparisionModeReference;
+                        return Properties.VisuPressMainWindow.ComparisionModeReference;
                     }
 
                     if (this.VisuPressApp.ThisInstanceComparisionType == VisuPressComparisionInstanceType.CurrentRecording)
                     {
-                        return TorbeVan.VisuPressMainWindow.ComparisionModeCurrent;
+                        return Properties.VisuPressMainWindow.ComparisionModeCurrent;
                     }
                 }
                 return "";

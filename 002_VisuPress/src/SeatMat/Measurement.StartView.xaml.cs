@@ -205,7 +205,7 @@ namespace VisuPress.SeatMat
 
             try
             {
-                await ShowWaitScreen(string.Format(TorbeVan.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, 0));
+                await ShowWaitScreen(string.Format(Properties.VisuPressMainWindow.WaitScreenMsg_RemoveFileData, 0));
 
                 try
                 {
@@ -262,7 +262,7 @@ namespace VisuPress.SeatMat
 
             try
             {
-                await ShowWaitScreen(TorbeVan.VisuPressMainWindow.WaitScreenMsg_HandleDownload);
+                await ShowWaitScreen(Properties.VisuPressMainWindow.WaitScreenMsg_HandleDownload);
 
                 try
                 {

@@ -980,7 +980,7 @@ namespace VisuPress.SeatMat
                 }
 
                 RefreshCompleteVisDev();
-                VizViewSingleton.SetNewColorScaleSetting(TorbeVan.Settings.Default.ColorScaleSettingPreferences.ElementAt(CurrentColorScaleSettingIdx).Value);
+                VizViewSingleton.SetNewColorScaleSetting(Properties.Settings.Default.ColorScaleSettingPreferences.ElementAt(CurrentColorScaleSettingIdx).Value);
                 DrawColorScaleBitmapAndSetBuffer(ColorRampWidth, ColorRampHeight);
                 UpdatePressureUnit();
             }

@@ -116,7 +116,7 @@ namespace VisuPress.SeatMat
             for (int i = 0; i < ConnectionManager.Connection.Clients.ConnectionCount; i++)
             {
                 m_arrSOCI_ToolTipIconClients[i] = SOCI_ICONS[11];
-                m_arrSOCI_ToolTipLabelClients[i] = TorbeVan.VisuPressMainWindow.SensorDeviceDescription + " " + (i + 1).ToString();
+                m_arrSOCI_ToolTipLabelClients[i] = Properties.VisuPressMainWindow.SensorDeviceDescription + " " + (i + 1).ToString();
                 m_arrSOCI_ToolTipIconColorClients[i] = Colors.White;
                 this.SetRSSI(i, 0);
                 this.SetSOCI(i, 0xff);
@@ -226,12 +226,12 @@ namespace VisuPress.SeatMat
                         SmallerValue_SOCI = GetSOCI(i);
                     }
                     // Info: Ferbe für Tooltip für die einzelnen Sensoren setzen
-                    if (curr_SOCI <= (TorbeVan.Settings.Default.SOCIThresholdStreamingWarn) && curr_SOCI > (TorbeVan.Settings.Default.SOCIThresholdStreamingAlarm))
+                    if (curr_SOCI <= (Properties.Settings.Default.SOCIThresholdStreamingWarn) && curr_SOCI > (Properties.Settings.Default.SOCIThresholdStreamingAlarm))
                     {
                         // Info: Warn-Color
                         SOCI_ToolTipIconColorClients[i] = WarnColor;
                     }
-                    else if (curr_SOCI <= (TorbeVan.Settings.Default.SOCIThresholdStreamingAlarm))
+                    else if (curr_SOCI <= (Properties.Settings.Default.SOCIThresholdStreamingAlarm))
                     {
                         // Info: Alarm-Color
                         SOCI_ToolTipIconColorClients[i] = AlarmColor;
@@ -256,11 +256,11 @@ namespace VisuPress.SeatMat
             System.Windows.Application.Current?.Dispatcher?.Invoke(() =>
             {
                 // Info: Farbe für jeweiligen Clienten übergeben 
-                if (SmallerValue_SOCI <= (TorbeVan.Settings.Default.SOCIThresholdStreamingWarn) && SmallerValue_SOCI > (TorbeVan.Settings.Default.SOCIThresholdStreamingAlarm))
+                if (SmallerValue_SOCI <= (Properties.Settings.Default.SOCIThresholdStreamingWarn) && SmallerValue_SOCI > (Properties.Settings.Default.SOCIThresholdStreamingAlarm))
                 {
                     SOCI_Color = WarnColor;
                 }
-                else if (SmallerValue_SOCI <= (TorbeVan.Settings.Default.SOCIThresholdStreamingAlarm))
+                else if (SmallerValue_SOCI <= (Properties.Settings.Default.SOCIThresholdStreamingAlarm))
                 {
                     SOCI_Color = AlarmColor;
                 }
@@ -282,10 +282,10 @@ namespace VisuPress.SeatMat
             for (int i = 0; i < ConnectionManager.Connection.Clients.ConnectionCount; i++)
             {
                 s_label = "";
-                s_label = TorbeVan.VisuPressMainWindow.SensorDeviceDescription + " " + (i + 1).ToString();
+                s_label = Properties.VisuPressMainWindow.SensorDeviceDescription + " " + (i + 1).ToString();
                 // Default text and the "unknown" icon 11 apply to sensors that are not connected.
                 // They are replaced only for connected ones.
-                string client_ToolTipString = TorbeVan.SeatMatMeasurementPage.StateOfCharge + ":  ?%";
+                string client_ToolTipString = Properties.SeatMatMeasurementPage.StateOfCharge + ":  ?%";
                 string client_icon = SOCI_ICONS[11];
                 // Info: nur ausführen, wenn client verbunden ist!
                 if (ConnectionManager.Connection.IsCompatibleClientConnected(i))
@@ -332,11 +332,11 @@ namespace VisuPress.SeatMat
             System.Windows.Application.Current?.Dispatcher?.Invoke(() =>
             {
                 // Info: Farbe des Icons im ToolTip 
-                if (SmallerValue_RSSI <= (TorbeVan.Settings.Default.RSSIThresholdStreamingWarn) && SmallerValue_RSSI > (TorbeVan.Settings.Default.RSSIThresholdStreamingAlarm))
+                if (SmallerValue_RSSI <= (Properties.Settings.Default.RSSIThresholdStreamingWarn) && SmallerValue_RSSI > (Properties.Settings.Default.RSSIThresholdStreamingAlarm))
                 {
                     RSSI_Color = WarnColor;
                 }
-                else if (SmallerValue_RSSI <= (TorbeVan.Settings.Default.RSSIThresholdStreamingAlarm))
+                else if (SmallerValue_RSSI <= (Properties.Settings.Default.RSSIThresholdStreamingAlarm))
                 {
                     RSSI_Color = AlarmColor;
                 }
@@ -355,12 +355,12 @@ namespace VisuPress.SeatMat
             // Info: Für die einzelnen Sensoren die werte bestimmen und davon jeweils die Tooltips befuellen
             for (int i = 0; i < (int)ConnectionManager.Connection.Clients.ConnectionCount; i++)
             {
-                txt = TorbeVan.VisuPressMainWindow.SensorDeviceDescription + " " + (i + 1).ToString();
+                txt = Properties.VisuPressMainWindow.SensorDeviceDescription + " " + (i + 1).ToString();
 
                 // Reset on every pass because ProcessRSSIInfo overwrites the ref string only for
                 // connected clients. Without it, a disconnected sensor would show the previous
                 // sensor's text.
-                RSSI_ToolTipString = TorbeVan.SeatMatMeasurementPage.NoInformationAvailable + " ( ?dBm)";
+                RSSI_ToolTipString = Properties.SeatMatMeasurementPage.NoInformationAvailable + " ( ?dBm)";
                 // Info: nur wenn Client verbunden ist. 
                 if (ConnectionManager.Connection.IsCompatibleClientConnected(i))
                 {
@@ -391,27 +391,27 @@ namespace VisuPress.SeatMat
             if (value > -60 && value < 0)
             {
                 strInfoSymbol = "\uEC3F";
-                strInfoText = TorbeVan.SeatMatMeasurementPage.PerfectSignal;
+                strInfoText = Properties.SeatMatMeasurementPage.PerfectSignal;
             }
             else if (value > -70 && value <= -60)
             {
                 strInfoSymbol = "\uEC3E";
-                strInfoText = TorbeVan.SeatMatMeasurementPage.GoodSignal;
+                strInfoText = Properties.SeatMatMeasurementPage.GoodSignal;
             }
             else if (value > -80 && value <= -70)
             {
                 strInfoSymbol = "\uEC3D";
-                strInfoText = TorbeVan.SeatMatMeasurementPage.NotGoodSignal;
+                strInfoText = Properties.SeatMatMeasurementPage.NotGoodSignal;
             }
             else if (value <= -80)
             {
                 strInfoSymbol = "\uEC3C";
-                strInfoText = TorbeVan.SeatMatMeasurementPage.BadSignal;
+                strInfoText = Properties.SeatMatMeasurementPage.BadSignal;
             }
             else
             {
                 strInfoSymbol = "\uEB60";
-                strInfoText = TorbeVan.SeatMatMeasurementPage.NoInformationAvailable;
+                strInfoText = Properties.SeatMatMeasurementPage.NoInformationAvailable;
             }
             // The numeric suffix is appended only for per-sensor lines. 0 shows "?dBm", negatives
             // show their value, and positive values get no suffix.
@@ -502,11 +502,11 @@ namespace VisuPress.SeatMat
             // a real percent and "?%".
             if (value <= 100 && value >= 0)
             {
-                strInfoText = TorbeVan.SeatMatMeasurementPage.StateOfCharge + ": " + value.ToString() + "%";
+                strInfoText = Properties.SeatMatMeasurementPage.StateOfCharge + ": " + value.ToString() + "%";
             }
             else
             {
-                strInfoText = TorbeVan.SeatMatMeasurementPage.StateOfCharge + ":  ?%";
+                strInfoText = Properties.SeatMatMeasurementPage.StateOfCharge + ":  ?%";
             }
         }
         #endregion Processing of New RSSI and SOCI Values
@@ -654,7 +654,7 @@ namespace VisuPress.SeatMat
                     arrNotDesired[i] = (usedFreq < desiredFreq) ? true : false;
                 }
             }
-            string strHint = TorbeVan.SeatMatMeasurementPage.MeasuringFrequencyHint;
+            string strHint = Properties.SeatMatMeasurementPage.MeasuringFrequencyHint;
             // Invoke is synchronous, so strHint is already updated by the time it is used as the
             // tooltip header below.
             System.Windows.Application.Current?.Dispatcher?.Invoke(() =>
@@ -663,7 +663,7 @@ namespace VisuPress.SeatMat
                 if (ArrayHelper.IfAny(arrNotDesired, true))
                 {
                     MeasureFreq_Color = FreqWarnColor;
-                    strHint = TorbeVan.SeatMatMeasurementPage.MeasuringFrequencyHint_NotDesired;
+                    strHint = Properties.SeatMatMeasurementPage.MeasuringFrequencyHint_NotDesired;
                 }
                 else
                 {
@@ -678,8 +678,8 @@ namespace VisuPress.SeatMat
             // Info: Für die einzelnen Sensoren die werte bestimmen und davon jeweils die Tooltips befuellen
             for (int i = 0; i < (int)ConnectionManager.Connection.Clients.ConnectionCount; i++)
             {
-                string strClient = TorbeVan.VisuPressMainWindow.SensorDeviceDescription + " " + (i + 1).ToString();
-                string strInfo = TorbeVan.SeatMatMeasurementPage.MeasuringFrequency + ":  ?Hz";
+                string strClient = Properties.VisuPressMainWindow.SensorDeviceDescription + " " + (i + 1).ToString();
+                string strInfo = Properties.SeatMatMeasurementPage.MeasuringFrequency + ":  ?Hz";
                 
                 if (CurrentDeviceSetInfo.IsSensorDataDefined(i))
                 {
@@ -722,16 +722,16 @@ namespace VisuPress.SeatMat
             {
                 if (notDesired)
                 {
-                    strInfoText = String.Format(TorbeVan.SeatMatMeasurementPage.MeasuringFrequency + ":  {0}/{1}Hz", usedFreq, desiredFreq);
+                    strInfoText = String.Format(Properties.SeatMatMeasurementPage.MeasuringFrequency + ":  {0}/{1}Hz", usedFreq, desiredFreq);
                 }
                 else
                 {
-                    strInfoText = String.Format(TorbeVan.SeatMatMeasurementPage.MeasuringFrequency + ":  {0}Hz", usedFreq);
+                    strInfoText = String.Format(Properties.SeatMatMeasurementPage.MeasuringFrequency + ":  {0}Hz", usedFreq);
                 }
             }
             else
             {
-                strInfoText = TorbeVan.SeatMatMeasurementPage.MeasuringFrequency + ":  ?Hz";
+                strInfoText = Properties.SeatMatMeasurementPage.MeasuringFrequency + ":  ?Hz";
             }
         }
         #endregion MeasurementFrequency
@@ -789,7 +789,7 @@ namespace VisuPress.SeatMat
             {
                 GeneralSettings.CurrentColorScaleSettingIdx = newVal;
                 ToggleScaleColorSettingButton();
-                VizViewSingleton.SetNewColorScaleSetting(TorbeVan.Settings.Default.ColorScaleSettingPreferences.ElementAt(newVal).Value);
+                VizViewSingleton.SetNewColorScaleSetting(Properties.Settings.Default.ColorScaleSettingPreferences.ElementAt(newVal).Value);
                 await this.ScaleChanged(false);
                 return true;
             }

@@ -720,7 +720,7 @@ namespace VisuPress.SeatMat
         {
             // The unit starts as N/cm² and is reset for each device inside the loop, so a
             // sensor with defined data switches only its own device to RAW.
-            string tmpUnitText = TorbeVan.SeatMatMeasurementPage.PressureUnitText_NCM2;
+            string tmpUnitText = Properties.SeatMatMeasurementPage.PressureUnitText_NCM2;
 
             // Create array for device pressure unit
             PressureUnitTextDevice = ArrayHelper.CreateAndInitArray((int)CurrentDeviceSetInfo.SensorConnectionCount, "");
@@ -728,7 +728,7 @@ namespace VisuPress.SeatMat
             // Check every device whether there is imported calibration data
             for (int i = 0; i < CurrentDeviceSetInfo.SensorConnectionCount; i++)
             {
-                tmpUnitText = TorbeVan.SeatMatMeasurementPage.PressureUnitText_NCM2;
+                tmpUnitText = Properties.SeatMatMeasurementPage.PressureUnitText_NCM2;
                 // Validated calibration does not change the unit here. Only the
                 // IsSensorDataDefined check below affects the result.
                 if (CurrentDeviceSetInfo.GetSensorDataByIndex(i) != null && CurrentDeviceSetInfo.GetSensorDataByIndex(i).SensorCalibrationParametersValidated)
@@ -738,7 +738,7 @@ namespace VisuPress.SeatMat
                 
                 if(CurrentDeviceSetInfo.IsSensorDataDefined(i))
                 {
-                    tmpUnitText = TorbeVan.SeatMatMeasurementPage.PressureUnitText_RAW;
+                    tmpUnitText = Properties.SeatMatMeasurementPage.PressureUnitText_RAW;
                 }
 
                 PressureUnitTextDevice[i] = tmpUnitText;
@@ -961,13 +961,13 @@ namespace VisuPress.SeatMat
             }
 
             MeasureFreq_Text = "? Hz";
-            MeasureFreq_Tooltip = TorbeVan.VisuPressMainWindow.NoInformationAvailable;
+            MeasureFreq_Tooltip = Properties.VisuPressMainWindow.NoInformationAvailable;
 
             RSSI_Icon = "\uEB60"; // No information available
-            RSSI_IconTooltip = TorbeVan.VisuPressMainWindow.NoInformationAvailable;
+            RSSI_IconTooltip = Properties.VisuPressMainWindow.NoInformationAvailable;
 
             SOCI_Icon = SOCI_ICONS[11]; // No information available
-            SOCI_IconTooltip = TorbeVan.VisuPressMainWindow.NoInformationAvailable;
+            SOCI_IconTooltip = Properties.VisuPressMainWindow.NoInformationAvailable;
 
             // Refresh UI
             Application.Current?.Dispatcher?.Invoke(() => {

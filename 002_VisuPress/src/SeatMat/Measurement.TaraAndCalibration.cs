@@ -217,7 +217,7 @@ namespace VisuPress.SeatMat
                                             new DeviceSetConfigContainer
                                             {
                                                 IsDefaultConfig = true,
-                                                Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text
+                                                Label = Properties.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text
                                             };
 
                 // The stored configuration may be unreadable. Any parse failure falls back to the
@@ -237,7 +237,7 @@ namespace VisuPress.SeatMat
                                             new DeviceSetConfigContainer
                                             {
                                                 IsDefaultConfig = true,
-                                                Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text
+                                                Label = Properties.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text
                                             };
                 }
                 finally

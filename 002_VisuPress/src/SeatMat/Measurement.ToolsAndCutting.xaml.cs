@@ -255,11 +255,11 @@ namespace VisuPress.SeatMat
             {
                 if (ShowTara)
                 {
-                    return TorbeVan.SeatMatMeasurementPage.SwitchTaraButton_Label_Tara;
+                    return Properties.SeatMatMeasurementPage.SwitchTaraButton_Label_Tara;
                 }
                 else
                 {
-                    return TorbeVan.SeatMatMeasurementPage.SwitchTaraButton_Label_NoTara;
+                    return Properties.SeatMatMeasurementPage.SwitchTaraButton_Label_NoTara;
                 }
             }
         }
@@ -272,11 +272,11 @@ namespace VisuPress.SeatMat
                 {
                     // The tooltip describes the action a click would take, so it is the opposite
                     // of the current state. That is why the Tara state shows the NoTara text.
-                    return TorbeVan.SeatMatMeasurementPage.SwitchTaraButtonToolTip_Content_NoTara;
+                    return Properties.SeatMatMeasurementPage.SwitchTaraButtonToolTip_Content_NoTara;
                 }
                 else
                 {
-                    return TorbeVan.SeatMatMeasurementPage.SwitchTaraButtonToolTip_Content_Tara;
+                    return Properties.SeatMatMeasurementPage.SwitchTaraButtonToolTip_Content_Tara;
                 }
             }
         }
@@ -672,7 +672,7 @@ namespace VisuPress.SeatMat
                 {
                     DoRender = true,
                     Label = "\uEDDA",
-                    ToolTip = TorbeVan.SeatMatMeasurementPage.ChartCutMarkerStartLabel,
+                    ToolTip = Properties.SeatMatMeasurementPage.ChartCutMarkerStartLabel,
                     Index = m_nCuttingStartFrame,
                     Color = ((SolidColorBrush)FindResource("GaitProfileChart.CutMarkerStartColor")).Color,
                     Thickness = 2f,
@@ -686,7 +686,7 @@ namespace VisuPress.SeatMat
                 {
                     DoRender = true,
                     Label = "\uEDDA",
-                    ToolTip = TorbeVan.SeatMatMeasurementPage.ChartCutMarkerStartLabel,
+                    ToolTip = Properties.SeatMatMeasurementPage.ChartCutMarkerStartLabel,
                     Index = m_nCuttingStartFrame,
                     Color = ((SolidColorBrush)FindResource("GaitProfileChart.CutMarkerStartColor")).Color,
                     Thickness = 2f,
@@ -725,7 +725,7 @@ namespace VisuPress.SeatMat
                 {
                     DoRender = true,
                     Label = "\uEDD9",
-                    ToolTip = TorbeVan.SeatMatMeasurementPage.ChartCutMarkerEndLabel,
+                    ToolTip = Properties.SeatMatMeasurementPage.ChartCutMarkerEndLabel,
                     Index = m_nCuttingEndFrame,
                     Color = ((SolidColorBrush)FindResource("GaitProfileChart.CutMarkerEndColor")).Color,
                     Thickness = 2f,
@@ -739,7 +739,7 @@ namespace VisuPress.SeatMat
                 {
                     DoRender = true,
                     Label = "\uEDD9",
-                    ToolTip = TorbeVan.SeatMatMeasurementPage.ChartCutMarkerEndLabel,
+                    ToolTip = Properties.SeatMatMeasurementPage.ChartCutMarkerEndLabel,
                     Index = m_nCuttingEndFrame,
                     Color = ((SolidColorBrush)FindResource("GaitProfileChart.CutMarkerEndColor")).Color,
                     Thickness = 2f,
@@ -755,8 +755,8 @@ namespace VisuPress.SeatMat
                     var markerArea = new MarkerArea()
                     {
                         DoRender = true,
-                        Label = TorbeVan.PlantaPressMeasurementPage.ChartCuttingAreaLabel,
-                        ToolTip = TorbeVan.PlantaPressMeasurementPage.ChartCuttingAreaTooltip,
+                        Label = Properties.PlantaPressMeasurementPage.ChartCuttingAreaLabel,
+                        ToolTip = Properties.PlantaPressMeasurementPage.ChartCuttingAreaTooltip,
                         StartIndex = m_nCuttingStartFrame,
                         EndIndex = m_nCuttingEndFrame,
                         Color = ((SolidColorBrush)FindResource("GaitProfileChart.CuttingAreaColor")).Color,
@@ -952,7 +952,7 @@ namespace VisuPress.SeatMat
 
                     if (bRes)
                     {
-                        if (!TorbeVan.Settings.Default.DontShowAgain_SwitchToNewChildRecord)
+                        if (!Properties.Settings.Default.DontShowAgain_SwitchToNewChildRecord)
                         {
                             MessageDialogEx SwitchToNewChildRecordDialog = new MessageDialogEx(GetPageStringResource("SwitchToNewChildRecordDialogText"), GetPageStringResource("SwitchToNewChildRecordDialogTitle"), MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes, GetPageStringResource("DontShowAgain_SwitchToNewChildRecordText"), false);
 
@@ -970,14 +970,14 @@ namespace VisuPress.SeatMat
                                 {
                                     bRes = await LoadRecordFileAsync(childRecordData.LastSavedAsPath);
 
-                                    TorbeVan.Settings.Default.DontShowAgain_SwitchToNewChildRecord = false;
+                                    Properties.Settings.Default.DontShowAgain_SwitchToNewChildRecord = false;
                                 }
                             }
                             else
                             {
                                 // The don't-show-again checkbox is stored only when the user
                                 // declines.
-                                TorbeVan.Settings.Default.DontShowAgain_SwitchToNewChildRecord = SwitchToNewChildRecordDialog.CheckboxChecked;
+                                Properties.Settings.Default.DontShowAgain_SwitchToNewChildRecord = SwitchToNewChildRecordDialog.CheckboxChecked;
                                 LoadRemarkListFromCurrentDataRecord();
                             }
                         }

@@ -79,7 +79,7 @@ namespace VisuPress.SeatMat
                             await ShowWaitScreen(GetPageStringResource("WaitScreenMsg_InitializePressureValues"), 0);
                             // StartNew with an async lambda returns a Task of Task; it is
                             // unwrapped so the await lasts until the values are fully loaded.
-                            if (strTmpPressureFile != null && TorbeVan.Settings.Default.SeatMat_UseTmpFilesForRecord)
+                            if (strTmpPressureFile != null && Properties.Settings.Default.SeatMat_UseTmpFilesForRecord)
                             { await System.Threading.Tasks.Task.Factory.StartNew(async () => { await CurrentDataRecord.InitializePressureRawFramesFromTmpFile(nSensorConnectionIndex, strTmpPressureFile); }, System.Threading.Tasks.TaskCreationOptions.LongRunning).Unwrap(); }
                             else { await System.Threading.Tasks.Task.Factory.StartNew(async () => { await CurrentDataRecord.InitializePressureRawFramesFromCollection(nSensorConnectionIndex, newDownloadedRecordPressureData); }, System.Threading.Tasks.TaskCreationOptions.LongRunning).Unwrap(); }
                         }
@@ -137,7 +137,7 @@ namespace VisuPress.SeatMat
                             try
                             {
                                 await ShowWaitScreen(GetPageStringResource("WaitScreenMsg_InitializeIMUValues"), 0);
-                                if (strTmpIMUFile != null && TorbeVan.Settings.Default.SeatMat_UseTmpFilesForRecord)
+                                if (strTmpIMUFile != null && Properties.Settings.Default.SeatMat_UseTmpFilesForRecord)
                                 { await System.Threading.Tasks.Task.Factory.StartNew(async () => { await CurrentDataRecord.InitializeIMURawFramesFromTmpFile(nSensorConnectionIndex, strTmpIMUFile, true); }, System.Threading.Tasks.TaskCreationOptions.LongRunning).Unwrap(); }
                                 else { await System.Threading.Tasks.Task.Factory.StartNew(async () => { await CurrentDataRecord.InitializeIMURawFramesFromCollection(nSensorConnectionIndex, newDownloadedRecordIMUData); }, System.Threading.Tasks.TaskCreationOptions.LongRunning).Unwrap(); }
                             }

@@ -17,7 +17,7 @@ namespace VisuPress.SeatMat
 
         public SeatMatConnectionManager(uint nConnectionCount) : base(nConnectionCount)
         {
-            InternalRecordFileNamePrefix = TorbeVan.Settings.Default.SeatMat_InternalRecordFileNamePrefix;
+            InternalRecordFileNamePrefix = Properties.Settings.Default.SeatMat_InternalRecordFileNamePrefix;
         }
 
         /// <summary>

@@ -18,10 +18,10 @@ namespace VisuPress.SeatMat
         /// </summary>
         public static readonly DependencyProperty ScreenHeaderTextProperty = DependencyProperty.Register(
           "ScreenHeaderText", typeof(string), typeof(SelectionScreen),
-          new UIPropertyMetadata(TorbeVan.SelectionScreen.Default_LoadScreen_HeaderText));
+          new UIPropertyMetadata(Properties.SelectionScreen.Default_LoadScreen_HeaderText));
         public static readonly DependencyProperty SelectionDescriptionTextProperty = DependencyProperty.Register(
           "SelectionDescriptionText", typeof(string), typeof(SelectionScreen),
-          new UIPropertyMetadata(TorbeVan.SelectionScreen.Default_LoadScreen_SelectionDescriptionText));
+          new UIPropertyMetadata(Properties.SelectionScreen.Default_LoadScreen_SelectionDescriptionText));
         public static readonly DependencyProperty FileExtFilterProperty = DependencyProperty.Register(
           "FileExtFilter", typeof(string), typeof(SelectionScreen),
           new UIPropertyMetadata("*.*"));
@@ -33,34 +33,34 @@ namespace VisuPress.SeatMat
           new UIPropertyMetadata(".dat"));
         public static readonly DependencyProperty OrSelectExistingFileTextProperty = DependencyProperty.Register(
           "OrSelectExistingFileText", typeof(string), typeof(SelectionScreen),
-          new UIPropertyMetadata(TorbeVan.SelectionScreen.Default_OrSelectExistingFileText));
+          new UIPropertyMetadata(Properties.SelectionScreen.Default_OrSelectExistingFileText));
         public static readonly DependencyProperty DialogTypeProperty = DependencyProperty.Register(
           "DialogType", typeof(SelectionScreenType), typeof(SelectionScreen),
           new UIPropertyMetadata(SelectionScreenType.LoadScreen));
         public static readonly DependencyProperty SaveAsOkayButtonLabelProperty = DependencyProperty.Register(
           "SaveAsOkayButtonLabel", typeof(string), typeof(SelectionScreen),
-          new UIPropertyMetadata(TorbeVan.SelectionScreen.Default_SaveAsOkayButton_ContentText));
+          new UIPropertyMetadata(Properties.SelectionScreen.Default_SaveAsOkayButton_ContentText));
         public static readonly DependencyProperty SaveAsOkayButtonTooltipProperty = DependencyProperty.Register(
           "SaveAsOkayButtonTooltip", typeof(string), typeof(SelectionScreen),
-          new UIPropertyMetadata(TorbeVan.SelectionScreen.Default_SaveAsOkayButton_TooltipText));
+          new UIPropertyMetadata(Properties.SelectionScreen.Default_SaveAsOkayButton_TooltipText));
         public static readonly DependencyProperty CancelButtonLabelProperty = DependencyProperty.Register(
           "CancelButtonLabel", typeof(string), typeof(SelectionScreen),
-          new UIPropertyMetadata(TorbeVan.SelectionScreen.Default_CancelButton_ContentText));
+          new UIPropertyMetadata(Properties.SelectionScreen.Default_CancelButton_ContentText));
         public static readonly DependencyProperty CancelButtonTooltipProperty = DependencyProperty.Register(
           "CancelButtonTooltip", typeof(string), typeof(SelectionScreen),
-          new UIPropertyMetadata(TorbeVan.SelectionScreen.Default_CancelButton_TooltipText));
+          new UIPropertyMetadata(Properties.SelectionScreen.Default_CancelButton_TooltipText));
         public static readonly DependencyProperty RemoveButtonLabelProperty = DependencyProperty.Register(
           "RemoveButtonLabel", typeof(string), typeof(SelectionScreen),
-          new UIPropertyMetadata(TorbeVan.SelectionScreen.Default_RemoveButton_ContentText));
+          new UIPropertyMetadata(Properties.SelectionScreen.Default_RemoveButton_ContentText));
         public static readonly DependencyProperty RemoveButtonTooltipProperty = DependencyProperty.Register(
           "RemoveButtonTooltip", typeof(string), typeof(SelectionScreen),
-          new UIPropertyMetadata(TorbeVan.SelectionScreen.Default_RemoveButton_TooltipText));
+          new UIPropertyMetadata(Properties.SelectionScreen.Default_RemoveButton_TooltipText));
         public static readonly DependencyProperty DownloadButtonLabelProperty = DependencyProperty.Register(
           "DownloadButtonLabel", typeof(string), typeof(SelectionScreen),
-          new UIPropertyMetadata(TorbeVan.SelectionScreen.Default_DownloadButton_ContentText));
+          new UIPropertyMetadata(Properties.SelectionScreen.Default_DownloadButton_ContentText));
         public static readonly DependencyProperty DownloadButtonTooltipProperty = DependencyProperty.Register(
           "DownloadButtonTooltip", typeof(string), typeof(SelectionScreen),
-          new UIPropertyMetadata(TorbeVan.SelectionScreen.Default_DownloadButton_TooltipText));
+          new UIPropertyMetadata(Properties.SelectionScreen.Default_DownloadButton_TooltipText));
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -203,28 +203,28 @@ namespace VisuPress.SeatMat
                 {
                     SaveFileNameVisibility = Visibility.Collapsed;
 
-                    if (ScreenHeaderText == TorbeVan.SelectionScreen.Default_SaveScreen_HeaderText)
+                    if (ScreenHeaderText == Properties.SelectionScreen.Default_SaveScreen_HeaderText)
                     {
-                        ScreenHeaderText = TorbeVan.SelectionScreen.Default_LoadScreen_HeaderText;
+                        ScreenHeaderText = Properties.SelectionScreen.Default_LoadScreen_HeaderText;
                     }
 
-                    if (SelectionDescriptionText == TorbeVan.SelectionScreen.Default_SaveScreen_SelectionDescriptionText)
+                    if (SelectionDescriptionText == Properties.SelectionScreen.Default_SaveScreen_SelectionDescriptionText)
                     {
-                        SelectionDescriptionText = TorbeVan.SelectionScreen.Default_LoadScreen_SelectionDescriptionText;
+                        SelectionDescriptionText = Properties.SelectionScreen.Default_LoadScreen_SelectionDescriptionText;
                     }
                 }
                 else
                 {
                     SaveFileNameVisibility = Visibility.Visible;
 
-                    if (ScreenHeaderText == TorbeVan.SelectionScreen.Default_LoadScreen_HeaderText)
+                    if (ScreenHeaderText == Properties.SelectionScreen.Default_LoadScreen_HeaderText)
                     {
-                        ScreenHeaderText = TorbeVan.SelectionScreen.Default_SaveScreen_HeaderText;
+                        ScreenHeaderText = Properties.SelectionScreen.Default_SaveScreen_HeaderText;
                     }
 
-                    if (SelectionDescriptionText == TorbeVan.SelectionScreen.Default_LoadScreen_SelectionDescriptionText)
+                    if (SelectionDescriptionText == Properties.SelectionScreen.Default_LoadScreen_SelectionDescriptionText)
                     {
-                        SelectionDescriptionText = TorbeVan.SelectionScreen.Default_SaveScreen_SelectionDescriptionText;
+                        SelectionDescriptionText = Properties.SelectionScreen.Default_SaveScreen_SelectionDescriptionText;
                     }
                 }
 

@@ -27,8 +27,8 @@ namespace VisuPress.SeatMat
         public static bool MultiFileRecordingAllowed = (VisuPressApp.Current as VisuPressApp).SeatMat_MultiFileRecordingAllowed;
         public static bool TimerRecordingAllowed = (VisuPressApp.Current as VisuPressApp).SeatMat_TimerRecordingAllowed;
         public static bool FastSaveRecordAllowed = (VisuPressApp.Current as VisuPressApp).SeatMat_FastSaveRecordAllowed;
-        public static bool IgnoreDownloadRestrictions = TorbeVan.Settings.Default.SeatMat_IgnoreDownloadRestrictions;
-        public static string InternalRecordFileNamePrefix = TorbeVan.Settings.Default.SeatMat_InternalRecordFileNamePrefix;
+        public static bool IgnoreDownloadRestrictions = Properties.Settings.Default.SeatMat_IgnoreDownloadRestrictions;
+        public static string InternalRecordFileNamePrefix = Properties.Settings.Default.SeatMat_InternalRecordFileNamePrefix;
         /// <summary>
         /// Needs the main window business logic to exist before first access to this class.
         /// </summary>

@@ -69,10 +69,10 @@ namespace VisuPress.SeatMat
             // Index 11 of SOCI_ICONS is the initial icon shown before any health information
             // arrives, so the shared array needs at least 12 entries.
             SetValue(SOCI_IconProperty, SOCI_ICONS[11]);
-            SetValue(SOCI_IconTooltipProperty, TorbeVan.VisuPressMainWindow.NoInformationAvailable);
+            SetValue(SOCI_IconTooltipProperty, Properties.VisuPressMainWindow.NoInformationAvailable);
             SetValue(RSSI_ColorProperty, Colors.White);
             SetValue(RSSI_IconProperty, "\uEB60");
-            SetValue(RSSI_IconTooltipProperty, TorbeVan.VisuPressMainWindow.NoInformationAvailable);
+            SetValue(RSSI_IconTooltipProperty, Properties.VisuPressMainWindow.NoInformationAvailable);
 
             NotifyPropertyChanged("IsDeviceSetConfigFeature_Enabled");
 
@@ -95,10 +95,10 @@ namespace VisuPress.SeatMat
             SetValue(SOCIFlag_VisibilityProperty, Visibility.Collapsed);
             SetValue(SOCI_ColorProperty, Colors.White);
             SetValue(SOCI_IconProperty, SOCI_ICONS[11]);
-            SetValue(SOCI_IconTooltipProperty, TorbeVan.VisuPressMainWindow.NoInformationAvailable);
+            SetValue(SOCI_IconTooltipProperty, Properties.VisuPressMainWindow.NoInformationAvailable);
             SetValue(RSSI_ColorProperty, Colors.White);
             SetValue(RSSI_IconProperty, "\uEB60");
-            SetValue(RSSI_IconTooltipProperty, TorbeVan.VisuPressMainWindow.NoInformationAvailable);
+            SetValue(RSSI_IconTooltipProperty, Properties.VisuPressMainWindow.NoInformationAvailable);
 
             NotifyPropertyChanged("IsDeviceSetConfigFeature_Enabled");
 
@@ -757,7 +757,7 @@ namespace VisuPress.SeatMat
                 }
                 else
                 {
-                    LastUsedDevSetConfig = new DeviceSetConfigContainer() { IsDefaultConfig = true, Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text };
+                    LastUsedDevSetConfig = new DeviceSetConfigContainer() { IsDefaultConfig = true, Label = Properties.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text };
                 }
             }
             catch (Exception ex)
@@ -797,7 +797,7 @@ namespace VisuPress.SeatMat
                     else
                     {
                         // Die einzige Konfiguration die es nun gibt, ist die Default-Konfiguration.
-                        tmpListDeviceSetConfigList.Add(new DeviceSetConfigContainer() { IsDefaultConfig = true, Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text });
+                        tmpListDeviceSetConfigList.Add(new DeviceSetConfigContainer() { IsDefaultConfig = true, Label = Properties.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text });
                         // Falls es aber auch noch eine zuletzt verwendete Konfiguration gibt, dann wird diese auch noch aufgenommen.
                         if (bLoadLastUsedDeviceSetConfigurationRes && LastUsedDevSetConfig.Id != 0)
                         {
@@ -831,7 +831,7 @@ namespace VisuPress.SeatMat
                             if (strDevSetCfgId == "0")
                             {
                                 // Die Default-Konfiguration muss immer vorhanden sein und als erste Konfiguration angeboten werden.
-                                tmpListDeviceSetConfigList.Insert(0, new DeviceSetConfigContainer(tmpDeviceSetConfigCore) { IsDefaultConfig = true, Label = TorbeVan.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text });
+                                tmpListDeviceSetConfigList.Insert(0, new DeviceSetConfigContainer(tmpDeviceSetConfigCore) { IsDefaultConfig = true, Label = Properties.SettingsPage.DeviceSetConfigContainerInitDefaultLabel_Text });
                             }
                             else
                             {
@@ -943,9 +943,9 @@ namespace VisuPress.SeatMat
         }
 
         public string LastUsedDeviceSetConfigLabel
-        { get => IsUSBMasterConnected ? TorbeVan.MasterDataDetailsPage.LastUsedDeviceSetConfigLabel_Text_Enabled : TorbeVan.MasterDataDetailsPage.LastUsedDeviceSetConfigLabel_Text_Disabled; }
+        { get => IsUSBMasterConnected ? Properties.MasterDataDetailsPage.LastUsedDeviceSetConfigLabel_Text_Enabled : Properties.MasterDataDetailsPage.LastUsedDeviceSetConfigLabel_Text_Disabled; }
         public string LastUsedDeviceSetConfigTooltip
-        { get => IsUSBMasterConnected ? TorbeVan.MasterDataDetailsPage.LastUsedDeviceSetConfigTooltip_Text_Enabled : TorbeVan.MasterDataDetailsPage.LastUsedDeviceSetConfigTooltip_Text_Disabled; }
+        { get => IsUSBMasterConnected ? Properties.MasterDataDetailsPage.LastUsedDeviceSetConfigTooltip_Text_Enabled : Properties.MasterDataDetailsPage.LastUsedDeviceSetConfigTooltip_Text_Disabled; }
         #endregion //DeviceSetconfiguration stuff
 
         #region m_bCurrentDevSetConfigChange_InProgress stuff

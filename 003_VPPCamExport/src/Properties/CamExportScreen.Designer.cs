@@ -1,4 +1,4 @@
-namespace TorbeVan {
+namespace VPP_CamExport.Properties {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>

@@ -1,4 +1,4 @@
-namespace TorbeVan {
+namespace VPP_CamExport.Properties {
     
     
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]

@@ -52,7 +52,7 @@ namespace VPP_CamExport
         protected System.Resources.ResourceManager m_RM;
 
         private List<string> m_lstAddedTranslationDictionaries = new List<string>();
-        public CultureInfo m_CurrentSelectedLanguage = new CultureInfo(TorbeVan.Settings.Default.CurrentLanguage);
+        public CultureInfo m_CurrentSelectedLanguage = new CultureInfo(Properties.Settings.Default.CurrentLanguage);
 
         private bool m_bIsPluginInitialized = false;
         private bool m_bIsPluginStarted = false;
@@ -88,7 +88,7 @@ namespace VPP_CamExport
             // however many times this control is constructed.
             currentDomain.AssemblyResolve += LoadFromMainAppFolderResolveEventHandler;
 
-            m_BuildSettings = new Helpers.BuildVariants.BuildSpecificSettings(TorbeVan.Settings.Default,
+            m_BuildSettings = new Helpers.BuildVariants.BuildSpecificSettings(Properties.Settings.Default,
                                                                               "VisuPressResX/RENNEVIA Build/BuildVariantSettings.json");
 
             // first set culture BEFORE InitializeComponent() is called
@@ -186,7 +186,7 @@ namespace VPP_CamExport
 
         public static string GetPluginStringResource(string resId)
         {
-            return TorbeVan.CamExportScreen.ResourceManager.GetString(resId);
+            return Properties.CamExportScreen.ResourceManager.GetString(resId);
         }
 
         public static List<string> GetPluginStringListResource(string resId)
@@ -1438,12 +1438,12 @@ namespace VPP_CamExport
             // value at once.
             get
             {
-                return new CultureInfo(TorbeVan.Settings.Default.CurrentLanguage);
+                return new CultureInfo(Properties.Settings.Default.CurrentLanguage);
             }
             set
             {
-                TorbeVan.Settings.Default.CurrentLanguage = value.Name;
-                TorbeVan.Settings.Default.Save();
+                Properties.Settings.Default.CurrentLanguage = value.Name;
+                Properties.Settings.Default.Save();
             }
         }
 
@@ -1603,7 +1603,7 @@ namespace VPP_CamExport
         private async Task<bool> OptionSelectionFinished(PdfOptionsDialogResult dialogResult)
         {
             // save gui properties
-            TorbeVan.Settings.Default.Save();
+            Properties.Settings.Default.Save();
 
             var pluginFinishResult = new PluginFinishedResult(false, string.Empty);
             try
@@ -1703,7 +1703,7 @@ namespace VPP_CamExport
 
                 // The store button is only shown when a database server is used and the setting
                 // enables it.
-                if (TorbeVan.Settings.Default.UseDataBaseServer && TorbeVan.Settings.Default.StoreReportButtonVisible)
+                if (Properties.Settings.Default.UseDataBaseServer && Properties.Settings.Default.StoreReportButtonVisible)
                 {
                     this.StoreExportButton.Visibility = Visibility.Visible;
                     this.StoreExportButton.Focus();
@@ -1736,7 +1736,7 @@ namespace VPP_CamExport
 
                 // Setting the index raises SelectionChanged, which persists the same cam type
                 // again.
-                CamTypeComboBox.SelectedIndex = TorbeVan.Settings.Default.SelectedCamType;
+                CamTypeComboBox.SelectedIndex = Properties.Settings.Default.SelectedCamType;
 
                 if (this.CurrentRecordData != null && this.CurrentRecordData.DeviceSetInfo != null)
                 {
@@ -1779,11 +1779,11 @@ namespace VPP_CamExport
 
         public bool IsUsePrivateMasterDataCheckboxChecked
         {
-            get { return TorbeVan.Settings.Default.IsUsePrivateMasterDataCheckboxChecked; }
+            get { return Properties.Settings.Default.IsUsePrivateMasterDataCheckboxChecked; }
             set
             {
-                TorbeVan.Settings.Default.IsUsePrivateMasterDataCheckboxChecked = value;
-                TorbeVan.Settings.Default.Save();
+                Properties.Settings.Default.IsUsePrivateMasterDataCheckboxChecked = value;
+                Properties.Settings.Default.Save();
                 NotifyPropertyChanged("IsUsePrivateMasterDataCheckboxChecked");
             }
         }
@@ -1805,13 +1805,13 @@ namespace VPP_CamExport
         {
             // Reads true only while the side is defined. The setter ignores the value otherwise
             // but still notifies, so the checkbox falls back to the real state.
-            get { return IsLeftSensorDefined && TorbeVan.Settings.Default.IsLeftSensorCheckboxChecked; }
-            set { if (IsLeftSensorDefined) { TorbeVan.Settings.Default.IsLeftSensorCheckboxChecked = value; TorbeVan.Settings.Default.Save(); } NotifyPropertyChanged("IsLeftSensorCheckboxChecked"); NotifyPropertyChanged("CanGeneratePdfExport"); }
+            get { return IsLeftSensorDefined && Properties.Settings.Default.IsLeftSensorCheckboxChecked; }
+            set { if (IsLeftSensorDefined) { Properties.Settings.Default.IsLeftSensorCheckboxChecked = value; Properties.Settings.Default.Save(); } NotifyPropertyChanged("IsLeftSensorCheckboxChecked"); NotifyPropertyChanged("CanGeneratePdfExport"); }
         }
         public bool IsRightSensorCheckboxChecked
         {
-            get { return IsRightSensorDefined && TorbeVan.Settings.Default.IsRightSensorCheckboxChecked; }
-            set { if (IsRightSensorDefined) { TorbeVan.Settings.Default.IsRightSensorCheckboxChecked = value; TorbeVan.Settings.Default.Save(); } NotifyPropertyChanged("IsRightSensorCheckboxChecked"); NotifyPropertyChanged("CanGeneratePdfExport"); }
+            get { return IsRightSensorDefined && Properties.Settings.Default.IsRightSensorCheckboxChecked; }
+            set { if (IsRightSensorDefined) { Properties.Settings.Default.IsRightSensorCheckboxChecked = value; Properties.Settings.Default.Save(); } NotifyPropertyChanged("IsRightSensorCheckboxChecked"); NotifyPropertyChanged("CanGeneratePdfExport"); }
         }
 
         public eCamType SelectedCamType
@@ -1820,8 +1820,8 @@ namespace VPP_CamExport
             set
             {
                 m_SelectedCamType = value;
-                TorbeVan.Settings.Default.SelectedCamType = (int)m_SelectedCamType;
-                TorbeVan.Settings.Default.Save();
+                Properties.Settings.Default.SelectedCamType = (int)m_SelectedCamType;
+                Properties.Settings.Default.Save();
                 NotifyPropertyChanged("SelectedCamType");
                 NotifyPropertyChanged("CamDialogDescription");
             }

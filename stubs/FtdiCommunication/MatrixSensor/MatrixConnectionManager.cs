@@ -390,7 +390,7 @@ namespace FtdiCommunication.MatrixSensor
         public async Task<int> HandleMasterHandshake(CancellationToken cancellationToken, NotifyHandshakeState onHandshakeState)
         {
             await Task.Delay(m_nMasterSearchTimeoutInMs, cancellationToken);
-            m_ConnectionControl.ShowDescription(TorbeVan.VisuPressMainWindow.ConnectionScreenMsg_NoUsbDeviceFound);
+            m_ConnectionControl.ShowDescription(VisuPress.Properties.VisuPressMainWindow.ConnectionScreenMsg_NoUsbDeviceFound);
             return FtdiCommunicationGlobals.FDI_RESULT.NO_DEVICE;
         }
     }
