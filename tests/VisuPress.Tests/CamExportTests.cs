@@ -8,7 +8,7 @@ using Xunit;
 namespace VisuPress.Tests
 {
     /// <summary>
-    /// The CAM export plug-in (J38): which sensors of a record it offers and accepts.
+    /// The CAM export plug-in: which sensors of a record it offers and accepts.
     /// </summary>
     public class CamExportTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace VisuPress.Tests
 {
     /// <summary>
-    /// The binding of the two comparison instances (J31): the reference's reply with statistic
+    /// The binding of the two comparison instances: the reference's reply with statistic
     /// frames of some ten thousand values passes the binding's message encoder and size limit,
     /// which WCF's defaults (64 KB, arrays of 16384 items) refuse.
     /// </summary>

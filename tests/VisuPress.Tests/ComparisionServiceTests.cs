@@ -6,7 +6,7 @@ using Xunit;
 namespace VisuPress.Tests
 {
     /// <summary>
-    /// The comparison service (J31) the other VisuPress instance calls over WCF: each operation
+    /// The comparison service the other VisuPress instance calls over WCF: each operation
     /// forwards to its event and answers the default when nobody subscribed.
     /// NotifyFinishComparision is left out: its body calls Application.Current.Shutdown.
     /// </summary>

@@ -14,7 +14,7 @@ using Xunit;
 namespace VisuPress.Tests
 {
     /// <summary>
-    /// Exports and imports (J27-J30): the record archive of the measurement pages, the database
+    /// Exports and imports: the record archive of the measurement pages, the database
     /// export of the settings page, the import both go through (Settings import and "open with"
     /// call ImportCollectionAsync), the CSV files of a record, and the dialog filters of the
     /// resources.

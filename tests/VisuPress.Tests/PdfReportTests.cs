@@ -9,7 +9,7 @@ using Xunit;
 namespace VisuPress.Tests
 {
     /// <summary>
-    /// The PDF report plug-in (J37): its stored settings and the order of the marker pages.
+    /// The PDF report plug-in: its stored settings and the order of the marker pages.
     /// </summary>
     public class PdfReportTests
     {

@@ -1104,14 +1104,13 @@ namespace VisuPress.PlantaPress
 
         #endregion
         #region Postficial max data corrigations for visualization and color ramps
-        #region step 09
 
         /// <summary>
         /// The m_min nm scale.
         /// </summary>
         private float m_MinNmScale;
 
-        #region Step #12 Visualize Colorize using current values or auto max setting values
+        #region Visualize Colorize using current values or auto max setting values
         #region AutoMax button
 
         /// <summary>
@@ -1126,7 +1125,6 @@ namespace VisuPress.PlantaPress
         #endregion
         #endregion
 
-        #endregion
 
         #endregion
 
