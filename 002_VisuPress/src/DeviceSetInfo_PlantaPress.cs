@@ -34,9 +34,9 @@ namespace VisuPress
                 RenderParameter_PlantaPress_NormalShapeV21_Left LeftFootGenericParams = new RenderParameter_PlantaPress_NormalShapeV21_Left();
 
                 return new
-                MatrixDeviceSetInfo.MatrixSensorData((ushort)2,
-                                                     (ushort)0,
-                                                     (ushort)245,
+                MatrixDeviceSetInfo.MatrixSensorData(2,
+                                                     0,
+                                                     245,
                                                      0,
                                                      (ushort)LeftFootGenericParams.SensorCellCount,
                                                      PlantaPressHWVersion.v21.Stringified());
@@ -47,7 +47,7 @@ namespace VisuPress
         {
             // The two clients are assumed to be the left and right insole. The constructor
             // initializes both with the same starting sensor data.
-            Init((uint)2);
+            Init(2);
             // The length must match the client count passed to Init, because it is indexed with
             // the same clientIdx.
             m_arrClientFWMicroProcVersions = new Version[2];

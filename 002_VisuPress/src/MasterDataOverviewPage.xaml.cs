@@ -868,7 +868,7 @@ namespace VisuPress
             int itemsCount = SearchResultCardListView.Items.Count;
             // Enough rows to hold every item: 9 items in 4 columns give ceiling(2.25) = 3 rows.
             // With no items this gives 0.
-            DynamicRowCount = (int)Math.Ceiling(((double)itemsCount / (double)columnCount));
+            DynamicRowCount = (int)Math.Ceiling((itemsCount / (double)columnCount));
         }
         #endregion
 

@@ -27,7 +27,7 @@ namespace VisuPress
       m_DataBaseCollection = new CustomerDataCollection(ref defaultSettings,
                                                         serverHostAddress,
                                                         webApiPrefix,
-                                                        (UserModel)null);
+                                                        null);
     }
 
     /// <summary>

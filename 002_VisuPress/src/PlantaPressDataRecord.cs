@@ -808,11 +808,11 @@ namespace VisuPress
                           sensorTypeID == DownwardCompatibility.VisuPressSensorType_PlantaPressBT)) &&
                         sensorSerialNumber != 0)
                     {
-                        sensorData = new MatrixDeviceSetInfo.MatrixSensorData(sensorTypeID, sensorView, revisionNumber, (int)sensorView, sensorSerialNumber, hardwareVersion);
+                        sensorData = new MatrixDeviceSetInfo.MatrixSensorData(sensorTypeID, sensorView, revisionNumber, sensorView, sensorSerialNumber, hardwareVersion);
                     }
                     else
                     {
-                        sensorData = new MatrixDeviceSetInfo.MatrixSensorData(sensorTypeID, sensorView, revisionNumber, (int)sensorView, sensorSerialNumber, hardwareVersion);
+                        sensorData = new MatrixDeviceSetInfo.MatrixSensorData(sensorTypeID, sensorView, revisionNumber, sensorView, sensorSerialNumber, hardwareVersion);
                     }
 
                     // Set SensorPropertie

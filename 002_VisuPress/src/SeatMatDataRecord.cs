@@ -839,7 +839,7 @@ namespace VisuPress
                     }
                     else
                     {
-                        matrixDataSet = new MatrixDeviceSetInfo.MatrixSensorData(nSensorType, nSensorSubType, nSensorVariant, (int)nSensorSubType, nMatrixSize, strSensorHWVersion);
+                        matrixDataSet = new MatrixDeviceSetInfo.MatrixSensorData(nSensorType, nSensorSubType, nSensorVariant, nSensorSubType, nMatrixSize, strSensorHWVersion);
                     }
 
                     // Only an initialized set is stored in the device set info. The method returns

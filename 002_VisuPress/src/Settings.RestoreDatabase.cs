@@ -58,7 +58,7 @@ namespace VisuPress
 
                                 if (VisuPressApp.UseDataBaseServer && VisuPressApp.IsDataBaseServerFound)
                                 {
-                                    success = await ((MasterDataCollectionBase)CurrentMasterDataCollection).ImportCollectionAsync(importPath, new PercentProgressCallback(ShowImportDatabasePercent));
+                                    success = await CurrentMasterDataCollection.ImportCollectionAsync(importPath, new PercentProgressCallback(ShowImportDatabasePercent));
                                     if (success)
                                     {
                                         // Import records from temporary files to a cloud
@@ -68,7 +68,7 @@ namespace VisuPress
                                 else
                                 {
                                     // Import relevant collections
-                                    success = await ((MasterDataCollectionBase)CurrentMasterDataCollection).ImportCollectionAsync(importPath, new PercentProgressCallback(ShowImportDatabasePercent));
+                                    success = await CurrentMasterDataCollection.ImportCollectionAsync(importPath, new PercentProgressCallback(ShowImportDatabasePercent));
                                 }
 
                                 HideWaitScreen(false);

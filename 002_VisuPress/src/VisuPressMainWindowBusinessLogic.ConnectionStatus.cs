@@ -427,7 +427,7 @@ namespace VisuPress
             }, DispatcherPriority.Normal);
 
             // Informationen synchronisieren
-            ProcessRSSIInfo((sbyte)smallerValue, ref strNewGeneralRSSI_InfoText, ref strNewGeneralSymbol);
+            ProcessRSSIInfo(smallerValue, ref strNewGeneralRSSI_InfoText, ref strNewGeneralSymbol);
 
             // The tooltip starts with the summary for the weakest client, followed by one line per
             // client slot. Slots that are not connected still get a line, with "no information"
@@ -440,7 +440,7 @@ namespace VisuPress
 
                 if (CurrentConnectionManager.Connection.IsCompatibleClientConnected(idx))
                 {
-                    ProcessRSSIInfo((sbyte)GetRSSI(idx), ref strNBoxRSSI_InfoText, ref strNewSymbol, true);
+                    ProcessRSSIInfo(GetRSSI(idx), ref strNBoxRSSI_InfoText, ref strNewSymbol, true);
                 }
 
                 strNewSymbolRSSI_IconTooltip += strNBoxInfo + ": " + strNBoxRSSI_InfoText;
@@ -845,7 +845,7 @@ namespace VisuPress
 
 
             // generelle Informationen synchronisieren
-            ProcessSOCIInfo((byte)smallerValue, ref strNewGeneralSOCI_InfoText, ref strNewGeneralSymbol);
+            ProcessSOCIInfo(smallerValue, ref strNewGeneralSOCI_InfoText, ref strNewGeneralSymbol);
 
             var strNewSOCI_IconTooltip = strNewGeneralSOCI_InfoText + System.Environment.NewLine;
             for (int idx = 0; idx < CurrentConnectionManager.Connection.Clients.ConnectionCount; idx++)
@@ -860,7 +860,7 @@ namespace VisuPress
 
                 if (CurrentConnectionManager.Connection.IsCompatibleClientConnected(idx))
                 {
-                    ProcessSOCIInfo((byte)GetSOCI(idx), ref strNBoxSOC_InfoText, ref strNewSymbol);
+                    ProcessSOCIInfo(GetSOCI(idx), ref strNBoxSOC_InfoText, ref strNewSymbol);
                 }
 
                 // The label holds only the device name. The charge text is built by

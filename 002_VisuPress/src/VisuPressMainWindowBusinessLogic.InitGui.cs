@@ -286,7 +286,7 @@ namespace VisuPress
 
             // One flag per slot of ArrayConnectionManager, null slots included. All flags start as
             // true, which marks every connection as closed until it is opened.
-            m_arrDeviceConnectionClosed = (bool[])ArrayHelper.CreateAndInitArray<bool>(ArrayConnectionManager.Length, true);
+            m_arrDeviceConnectionClosed = ArrayHelper.CreateAndInitArray<bool>(ArrayConnectionManager.Length, true);
 
             // Null slots are skipped here and in the finalizer, so the array may hold gaps.
             foreach (IMatrixConnectionManager currManager in ArrayConnectionManager)

@@ -34,7 +34,7 @@ namespace VisuPress
 					int index = 0;
 					// Both sides are cast to long so the comparison stays valid whatever unsigned
 					// or wider type ConnectionCount has.
-					while ((long)index < (long)CurrentConnectionManager.Connection.Clients.ConnectionCount)
+					while (index < CurrentConnectionManager.Connection.Clients.ConnectionCount)
 					{
 						rssiValuesOk.Add(CurrentConnectionManager.Connection.Clients.GetRSSI(index) > Properties.Settings.Default.RSSIThresholdStreamingAlarm);
 						index++;
@@ -349,7 +349,7 @@ namespace VisuPress
 			{
 				// This only applies when a device was picked earlier in this session, since
 				// lastConnectedUsbDevice is set in DeviceSelectedAsync.
-				if (!((object)lastConnectedUsbDevice == null) && item.IsInUse && item.ComPort.Length == 0)
+				if (!(lastConnectedUsbDevice == null) && item.IsInUse && item.ComPort.Length == 0)
 				{
 					string comPort = "";
 					// For the same device, a new info object is built with the remembered COM

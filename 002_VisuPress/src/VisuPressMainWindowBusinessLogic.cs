@@ -708,7 +708,7 @@ namespace VisuPress
             List<DeviceFileInfo> selectionListItems = (List<DeviceFileInfo>)objSelectionList;
             if (selectionListItems == null)
             {
-                await ((MessageDialog)new ErrorMessageDialog(Properties.VisuPressMainWindow.ErrorReadFilesDialogText, Properties.VisuPressMainWindow.ErrorReadFilesDialogTitle)).ShowAsync();
+                await new ErrorMessageDialog(Properties.VisuPressMainWindow.ErrorReadFilesDialogText, Properties.VisuPressMainWindow.ErrorReadFilesDialogTitle).ShowAsync();
                 return false;
             }
 

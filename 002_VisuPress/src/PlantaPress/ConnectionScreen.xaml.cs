@@ -474,7 +474,7 @@ namespace VisuPress.PlantaPress
             {
                 // The disturbance flag can change only while the connection-state icon is visible.
                 // Otherwise the assignment is ignored and the flag keeps its last value.
-                if ((Visibility)ConnectionScreenHeader_ConnectionStateFlag.Visibility == Visibility.Visible)
+                if (ConnectionScreenHeader_ConnectionStateFlag.Visibility == Visibility.Visible)
                 {
                     if ((Visibility)GetValue(DisturbedFlag_VisibilityProperty) != value)
                     {

@@ -49,7 +49,7 @@ namespace VisuPress.PlantaPress
 
             if (val_rule != null && val_rule is IConfigValidation)
             {
-                string val_rule_err_msg = ((IConfigValidation)val_rule).ToolTip;
+                string val_rule_err_msg = val_rule.ToolTip;
 
                 // The rule's tooltip may carry the pressure unit either as a format placeholder or
                 // as a "#UNIT#" marker; both forms are filled with PressureUnitText.

@@ -216,7 +216,7 @@ namespace VisuPress.PlantaPress
             {
 				// Integer division. For example, 2 visualizations across 2 sensor connections
 				// gives 1 per sensor.
-				int visualizationCountPerSensor = (int)VizViewSingleton.VisualizationCount / SensorCount;
+				int visualizationCountPerSensor = VizViewSingleton.VisualizationCount / SensorCount;
 				
 				m_Analyse_CurrentlySelectedFrameRaw = new MatrixSensorsAnalyseFrame[SensorCount];
 				m_Analyse_CurrentlySelectedFrameTared = new MatrixSensorsAnalyseFrame[SensorCount];
@@ -396,7 +396,7 @@ namespace VisuPress.PlantaPress
 
 			if (!bRefreshNeeded)
 			{
-				await new Talmevio.AppConstructionKit.AppControls.ErrorMessageDialog(GetPageStringResource("AnalyseFailedDialogText"), GetPageStringResource("AnalyseFailedDialogTitle")).ShowAsync(false, (System.Windows.Window)null);
+				await new Talmevio.AppConstructionKit.AppControls.ErrorMessageDialog(GetPageStringResource("AnalyseFailedDialogText"), GetPageStringResource("AnalyseFailedDialogTitle")).ShowAsync(false, null);
 				return false;
 			}
 

@@ -94,7 +94,7 @@ namespace VisuPress.PlantaPress
 
                 for (int i = 0; i < sensorValues.Length; i++)
                 {
-                    arrCombinedBorders[i] = Math.Max((float)arrCombinedBorders[i], (float)sensorValues[i]);
+                    arrCombinedBorders[i] = Math.Max(arrCombinedBorders[i], sensorValues[i]);
                 }
 
                 m_arrCurrentCalibratedThresholds[nSensorConnectionIndex].SetTaraThresholds(arrCombinedBorders, false);

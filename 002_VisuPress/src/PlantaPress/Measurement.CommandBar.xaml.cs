@@ -199,14 +199,14 @@ namespace VisuPress.PlantaPress {
                 return;
             }
             if(!UseMeasurementStartView) {
-                HighlightingButton(DownloadRecordDataButton, null, 0, (System.Windows.Media.Brush)(FindResource("Application_SekundaerDunkel") as SolidColorBrush), new SolidColorBrush(Colors.White));
-                HighlightingButton(LiveViewButton, null, 0, (System.Windows.Media.Brush)(FindResource("Application_SekundaerDunkel") as SolidColorBrush), new SolidColorBrush(Colors.White));
+                HighlightingButton(DownloadRecordDataButton, null, 0, FindResource("Application_SekundaerDunkel") as SolidColorBrush, new SolidColorBrush(Colors.White));
+                HighlightingButton(LiveViewButton, null, 0, FindResource("Application_SekundaerDunkel") as SolidColorBrush, new SolidColorBrush(Colors.White));
                 // Only one of the two hint popups opens: the three-button hint when records exist
                 // (history view is enabled and highlighted too), otherwise the two-button hint
                 // with history view disabled.
                 if(await HasRecords()) {
                     HistoryViewButton_IsEnabled = true;
-                    HighlightingButton(HistoryViewButton, null, 0, (System.Windows.Media.Brush)(FindResource("Application_SekundaerDunkel") as SolidColorBrush), new SolidColorBrush(Colors.White));
+                    HighlightingButton(HistoryViewButton, null, 0, FindResource("Application_SekundaerDunkel") as SolidColorBrush, new SolidColorBrush(Colors.White));
                     BetweenDownloadAndLiveAndHistoryView_Hint_Flyout.IsOpen = true;
                 } else {
                     HistoryViewButton_IsEnabled = false;
@@ -478,8 +478,8 @@ namespace VisuPress.PlantaPress {
                 });
                 ResetClientsConnectionInfos();
                 ConnectionManager.Connection.Clients.ResetConnectionStateInfos();
-                ((ConnectionManagerFtdiBase)VisuPressApp.SeatMat_ConnectionManager).DisconnectSharedDevice();
-                ((ConnectionManagerFtdiBase)VisuPressApp.Setup_ConnectionManager).DisconnectSharedDevice();
+                VisuPressApp.SeatMat_ConnectionManager.DisconnectSharedDevice();
+                VisuPressApp.Setup_ConnectionManager.DisconnectSharedDevice();
                 // The flag only chooses which init and finished callbacks the selection screen
                 // gets: live view by default, record download when true.
                 if(!bForDownloadRecord) {

@@ -510,7 +510,7 @@ namespace VisuPress.PlantaPress
             }
             // append point
             ReferenceMarkerType refMarkerType = (ReferenceMarkerType)(-1);
-            ReferencePoint referenceLocation = new ReferencePoint((float)sensorLocation.X, (float)sensorLocation.Y);
+            ReferencePoint referenceLocation = new ReferencePoint(sensorLocation.X, sensorLocation.Y);
             // get measured sensor value
             string unitOfValue = "";
             if (sensorPosition == HorizontalPosition.Left)

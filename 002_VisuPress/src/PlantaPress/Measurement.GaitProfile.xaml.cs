@@ -677,7 +677,7 @@ namespace VisuPress.PlantaPress
         private async System.Threading.Tasks.Task<bool> UpdateChart_CompleteMode(int frameIndex)
         {
             // Complete mode is Scope mode with one page covering all frames.
-            m_ChartItemsSize = (int)CurrentDataRecord.FrameCount;
+            m_ChartItemsSize = CurrentDataRecord.FrameCount;
             return await UpdateChart_ScopeMode( frameIndex );
         }
 
@@ -719,8 +719,8 @@ namespace VisuPress.PlantaPress
         {
             // Returns the smaller of the last frame index and the last item index on a page. It
             // assumes FrameCount > 0.
-            int biggest = ( ( int )CurrentDataRecord.FrameCount - 1 );
-            int upperBoundMax = ( int )m_ChartItemsSize - 1;
+            int biggest = (CurrentDataRecord.FrameCount - 1 );
+            int upperBoundMax = m_ChartItemsSize - 1;
             if( biggest <= upperBoundMax )
             {
                 upperBoundMax = biggest;
@@ -742,7 +742,7 @@ namespace VisuPress.PlantaPress
                     {
                         // In Complete mode one page holds the whole record, so page and item index
                         // match the frame index.
-                        m_ChartItemsSize = ( int )CurrentDataRecord.FrameCount;
+                        m_ChartItemsSize = CurrentDataRecord.FrameCount;
                         m_LastPageItemOffset = 0;
                     }
                     break;
@@ -753,7 +753,7 @@ namespace VisuPress.PlantaPress
                         m_ChartItemsSize = nativeChartItemsSize;
                         if( CurrentDataRecord.FrameCount < nativeChartItemsSize ) // Not enough data to fill up the x-axis timeline window.
                         {
-                            m_ChartItemsSize = ( int )CurrentDataRecord.FrameCount;
+                            m_ChartItemsSize = CurrentDataRecord.FrameCount;
                             m_LastPageItemOffset = 0;
                         }
                         else
@@ -765,7 +765,7 @@ namespace VisuPress.PlantaPress
                             {
                                 // This is the ceiling of FrameCount / nativeChartItemsSize, so
                                 // that no page holds more items than the canvas has pixels.
-                                int minPages = ( int )CurrentDataRecord.FrameCount / nativeChartItemsSize;
+                                int minPages = CurrentDataRecord.FrameCount / nativeChartItemsSize;
                                 if( ( CurrentDataRecord.FrameCount % nativeChartItemsSize ) > 0 )
                                 {
                                     minPages++;
@@ -796,7 +796,7 @@ namespace VisuPress.PlantaPress
             // Resetting the window through the properties flags a content update when the bounds
             // changed.
             StartChartIndex = 0;
-            EndChartIndex = ( int )m_ChartItemsSize;
+            EndChartIndex = m_ChartItemsSize;
             return m_ChartItemsSize;
         }
         #endregion
@@ -902,7 +902,7 @@ namespace VisuPress.PlantaPress
 
                         if( CurrentDataRecord != null )
                         {
-                            InitializeGaitProfileChart( 0, ( int )CurrentDataRecord.FrameCount );
+                            InitializeGaitProfileChart( 0, CurrentDataRecord.FrameCount);
                         }
 
 

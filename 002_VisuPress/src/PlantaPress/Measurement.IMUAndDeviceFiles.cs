@@ -471,7 +471,7 @@ namespace VisuPress.PlantaPress
 
 
                             // determine if file list can be cleanup
-                            bool bCleanUpPossible = !arrAllFilenames.IfAny(null as string);
+                            bool bCleanUpPossible = !arrAllFilenames.IfAny(null);
 
                             List<string> lstRecFiles = arrAllFilenames.Where(it => ((it != null) && (Path.GetExtension(it).ToLower() == strRecordFileExt))).ToList();
                             List<string> lstInfoFiles = arrAllFilenames.Where(it => ((it != null) && (Path.GetExtension(it).ToLower() == strInfoFileExt))).ToList();

@@ -617,12 +617,12 @@ namespace VisuPress.PlantaPress
 
                 //clients events subscription
                 //Clients[0].Eventsubscription
-                UInt16[] clientEventsToSubsrciptionCliets1 = await CurrentConnectionManager.Connection.Clients.GetEvents((ushort)1, FtdiCommunication.EGetEventsFilter.All);
-                await CurrentConnectionManager.Connection.Clients.SubscribeEvents((ushort)1, clientEventsToSubsrciptionCliets1);
+                UInt16[] clientEventsToSubsrciptionCliets1 = await CurrentConnectionManager.Connection.Clients.GetEvents(1, FtdiCommunication.EGetEventsFilter.All);
+                await CurrentConnectionManager.Connection.Clients.SubscribeEvents(1, clientEventsToSubsrciptionCliets1);
 
                 //Clients[1].Eventsubscription
-                UInt16[] clientEventsToSubsrciptionCliets2 = await CurrentConnectionManager.Connection.Clients.GetEvents((ushort)2, FtdiCommunication.EGetEventsFilter.All);
-                await CurrentConnectionManager.Connection.Clients.SubscribeEvents((ushort)2, clientEventsToSubsrciptionCliets2);
+                UInt16[] clientEventsToSubsrciptionCliets2 = await CurrentConnectionManager.Connection.Clients.GetEvents(2, FtdiCommunication.EGetEventsFilter.All);
+                await CurrentConnectionManager.Connection.Clients.SubscribeEvents(2, clientEventsToSubsrciptionCliets2);
 
 
                 // A new console window is created if none exists or the current one is not the

@@ -122,10 +122,10 @@ namespace VisuPress.PlantaPress
             // sees the updated window size. Minimized windows are skipped.
             if (VisuPressApp.MainWindow.WindowState == WindowState.Maximized || VisuPressApp.MainWindow.WindowState == WindowState.Normal)
             {
-                ((DispatcherObject)this).Dispatcher.BeginInvoke((Delegate)(Action)(() =>
+                this.Dispatcher.BeginInvoke(() =>
                 {
                     OnUpdateContentSize();
-                }), DispatcherPriority.Render);
+                }, DispatcherPriority.Render);
             }
         }
         private void Content_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e)
@@ -144,7 +144,7 @@ namespace VisuPress.PlantaPress
                 Size actualContentSize = new Size(TackMainWindow.ActualWidth, TackMainWindow.ActualHeight + 30);
                 // The chart row scales with the window height against a 720 px base: at 1080 px
                 // content height (1050 + 30) the row becomes 150 px.
-                int pixelHeight = (int)((double)baseChartDisplayRowHeight * actualContentSize.Height / (double)baseChartHeight);
+                int pixelHeight = (int)(baseChartDisplayRowHeight * actualContentSize.Height / baseChartHeight);
                 ChartDisplayRow.Height = new GridLength(pixelHeight);
 
                 // Until the split view has been laid out, only the chart row is sized and the info
@@ -518,10 +518,10 @@ namespace VisuPress.PlantaPress
                 if (this.ViewModeFlag_LiveDisturbed_Visibility == Visibility.Visible && !ConnectionManager.Connection.IsAtLeastOneConnectionDisturbed)
                 {
                    
-                   await Dispatcher.InvokeAsync((Action)(() =>
+                   await Dispatcher.InvokeAsync(() =>
                    {
-                           ViewModeFlag_LiveDisturbed_Visibility = Visibility.Collapsed;
-                   }));
+                       ViewModeFlag_LiveDisturbed_Visibility = Visibility.Collapsed;
+                   });
                 }
 
                 //--------------------------------------------------

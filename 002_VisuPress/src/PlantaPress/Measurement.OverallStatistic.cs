@@ -301,7 +301,7 @@ namespace VisuPress.PlantaPress
                             SensorOverallTtlBackPressureRaw[streamIdx][streamVisId] += fs.TtlBackPressure;
                             SensorOverallMaxAvgPressureRaw[streamIdx][streamVisId] = Math.Max(fs.AvgPressure, SensorOverallMaxAvgPressureRaw[streamIdx][streamVisId]);
                             SensorOverallAvgPressureAreaRaw[streamIdx][streamVisId] += fs.PercPressureArea;
-                            SensorOverallAvgPressureAreaMM2Raw[streamIdx][streamVisId] += (float)fs.PressureAreaMM2;
+                            SensorOverallAvgPressureAreaMM2Raw[streamIdx][streamVisId] += fs.PressureAreaMM2;
                             SensorOverallMaxPressureRaw[streamIdx][streamVisId] = Math.Max(fs.MaxPressure, SensorOverallMaxPressureRaw[streamIdx][streamVisId]);
                             // The strict equality also holds when a later frame reaches the same
                             // maximum again, so the index points to the last frame with the peak
@@ -324,7 +324,7 @@ namespace VisuPress.PlantaPress
                             SensorOverallTtlBackPressureTared[streamIdx][streamVisId] += fs.TtlBackPressure;
                             SensorOverallMaxAvgPressureTared[streamIdx][streamVisId] = Math.Max(fs.AvgPressure, SensorOverallMaxAvgPressureTared[streamIdx][streamVisId]);
                             SensorOverallAvgPressureAreaTared[streamIdx][streamVisId] += fs.PercPressureArea;
-                            SensorOverallAvgPressureAreaMM2Tared[streamIdx][streamVisId] += (float)fs.PressureAreaMM2;
+                            SensorOverallAvgPressureAreaMM2Tared[streamIdx][streamVisId] += fs.PressureAreaMM2;
                             SensorOverallMaxPressureTared[streamIdx][streamVisId] = Math.Max(fs.MaxPressure, SensorOverallMaxPressureTared[streamIdx][streamVisId]);
                             if (SensorOverallMaxPressureTared[streamIdx][streamVisId] == fs.MaxPressure)
                             {
@@ -375,11 +375,11 @@ namespace VisuPress.PlantaPress
                             // Divides by the number of stored frame statistics for the stream, not
                             // by numberOfFrames; with no stored frames the average map stays all
                             // zero.
-                            int calculationCount = (int)CurrentDataRecord.GetFramesCount(streamIdx);
+                            int calculationCount = CurrentDataRecord.GetFramesCount(streamIdx);
 
                             if (calculationCount > 0)
                             {
-                                FrameWithAvgPressureSensor[streamIdx][sensorCellIdx] = (float)(TmpFrameWithAvgPressureSensor[streamIdx][sensorCellIdx] / calculationCount);
+                                FrameWithAvgPressureSensor[streamIdx][sensorCellIdx] = TmpFrameWithAvgPressureSensor[streamIdx][sensorCellIdx] / calculationCount;
                             }
                         });
 
@@ -588,7 +588,7 @@ namespace VisuPress.PlantaPress
                 int copStreamIdx = 0;
                 if ((this.CopCtrls != null) && this.CopCtrls[copStreamIdx] != null)
                 {
-                    ((Direct2D.Controls.PressureVisualization.D2DVisualizationCtrlSensor)this.CopCtrls[copStreamIdx]).ShowMasspoints = false;
+                    this.CopCtrls[copStreamIdx].ShowMasspoints = false;
                     this.CopCtrls[copStreamIdx].ShowCoordinateSystem = false;
                     ClearCopCtrlMassPoints(copStreamIdx);
 
@@ -599,11 +599,11 @@ namespace VisuPress.PlantaPress
                     {
                         if (CurrentDataRecord.DeviceSetInfo.GetSensorDataByIndex(0).SensorThresholdParameters.WasCalibrated || CurrentDataRecord.DeviceSetInfo.GetSensorDataByIndex(1).SensorThresholdParameters.WasCalibrated)
                         {
-                            ((Direct2D.Controls.PressureVisualization.D2DVisualizationCtrlSensor)this.CopCtrls[copStreamIdx]).MasspointHistory.AddRange(m_arrAnalyseAllSensorsMassPointsTared);
+                            this.CopCtrls[copStreamIdx].MasspointHistory.AddRange(m_arrAnalyseAllSensorsMassPointsTared);
                         }
                         else
                         {
-                            ((Direct2D.Controls.PressureVisualization.D2DVisualizationCtrlSensor)this.CopCtrls[copStreamIdx]).MasspointHistory.AddRange(m_arrAnalyseAllSensorsMassPointsRaw);
+                            this.CopCtrls[copStreamIdx].MasspointHistory.AddRange(m_arrAnalyseAllSensorsMassPointsRaw);
                         }
                     }
                 }

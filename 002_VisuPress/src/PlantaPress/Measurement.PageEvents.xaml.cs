@@ -658,10 +658,10 @@ namespace VisuPress.PlantaPress
             }
 
             // setup Chart controls
-            m_ChartPreviewCtrl = new MatrixSensorPreviewChartControl((Direct2DControl)ChartPreviewCanvas, VizViewSingleton.VisualizationCount);
+            m_ChartPreviewCtrl = new MatrixSensorPreviewChartControl(ChartPreviewCanvas, VizViewSingleton.VisualizationCount);
             ChartPreviewCanvas.InvalidateVisual();
 
-            m_GaitProfileChartCtrl = new MatrixSensorChartControl((Direct2DControl)GaitProfileCanvas, VizViewSingleton.VisualizationCount);
+            m_GaitProfileChartCtrl = new MatrixSensorChartControl(GaitProfileCanvas, VizViewSingleton.VisualizationCount);
             GaitProfileCanvas.InvalidateVisual();
 
             UpdateMode = ChartUpdateMode.DoRender;

@@ -452,7 +452,7 @@ namespace VisuPress.PlantaPress
                     // ScaleStartValue 0, MAXSCALE 100, MINSCALE 0, width 200 px, X = 50 gives 0 +
                     // 50 * (100 / 200) = 25. The width is cast to uint first, so fractional pixels
                     // are dropped from the divisor.
-                    return ScaleStartValue + (((float)MousePos.X) * (System.Math.Abs(MAXSCALE - MINSCALE) / (float)(uint)HeatMapScaleRect.ActualWidth));
+                    return ScaleStartValue + (MousePos.X * (System.Math.Abs(MAXSCALE - MINSCALE) / (uint)HeatMapScaleRect.ActualWidth));
                 }
                 return 0;
             } 

@@ -380,7 +380,7 @@ namespace VisuPress.PlantaPress
                     {
                         // With no stored frames, zero matrices are made for every frame, so the
                         // views still get data of the right size.
-                        uint matrixSize = (uint)CurrentDataRecord.DeviceSetInfo.GetSensorDataByIndex(sensorIdx).MatrixSize;
+                        uint matrixSize = CurrentDataRecord.DeviceSetInfo.GetSensorDataByIndex(sensorIdx).MatrixSize;
                         int frameCount = CurrentDataRecord.FrameCount;
                         m_arrClientsFrameSensorValueLine[sensorIdx] = ArrayHelper.CreateAndInitArray<float[]>(frameCount, new float[matrixSize]);
                     }

@@ -41,7 +41,7 @@ namespace VisuPress.PlantaPress
             // SensorConnectionCount is the number of data streams; the loop below walks streams,
             // but results are stored by visualization position.
             int deviceMaxStreamCount = (int)CurrentDataRecord.DeviceSetInfo.SensorConnectionCount;
-            int deviceMaxMaxTrackIndex = (int)(VizViewSingleton.VisualizationCount / deviceMaxStreamCount);
+            int deviceMaxMaxTrackIndex = VizViewSingleton.VisualizationCount / deviceMaxStreamCount;
 
             // The result is indexed by HorizontalPosition cast to int, not by stream index. Slots
             // with no defined sensor, or with no analysis frame, stay null.

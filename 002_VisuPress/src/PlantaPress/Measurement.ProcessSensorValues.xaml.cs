@@ -93,9 +93,9 @@ namespace VisuPress.PlantaPress {
                                 continue;
 
                             if (nSensorPosition == 0) {
-                                ((Direct2D.Controls.PressureVisualization.D2DVisualizationCtrlBase)this.VisCtrls[1]).ResetVisualization(Colors.White);
+                                this.VisCtrls[1].ResetVisualization(Colors.White);
                             } else if (nSensorPosition == 1) {
-                                ((Direct2D.Controls.PressureVisualization.D2DVisualizationCtrlBase)this.VisCtrls[0]).ResetVisualization(Colors.White);
+                                this.VisCtrls[0].ResetVisualization(Colors.White);
                             }
                         }
                     } else {

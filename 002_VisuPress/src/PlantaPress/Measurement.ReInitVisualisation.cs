@@ -167,10 +167,10 @@ namespace VisuPress.PlantaPress
                         {
                             this.CurrentDeviceSetInfo.AddSensorRenderParameterVariant(
                                 this.CurrentDeviceSetInfo.GetGenericDeviceParameter(nSensorIndex, ref sensorProperties),
-                                (int)connectedSensorData.SensorTypeId, (int)connectedSensorData.SensorSubTypeId, (int)connectedSensorData.SensorVariantId, connectedSensorData.SensorHWVersion);
+                                connectedSensorData.SensorTypeId, connectedSensorData.SensorSubTypeId, connectedSensorData.SensorVariantId, connectedSensorData.SensorHWVersion);
                             this.CurrentDeviceSetInfo.SetGenericSensorRenderParametersForConnectedSensor(nSensorIndex, ref sensorProperties);
                             deviceParameters = this.CurrentDeviceSetInfo.GetSensorDeviceParameterVariant(
-                                (int)connectedSensorData.SensorTypeId, (int)connectedSensorData.SensorSubTypeId, (int)connectedSensorData.SensorVariantId, connectedSensorData.SensorHWVersion);
+                                connectedSensorData.SensorTypeId, connectedSensorData.SensorSubTypeId, connectedSensorData.SensorVariantId, connectedSensorData.SensorHWVersion);
                             deviceParameters.Sensor.GenericRenderParameter = new GenericMatrixSensorRenderParametersBase(sensorProperties);
                         }
                         else
@@ -188,11 +188,11 @@ namespace VisuPress.PlantaPress
                                 sHWVersion = Helpers.Extensions.EnumExt.Stringified<PlantaPressHWVersion>(PlantaPressHWVersion.Unknown);
                             }
                             deviceParameters = this.CurrentDeviceSetInfo.GetSensorDeviceParameterVariant(
-                                (int)connectedSensorData.SensorTypeId, (int)connectedSensorData.SensorSubTypeId, (int)connectedSensorData.SensorVariantId, sHWVersion);
+                                connectedSensorData.SensorTypeId, connectedSensorData.SensorSubTypeId, connectedSensorData.SensorVariantId, sHWVersion);
                         }
 
                         sensorData = new MatrixDeviceSetInfo.MatrixSensorData(connectedSensorData.SensorTypeId, connectedSensorData.SensorSubTypeId, connectedSensorData.SensorVariantId,
-                            (int)connectedSensorData.SensorSubTypeId, (ushort)connectedSensorData.DeviceParameters.Sensor.RenderParameter.SensorCellCount, connectedSensorData.SensorHWVersion);
+                            connectedSensorData.SensorSubTypeId, (ushort)connectedSensorData.DeviceParameters.Sensor.RenderParameter.SensorCellCount, connectedSensorData.SensorHWVersion);
                         sensorData.DeviceParameters = deviceParameters;
                         sensorData.ClientProperties = new Dictionary<ushort, byte[]>(connectedSensorData.ClientProperties);
                         sensorData.SensorProperties = new Dictionary<ushort, byte[]>(connectedSensorData.SensorProperties);
@@ -201,11 +201,11 @@ namespace VisuPress.PlantaPress
                     {
                         MatrixDeviceSetInfo.MatrixSensorData undefinedSensorData = this.CurrentDeviceSetInfo.GetSensorDataByIndex(nSensorIndex);
                         MatrixSensorDeviceParametersBase undefinedDeviceParameters = this.CurrentDeviceSetInfo.GetSensorDeviceParameterVariant(
-                            (int)undefinedSensorData.SensorTypeId, (int)undefinedSensorData.SensorSubTypeId, (int)undefinedSensorData.SensorVariantId, undefinedSensorData.SensorHWVersion);
+                            undefinedSensorData.SensorTypeId, undefinedSensorData.SensorSubTypeId, undefinedSensorData.SensorVariantId, undefinedSensorData.SensorHWVersion);
                         undefinedSensorData.DeviceParameters = this.CurrentDeviceSetInfo.GetSensorDeviceParameterVariant(
-                            (int)undefinedSensorData.SensorTypeId, (int)undefinedSensorData.SensorSubTypeId, (int)undefinedSensorData.SensorVariantId, undefinedSensorData.SensorHWVersion);
+                            undefinedSensorData.SensorTypeId, undefinedSensorData.SensorSubTypeId, undefinedSensorData.SensorVariantId, undefinedSensorData.SensorHWVersion);
                         sensorData = new MatrixDeviceSetInfo.MatrixSensorData(undefinedSensorData.SensorTypeId, undefinedSensorData.SensorSubTypeId, undefinedSensorData.SensorVariantId,
-                            (int)undefinedSensorData.SensorSubTypeId, (ushort)undefinedDeviceParameters.Sensor.RenderParameter.SensorCellCount, undefinedSensorData.SensorHWVersion);
+                            undefinedSensorData.SensorSubTypeId, (ushort)undefinedDeviceParameters.Sensor.RenderParameter.SensorCellCount, undefinedSensorData.SensorHWVersion);
                         sensorData.DeviceParameters = undefinedDeviceParameters;
                         sensorData.ClientProperties = new Dictionary<ushort, byte[]>(undefinedSensorData.ClientProperties);
                         sensorData.SensorProperties = new Dictionary<ushort, byte[]>(undefinedSensorData.SensorProperties);

@@ -51,7 +51,7 @@ namespace VisuPress.PlantaPress
                         if ((loadedData.Remarks != null) && (loadedData.Remarks.Length > 0))
                         {
                             RemarkItem remarkItem = new RemarkItem("#" + (loadedData.RemarkList.Count + 1).ToString(), loadedData.Remarks);
-                            ((VisuPress.CoreTypes.NoteItemCore)remarkItem).CreationDateTime = loadedData.TimeStamp;
+                            remarkItem.CreationDateTime = loadedData.TimeStamp;
                             loadedData.RemarkList.Add(remarkItem);
                         }
                     }

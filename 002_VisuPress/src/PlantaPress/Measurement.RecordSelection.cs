@@ -57,7 +57,7 @@ namespace VisuPress.PlantaPress
 				// 0..FrameCount-1. For example, with 1000 frames, a margin of 40 and a render
 				// width of 800, a click at x=440 gives 999*400/800 = 499. The multiplication comes
 				// before the integer division, so precision is kept.
-				framePos = (int)((maxValue * ((ptx - xMargin)) / xOffset));
+				framePos = (maxValue * ((ptx - xMargin)) / xOffset);
 			}
 			else
 			{
@@ -73,7 +73,7 @@ namespace VisuPress.PlantaPress
 						int iStartChartIndex = StartChartIndex;
 						// In strip mode the visible window starts at StartChartIndex, so the click
 						// offset is added to that start.
-						framePos = (int)(iStartChartIndex + (maxChartIndex * ((ptx - xMargin)) / xOffset));
+						framePos = iStartChartIndex + (maxChartIndex * ((ptx - xMargin)) / xOffset);
 						break;
 
 					case ChartUpdateMode.CompleteMode:
@@ -83,7 +83,7 @@ namespace VisuPress.PlantaPress
 						// In complete, scope and extent mode the chart is paged: the page number
 						// times the page size gives the first frame on screen.
 						basePos = (m_ChartItemsSize * m_ChartPage);
-						framePos = (int)(basePos + (maxChartIndex * ((ptx - xMargin)) / xOffset));
+						framePos = basePos + (maxChartIndex * ((ptx - xMargin)) / xOffset);
 						break;
 				}
 			}
@@ -233,7 +233,7 @@ namespace VisuPress.PlantaPress
 						}
 
 						// Select Current Remk in Remarklist
-						RemarkListView.SelectedItem = (RemarkItem)remarkClicked;
+						RemarkListView.SelectedItem = remarkClicked;
 						RemarkListView.ScrollIntoView(remarkClicked);
 
 						// ContainerFromItem returns null while the item's container has not yet

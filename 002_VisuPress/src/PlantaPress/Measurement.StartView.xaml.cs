@@ -312,7 +312,7 @@ namespace VisuPress.PlantaPress
                         var nSide = (int)sideIndexer[i];
                         // Reference markers are looked up by side index, so the array needs an
                         // entry for every side that has sensor data.
-                        var grid = new FlagMarker(GetFlagMarkerById(((CoreTypes.NoteItemCore)referenceMarkers[nSide]).Id));
+                        var grid = new FlagMarker(GetFlagMarkerById(referenceMarkers[nSide].Id));
                         // The flag location is relative to the image size; for example, X 0.25 on
                         // an image 400 pixels wide gives x 100.
                         var imgPos = new Point(grid.Location.X * bgImgs[nSide].PixelWidth, grid.Location.Y * bgImgs[nSide].PixelHeight);

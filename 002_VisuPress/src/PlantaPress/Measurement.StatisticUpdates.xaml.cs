@@ -625,9 +625,9 @@ namespace VisuPress.PlantaPress {
                         // position and parameters must be set again before each Initalize call.
                         MatrixSensorData sensorData = ConnectionManager.Connection.CurrentConnectedDeviceSet.InitialSensorData;
                         sensorData.SensorPositionId = newSensorPositionId;
-                        sensorData.DeviceParameters = ConnectionManager.Connection.CurrentConnectedDeviceSet.GetSensorDeviceParameterVariant((int)sensorData.SensorTypeId,
+                        sensorData.DeviceParameters = ConnectionManager.Connection.CurrentConnectedDeviceSet.GetSensorDeviceParameterVariant(sensorData.SensorTypeId,
                                                                                                                                       newSensorPositionId,
-                                                                                                                                      (int)sensorData.SensorVariantId,
+                                                                                                                                      sensorData.SensorVariantId,
                                                                                                                                       sensorData.SensorHWVersion);
                         await newVis.Initalize(sensorData);
 

@@ -89,7 +89,7 @@ namespace VisuPress.PlantaPress
 
             // Badge GUI Update
             Application.Current?.Dispatcher?.Invoke(
-                    (Action)delegate
+                    delegate
                     {
                         // The warn band is (alarm, warn]. The alarm test must stay in the else
                         // branch, because any value at or below the alarm threshold is also at or
@@ -388,8 +388,8 @@ namespace VisuPress.PlantaPress
         {
             // 0xFFFF marks "frequency unknown" for devices that report nothing. It is tested later
             // through Min() and in ProcessMeasFreqInfo.
-            ushort[] arrDesiredFreq = (ushort[])Helpers.ArrayHelper.CreateAndInitArray<ushort>((int)ConnectionManager.Connection.Clients.ConnectionCount, 0xFFFF);
-            ushort[] arrUsedFreq = (ushort[])Helpers.ArrayHelper.CreateAndInitArray<ushort>((int)ConnectionManager.Connection.Clients.ConnectionCount, 0xFFFF);
+            ushort[] arrDesiredFreq = Helpers.ArrayHelper.CreateAndInitArray<ushort>((int)ConnectionManager.Connection.Clients.ConnectionCount, 0xFFFF);
+            ushort[] arrUsedFreq = Helpers.ArrayHelper.CreateAndInitArray<ushort>((int)ConnectionManager.Connection.Clients.ConnectionCount, 0xFFFF);
             bool[] arrNotDesired = new bool[ConnectionManager.Connection.Clients.ConnectionCount];
 
             // Bestimme, wenn für ein Sensor Device abweichend von Bestellung die Measure Frequency eingestellt wurde
@@ -420,7 +420,7 @@ namespace VisuPress.PlantaPress
             string strHint = PlantaPressMeasurementPageResX.MeasuringFrequencyHint;
 
             Application.Current?.Dispatcher?.Invoke(
-                    (Action)delegate
+                    delegate
                     {
                         // One deviating device is enough to colour the whole badge and switch the
                         // hint text.
@@ -449,7 +449,7 @@ namespace VisuPress.PlantaPress
                 {
                     // Devices whose GetMeasureFreq failed still hold 0xFFFF here, which
                     // ProcessMeasFreqInfo turns into "?Hz".
-                    ProcessMeasFreqInfo((ushort)arrUsedFreq[cc], arrDesiredFreq[cc], arrNotDesired[cc], ref strInfoTextDev_MFreq);
+                    ProcessMeasFreqInfo(arrUsedFreq[cc], arrDesiredFreq[cc], arrNotDesired[cc], ref strInfoTextDev_MFreq);
                 }
                 strTooltipText += $"{strSensorInfoText}: {strInfoTextDev_MFreq}";
 
@@ -664,7 +664,7 @@ namespace VisuPress.PlantaPress
                     if (CurrentColorScaleSettingIdx != i)
                     {
                         m_lstScaleColorSettingButtons[i].Foreground = (SolidColorBrush)FindResource("CmdBarBtnUpForeground");
-                        m_lstScaleColorSettingButtons[i].Background = (SolidColorBrush)new SolidColorBrush(Colors.Transparent);
+                        m_lstScaleColorSettingButtons[i].Background = new SolidColorBrush(Colors.Transparent);
                     }
                     else
                     {
@@ -691,7 +691,7 @@ namespace VisuPress.PlantaPress
             }
             else
             {
-                ((System.Windows.Controls.Button)sender).Background = (SolidColorBrush)new SolidColorBrush(Colors.Transparent);
+                ((System.Windows.Controls.Button)sender).Background = new SolidColorBrush(Colors.Transparent);
             }
         }
 
@@ -928,7 +928,7 @@ namespace VisuPress.PlantaPress
                 else
                 {
                     LiveCopButton.Foreground = (SolidColorBrush)FindResource("CmdBarBtnUpForeground");
-                    LiveCopButton.Background = (SolidColorBrush)new SolidColorBrush(Colors.Transparent);
+                    LiveCopButton.Background = new SolidColorBrush(Colors.Transparent);
                 }
             }, DispatcherPriority.DataBind);
 
@@ -1087,7 +1087,7 @@ namespace VisuPress.PlantaPress
                 else
                 {
                     MasspointsButton.Foreground = (SolidColorBrush)FindResource("CmdBarBtnUpForeground");
-                    MasspointsButton.Background = (SolidColorBrush)new SolidColorBrush(Colors.Transparent);
+                    MasspointsButton.Background = new SolidColorBrush(Colors.Transparent);
                 }
             }, DispatcherPriority.DataBind);
 

@@ -161,11 +161,11 @@ namespace VisuPress.PlantaPress
 				{
 					// Sensor indices stay 0 and 1. leftIndex and rightIndex carry the device
 					// positions for the visualizers.
-					resultMedia = matrixSensorsAnalyseFrame.GetBitmapImageWithCopDiagram((int)leftSensorIndex, leftIndex, (int)rightSensorIndex, rightIndex, ref VizViewSingleton, m_arrAnalyseAllSensorsMassPointsTared.ToList(), Colors.DarkViolet, 2f, 2f, Colors.DarkViolet, MINSCALE, MAXSCALE, mirrorRight);
+					resultMedia = matrixSensorsAnalyseFrame.GetBitmapImageWithCopDiagram(leftSensorIndex, leftIndex, rightSensorIndex, rightIndex, ref VizViewSingleton, m_arrAnalyseAllSensorsMassPointsTared.ToList(), Colors.DarkViolet, 2f, 2f, Colors.DarkViolet, MINSCALE, MAXSCALE, mirrorRight);
 				}
 				else
 				{
-					resultMedia = matrixSensorsAnalyseFrame.GetBitmapImageWithCopDiagram((int)leftSensorIndex, leftIndex, (int)rightSensorIndex, rightIndex, ref VizViewSingleton, m_arrAnalyseAllSensorsMassPointsRaw.ToList(), Colors.DarkViolet, 2f, 2f, Colors.DarkViolet, MINSCALE, MAXSCALE, mirrorRight);
+					resultMedia = matrixSensorsAnalyseFrame.GetBitmapImageWithCopDiagram(leftSensorIndex, leftIndex, rightSensorIndex, rightIndex, ref VizViewSingleton, m_arrAnalyseAllSensorsMassPointsRaw.ToList(), Colors.DarkViolet, 2f, 2f, Colors.DarkViolet, MINSCALE, MAXSCALE, mirrorRight);
 				}
 
 			}

@@ -155,7 +155,7 @@ namespace VisuPress.SeatMat
                     // the sensor now connected, and only if they are not all zero.
                     if (taraInfo.Value.Key == CurrentDeviceSetInfo.GetSensorDataByIndex(sensorConnectionIndex).SensorSerialNumber)
                     {
-                        if (!ArrayHelper.IfAll(taraInfo.Value.Value, (float)0))
+                        if (!ArrayHelper.IfAll(taraInfo.Value.Value, 0))
                         {
                             // Show info message
                             if (!Properties.Settings.Default.DontShowAgain_LoadedTaraQuestion)

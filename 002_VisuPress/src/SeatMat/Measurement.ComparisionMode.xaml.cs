@@ -538,7 +538,7 @@ namespace VisuPress.SeatMat
                         // A placeholder entry "-" with an empty Guid, a sensor value of 0 and a
                         // type one below None is put first in the list, so the selection offers a
                         // "no reference marker" choice ahead of the received markers.
-                        List<ReferenceMarkerItem> compareListACopy = new List<ReferenceMarkerItem> { new ReferenceMarkerItem("-", "", (ReferenceMarkerType)(ReferenceMarkerType.None - 1)) { Id = Guid.Empty, SensorValue = 0.0f } };
+                        List<ReferenceMarkerItem> compareListACopy = new List<ReferenceMarkerItem> { new ReferenceMarkerItem("-", "", ReferenceMarkerType.None - 1) { Id = Guid.Empty, SensorValue = 0.0f } };
                         compareListACopy.AddRange(arrReferenceMarker);
                         CompareListA = new ObservableCollection<ReferenceMarkerItem>(compareListACopy);
                         NotifyPropertyChanged("CompareListA");

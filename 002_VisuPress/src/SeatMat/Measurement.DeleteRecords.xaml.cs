@@ -76,7 +76,7 @@ namespace VisuPress.SeatMat {
                     Guid recordOwnerId = VisuPressMainWindow.GetCustomerIdByAccountNumber(currentDataRecordInfo.AccountNumber);
                     var recordOwner = (HumanPatientData) CurrentMasterDataCollection.GetDataById(recordOwnerId);
 
-                    string customerId = ((HumanPatientData) recordOwner).AccountNumber;
+                    string customerId = recordOwner.AccountNumber;
 
                     // Handling der MsgBox abfrage.
                     if (idx == 0) {
@@ -327,12 +327,12 @@ namespace VisuPress.SeatMat {
                         MessageDialog dlgQueryDeleteRecord = null;
                         if (lstDataRecordInfoToDelete.Count == 1) {
                             dlgQueryDeleteRecord = new MessageDialog(
-                                string.Format(GetPageStringResource("QueryDeleteRecordDialogText"), recordDateTimeString, ((HumanPatientData)recordOwner).GivenName, ((HumanPatientData)recordOwner).FamilyName, ((HumanPatientData)recordOwner).DateOfBirthShortString),
+                                string.Format(GetPageStringResource("QueryDeleteRecordDialogText"), recordDateTimeString, recordOwner.GivenName, recordOwner.FamilyName, recordOwner.DateOfBirthShortString),
                                 GetPageStringResource("QueryDeleteRecordDialogTitle"));
                         }
                         else {
                             dlgQueryDeleteRecord = new MessageDialog(
-                                string.Format(GetPageStringResource("QueryDeleteMultipleRecordDialogText"), lstDataRecordInfoToDelete.Count, ((HumanPatientData)recordOwner).GivenName, ((HumanPatientData)recordOwner).FamilyName, ((HumanPatientData)recordOwner).DateOfBirthShortString),
+                                string.Format(GetPageStringResource("QueryDeleteMultipleRecordDialogText"), lstDataRecordInfoToDelete.Count, recordOwner.GivenName, recordOwner.FamilyName, recordOwner.DateOfBirthShortString),
                                 GetPageStringResource("QueryDeleteMultipleRecordDialogTitle"));
                         }
                         dlgQueryDeleteRecord.DialogButtons = MessageBoxButton.YesNo;
@@ -345,7 +345,7 @@ namespace VisuPress.SeatMat {
                     // Only the first entry asks. Its answer applies to all entries, and a non-Yes
                     // answer marks every entry false without deleting anything.
                     if (dlgDeleteRecordsRes == MessageBoxResult.Yes) {
-                        string customerId = ((HumanPatientData)recordOwner).AccountNumber;
+                        string customerId = recordOwner.AccountNumber;
 
                         List<string> lstChildRecordFiles = new List<string>();
                         string strChildRecordFilepath = "";
@@ -357,7 +357,7 @@ namespace VisuPress.SeatMat {
                             currRecId = currentDataRecordInfo.Id;
                             // Parent-Record.
                             if (!currentDataRecordInfo.IsChildRecord) {
-                                var lstChildRecords = await VisuPressApp.RecordDataWebAPIClient.Http_GetCustomerChildRecordListAsync(((HumanPatientData)recordOwner).AccountNumber, currRecId);
+                                var lstChildRecords = await VisuPressApp.RecordDataWebAPIClient.Http_GetCustomerChildRecordListAsync(recordOwner.AccountNumber, currRecId);
                                 if (lstChildRecords != null) {
                                     foreach (var childRecord in lstChildRecords) {
                                         lstChildRecordFiles.Add(childRecord.Id);
@@ -387,9 +387,9 @@ namespace VisuPress.SeatMat {
                                 string.Format(
                                     GetPageStringResource("QueryDeleteChildRecordDialogText"),
                                     recordDateTimeString,
-                                    ((HumanPatientData) recordOwner).GivenName,
-                                    ((HumanPatientData) recordOwner).FamilyName,
-                                    ((HumanPatientData) recordOwner).DateOfBirthShortString),
+                                    recordOwner.GivenName,
+                                    recordOwner.FamilyName,
+                                    recordOwner.DateOfBirthShortString),
                                 GetPageStringResource("QueryDeleteChildRecordDialogTitle"));
 
                             QueryDeleteChildRecordDialog.ButtonYesText = GetPageStringResource("QueryDeleteChildRecordDialog_DeleteChildRecordsButtonLabel");

@@ -80,7 +80,7 @@ namespace VisuPress.SeatMat
 
 
                             // determine if file list can be cleanup
-                            bool bCleanUpPossible = !arrAllFilenames.IfAny(null as string);
+                            bool bCleanUpPossible = !arrAllFilenames.IfAny(null);
 
                             List<string> lstRecFiles = arrAllFilenames.Where(it => ((it != null) && (Path.GetExtension(it).ToLower() == strRecordFileExt))).ToList();
                             List<string> lstInfoFiles = arrAllFilenames.Where(it => ((it != null) && (Path.GetExtension(it).ToLower() == strInfoFileExt))).ToList();

@@ -889,7 +889,7 @@ namespace VisuPress.SeatMat
             // Visualizations are split evenly across connections; integer division drops any
             // remainder, e.g. 4 visualizations over 2 connections give 2 per connection, while 5
             // over 2 would also give 2. A connection count of zero would throw here.
-            int visualizationsPerConnection = (int)(VizViewSingleton.VisualizationCount / (long)connectionCount);
+            int visualizationsPerConnection = (int)(VizViewSingleton.VisualizationCount / connectionCount);
             // One IMU data slot and one visibility array per connection are created, so
             // m_lstCurrentIMUData is indexed by device number and must keep the same length as the
             // connection count.

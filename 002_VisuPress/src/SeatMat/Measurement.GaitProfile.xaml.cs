@@ -629,7 +629,7 @@ namespace VisuPress.SeatMat
 			{
 				// Values are compared and stored truncated to whole pixels, so sub-pixel changes
 				// raise no notification.
-				if ((int)m_FramePositionSliderXValue == (int)value)
+				if (m_FramePositionSliderXValue == (int)value)
 				{
 					return;
 				}
@@ -753,7 +753,7 @@ namespace VisuPress.SeatMat
 			}
 
 			// Frames past the end are rejected before any chart update.
-			if (frameIndex > ((int)(CurrentDataRecord.FrameCount) - 1))
+			if (frameIndex > (CurrentDataRecord.FrameCount - 1))
 			{
 				return false;
 			}

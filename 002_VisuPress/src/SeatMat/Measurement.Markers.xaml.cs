@@ -63,7 +63,7 @@ namespace VisuPress.SeatMat
                 // tried again on the next access, and the wheel handler is attached only once.
                 if (m_LiveMarkerItemListScrollViewer == null)
                 {
-                    m_LiveMarkerItemListScrollViewer = GetScrollViewer(LiveMarkerListView as DependencyObject) as ScrollViewer;
+                    m_LiveMarkerItemListScrollViewer = GetScrollViewer(LiveMarkerListView) as ScrollViewer;
                     if (m_LiveMarkerItemListScrollViewer != null)
                         m_LiveMarkerItemListScrollViewer.PreviewMouseWheel += HandleLiveMarkerPreviewMouseWheel;
                 }
@@ -163,9 +163,9 @@ namespace VisuPress.SeatMat
                 // default height over 60 ms.
                 doubleAnimation.To = this.RemarkListView.ActualHeight;
                 doubleAnimation.Duration = new Duration(TimeSpan.FromMilliseconds(60.0));
-                Storyboard.SetTarget((DependencyObject)doubleAnimation, (DependencyObject)selectedItem);
-                Storyboard.SetTargetProperty((DependencyObject)doubleAnimation, new PropertyPath(FrameworkElement.HeightProperty));
-                this.OpenLiveMarkerItemStoryboard.Children.Add((Timeline)doubleAnimation);
+                Storyboard.SetTarget(doubleAnimation, selectedItem);
+                Storyboard.SetTargetProperty(doubleAnimation, new PropertyPath(FrameworkElement.HeightProperty));
+                this.OpenLiveMarkerItemStoryboard.Children.Add(doubleAnimation);
             }
             if (this.CloseLiveMarkerItemStoryboard.Children.Count == 0)
             {
@@ -173,9 +173,9 @@ namespace VisuPress.SeatMat
                 doubleAnimation.To = lm.ItemHeightDefault;
                 doubleAnimation.From = this.RemarkListView.ActualHeight;
                 doubleAnimation.Duration = new Duration(TimeSpan.FromMilliseconds(60.0));
-                Storyboard.SetTarget((DependencyObject)doubleAnimation, (DependencyObject)selectedItem);
-                Storyboard.SetTargetProperty((DependencyObject)doubleAnimation, new PropertyPath(FrameworkElement.HeightProperty));
-                this.CloseLiveMarkerItemStoryboard.Children.Add((Timeline)doubleAnimation);
+                Storyboard.SetTarget(doubleAnimation, selectedItem);
+                Storyboard.SetTargetProperty(doubleAnimation, new PropertyPath(FrameworkElement.HeightProperty));
+                this.CloseLiveMarkerItemStoryboard.Children.Add(doubleAnimation);
             }
 
         }
@@ -209,7 +209,7 @@ namespace VisuPress.SeatMat
                             if (File.Exists(strLMFilepath))
                             {
                                 int validTimeWindowInSec = Properties.Settings.Default.MaxTimeOffsetForLiveMarkerInSeconds;
-                                LiveMarkerListContainer lmLoaded = (await CustomSerializer.LoadFromFile<LiveMarkerListContainer>(strLMFilepath, false, false, true)) as LiveMarkerListContainer;
+                                LiveMarkerListContainer lmLoaded = await CustomSerializer.LoadFromFile<LiveMarkerListContainer>(strLMFilepath, false, false, true);
                                 if (lmLoaded != null && lmLoaded.LiveMarkerList.Count > 0)
                                 {
                                     // check timestamps

@@ -261,7 +261,7 @@ namespace VisuPress.SeatMat
                             SensorOverallAvgPressureRaw[streamIdx][streamVisIndex] += currFrontFrameStatistic.AvgPressure;
                             SensorOverallMaxAvgPressureRaw[streamIdx][streamVisIndex] = Math.Max(currFrontFrameStatistic.AvgPressure, SensorOverallMaxAvgPressureRaw[streamIdx][streamVisIndex]);
                             SensorOverallAvgPressureAreaRaw[streamIdx][streamVisIndex] += currFrontFrameStatistic.PercPressureArea;
-                            SensorOverallAvgPressureAreaMM2Raw[streamIdx][streamVisIndex] += (float)currFrontFrameStatistic.PressureAreaMM2;
+                            SensorOverallAvgPressureAreaMM2Raw[streamIdx][streamVisIndex] += currFrontFrameStatistic.PressureAreaMM2;
                             SensorOverallMaxPressureRaw[streamIdx][streamVisIndex] = Math.Max(currFrontFrameStatistic.MaxPressure, SensorOverallMaxPressureRaw[streamIdx][streamVisIndex]);
 
                             // Equality right after Math.Max means this frame reached or tied the
@@ -281,7 +281,7 @@ namespace VisuPress.SeatMat
                             SensorOverallAvgPressureTared[streamIdx][streamVisIndex] += currFrontFrameStatistic.AvgPressure;
                             SensorOverallMaxAvgPressureTared[streamIdx][streamVisIndex] = Math.Max(currFrontFrameStatistic.AvgPressure, SensorOverallMaxAvgPressureTared[streamIdx][streamVisIndex]);
                             SensorOverallAvgPressureAreaTared[streamIdx][streamVisIndex] += currFrontFrameStatistic.PercPressureArea;
-                            SensorOverallAvgPressureAreaMM2Tared[streamIdx][streamVisIndex] += (float)currFrontFrameStatistic.PressureAreaMM2;
+                            SensorOverallAvgPressureAreaMM2Tared[streamIdx][streamVisIndex] += currFrontFrameStatistic.PressureAreaMM2;
                             SensorOverallMaxPressureTared[streamIdx][streamVisIndex] = Math.Max(currFrontFrameStatistic.MaxPressure, SensorOverallMaxPressureTared[streamIdx][streamVisIndex]);
 
                             if (SensorOverallMaxPressureTared[streamIdx][streamVisIndex] == currFrontFrameStatistic.MaxPressure)

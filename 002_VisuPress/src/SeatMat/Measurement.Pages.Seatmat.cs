@@ -647,7 +647,7 @@ namespace VisuPress.SeatMat
         /// </summary>
         private void StartD2DControls()
         {
-            long lCount = (ConnectionManager.Connection.Clients.ConnectionCount != 0) ? VizViewSingleton.VisualizationCount / (long)ConnectionManager.Connection.Clients.ConnectionCount : 0;
+            long lCount = (ConnectionManager.Connection.Clients.ConnectionCount != 0) ? VizViewSingleton.VisualizationCount / ConnectionManager.Connection.Clients.ConnectionCount : 0;
 
             //-- Display canvas (visualization) and visualization manager --//
             //---------------------------------------------------------------// 

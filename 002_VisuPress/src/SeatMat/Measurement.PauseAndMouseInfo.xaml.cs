@@ -428,7 +428,7 @@ namespace VisuPress.SeatMat
 						// 200 px, X = 50 gives 25 N. The width is truncated to a whole number
 						// first, so a width below 1 px divides by zero and yields infinity or NaN
 						// rather than throwing.
-						float newSensorValue = (float)ScaleStartValue + ( ( (float)MousePos.X * (float)Math.Abs( MAXSCALE - MINSCALE ) / (float)(uint)( HeatMapScaleRect.ActualWidth ) ) );
+						float newSensorValue = (float)ScaleStartValue + ( (MousePos.X * (float)Math.Abs( MAXSCALE - MINSCALE ) / (uint)(HeatMapScaleRect.ActualWidth)) );
 						return newSensorValue;
                     }
                 }

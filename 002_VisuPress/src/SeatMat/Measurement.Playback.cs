@@ -38,9 +38,9 @@ namespace VisuPress.SeatMat
                 return;
             if (!this.IsPlayModeRunning && !this.StartingPlayMode)
                 return;
-            if ((object)this.CurrentDataRecord == null)
+            if (CurrentDataRecord == null)
                 return;
-            if ((object)this.CurrentDataRecord.DeviceSetInfo == null)
+            if (CurrentDataRecord.DeviceSetInfo == null)
                 return;
             if (this.CurrentDataRecord.FrameCount == 0U)
                 return;
@@ -52,7 +52,7 @@ namespace VisuPress.SeatMat
                 // Value is read without a null check; the early returns above make sure the record
                 // and its device set exist.
                 sensorCount = (int)connectionCount.Value;
-                if (!this.IsPlaying && this.m_arrFramesTimeKeyLine != null && frameIndex < ((IEnumerable<TimeSpan>)this.m_arrFramesTimeKeyLine).Count<TimeSpan>() && frameIndex >= 0)
+                if (!this.IsPlaying && this.m_arrFramesTimeKeyLine != null && frameIndex < m_arrFramesTimeKeyLine.Count<TimeSpan>() && frameIndex >= 0)
                 {
                     this.m_MainTimeKey = this.m_arrFramesTimeKeyLine[frameIndex];
                     // Seeking resets the running time key to the frame's own key, so continued
@@ -63,15 +63,15 @@ namespace VisuPress.SeatMat
                 {
                     // The record can be closed between awaits, so it is checked again before each
                     // sensor.
-                    if ((object)this.CurrentDataRecord == null || this.CurrentDataRecord.DeviceSetInfo == null)
+                    if (CurrentDataRecord == null || this.CurrentDataRecord.DeviceSetInfo == null)
                         return;
                     int sensorIdx = i;
                     // Each sensor is rendered in turn on the dispatcher at Render priority; the
                     // outer await waits for the inner task, so sensors are drawn in index order.
-                    await this.Dispatcher.InvokeAsync<Task>((Func<Task>)(async () => await this.SetSensorToFrame(sensorIdx, frameIndex, this.m_MainTimeKey)), DispatcherPriority.Render);
+                    await this.Dispatcher.InvokeAsync<Task>(async () => await this.SetSensorToFrame(sensorIdx, frameIndex, this.m_MainTimeKey), DispatcherPriority.Render);
                 }
                 await this.SwitchFlagMarkerVisibility();
-                await this.Dispatcher.InvokeAsync<Task>((Func<Task>)(async () => await this.SetFramePositionMarker(frameIndex)), DispatcherPriority.Render);
+                await this.Dispatcher.InvokeAsync<Task>(async () => await this.SetFramePositionMarker(frameIndex), DispatcherPriority.Render);
             }
             catch (Exception ex)
             {
@@ -102,7 +102,7 @@ namespace VisuPress.SeatMat
                     int index2 = sensorIndex * visualizationCount + index1;
                     // Clearing the cached values for this sensor's slots makes the frame be drawn
                     // fresh instead of compared with the previous one.
-                    this.CachedLastSensorValues[index2] = (float[])null;
+                    this.CachedLastSensorValues[index2] = null;
                 }
                 var uiPosition = this.CurrentDeviceSetInfo.GetVisualizationPos(sensorIndex);
                 // The frame's time key is turned into a DateTime by adding it to
@@ -139,7 +139,7 @@ namespace VisuPress.SeatMat
             set
             {
                 this.m_uiPlaySpeedFactor = value;
-                if (this.m_uiPlaySpeedFactor == (short)0)
+                if (this.m_uiPlaySpeedFactor == 0)
                 {
                     this.PlaySpeedText.Visibility = Visibility.Visible;
                     this.PlaySpeedIconText = "\uEA79";
@@ -175,7 +175,7 @@ namespace VisuPress.SeatMat
             get
             {
                 // Factor 0 shows no text; factor n shows 2^n, e.g. 3 shows "8x".
-                return (int)this.PlaySpeedFactor <= 0 ? "" : ((int)Math.Pow(2.0, (double)this.PlaySpeedFactor)).ToString() + "x";
+                return PlaySpeedFactor <= 0 ? "" : ((int)Math.Pow(2.0, PlaySpeedFactor)).ToString() + "x";
             }
         }
 
@@ -198,27 +198,27 @@ namespace VisuPress.SeatMat
         {
             // Each click adds one step; going past the step count wraps back to factor 0 and
             // animates the dial back to 90°.
-            if ((int)this.PlaySpeedFactor + (int)this.m_uiPlaySpeedFactorStep > (int)this.m_uiPlaySpeedFactorStepCount)
+            if (PlaySpeedFactor + m_uiPlaySpeedFactorStep > m_uiPlaySpeedFactorStepCount)
             {
-                this.PlaySpeedFactor = (short)0;
-                Application.Current.Dispatcher.InvokeAsync<Task>((Func<Task>)(async () =>
+                this.PlaySpeedFactor = 0;
+                Application.Current.Dispatcher.InvokeAsync<Task>(async () =>
                 {
                     // Example: 4 steps give 45° per step; the dial then moves from -90° to 90° in
                     // 45° increments, 33 ms apart.
-                    int incr = 180 / (int)this.m_uiPlaySpeedFactorStepCount;
+                    int incr = 180 / m_uiPlaySpeedFactorStepCount;
                     for (int i = -90; i < 90; i += incr)
                     {
                         await Task.Delay(33);
-                        this.PlaySpeedAngle = (double)i;
+                        this.PlaySpeedAngle = i;
                     }
                     this.PlaySpeedAngle = 90.0;
-                }), DispatcherPriority.DataBind);
+                }, DispatcherPriority.DataBind);
             }
             else
             {
-                this.PlaySpeedFactor += (short)this.m_uiPlaySpeedFactorStep;
+                this.PlaySpeedFactor += m_uiPlaySpeedFactorStep;
                 // Each faster step turns the dial back by 180 / step count degrees.
-                this.PlaySpeedAngle = this.PlaySpeedAngle - (double)(180 / (int)this.m_uiPlaySpeedFactorStepCount);
+                this.PlaySpeedAngle = this.PlaySpeedAngle - 180 / m_uiPlaySpeedFactorStepCount;
             }
         }
 
@@ -237,12 +237,12 @@ namespace VisuPress.SeatMat
 
         private void FramePositionSlider_OnMouseEnter(object sender, Input.MouseEventArgs e)
         {
-            this.PlaySpeedButtonColor = (SolidColorBrush)this.FindResource((object)"DefaultHoveredColor");
+            this.PlaySpeedButtonColor = (SolidColorBrush)this.FindResource("DefaultHoveredColor");
         }
 
         private void FramePositionSlider_OnMouseLeave(object sender, Input.MouseEventArgs e)
         {
-            this.PlaySpeedButtonColor = (SolidColorBrush)this.FindResource((object)"Application_SekundaerDunkel");
+            this.PlaySpeedButtonColor = (SolidColorBrush)this.FindResource("Application_SekundaerDunkel");
         }
 
         private void InitPlaySync()
@@ -252,38 +252,38 @@ namespace VisuPress.SeatMat
             if (this.CurrentDataRecord == null || this.CurrentDataRecord.DeviceSetInfo == null || this.CurrentDataRecord.DeviceSetInfo.SensorConnectionCount <= 0U)
                 return;
             if (this.VisImageBuffer == null)
-                this.VisImageBuffer = VizViewSingleton.ResetArrayForAllVisualizations<byte[]>((byte[])null);
+                this.VisImageBuffer = VizViewSingleton.ResetArrayForAllVisualizations<byte[]>(null);
             if (this.SensorValueRecordBuffer == null)
-                this.SensorValueRecordBuffer = VizViewSingleton.ResetArrayForAllVisualizations<float[]>((float[])null);
+                this.SensorValueRecordBuffer = VizViewSingleton.ResetArrayForAllVisualizations<float[]>(null);
             if (this.CachedLastSensorValues == null)
-                this.CachedLastSensorValues = VizViewSingleton.ResetArrayForAllVisualizations<float[]>((float[])null);
+                this.CachedLastSensorValues = VizViewSingleton.ResetArrayForAllVisualizations<float[]>(null);
             // Stream 0's keys form the shared timeline; every sensor is indexed by the same frame
             // position, so the other streams are assumed to have the same frame count.
-            this.m_arrFramesTimeKeyLine = ((IEnumerable<TimeSpan>)this.CurrentDataRecord.SensorValuesFramesets[0].Keys).ToArray<TimeSpan>();
+            this.m_arrFramesTimeKeyLine = CurrentDataRecord.SensorValuesFramesets[0].Keys.ToArray<TimeSpan>();
             if (this.m_arrClientsFrameSensorValueLine == null)
                 this.m_arrClientsFrameSensorValueLine = JaggedArray.CreateJaggedArray<float[][][]>(new uint[3]
                 {
           this.CurrentDataRecord.DeviceSetInfo.SensorConnectionCount,
-          (uint) 0,
-          (uint) 0
+           0,
+           0
                 });
             if (this.m_arrClientsFrameIMUValueLine == null)
                 this.m_arrClientsFrameIMUValueLine = new MatrixIMUData[(int)this.CurrentDataRecord.DeviceSetInfo.SensorConnectionCount][];
             int num1 = 0;
-            for (int index = num1; (long)index < (long)this.CurrentDataRecord.DeviceSetInfo.SensorConnectionCount; index = num1)
+            for (int index = num1; index < CurrentDataRecord.DeviceSetInfo.SensorConnectionCount; index = num1)
             {
                 // A sensor without a recorded stream gets FrameCount zero-filled frames of its
                 // matrix size, all sharing one array instance.
                 if (index < this.CurrentDataRecord.SensorValuesFramesets.Length)
-                    this.m_arrClientsFrameSensorValueLine[index] = ((IEnumerable<float[]>)this.CurrentDataRecord.SensorValuesFramesets[index].Values).ToArray<float[]>();
+                    this.m_arrClientsFrameSensorValueLine[index] = CurrentDataRecord.SensorValuesFramesets[index].Values.ToArray<float[]>();
                 else
                     this.m_arrClientsFrameSensorValueLine[index] = ArrayHelper.CreateAndInitArray<float[]>(this.CurrentDataRecord.FrameCount, new float[(int)this.CurrentDataRecord.DeviceSetInfo.GetSensorDataByIndex(index).MatrixSize]);
                 // A sensor without IMU data gets a null line; SetSensorToFrame checks for null and
                 // skips IMU updates for it.
                 if (index < this.CurrentDataRecord.IMUValuesFramesets.Length)
-                    this.m_arrClientsFrameIMUValueLine[index] = ((IEnumerable<MatrixIMUData>)this.CurrentDataRecord.IMUValuesFramesets[index].Values).ToArray<MatrixIMUData>();
+                    this.m_arrClientsFrameIMUValueLine[index] = CurrentDataRecord.IMUValuesFramesets[index].Values.ToArray<MatrixIMUData>();
                 else
-                    this.m_arrClientsFrameIMUValueLine[index] = (MatrixIMUData[])null;
+                    this.m_arrClientsFrameIMUValueLine[index] = null;
                 num1 = index + 1;
             }
         }
@@ -335,7 +335,7 @@ namespace VisuPress.SeatMat
             }
             catch (Exception ex)
             {
-                Logger.LogException(string.Format("StartPlaySync() failed! StackTrace={0}", (object)ex.StackTrace), ex);
+                Logger.LogException(string.Format("StartPlaySync() failed! StackTrace={0}", ex.StackTrace), ex);
             }
         }
 
@@ -347,7 +347,7 @@ namespace VisuPress.SeatMat
                 this.RenderingSensor = VizViewSingleton.ResetArrayForAllVisualizations<bool>(false);
                 int d = 0;
                 double calcRawFrameRate = 0.0;
-                for (int stream = 0; (long)stream < (long)this.CurrentDataRecord.StreamCount; ++stream)
+                for (int stream = 0; stream < CurrentDataRecord.StreamCount; ++stream)
                     calcRawFrameRate = Math.Max(this.CurrentDataRecord.GetRawFPS(stream), calcRawFrameRate);
                 double playSyncFrameRate = calcRawFrameRate;
                 double optimalLoopStepSizeMS = 1.0;
@@ -365,13 +365,13 @@ namespace VisuPress.SeatMat
                             this.IsPlayingDataThreadWorking = true;
                             this.NotifyPropertyChanged("PlayPauseButtonText");
                         }
-                        d = (int)this.PlaySpeedFactor * 10;
+                        d = PlaySpeedFactor * 10;
                         if (PlaySpeedFactor > 0)
                         {
                             // Each speed step adds 10 ms to the raw frame interval. Example: at
                             // 100 fps (10 ms) and factor 2, d is 20, so the rate is 1000 / (10 +
                             // 20) ≈ 33.3 fps.
-                            playSyncFrameRate = 1000.0 / (1000.0 / calcRawFrameRate + (double)d);
+                            playSyncFrameRate = 1000.0 / (1000.0 / calcRawFrameRate + d);
                         }
                         // The rate only falls below the raw rate when PlaySpeedFactor is positive;
                         // at factor 0 playback follows wall-clock time, otherwise it steps frame
@@ -401,7 +401,7 @@ namespace VisuPress.SeatMat
                             }
                             // The delay is the gap to the next frame times 2^factor. Example: a 10
                             // ms gap at factor 2 waits 40 ms, matching the "4x" text.
-                            var t = (int)Math.Pow(2.0, (double)this.PlaySpeedFactor) * (int)(this.m_NextTimeKey - this.CurrentTimeKey).TotalMilliseconds;
+                            var t = (int)Math.Pow(2.0, PlaySpeedFactor) * (int)(this.m_NextTimeKey - this.CurrentTimeKey).TotalMilliseconds;
                             // A zero or negative gap (equal or out-of-order keys) skips the delay
                             // instead of passing a negative value to Task.Delay.
                             if (t > 0)
@@ -418,7 +418,7 @@ namespace VisuPress.SeatMat
                         this.IsPausePlayingData = true;
                         // A negative timeout waits indefinitely; the pause ends only when
                         // StartPlaySync or StopDataPlaying sets the event.
-                        EventHandling.WaitForEvent((EventWaitHandle)this.SignalEvent_ShallPlayingData, TimeSpan.FromMilliseconds(-1.0));
+                        EventHandling.WaitForEvent(SignalEvent_ShallPlayingData, TimeSpan.FromMilliseconds(-1.0));
                         // The event is reset after waking so the next pause blocks again instead
                         // of falling straight through.
                         this.SignalEvent_ShallPlayingData.Reset();
@@ -462,7 +462,7 @@ namespace VisuPress.SeatMat
         {
             get
             {
-                return this.m_arrFramesTimeKeyLine != null && (int)this.m_CurrentFrame < ((IEnumerable<TimeSpan>)this.m_arrFramesTimeKeyLine).Count<TimeSpan>() ? this.m_arrFramesTimeKeyLine[(int)this.m_CurrentFrame] : TimeSpan.FromMilliseconds(0.0);
+                return this.m_arrFramesTimeKeyLine != null && m_CurrentFrame < m_arrFramesTimeKeyLine.Count<TimeSpan>() ? this.m_arrFramesTimeKeyLine[m_CurrentFrame] : TimeSpan.FromMilliseconds(0.0);
             }
         }
 
@@ -499,29 +499,29 @@ namespace VisuPress.SeatMat
                 // With two or more frames ahead, the next key is frame +1 if it is not yet behind
                 // the running key, else frame +2; if both are behind, the key and index stay
                 // unchanged and true is still returned.
-                if ((int)this.m_CurrentFrame + 2 < ((IEnumerable<TimeSpan>)this.m_arrFramesTimeKeyLine).Count<TimeSpan>())
+                if (m_CurrentFrame + 2 < m_arrFramesTimeKeyLine.Count<TimeSpan>())
                 {
-                    if (this.m_arrFramesTimeKeyLine[(int)this.m_CurrentFrame + 1] >= currentRuningTimeKey)
+                    if (this.m_arrFramesTimeKeyLine[m_CurrentFrame + 1] >= currentRuningTimeKey)
                     {
-                        this.m_NextTimeKey = this.m_arrFramesTimeKeyLine[(int)this.m_CurrentFrame + 1];
+                        this.m_NextTimeKey = this.m_arrFramesTimeKeyLine[m_CurrentFrame + 1];
                         // m_nNextFrameIndex is advanced relative to its own value, not set from
                         // m_CurrentFrame, so it relies on the two staying in step.
                         ++this.m_nNextFrameIndex;
                     }
-                    else if (this.m_arrFramesTimeKeyLine[(int)this.m_CurrentFrame + 2] >= currentRuningTimeKey)
+                    else if (this.m_arrFramesTimeKeyLine[m_CurrentFrame + 2] >= currentRuningTimeKey)
                     {
-                        this.m_NextTimeKey = this.m_arrFramesTimeKeyLine[(int)this.m_CurrentFrame + 2];
+                        this.m_NextTimeKey = this.m_arrFramesTimeKeyLine[m_CurrentFrame + 2];
                         this.m_nNextFrameIndex += 2;
                     }
                     return true;
                 }
                 // Only one frame may remain here; at or past the last frame there is nothing to
                 // choose and false is returned.
-                if ((int)this.m_CurrentFrame + 1 >= ((IEnumerable<TimeSpan>)this.m_arrFramesTimeKeyLine).Count<TimeSpan>())
+                if (m_CurrentFrame + 1 >= m_arrFramesTimeKeyLine.Count<TimeSpan>())
                     return false;
-                if (this.m_arrFramesTimeKeyLine[(int)this.m_CurrentFrame + 1] >= currentRuningTimeKey)
+                if (this.m_arrFramesTimeKeyLine[m_CurrentFrame + 1] >= currentRuningTimeKey)
                 {
-                    this.m_NextTimeKey = this.m_arrFramesTimeKeyLine[(int)this.m_CurrentFrame + 1];
+                    this.m_NextTimeKey = this.m_arrFramesTimeKeyLine[m_CurrentFrame + 1];
                     ++this.m_nNextFrameIndex;
                 }
                 return true;
@@ -541,7 +541,7 @@ namespace VisuPress.SeatMat
                         break;
                     }
                 }
-                if ((int)this.m_nNextFrameIndex >= (int)this.CurrentDataRecord.FrameCount || this.m_arrFramesTimeKeyLine != null && (int)this.m_nNextFrameIndex >= this.m_arrFramesTimeKeyLine.Length || isNextFrameIndexValid || this.PlayRecordFirstStreamIsFinished)
+                if (m_nNextFrameIndex >= CurrentDataRecord.FrameCount || this.m_arrFramesTimeKeyLine != null && m_nNextFrameIndex >= this.m_arrFramesTimeKeyLine.Length || isNextFrameIndexValid || this.PlayRecordFirstStreamIsFinished)
                 {
                     this.PlayRecordFirstStreamIsFinished = true;
                     return false;
@@ -565,7 +565,7 @@ namespace VisuPress.SeatMat
                     // as dropped.
                     if (this.CheckPlaySyncRate())
                     {
-                        await Task.Run(async () => await this.SetPlayerToFrame((int)this.CurrentFrame)).ConfigureAwait(false);
+                        await Task.Run(async () => await this.SetPlayerToFrame(CurrentFrame)).ConfigureAwait(false);
                         await Task.Delay(1);
                         return true;
                     }
@@ -610,7 +610,7 @@ namespace VisuPress.SeatMat
             this.Device0CurrentAvgPressure = frameStatistic.AvgPressure;
             this.Device0CurrentAvgPressureArea = frameStatistic.PercPressureArea;
             // Area is given in mm²; dividing by 100 gives cm², e.g. 2500 mm² shows as 25 cm².
-            this.Device0CurrentAvgPressureAreaCM2 = ((double)frameStatistic.PressureAreaMM2 / 100.0);
+            this.Device0CurrentAvgPressureAreaCM2 = (frameStatistic.PressureAreaMM2 / 100.0);
             this.Device0CurrentMaxPressure = frameStatistic.MaxPressure;
             this.Device0CurrentMinPressure = frameStatistic.MinPressure;
             // Statistics are sent to the app in the background without waiting.
@@ -758,7 +758,7 @@ namespace VisuPress.SeatMat
                 this.GaitProfileChartCtrl.DataColors.Clear();
                 this.ChartPreviewCtrl.DataColors.Clear();
                 this.ChartPreviewCtrl.WindowDataColors.Clear();
-                for (int index1 = 0; (long)index1 < (long)this.ConnectionManager.Connection.Clients.ConnectionCount; ++index1)
+                for (int index1 = 0; index1 < ConnectionManager.Connection.Clients.ConnectionCount; ++index1)
                 {
                     // Each connection gets an equal share of visualizations; chart items are
                     // indexed connection by connection, as in SetSensorToFrame.
@@ -772,25 +772,25 @@ namespace VisuPress.SeatMat
                         string str1 = "GaitProfileChart.Device" + index1.ToString() + sensorPositionId.Stringified() + "DataColor";
                         string str2 = "ChartPreviewCtrl.Device" + index1.ToString() + sensorPositionId.Stringified() + "DataColor";
                         string str3 = "ChartPreviewCtrl.Device" + index1.ToString() + sensorPositionId.Stringified() + "WindowDataColor";
-                        this.GaitProfileChartCtrl.SetChartDataValues(chartItemDataIndex, this.GetGaitProfileData(index1, index2, num1, num2), num1, num2, (bool[])null);
-                        this.ChartPreviewCtrl.DataColors.Add(((SolidColorBrush)this.FindResource((object)str2)).Color);
-                        this.ChartPreviewCtrl.WindowDataColors.Add(((SolidColorBrush)this.FindResource((object)str3)).Color);
-                        this.GaitProfileChartCtrl.DataColors.Add(((SolidColorBrush)this.FindResource((object)str1)).Color);
+                        this.GaitProfileChartCtrl.SetChartDataValues(chartItemDataIndex, this.GetGaitProfileData(index1, index2, num1, num2), num1, num2, null);
+                        this.ChartPreviewCtrl.DataColors.Add(((SolidColorBrush)this.FindResource(str2)).Color);
+                        this.ChartPreviewCtrl.WindowDataColors.Add(((SolidColorBrush)this.FindResource(str3)).Color);
+                        this.GaitProfileChartCtrl.DataColors.Add(((SolidColorBrush)this.FindResource(str1)).Color);
                     }
                 }
                 this.ClearGaitProfilePreview();
-                this.PlaySpeedButtonColor = (SolidColorBrush)this.FindResource((object)"Application_SekundaerDunkel");
-                this.ChartPreviewCtrl.CurrentDataLineColor = ((SolidColorBrush)this.FindResource((object)"ChartPreviewCtrl.CurrentDataLineColor")).Color;
-                this.ChartPreviewCtrl.BackgroundColor = ((SolidColorBrush)this.FindResource((object)"ChartPreviewCtrl.BackgroundColor")).Color;
-                this.ChartPreviewCtrl.DragPossibleColor = ((SolidColorBrush)this.FindResource((object)"ChartPreviewCtrl.DragPossibleColor")).Color;
-                this.ChartPreviewCtrl.DraggingColor = ((SolidColorBrush)this.FindResource((object)"ChartPreviewCtrl.DraggingColor")).Color;
-                this.ChartPreviewCtrl.DragNotPossibleColor = ((SolidColorBrush)this.FindResource((object)"ChartPreviewCtrl.DragNotPossibleColor")).Color;
+                this.PlaySpeedButtonColor = (SolidColorBrush)this.FindResource("Application_SekundaerDunkel");
+                this.ChartPreviewCtrl.CurrentDataLineColor = ((SolidColorBrush)this.FindResource("ChartPreviewCtrl.CurrentDataLineColor")).Color;
+                this.ChartPreviewCtrl.BackgroundColor = ((SolidColorBrush)this.FindResource("ChartPreviewCtrl.BackgroundColor")).Color;
+                this.ChartPreviewCtrl.DragPossibleColor = ((SolidColorBrush)this.FindResource("ChartPreviewCtrl.DragPossibleColor")).Color;
+                this.ChartPreviewCtrl.DraggingColor = ((SolidColorBrush)this.FindResource("ChartPreviewCtrl.DraggingColor")).Color;
+                this.ChartPreviewCtrl.DragNotPossibleColor = ((SolidColorBrush)this.FindResource("ChartPreviewCtrl.DragNotPossibleColor")).Color;
                 this.GaitProfileChartCtrl.Margin = 0.0f;
-                this.GaitProfileChartCtrl.BackgroundColor = ((SolidColorBrush)this.FindResource((object)"GaitProfileChart.BackgroundColor")).Color;
-                this.GaitProfileChartCtrl.DragPossibleColor = ((SolidColorBrush)this.FindResource((object)"GaitProfileChart.DragPossibleColor")).Color;
-                this.GaitProfileChartCtrl.DraggingColor = ((SolidColorBrush)this.FindResource((object)"GaitProfileChart.DraggingColor")).Color;
-                this.GaitProfileChartCtrl.DragNotPossibleColor = ((SolidColorBrush)this.FindResource((object)"GaitProfileChart.DragNotPossibleColor")).Color;
-                this.FramePositionLine.Stroke = (System.Windows.Media.Brush)(SolidColorBrush)this.FindResource((object)"GaitProfileChart.CurrentDataLineColor");
+                this.GaitProfileChartCtrl.BackgroundColor = ((SolidColorBrush)this.FindResource("GaitProfileChart.BackgroundColor")).Color;
+                this.GaitProfileChartCtrl.DragPossibleColor = ((SolidColorBrush)this.FindResource("GaitProfileChart.DragPossibleColor")).Color;
+                this.GaitProfileChartCtrl.DraggingColor = ((SolidColorBrush)this.FindResource("GaitProfileChart.DraggingColor")).Color;
+                this.GaitProfileChartCtrl.DragNotPossibleColor = ((SolidColorBrush)this.FindResource("GaitProfileChart.DragNotPossibleColor")).Color;
+                this.FramePositionLine.Stroke = (SolidColorBrush)this.FindResource("GaitProfileChart.CurrentDataLineColor");
                 return true;
             }
             catch (Exception ex)

@@ -101,7 +101,7 @@ namespace VisuPress.SeatMat
                 if (ThisPage.MultiFileRecordingAllowed)
                 {
                     // Do the file download without asking user (interrupting the file download!)
-                    CurrentDataRecord = new SeatMatDataRecord((uint)ConnectionManager.Connection.CurrentConnectedDeviceSet.SensorConnectionCount,
+                    CurrentDataRecord = new SeatMatDataRecord(ConnectionManager.Connection.CurrentConnectedDeviceSet.SensorConnectionCount,
                                                               CurrentMasterData.Id,
                                                               CurrentMasterData.AccountNumber,
                                                               this.m_MinNmScale,
@@ -165,7 +165,7 @@ namespace VisuPress.SeatMat
                             Properties.Settings.Default.DontShowAgain_DownloadRecord = DownloadRecord_InfoDialog.CheckboxChecked;
                         }
 
-                        CurrentDataRecord = new SeatMatDataRecord((uint)ConnectionManager.Connection.CurrentConnectedDeviceSet.SensorConnectionCount,
+                        CurrentDataRecord = new SeatMatDataRecord(ConnectionManager.Connection.CurrentConnectedDeviceSet.SensorConnectionCount,
                                                                   CurrentMasterData.Id,
                                                                   CurrentMasterData.AccountNumber,
                                                                   this.m_MinNmScale,

@@ -84,7 +84,7 @@ namespace VisuPress.SeatMat
                 }
                 else
                 {
-                    List<string> lstRecords = Helpers.FileAndFolderHelper.GetFilesWith(((MasterDataComponents.MasterDataBase)CurrentMasterData).DataFolderPath
+                    List<string> lstRecords = Helpers.FileAndFolderHelper.GetFilesWith(CurrentMasterData.DataFolderPath
                         , "*" + GeneralSettings.GetVisuPressRecordDataFileExtension(), SearchOption.TopDirectoryOnly);
                     recordCount = lstRecords.Count;
                 }
@@ -176,7 +176,7 @@ namespace VisuPress.SeatMat
                 }
                 else
                 {
-                    string userFolder = ((MasterDataComponents.MasterDataBase)CurrentMasterData).DataFolderPath;
+                    string userFolder = CurrentMasterData.DataFolderPath;
 
                     if (userFolder == null)
                     {
@@ -260,7 +260,7 @@ namespace VisuPress.SeatMat
                                             tmpRecordInfo.RecordDescription = spipData.RecordDescription;
 
                                             tmpRecordInfo.RemarksShortString = spipData.RemarksShortString;
-                                            tmpRecordInfo.MasterDataDisplayString = ((MasterDataComponents.MasterDataBase)CurrentMasterData).MasterDataFullDisplayString;
+                                            tmpRecordInfo.MasterDataDisplayString = CurrentMasterData.MasterDataFullDisplayString;
 
                                             // Size and UTC write time are stored so that
                                             // IsRecordFileChanged can detect later edits to the
@@ -288,7 +288,7 @@ namespace VisuPress.SeatMat
                             else
                             {
                                 // First Create Temp Info.
-                                tmpRecordInfo = new RecordInfoSeatMat(fileRecord, ((MasterDataComponents.MasterDataBase)CurrentMasterData).MasterDataFullDisplayString, CurrentMasterData.RemarksShortString);
+                                tmpRecordInfo = new RecordInfoSeatMat(fileRecord, CurrentMasterData.MasterDataFullDisplayString, CurrentMasterData.RemarksShortString);
                                 SeatMatDataRecord spipData = await SeatMatDataRecord.LoadRecordDataAsync<SeatMatDataRecord>(fileRecord);
 
                                 if (spipData != null)
@@ -301,7 +301,7 @@ namespace VisuPress.SeatMat
                                     tmpRecordInfo.RecordDescription = spipData.RecordDescription;
 
                                     tmpRecordInfo.RemarksShortString = spipData.RemarksShortString;
-                                    tmpRecordInfo.MasterDataDisplayString = ((MasterDataComponents.MasterDataBase)CurrentMasterData).MasterDataFullDisplayString;
+                                    tmpRecordInfo.MasterDataDisplayString = CurrentMasterData.MasterDataFullDisplayString;
 
                                     tmpRecordInfo.RecordFileSize = (ulong)basicPropertiesRecordFile.Length;
                                     tmpRecordInfo.RecordFileModified = basicPropertiesRecordFile.LastWriteTimeUtc;
@@ -368,7 +368,7 @@ namespace VisuPress.SeatMat
                                                     tmpChildRecordInfo.RecordDescription = spipData.RecordDescription;
 
                                                     tmpChildRecordInfo.RemarksShortString = spipData.RemarksShortString;
-                                                    tmpChildRecordInfo.MasterDataDisplayString = ((MasterDataComponents.MasterDataBase)CurrentMasterData).MasterDataFullDisplayString;
+                                                    tmpChildRecordInfo.MasterDataDisplayString = CurrentMasterData.MasterDataFullDisplayString;
 
                                                     tmpChildRecordInfo.RecordFileSize = (ulong)basicPropertiesChildRecordFile.Length;
                                                     tmpChildRecordInfo.RecordFileModified = basicPropertiesChildRecordFile.LastWriteTimeUtc;
@@ -388,7 +388,7 @@ namespace VisuPress.SeatMat
                                     else
                                     {
                                         // First Create Temp Info.
-                                        tmpChildRecordInfo = new RecordInfoSeatMat(childFile, ((MasterDataComponents.MasterDataBase)CurrentMasterData).MasterDataFullDisplayString, CurrentMasterData.RemarksShortString);
+                                        tmpChildRecordInfo = new RecordInfoSeatMat(childFile, CurrentMasterData.MasterDataFullDisplayString, CurrentMasterData.RemarksShortString);
                                         tmpChildRecordInfo.ParentRecordFileName = fileRecord;
                                         SeatMatDataRecord spipData = await SeatMatDataRecord.LoadRecordDataAsync<SeatMatDataRecord>(childFile);
 
@@ -402,7 +402,7 @@ namespace VisuPress.SeatMat
                                             tmpChildRecordInfo.RecordDescription = spipData.RecordDescription;
 
                                             tmpChildRecordInfo.RemarksShortString = spipData.RemarksShortString;
-                                            tmpChildRecordInfo.MasterDataDisplayString = ((MasterDataComponents.MasterDataBase)CurrentMasterData).MasterDataFullDisplayString;
+                                            tmpChildRecordInfo.MasterDataDisplayString = CurrentMasterData.MasterDataFullDisplayString;
 
                                             tmpChildRecordInfo.RecordFileSize = (ulong)basicPropertiesChildRecordFile.Length;
                                             tmpChildRecordInfo.RecordFileModified = basicPropertiesChildRecordFile.LastWriteTimeUtc;
@@ -431,7 +431,7 @@ namespace VisuPress.SeatMat
                                 // parents advance the numerator. Example: 4 parents with 6
                                 // children give a total of 10, and after the last parent the
                                 // display reads 30.
-                                percNew = (int)(((double)(100 * idxRecord_cn)) / ((double)completeRecordsCount));
+                                percNew = (int)(100 * idxRecord_cn / ((double)completeRecordsCount));
                                 // The message is only sent when the integer percent rises, which
                                 // keeps wait screen updates to at most one per whole percent.
                                 if (percNew > percReal)
@@ -593,7 +593,7 @@ namespace VisuPress.SeatMat
                     // Only the file name of the given path is kept, and it is placed in the
                     // customer's data folder, so callers cannot save outside it.
                     file = Path.GetFileName(recordFilePath);
-                    file = Path.Combine(((MasterDataComponents.MasterDataBase)CurrentMasterData).DataFolderPath, file);
+                    file = Path.Combine(CurrentMasterData.DataFolderPath, file);
                 }
 
                 bRet = await SaveRecordFileAsync(CurrentDataRecord, file, doOverwrite);

@@ -310,7 +310,7 @@ namespace VisuPress.SeatMat
                     return m_CurrentAvgPressure[0];
                 }
                 else
-                    return (float) 0;
+                    return 0;
             }
             set
             {
@@ -367,7 +367,7 @@ namespace VisuPress.SeatMat
                     return m_CurrentMaxPressure[0];
                 }
                 else
-                    return (float) 0;
+                    return 0;
             }
             set
             {
@@ -596,25 +596,25 @@ namespace VisuPress.SeatMat
         /// </summary>
         private void ResetDevice0StatisticNow(bool bResetCurrentValsOnly = false)
         {
-            Device0CurrentAvgPressure = (float) 0;
+            Device0CurrentAvgPressure = 0;
             Device0CurrentAvgPressureArea = 0;
-            Device0CurrentAvgPressureAreaCM2 = (float)0;
-            Device0CurrentMaxPressure = (float) 0;
-            Device0CurrentMinPressure = (float) 0;
+            Device0CurrentAvgPressureAreaCM2 = 0;
+            Device0CurrentMaxPressure = 0;
+            Device0CurrentMinPressure = 0;
 
             if (VisuPressApp.IsComparisionModeRunning)
             {
-                Device0ComparisionCurrentAvgPressure = (float)0;
+                Device0ComparisionCurrentAvgPressure = 0;
                 Device0ComparisionCurrentAvgPressureArea = 0;
-                Device0ComparisionCurrentAvgPressureAreaCM2 = (float)0;
-                Device0ComparisionCurrentMaxPressure = (float)0;
-                Device0ComparisionCurrentMinPressure = (float)0;
+                Device0ComparisionCurrentAvgPressureAreaCM2 = 0;
+                Device0ComparisionCurrentMaxPressure = 0;
+                Device0ComparisionCurrentMinPressure = 0;
 
-                Device0ComparisionOverallAvgPressure = (float)0;
+                Device0ComparisionOverallAvgPressure = 0;
                 Device0ComparisionOverallAvgPressureArea = 0;
-                Device0ComparisionOverallAvgPressureAreaCM2 = (float)0;
-                Device0ComparisionOverallMaxPressure = (float)0;
-                Device0ComparisionOverallMinPressure = (float)0;
+                Device0ComparisionOverallAvgPressureAreaCM2 = 0;
+                Device0ComparisionOverallMaxPressure = 0;
+                Device0ComparisionOverallMinPressure = 0;
             }
 
             // Returns early so the overall statistics and the sliding average survive a reset of
@@ -624,16 +624,16 @@ namespace VisuPress.SeatMat
                 return;
             }
             // overall values
-            m_RawOverallAvgPressure[0] = (float) 0;
-            m_TaredOverallAvgPressure[0] = (float) 0;
+            m_RawOverallAvgPressure[0] = 0;
+            m_TaredOverallAvgPressure[0] = 0;
             m_RawOverallAvgPressureArea[0] = 0;
             m_TaredOverallAvgPressureArea[0] = 0;
-            m_RawOverallAvgPressureAreaCM2[0] = (float) 0;
-            m_TaredOverallAvgPressureAreaCM2[0] = (float)0;
-            m_RawOverallMaxPressure[0] = (float) 0;
-            m_TaredOverallMaxPressure[0] = (float) 0;
-            m_RawOverallMinPressure[0] = (float) 0;
-            m_TaredOverallMinPressure[0] = (float)0;
+            m_RawOverallAvgPressureAreaCM2[0] = 0;
+            m_TaredOverallAvgPressureAreaCM2[0] = 0;
+            m_RawOverallMaxPressure[0] = 0;
+            m_TaredOverallMaxPressure[0] = 0;
+            m_RawOverallMinPressure[0] = 0;
+            m_TaredOverallMinPressure[0] = 0;
             m_bDevice0OverallMinSet = false;
 
             NotifyPropertyChanged("Device0OverallAvgPressure");
@@ -956,8 +956,8 @@ namespace VisuPress.SeatMat
                         MatrixSensorData initialSensorData = ConnectionManager.Connection.CurrentConnectedDeviceSet.InitialSensorData;
                         initialSensorData.SensorPositionId = iSensorPositionId;
 
-                        int iSensorTypeId = (int) initialSensorData.SensorTypeId;
-                        int iSensorVariantId = (int) initialSensorData.SensorVariantId;
+                        int iSensorTypeId = initialSensorData.SensorTypeId;
+                        int iSensorVariantId = initialSensorData.SensorVariantId;
 
                         initialSensorData.DeviceParameters = ConnectionManager.Connection.CurrentConnectedDeviceSet.GetSensorDeviceParameterVariant(iSensorTypeId, iSensorPositionId, iSensorVariantId, initialSensorData.SensorHWVersion);
 
@@ -1139,7 +1139,7 @@ namespace VisuPress.SeatMat
 
                 // Uses the non-short-circuit '&', so both operands are always evaluated; the frame
                 // is reloaded only when no analysis frame is shown and a reload was requested.
-                if ((bool)!IsAnalyseComputedFrameShown & forceReloadFrame == true)
+                if (!IsAnalyseComputedFrameShown & forceReloadFrame == true)
                 {
                     await SetPlayerToFrame(CurrentFrame);
                 }

@@ -309,7 +309,7 @@ namespace VisuPress.SeatMat
                 // Send priority runs the update synchronously before any other queued dispatcher
                 // work. This keeps the marker, the stored value and the displayed label in step
                 // while the mouse is moving.
-                Dispatcher.Invoke((Action)(() =>
+                Dispatcher.Invoke(() =>
                 {
                     MaxLimitSliderXValue = newPos.X;
                     // This assignment stores the value again even when the mouse-move handler has
@@ -317,7 +317,7 @@ namespace VisuPress.SeatMat
                     // the value is confirmed.
                     m_NewMaxNMScale = maxNmValue;
                     NotifyPropertyChanged("MaxLimiterMarkerValue");
-                }), DispatcherPriority.Send);
+                }, DispatcherPriority.Send);
             }
         }
 

@@ -108,7 +108,7 @@ namespace VisuPress.SeatMat
                         {
                             // The hardware type ID is passed twice, once as ushort and once as
                             // int.
-                            MatrixDeviceSetInfo.MatrixSensorData newSensorData = new MatrixDeviceSetInfo.MatrixSensorData(nSensor_UniqueID_Hard, nSensor_HardwareTypeID, nSensor_SoftwareTypeID, (int)nSensor_HardwareTypeID, nSensor_SoftwareTypeVersion, strSensor_SoftwareTypeDescription);
+                            MatrixDeviceSetInfo.MatrixSensorData newSensorData = new MatrixDeviceSetInfo.MatrixSensorData(nSensor_UniqueID_Hard, nSensor_HardwareTypeID, nSensor_SoftwareTypeID, nSensor_HardwareTypeID, nSensor_SoftwareTypeVersion, strSensor_SoftwareTypeDescription);
                             // Set sensor data
                             CurrentDataRecord.DeviceSetInfo.SetSensorDataByIndex(null, nSensorConnectionIndex, newSensorData);
                             // SetSensorDataByIndex replaces the entry, so properties and tara

@@ -41,11 +41,11 @@ namespace VisuPress.SeatMat
                 await CurrentConnectionManager.Connection.Master.SubscribeEvents(masterEvents);
 
                 // Client 1 is the bootloader and client 2 the firmware, as the variable names say.
-                var clientsBootloaderEvents = await CurrentConnectionManager.Connection.Clients.GetEvents((ushort)1, EGetEventsFilter.All);
-                await CurrentConnectionManager.Connection.Clients.SubscribeEvents((ushort)1, clientsBootloaderEvents);
+                var clientsBootloaderEvents = await CurrentConnectionManager.Connection.Clients.GetEvents(1, EGetEventsFilter.All);
+                await CurrentConnectionManager.Connection.Clients.SubscribeEvents(1, clientsBootloaderEvents);
 
-                var clientFirmwareEvents = await CurrentConnectionManager.Connection.Clients.GetEvents((ushort)2, EGetEventsFilter.All);
-                await CurrentConnectionManager.Connection.Clients.SubscribeEvents((ushort)2, clientFirmwareEvents);
+                var clientFirmwareEvents = await CurrentConnectionManager.Connection.Clients.GetEvents(2, EGetEventsFilter.All);
+                await CurrentConnectionManager.Connection.Clients.SubscribeEvents(2, clientFirmwareEvents);
 
                 // A new console window is only created when none exists or the existing one is not
                 // the active window. Otherwise the open one is reused.
@@ -181,10 +181,10 @@ namespace VisuPress.SeatMat
             // This assumes VisualizationCount is a multiple of the connection count.
             // CurrentDataRecord is not null-checked here, so a missing record throws before the
             // try block.
-            int measureCount = (int)(VizViewSingleton.VisualizationCount / streamCount);
+            int measureCount = VizViewSingleton.VisualizationCount / streamCount;
 
-            FrameStatistic[] sensorStatistic = ArrayHelper.CreateAndInitArray<FrameStatistic>((int)VizViewSingleton.VisualizationCount, null);
-            HorizontalPosition[] posVis = ArrayHelper.CreateAndInitArray<HorizontalPosition>((int)VizViewSingleton.VisualizationCount, HorizontalPosition.None);
+            FrameStatistic[] sensorStatistic = ArrayHelper.CreateAndInitArray<FrameStatistic>(VizViewSingleton.VisualizationCount, null);
+            HorizontalPosition[] posVis = ArrayHelper.CreateAndInitArray<HorizontalPosition>(VizViewSingleton.VisualizationCount, HorizontalPosition.None);
 
             int streamVisIndex = 0;
 
@@ -527,7 +527,7 @@ namespace VisuPress.SeatMat
                     // Labels are spread over the fixed MINSCALE to MAXSCALE range, not over the
                     // min and max arguments. Inner label values are i * range with no MINSCALE
                     // offset.
-                    float range = (MAXSCALE - MINSCALE) / (float)(labelCount + 1);
+                    float range = (MAXSCALE - MINSCALE) / (labelCount + 1);
 
                     var brush = new SolidColorBrush(Colors.Gray);
                     var format = new FormattedText(
@@ -585,12 +585,12 @@ namespace VisuPress.SeatMat
 
             // Images are stored by horizontal position. Positions with no defined stream stay
             // null.
-            BitmapSource[] imageAssembly = ArrayHelper.CreateAndInitArray<BitmapSource>((int)VizViewSingleton.VisualizationCount, null);
+            BitmapSource[] imageAssembly = ArrayHelper.CreateAndInitArray<BitmapSource>(VizViewSingleton.VisualizationCount, null);
             try
             {
                 int streamCount = (int)CurrentDataRecord.DeviceSetInfo.SensorConnectionCount;
 
-                HorizontalPosition[] posVis = ArrayHelper.CreateAndInitArray<HorizontalPosition>((int)VizViewSingleton.VisualizationCount, HorizontalPosition.None);
+                HorizontalPosition[] posVis = ArrayHelper.CreateAndInitArray<HorizontalPosition>(VizViewSingleton.VisualizationCount, HorizontalPosition.None);
 
                 for (int s = 0; s < streamCount; s++)
                 {
@@ -646,7 +646,7 @@ namespace VisuPress.SeatMat
         {
             // Index 0 is the left data color and index 1 the right, taken from the page resources.
             // FindResource throws if a key is missing.
-            get { return new Color[] { (Color)((SolidColorBrush)FindResource("GaitProfileChart.LeftDataColor")).Color, (Color)((SolidColorBrush)FindResource("GaitProfileChart.RightDataColor")).Color }; }
+            get { return new Color[] { ((SolidColorBrush)FindResource("GaitProfileChart.LeftDataColor")).Color, ((SolidColorBrush)FindResource("GaitProfileChart.RightDataColor")).Color }; }
         }
 
         #endregion

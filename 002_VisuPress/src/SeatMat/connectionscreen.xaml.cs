@@ -437,7 +437,7 @@ namespace VisuPress.SeatMat
             {
                 // The disturbed flag only changes while the connection-state icon is visible.
                 // Otherwise the assignment is silently ignored.
-                if (((Visibility)ConnectionScreenHeader_ConnectionStateFlag.Visibility == Visibility.Visible) && ((Visibility)GetValue(DisturbedFlag_VisibilityProperty) != value))
+                if ((ConnectionScreenHeader_ConnectionStateFlag.Visibility == Visibility.Visible) && ((Visibility)GetValue(DisturbedFlag_VisibilityProperty) != value))
                 {
                     SetValue(DisturbedFlag_VisibilityProperty, value);
                     NotifyPropertyChanged("DisturbedFlag_Visibility");
@@ -519,7 +519,7 @@ namespace VisuPress.SeatMat
             get { return m_bShowForRecordDownload; }
         }
 
-        public IMatrixConnectionManager CurrentConnectionManager => ((VisuPressApp)(VisuPressApp)Application.Current).CurrentConnectionManager;
+        public IMatrixConnectionManager CurrentConnectionManager => ((VisuPressApp)Application.Current).CurrentConnectionManager;
 
         public bool IsUSBMasterConnected
         {
