@@ -943,7 +943,7 @@ namespace VPP_PdfReport
 			}
 
 			// Split keeps empty entries, so "a,,b" gives three items, the middle one empty.
-			lstRess = ((IEnumerable<String>)strResValue.Split(',')).ToList<String>();
+			lstRess = strResValue.Split(',').ToList<String>();
 
 			return lstRess;
 		}
@@ -959,7 +959,7 @@ namespace VPP_PdfReport
 
 			try
 			{
-				List<String> lstRess = ((IEnumerable<String>)strResValue.Split(',')).ToList<String>();
+				List<String> lstRess = strResValue.Split(',').ToList<String>();
 				if (listIdx >= 0 && listIdx < lstRess.Count)
 				{
 					strListValue = lstRess[listIdx];
@@ -986,11 +986,11 @@ namespace VPP_PdfReport
 				return dictRess;
 			}
 
-			lstRess = ((IEnumerable<String>)strResValue.Split(',')).ToList<String>();
+			lstRess = strResValue.Split(',').ToList<String>();
 			foreach (String resourceItem in lstRess)
 			{
 				List<String> resourceItemSplittedt = new List<string>();
-				resourceItemSplittedt = ((IEnumerable<String>)resourceItem.Split(':')).ToList<String>();
+				resourceItemSplittedt = resourceItem.Split(':').ToList<String>();
 				if (resourceItemSplittedt.Count == 2)
 				{
 					dictRess.Add(resourceItemSplittedt[0], resourceItemSplittedt[1]);
@@ -1013,11 +1013,11 @@ namespace VPP_PdfReport
 				return dictRess;
 			}
 
-			lstRess = ((IEnumerable<String>)strResValue.Split(',')).ToList<String>();
+			lstRess = strResValue.Split(',').ToList<String>();
 			foreach (String resourceItem in lstRess)
 			{
 				List<String> resourceItemSplittedt = new List<string>();
-				resourceItemSplittedt = ((IEnumerable<String>)resourceItem.Split(':')).ToList<String>();
+				resourceItemSplittedt = resourceItem.Split(':').ToList<String>();
 				if (resourceItemSplittedt.Count == 2)
 				{
 					// A non-numeric value throws FormatException, and the method does not catch
@@ -1045,11 +1045,11 @@ namespace VPP_PdfReport
 				return test;
 			}
 
-			lstRess = ((IEnumerable<String>)strResValue.Split(',')).ToList<String>();
+			lstRess = strResValue.Split(',').ToList<String>();
 			foreach (String resourceItem in lstRess)
 			{
 				List<String> resourceItemSplittedt = new List<string>();
-				resourceItemSplittedt = ((IEnumerable<String>)resourceItem.Split(':')).ToList<String>();
+				resourceItemSplittedt = resourceItem.Split(':').ToList<String>();
 				if (resourceItemSplittedt.Count == 2 && key == Convert.ToInt32(resourceItemSplittedt[1]))
 				{
 					return resourceItemSplittedt[0];

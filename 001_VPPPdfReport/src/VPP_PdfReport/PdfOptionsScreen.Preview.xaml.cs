@@ -58,7 +58,7 @@ namespace VPP_PdfReport
 
             for (int i = 0; i < m_ocPersonalInfosOptionsForReport.Count; i++)
             {
-                OptionItem item = (OptionItem)m_ocPersonalInfosOptionsForReport[i];
+                OptionItem item = m_ocPersonalInfosOptionsForReport[i];
 
                 // Items outlive this method because they belong to PDFSettings. Detaching before
                 // attaching keeps one handler per item when the preview is rebuilt. Without it,

@@ -54,7 +54,7 @@ namespace VPP_PdfReport
             // marker pages are built in that case, but the script still receives a page count of
             // 0.
             if ((this.CurrentRecordData.Remarks == "" ||
-                (this.CurrentRecordData.RemarkList.Count == 1 && ((NoteItemCore)this.CurrentRecordData.RemarkList[0]).Text == "")))
+                (this.CurrentRecordData.RemarkList.Count == 1 && this.CurrentRecordData.RemarkList[0].Text == "")))
             {
                 analyseremarksHeadline = "";
             }
@@ -81,15 +81,15 @@ namespace VPP_PdfReport
                         // here.
                         Dictionary<string, string> dictPageInfos = new Dictionary<string, string>();
                         dictPageInfos.Add("headline", analyseremarksHeadline);
-                        dictPageInfos.Add("marker_text", ((NoteItemCore)marker).Text);
+                        dictPageInfos.Add("marker_text", marker.Text);
                         // The fallback label uses the count of pages already emitted, not the list
                         // index. If the first marker is skipped, the second marker becomes "AM1".
                         dictPageInfos.Add("marker_label", marker.Label ?? "AM" + (markerCount + 1));
                         // The offset is measured from the record start, with both times taken as
                         // local. A marker set 90 s after the start shows an offset of 1:30.
-                        TimeSpan creationDateOffset = ((NoteItemCore)marker).CreationDateTime.ToLocalTime() - this.CurrentRecordData.TimeStamp.ToLocalTime();
+                        TimeSpan creationDateOffset = marker.CreationDateTime.ToLocalTime() - this.CurrentRecordData.TimeStamp.ToLocalTime();
                         dictPageInfos.Add("marker_creationdate", creationDateOffset.AsExactTimestampString());
-                        string lastChangedDateString = GetPluginStringResource("PDFReportLastChanged") + ": " + ((NoteItemCore)marker).LastChangedDateTimeString;
+                        string lastChangedDateString = GetPluginStringResource("PDFReportLastChanged") + ": " + marker.LastChangedDateTimeString;
                         dictPageInfos.Add("marker_lastchangeddate", lastChangedDateString);
                         this.SetAnalysePageDefaultLabels(ref dictPageInfos);
 
@@ -301,8 +301,8 @@ namespace VPP_PdfReport
                 {
                     marker_unit[visIdx] = refMarkerItems[visIdx].SensorValueUnit;
                     dictPageInfos.Add("unt_" + visIdx, marker_unit[visIdx]);
-                    dictPageInfos.Add("txt_" + visIdx, ((NoteItemCore)refMarkerItems[visIdx]).Text);
-                    dictPageInfos.Add("lbl_" + visIdx, ((NoteItemCore)refMarkerItems[visIdx]).Label);
+                    dictPageInfos.Add("txt_" + visIdx, refMarkerItems[visIdx].Text);
+                    dictPageInfos.Add("lbl_" + visIdx, refMarkerItems[visIdx].Label);
                     dictPageInfos.Add("val_" + visIdx, string.Format("{0:F2}", refMarkerItems[visIdx].SensorValue));
                     // The type is sent as its numeric enum value followed by the unit, for example
                     // "1 N/cm²".
@@ -579,7 +579,7 @@ namespace VPP_PdfReport
                 float minPressureDiffPerc_ = MathExtension.PercDiff(statisticRef.MinPressure, statisticCur.MinPressure);
                 float maxPressureDiffPerc_ = MathExtension.PercDiff(statisticRef.MaxPressure, statisticCur.MaxPressure);
                 float avgPressureDiffPerc_ = MathExtension.PercDiff(statisticRef.AvgPressure, statisticCur.AvgPressure);
-                double percPressureAreaDiffPerc_ = MathExtension.PercDiff((double)statisticRef.PercPressureArea, (double)statisticCur.PercPressureArea);
+                double percPressureAreaDiffPerc_ = MathExtension.PercDiff(statisticRef.PercPressureArea, (double)statisticCur.PercPressureArea);
                 double pressureAreaMm2DiffPerc_ = MathExtension.PercDiff(statisticRef.PressureAreaMM2 / 100d, statisticCur.PressureAreaMM2 / 100d);
 
                 minPressureDiff = string.Format("{0} {1} ({2}%)", minPressureDiff_.ToSignedString(2), unitPressureCur, minPressureDiffPerc_.ToSignedString(2));
