@@ -57,7 +57,7 @@ namespace Helpers.Extensions
         /// </summary>
         public static DateTime? AsLocalTime(this DateTime? value)
         {
-            return value.HasValue ? AsLocalTime(value.Value) : (DateTime?)null;
+            return value.HasValue ? AsLocalTime(value.Value) : null;
         }
 
         /// <summary>

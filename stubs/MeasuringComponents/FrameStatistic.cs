@@ -213,7 +213,7 @@ namespace MeasuringComponents
                 sumX += arrValues[i] * cellPositions[i].X;
                 sumY += arrValues[i] * cellPositions[i].Y;
             }
-            return (sum > 0) ? new Point(sumX / sum, sumY / sum) : (Point?)null;
+            return (sum > 0) ? new Point(sumX / sum, sumY / sum) : null;
         }
 
         /// <summary>

@@ -153,7 +153,7 @@ namespace MeasuringComponents
             get
             {
                 DateTime recordStart;
-                return DateTime.TryParse(RecordStart, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out recordStart) ? recordStart : (DateTime?)null;
+                return DateTime.TryParse(RecordStart, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out recordStart) ? recordStart : null;
             }
             set { RecordStart = value.HasValue ? value.Value.ToUniversalTime().ToString("O") : null; }
         }
@@ -343,7 +343,7 @@ namespace MeasuringComponents
                 ParentRecordId = recordInfo.ParentRecordId,
                 ParentRecordFileName = recordInfo.ParentRecordFileName,
                 RecordStart = bHasRecordStart ? recordStart : DateTime.MinValue,
-                OriginalTimeStamp = recordInfo.OriginalTimeStamp ?? (bHasRecordStart ? recordStart : (DateTime?)null)
+                OriginalTimeStamp = recordInfo.OriginalTimeStamp ?? (bHasRecordStart ? recordStart : null)
             };
             return Task.FromResult(core);
         }

@@ -50,7 +50,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
             {
                 fileStream.Write(m_arrSignature, 0, m_arrSignature.Length);
                 fileStream.WriteByte(compress ? FLAG_COMPRESSED : (byte)0);
-                Stream body = compress ? (Stream)new DeflateStream(fileStream, CompressionLevel.Optimal, true) : fileStream;
+                Stream body = compress ? new DeflateStream(fileStream, CompressionLevel.Optimal, true) : fileStream;
                 try
                 {
                     using (BinaryWriter writer = new BinaryWriter(body, Encoding.UTF8, true))
@@ -153,7 +153,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                 if (fileStream.Read(arrSignature, 0, arrSignature.Length) != arrSignature.Length || Encoding.ASCII.GetString(arrSignature) != Encoding.ASCII.GetString(m_arrSignature))
                     return null;
                 bool compressed = fileStream.ReadByte() == FLAG_COMPRESSED;
-                Stream body = compressed ? (Stream)new DeflateStream(fileStream, CompressionMode.Decompress, true) : fileStream;
+                Stream body = compressed ? new DeflateStream(fileStream, CompressionMode.Decompress, true) : fileStream;
                 try
                 {
                     using (BinaryReader reader = new BinaryReader(body, Encoding.UTF8, true))

@@ -36,7 +36,7 @@ namespace VisuPress.Tests
         private static T WithDeviceParameters<T>(T record, params string[] sensors) where T : MeasuringComponents.Pressure.MatrixSensor.MatrixSensorDataRecordBase
         {
             string json = "{\"m_SensorDataArray\":[" + string.Join(",", sensors) + "]}";
-            record.DeviceSetInfo = (record is SeatMatDataRecord) ? (MatrixDeviceSetInfo)Read<DeviceSetInfo_SeatMat>(json) : Read<DeviceSetInfo_PlantaPress>(json);
+            record.DeviceSetInfo = (record is SeatMatDataRecord) ? Read<DeviceSetInfo_SeatMat>(json) : Read<DeviceSetInfo_PlantaPress>(json);
             foreach (MatrixDeviceSetInfo.MatrixSensorData sensor in record.DeviceSetInfo.SensorInfos)
             {
                 sensor.DeviceParameters = (MatrixSensorDeviceParametersBase)FormatterServices.GetUninitializedObject(typeof(DeviceParameter_PlantaPress_NormalShapeV21_Left));

@@ -70,7 +70,7 @@ namespace VisuPress.Tests
             Assert.True(await m_Collection.DeleteDataAsync(patient));
             Assert.False(Directory.Exists(patient.DataFolderPath));
 
-            Assert.True(await ((MasterDataCollectionBase)m_Collection).ImportCollectionAsync(archive, null));
+            Assert.True(await m_Collection.ImportCollectionAsync(archive, null));
             Assert.Equal("Berg", ((HumanPatientData)m_Collection.GetDataById(patient.Id)).FamilyName);
             Assert.Equal(new byte[] { 1, 2 }, File.ReadAllBytes(Path.Combine(patient.DataFolderPath, "masterdata_image.png")));
             Assert.Equal(new byte[] { 3 }, File.ReadAllBytes(Path.Combine(patient.DataFolderPath, "Record 1.vprec")));

@@ -83,7 +83,7 @@ namespace VisuPress.Tests
                 Assert.Null(m_Collection.GetDataById(anna.Id));
                 Assert.False(Directory.Exists(anna.DataFolderPath));
 
-                Assert.True(await ((MasterDataCollectionBase)m_Collection).ImportCollectionAsync(archive, null));
+                Assert.True(await m_Collection.ImportCollectionAsync(archive, null));
                 Assert.Equal(2, m_Collection.Collection.Count);
                 Assert.Equal("Anna", ((HumanPatientData)m_Collection.GetDataById(anna.Id)).GivenName);
             }
