@@ -853,9 +853,9 @@ namespace VisuPress.SeatMat
                 return;
 
             RowDefinition row0 = gridView.RowDefinitions[1];
-            // Row 1 is collapsed when star-sized and restored otherwise. The graph row named by
-            // the button's Tag grows to 10* when collapsed, or shrinks to Auto when restored. The
-            // glyph switches between down and up arrows to match.
+            // Row 1 is collapsed when star-sized and restored otherwise. The row named by the
+            // button's Tag (the box's own row in the info column) shrinks to Auto when collapsed,
+            // or grows back to 10* when restored. The glyph switches between down and up arrows to match.
             if (row0.Height.IsStar)
             {
                 ((Button)sender).Content = "\uE019";        //ArrowDown
