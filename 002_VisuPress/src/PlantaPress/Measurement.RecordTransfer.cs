@@ -118,7 +118,8 @@ namespace VisuPress.PlantaPress
 						}
 						catch (Exception)
 						{
-							// ignore
+							// Pressure data that could not be loaded fails this sensor's record.
+							this.StreamRecordEnded[nSensorConnectionIndex] = false;
 						}
 						finally
 						{

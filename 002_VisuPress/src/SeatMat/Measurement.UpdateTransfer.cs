@@ -29,8 +29,8 @@ namespace VisuPress.SeatMat
             bool bHideWaitScreenAtEnd = false;
             try
             {
-                // Per-connection success flag; it is cleared again below if the sensor identifiers
-                // cannot be read, so the record is then treated as failed.
+                // Per-connection success flag; it is cleared again below if the pressure data or
+                // the sensor identifiers cannot be read, so the record is then treated as failed.
                 StreamRecordEnded[nSensorConnectionIndex] = finishedSuccessful;
 
                 // Data is taken over only from a successful transfer of a compatible client that
@@ -83,7 +83,7 @@ namespace VisuPress.SeatMat
                             { await System.Threading.Tasks.Task.Factory.StartNew(async () => { await CurrentDataRecord.InitializePressureRawFramesFromTmpFile(nSensorConnectionIndex, strTmpPressureFile); }, System.Threading.Tasks.TaskCreationOptions.LongRunning).Unwrap(); }
                             else { await System.Threading.Tasks.Task.Factory.StartNew(async () => { await CurrentDataRecord.InitializePressureRawFramesFromCollection(nSensorConnectionIndex, newDownloadedRecordPressureData); }, System.Threading.Tasks.TaskCreationOptions.LongRunning).Unwrap(); }
                         }
-                        catch (Exception) { }
+                        catch (Exception) { StreamRecordEnded[nSensorConnectionIndex] = false; }
                         finally { HideWaitScreen(); }
                         var clientProperties = sensorData.ClientProperties;
                         int nDesiredScanFrequency = -1, nUsedScanFrequency = -1;
