@@ -177,7 +177,7 @@ namespace VisuPress.PlantaPress
                     {
                         this.VisuPressMainWindow.PlantaPress_StopDeviceConnectionOperations();
                     });
-                    await Dispatcher.InvokeAsync<Task<bool>>(async () =>
+                    await await Dispatcher.InvokeAsync<Task<bool>>(async () =>
                     {
                         StartViewPage_Visibility = Visibility.Collapsed;
                         return await RecordSelectionFinished(selectedItem, RecordSelectionScreenAction.Open);
