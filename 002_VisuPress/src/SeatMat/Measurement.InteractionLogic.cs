@@ -299,7 +299,7 @@ namespace VisuPress.SeatMat
 					// awaiting, so loading the record does not wait for the device.
 					Task.Run(() => VisuPressMainWindow.SeatMat_StopDeviceConnectionOperations());
 
-					await Dispatcher.InvokeAsync(async () =>
+					await await Dispatcher.InvokeAsync(async () =>
 					{
 						StartViewPage_Visibility = Visibility.Collapsed;
 						return await RecordSelectionFinished(selectedItem, RecordSelectionScreenAction.Open);
