@@ -155,7 +155,7 @@ namespace VisuPress.PlantaPress
             }
             try
             {
-                await Dispatcher.InvokeAsync(async () =>
+                await await Dispatcher.InvokeAsync(async () =>
                 {
                     // The delete action shows its wait screen on the database-list control.
                     // Afterwards the list is reloaded so that deleted records disappear.
