@@ -559,7 +559,7 @@ namespace VisuPress.SeatMat
 			{
 				// Deletion runs on the UI thread, and the list is reloaded afterwards so that
 				// deleted records disappear.
-				await Dispatcher.InvokeAsync(async () =>
+				await await Dispatcher.InvokeAsync(async () =>
 				{
 					RecordListWaitScreenCtrl = DBRecordListWaitScreen;
 					await RecordSelectionFinished(SelectedDBRecordItems, RecordSelectionScreenAction.Delete);
