@@ -219,7 +219,7 @@ namespace VisuPress.PlantaPress
             {
                 if (DBRecordListView.SelectedItem != null)
                 {
-                    await Dispatcher.InvokeAsync(async () =>
+                    await await Dispatcher.InvokeAsync(async () =>
                     {
                         StartViewPage_Visibility = Visibility.Visible;
 

@@ -619,7 +619,7 @@ namespace VisuPress.SeatMat
 				// multi-selection in SelectedDBRecordItems.
 				if (DBRecordListView.SelectedItem != null)
 				{
-					await Dispatcher.InvokeAsync(async () =>
+					await await Dispatcher.InvokeAsync(async () =>
 					{
 						StartViewPage_Visibility = Visibility.Visible;
 						await RecordSelectionFinished(SelectedDBRecordItems, RecordSelectionScreenAction.Export);
