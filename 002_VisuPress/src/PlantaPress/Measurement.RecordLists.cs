@@ -551,11 +551,6 @@ namespace VisuPress.PlantaPress
 
         private async void DownloadRecordButton_ClickAsync(object sender, System.Windows.RoutedEventArgs e)
         {
-            // The status bar is cleared in the finally block only if this call acquired the busy
-            // state. This also covers the early return when another start-view click is still
-            // running.
-            bool bStatus = StatusMessageBar.TrySetBusy();
-
             lock (AsyncStartViewBtnLock)
             {
                 if (!PlantaPress_IsAsyncStartViewBtnClickFinished)
@@ -565,6 +560,9 @@ namespace VisuPress.PlantaPress
 
                 PlantaPress_IsAsyncStartViewBtnClickFinished = false;
             }
+            // The busy state is taken only after the guard above, so the early return leaves it
+            // alone; the finally block clears it only if this call acquired it.
+            bool bStatus = StatusMessageBar.TrySetBusy();
             try
             {
                 StartViewPage_Visibility = Visibility.Visible;
