@@ -76,8 +76,8 @@ namespace VisuPress.PlantaPress
                     {
                         await ShowWaitScreen(GetPageStringResource("WaitScreenMsg_LoadingRecord"));
 
-                        // This flag is set before the comparison starts and is not reset here, not
-                        // even on failure.
+                        // This flag is set before the comparison starts; StartComparision resets it,
+                        // and the catch below does so on failure.
                         VisuPressApp.IsComparisionModeStarting = true;
 
                         RecordInfoCore oldRecInfoCore = await RecordInfo.ToCore(selectedItems[0]);
@@ -107,6 +107,8 @@ namespace VisuPress.PlantaPress
             catch (Exception ex)
             {
                 Logger.LogException("OpenSelectedRecordAsync() failed!", ex);
+                VisuPressApp.IsComparisionModeStarting = false;
+                HideWaitScreen();
             }
             return false;
         }

@@ -510,6 +510,8 @@ namespace VisuPress.SeatMat
 			catch (Exception ex)
 			{
 				Logging.Logger.LogException("OpenSelectedRecordAsync() failed!", ex);
+				this.VisuPressApp.IsComparisionModeStarting = false;
+				HideWaitScreen();
 			}
 
 			return false;
