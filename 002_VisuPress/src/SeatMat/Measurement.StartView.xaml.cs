@@ -227,7 +227,7 @@ namespace VisuPress.SeatMat
 
             // always remove wait screen and let async window fade in
             base.HideWaitScreen(false);
-            await CurrentAppDispatcher.InvokeAsync(async () =>
+            await await CurrentAppDispatcher.InvokeAsync(async () =>
             {
                 await Task.Delay(500);
                 return true;
@@ -284,7 +284,7 @@ namespace VisuPress.SeatMat
 
             // always remove wait screen and let async window fade in
             base.HideWaitScreen(false);
-            await CurrentAppDispatcher.InvokeAsync(async () =>
+            await await CurrentAppDispatcher.InvokeAsync(async () =>
             {
                 await Task.Delay(500);
                 return true;
