@@ -325,17 +325,17 @@ namespace VisuPress.PlantaPress
             Task.Run(() => waitBeforeSignalTask.StartWaiting());
         }
 
-        //!HINT: This API call can be done from outside without dispatching (success) or from inside with dispatching (fails)
+        //!HINT: This API call can be done from outside without dispatching (success) or from inside with dispatching (success)
         public async Task ShowElementWaitScreen(Talmevio.AppConstructionKit.AppControls.WaitScreenCtrl waitScreenCtrl, string msgToDisplay = "", int minimumDisplayTimeInMS = 0, Talmevio.AppConstructionKit.AppControls.NotifyWaitScreenAbort abortCallback = null)
         {
-            lock (m_ElementWaitScreenLock)
+            Application.Current.Dispatcher.Invoke(() =>
             {
-                // This blocks inside the lock until any earlier minimum display time has passed,
-                // and then dispatches synchronously. Called from the UI thread while waiting, it
-                // can deadlock, as the hint above says.
-                WaitforFinishShowingElementWaitScreen.WaitOne();
-                Application.Current.Dispatcher.Invoke(() =>
+                // As in ChangeElementWaitScreenMessage, the lock is taken on the UI thread inside
+                // the dispatcher call, so a worker never holds it while waiting on the dispatcher.
+                // It blocks until any earlier minimum display time has passed.
+                lock (m_ElementWaitScreenLock)
                 {
+                    WaitforFinishShowingElementWaitScreen.WaitOne();
                     if (waitScreenCtrl != null)
                     {
                         waitScreenCtrl.AbortCallback = abortCallback;
@@ -344,8 +344,8 @@ namespace VisuPress.PlantaPress
                         waitScreenCtrl.Message = msgToDisplay;
                         WaitUntilElementWaitScreenIsShownLongEnough(minimumDisplayTimeInMS);
                     }
-                }, System.Windows.Threading.DispatcherPriority.DataBind);
-            }
+                }
+            }, System.Windows.Threading.DispatcherPriority.DataBind);
             // The short delay gives the dispatcher time to render the overlay before the caller
             // goes on.
             await Task.Delay(50);

@@ -29,17 +29,19 @@ namespace VisuPress.SeatMat
 		/// <summary>
 		/// Serializes showing against other show calls via m_ElementWaitScreenLock, then blocks
 		/// until any earlier minimum display time has elapsed before the control is changed.
+		/// As in ChangeElementWaitScreenMessage, the lock is taken on the UI thread inside the
+		/// dispatcher call, so a worker never holds it while waiting on the dispatcher.
 		/// </summary>
 		public async Task ShowElementWaitScreen(WaitScreenCtrl waitScreenCtrl, string msgToDisplay = "", int minimumDisplayTimeInMS = 0, NotifyWaitScreenAbort abortCallback = null)
 		{
-			lock (m_ElementWaitScreenLock)
+			// Control properties are set through the dispatcher at DataBind priority, so this
+			// runs on the UI thread even when the caller is a worker thread.
+			Application.Current.Dispatcher.Invoke(() =>
 			{
-				WaitforFinishShowingElementWaitScreen.WaitOne();
-
-				// Control properties are set through the dispatcher at DataBind priority, so this
-				// runs on the UI thread even when the caller is a worker thread.
-				Application.Current.Dispatcher.Invoke(() =>
+				lock (m_ElementWaitScreenLock)
 				{
+					WaitforFinishShowingElementWaitScreen.WaitOne();
+
 					if ((waitScreenCtrl == null) || (waitScreenCtrl == null))
 					{
 						return;
@@ -52,8 +54,8 @@ namespace VisuPress.SeatMat
 					waitScreenCtrl.Message = msgToDisplay;
 
 					WaitUntilElementWaitScreenIsShownLongEnough(minimumDisplayTimeInMS);
-				}, System.Windows.Threading.DispatcherPriority.DataBind);
-			}
+				}
+			}, System.Windows.Threading.DispatcherPriority.DataBind);
 
 			// Yields briefly after the screen was made visible, giving the dispatcher a chance to
 			// render it before the caller continues with long work.
@@ -61,8 +63,8 @@ namespace VisuPress.SeatMat
 		}
 
 		/// <summary>
-		/// Unlike ShowElementWaitScreen, the lock is taken on the UI thread inside the dispatcher
-		/// call, at Send priority so it runs ahead of queued work.
+		/// As in ShowElementWaitScreen, the lock is taken on the UI thread inside the dispatcher
+		/// call, here at Send priority so it runs ahead of queued work.
 		/// </summary>
 		public async Task ChangeElementWaitScreenMessage(WaitScreenCtrl waitScreenCtrl, string msgToDisplay, int minimumDisplayTimeInMS = 0, NotifyWaitScreenAbort abortCallback = null)
 		{
