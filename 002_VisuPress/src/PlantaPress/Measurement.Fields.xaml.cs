@@ -462,9 +462,9 @@ namespace VisuPress.PlantaPress
 
         #region Wait Screens and Connection actors
         /// <summary>
-        /// The is hide element wait screen already in process.
+        /// The element wait screen whose hide is already in process, or null.
         /// </summary>
-        private bool IsHideElementWaitScreenAlreadyInProcess = false;
+        private WaitScreenCtrl m_ElementWaitScreenCtrlBeingHidden = null;
 
 
         #region WaitScreen

@@ -380,16 +380,16 @@ namespace VisuPress.PlantaPress
         /// </param>
         public void HideElementWaitScreen(Talmevio.AppConstructionKit.AppControls.WaitScreenCtrl waitScreenCtrl, bool ignoreMinimumDisplayTime = false)
         {
-            // A hide already under way makes later calls return at once, so a hide coming just
-            // after a new show can be dropped.
-            if (IsHideElementWaitScreenAlreadyInProcess)
+            // A hide of the same wait screen already under way makes later calls for it return at
+            // once, so a hide coming just after a new show can be dropped.
+            if (m_ElementWaitScreenCtrlBeingHidden == waitScreenCtrl)
             {
                 return;
             }
 
             lock (m_HideElementWaitScreenLock)
             {
-                IsHideElementWaitScreenAlreadyInProcess = true;
+                m_ElementWaitScreenCtrlBeingHidden = waitScreenCtrl;
             }
 
             try
@@ -416,7 +416,7 @@ namespace VisuPress.PlantaPress
             finally
             {
                 // The flag is cleared in finally, so a failed hide does not block all later hides.
-                IsHideElementWaitScreenAlreadyInProcess = false;
+                m_ElementWaitScreenCtrlBeingHidden = null;
             }
         }
 

@@ -88,20 +88,20 @@ namespace VisuPress.SeatMat
 		}
 
 		/// <summary>
-		/// Only one hide runs at a time; a concurrent call returns at once instead of waiting,
-		/// relying on the running call to hide the screen.
+		/// A concurrent call for the wait screen already being hidden returns at once instead of
+		/// waiting, relying on the running call to hide it; a call for another one hides that one.
 		/// </summary>
 		public void HideElementWaitScreen(WaitScreenCtrl waitScreenCtrl, bool ignoreMinimumDisplayTime = false)
 		{
-			if (IsHideElementWaitScreenAlreadyInProcess)
+			if (m_ElementWaitScreenCtrlBeingHidden == waitScreenCtrl)
 			{
-				// this method was already called in another thread; and will hide all wait screens afterwards anyway
+				// this method was already called in another thread for this wait screen; and will hide it afterwards anyway
 				return;
 			}
 
 			lock (m_HideElementWaitScreenLock)
 			{
-				IsHideElementWaitScreenAlreadyInProcess = true;
+				m_ElementWaitScreenCtrlBeingHidden = waitScreenCtrl;
 			}
 			try
 			{
@@ -129,7 +129,7 @@ namespace VisuPress.SeatMat
 			finally
 			{
 				// Cleared in finally so that a failed hide does not block every later hide call.
-				IsHideElementWaitScreenAlreadyInProcess = false;
+				m_ElementWaitScreenCtrlBeingHidden = null;
 			}
 		}
 

@@ -94,10 +94,10 @@ namespace VisuPress.SeatMat
         private DebuggerWindow m_loggerWindow;
 
         /// <summary>
-        /// Guard against starting the hide step for the wait screen twice while it is already
-        /// running.
+        /// Guard against starting the hide step for a wait screen twice while it is already
+        /// running: the wait screen being hidden, or null.
         /// </summary>
-        private bool IsHideElementWaitScreenAlreadyInProcess = false;
+        private WaitScreenCtrl m_ElementWaitScreenCtrlBeingHidden = null;
 
         /// <summary>
         /// True means no asynchronous start-view click is running. A handler that checks it can
