@@ -34,7 +34,8 @@ namespace VisuPress
                                 IRecordSelection, IDeviceSelection, IChooseRecordHandling, ISetTaraPressure, ICSVOptionsSelection
     {
         /// <summary>
-        /// Returns true when the cached devices may be reused or when a handshake pass completes.
+        /// Returns true when the cached devices may be reused, when a handshake pass completes, or
+        /// when the user cancels the handshake (as for PlantaPress); callers ignore the result.
         /// Returns false when another connection is still open, when no connection screen is given,
         /// when streaming data is already being received, on an exception, or when the current
         /// manager is not the seat mat one.
@@ -444,8 +445,8 @@ namespace VisuPress
                             }
                         }
 
-                        // One successful pass ends the method. It is not repeated even if
-                        // streaming has not started.
+                        // One successful pass, or a user cancel, ends the method with true. It is
+                        // not repeated even if streaming has not started.
                         return true;
                     }
 
