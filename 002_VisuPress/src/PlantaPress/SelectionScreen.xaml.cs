@@ -495,8 +495,8 @@ namespace VisuPress.PlantaPress
                     if (selection is PlantaPressDeviceFile)
                     {
                         var selectedItem = (PlantaPressDeviceFile)selection;
-                        // This is a substring match. For example, active id "12" also matches a
-                        // MasterDataId of "112".
+                        // A substring match, but the active id is a whole Guid string and the file
+                        // name field holds one Guid, so only the same id (or it in braces) matches.
                         if (!(selectedItem.MasterDataId.Contains(activeID)))
                         {
                             differentMasterData = true;
